@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Web;
 using System.Web.Services;
-using Special;
 using System.Runtime.Serialization.Json;
 using System.Data.SqlClient;
 using System.Data.SqlTypes;

@@ -3,9 +3,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Web;
 using System.Web.Services;
-using MB.Base;
-using OfficeOpenXml;
-using DAF;
 using System.Data.SqlClient;
 using System.Net.Mail;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.Data.SqlClient;
-using DatabaseModel;
-using Kartoteki;
 using System.Web.Services;
 using System.Text.RegularExpressions;
 using System.Web;

@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.Services;
 using welrotix;
-using taltavio_ws;
 
 namespace welrotix
 {

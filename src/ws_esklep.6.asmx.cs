@@ -2,31 +2,18 @@ using System;
 using System.Linq;
 using System.Web;
 using System.Web.Services;
-using Excel = Microsoft.Office.Interop.Excel;
-using SWQR = ZXing;
 using System.Data.SqlClient;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Microsoft.Win32;
 using System.Security.Principal;
-using System.DirectoryServices;
-using System.DirectoryServices.Protocols;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
-using System.Web.Http;
 using System.Net.Http;
 using System.Xml.Serialization;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography;
 using System.Runtime.Serialization.Formatters.Binary;
-using Microsoft.Reporting.WebForms;
-using Microsoft.Office.Interop.Excel;
-using OfficeOpenXml;
-using LumenWorks.Framework.IO.Csv;
-using StringGen;
-using QRCoder;
 
 namespace welrotix
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Services;
 using System.Web.Script.Services;
-using welrotix.App_Data;
 
 
 using System.Web.Script.Serialization;

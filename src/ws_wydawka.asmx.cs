@@ -5,8 +5,6 @@ using System.Web.Script.Serialization;
 using System.Linq;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
-using ZXing;
-using ZXing.QrCode;
 using System.Drawing.Drawing2D;
 
 namespace welrotix

@@ -8,7 +8,6 @@ using System.Web.Script.Serialization;
 using System.Web.Services;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using welrotix.wydawkaDS2TableAdapters;
 
 namespace welrotix
 {

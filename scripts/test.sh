@@ -1,0 +1,26 @@
+#!/usr/bin/env bash
+# Builds the program and its tests and runs the tests under Mono, against a PostgreSQL and a
+# SQL Server stand-in of their own (PGPORT 54331 unless set; the stand-in on Web.config's port).
+set -euo pipefail
+root=$(cd "$(dirname "$0")/.." && pwd)
+cd "$root"
+bash scripts/install.sh
+dotnet build welrotix.csproj -nologo -v q
+dotnet build tests/welrotix.Tests -nologo -v q
+dir=$(mktemp -d /tmp/welrotix-test.XXXXXX)
+bin=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)
+stop() {
+  [ -f "$dir/standin.pid" ] && kill "$(cat "$dir/standin.pid")" 2>/dev/null || true
+  runuser -u postgres -- "$bin/pg_ctl" -D "$dir/pg" -m fast stop >/dev/null 2>&1 || "$bin/pg_ctl" -D "$dir/pg" -m fast stop >/dev/null 2>&1 || true
+}
+trap stop EXIT
+PGPORT=${PGPORT:-54331} bash scripts/db.sh "$dir"
+packages=${NUGET_PACKAGES:-$HOME/.nuget/packages}
+set +e
+MONO_IOMAP=all mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
+  tests/welrotix.Tests/bin/Debug/net48/welrotix.Tests.dll -parallel none | tee "$dir/xunit.log"
+rc=${PIPESTATUS[0]}
+set -e
+sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\).*/\1 \2 \3/p' "$dir/xunit.log" |
+  while read -r total errors failed; do echo "$((total - failed - errors)) passed, $((failed + errors)) failed"; done
+exit $rc

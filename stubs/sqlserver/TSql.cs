@@ -1,0 +1,326 @@
+// T-SQL to PostgreSQL for the SQL Server stand-in: splits a batch into statements and rewrites
+// what PostgreSQL can't parse. The built-ins that keep their T-SQL names live in tsql.sql.
+using System.Text;
+
+static class TSql
+{
+    public class Statement { public string Sql; }
+
+    enum K { Str, QId, Id, Num, Var, Sym, LP, RP, Comma, Semi }
+
+    class T
+    {
+        public K k; public string t;
+        public T(K k, string t) { this.k = k; this.t = t; }
+        public bool Is(string w) => (k == K.Id) && t.Equals(w, StringComparison.OrdinalIgnoreCase);
+        public override string ToString() => k == K.QId ? "\"" + t.Replace("\"", "\"\"") + "\"" : t;
+    }
+
+    static readonly HashSet<string> Hints = new(StringComparer.OrdinalIgnoreCase) { "nolock", "rowlock", "updlock", "readpast", "holdlock", "readuncommitted", "tablock", "paglock" };
+    static readonly HashSet<string> DateParts = new(StringComparer.OrdinalIgnoreCase) { "dateadd", "datediff", "datepart" };
+    static readonly Dictionary<string, string> Styles = new()
+    {
+        ["120"] = "YYYY-MM-DD HH24:MI:SS", ["20"] = "YYYY-MM-DD HH24:MI:SS", ["121"] = "YYYY-MM-DD HH24:MI:SS.MS", ["23"] = "YYYY-MM-DD",
+        ["112"] = "YYYYMMDD", ["102"] = "YYYY.MM.DD", ["104"] = "DD.MM.YYYY", ["103"] = "DD/MM/YYYY", ["108"] = "HH24:MI:SS", ["101"] = "MM/DD/YYYY"
+    };
+
+    public static List<Statement> Translate(string sql, Dictionary<string, string> parameters = null)
+    {
+        var result = new List<Statement>();
+        foreach (var st in Split(Tokens(sql, parameters)))
+        {
+            if (st.Count == 0 || st[0].Is("set") || st[0].Is("use")) continue;
+            var list = st;
+            bool ddl = list[0].Is("create") || list[0].Is("alter");
+            Types(list, ddl);
+            Functions(list);
+            Top(list, 0, list.Count);
+            UpdateFrom(list);
+            result.Add(new Statement { Sql = Join(list) });
+        }
+        return result;
+    }
+
+    static string Join(List<T> list)
+    {
+        var b = new StringBuilder();
+        foreach (var t in list) { if (b.Length > 0) b.Append(' '); b.Append(t); }
+        return b.ToString();
+    }
+
+    static List<T> Tokens(string s, Dictionary<string, string> parameters)
+    {
+        var r = new List<T>();
+        int i = 0;
+        while (i < s.Length)
+        {
+            char c = s[i];
+            if (char.IsWhiteSpace(c)) { i++; continue; }
+            if (c == '-' && i + 1 < s.Length && s[i + 1] == '-') { while (i < s.Length && s[i] != '\n') i++; continue; }
+            if (c == '/' && i + 1 < s.Length && s[i + 1] == '*') { int e = s.IndexOf("*/", i + 2); i = e < 0 ? s.Length : e + 2; continue; }
+            if (c == '\'' || ((c == 'N' || c == 'n') && i + 1 < s.Length && s[i + 1] == '\'' && (i == 0 || !IsWord(s[i - 1]))))
+            {
+                int st = c == '\'' ? i : i + 1, j = st + 1;
+                while (j < s.Length) { if (s[j] == '\'') { if (j + 1 < s.Length && s[j + 1] == '\'') { j += 2; continue; } break; } j++; }
+                r.Add(new T(K.Str, s.Substring(st, Math.Min(j + 1, s.Length) - st)));
+                i = j + 1; continue;
+            }
+            if (c == '[' || c == '"')
+            {
+                char end = c == '[' ? ']' : '"';
+                var b = new StringBuilder();
+                int j = i + 1;
+                while (j < s.Length) { if (s[j] == end) { if (j + 1 < s.Length && s[j + 1] == end) { b.Append(end); j += 2; continue; } break; } b.Append(s[j]); j++; }
+                r.Add(new T(K.QId, AsciiLower(b.ToString())));
+                i = j + 1; continue;
+            }
+            if (c == '@')
+            {
+                int j = i + 1;
+                while (j < s.Length && (IsWord(s[j]) || s[j] == '@')) j++;
+                string name = s.Substring(i, j - i);
+                i = j;
+                if (name.Equals("@@identity", StringComparison.OrdinalIgnoreCase)) { r.Add(new T(K.Id, "lastval")); r.Add(new T(K.LP, "(")); r.Add(new T(K.RP, ")")); }
+                else if (parameters != null && parameters.TryGetValue(name, out var v)) r.Add(new T(K.Str, v));
+                else r.Add(new T(K.Var, name));
+                continue;
+            }
+            if (char.IsDigit(c) || (c == '.' && i + 1 < s.Length && char.IsDigit(s[i + 1])))
+            {
+                int j = i;
+                while (j < s.Length && (char.IsDigit(s[j]) || s[j] == '.')) j++;
+                if (j < s.Length && (s[j] == 'e' || s[j] == 'E') && j + 1 < s.Length && (char.IsDigit(s[j + 1]) || s[j + 1] == '-' || s[j + 1] == '+')) { j += 2; while (j < s.Length && char.IsDigit(s[j])) j++; }
+                r.Add(new T(K.Num, s.Substring(i, j - i))); i = j; continue;
+            }
+            if (IsWord(c) || c == '#')
+            {
+                int j = i;
+                while (j < s.Length && (IsWord(s[j]) || s[j] == '#' || s[j] == '$')) j++;
+                r.Add(new T(K.Id, s.Substring(i, j - i))); i = j; continue;
+            }
+            if (c == '(') { r.Add(new T(K.LP, "(")); i++; continue; }
+            if (c == ')') { r.Add(new T(K.RP, ")")); i++; continue; }
+            if (c == ',') { r.Add(new T(K.Comma, ",")); i++; continue; }
+            if (c == ';') { r.Add(new T(K.Semi, ";")); i++; continue; }
+            string two = i + 1 < s.Length ? s.Substring(i, 2) : "";
+            if (two == "<>" || two == "!=" || two == ">=" || two == "<=" || two == "::" || two == "||" || two == "!<" || two == "!>")
+            {
+                r.Add(new T(K.Sym, two == "!=" ? "<>" : two == "!<" ? ">=" : two == "!>" ? "<=" : two)); i += 2; continue;
+            }
+            r.Add(new T(K.Sym, c.ToString())); i++;
+        }
+        // dbo. and base.dbo. prefixes, table hints, SCOPE_IDENTITY()
+        for (int k = 0; k < r.Count; k++)
+        {
+            if (Dbo(r, k + 2) && r[k + 1].t == "." && r[k + 3 < r.Count ? k + 3 : k].t == "." && (r[k].k == K.Id || r[k].k == K.QId)) { r.RemoveRange(k, 4); k--; continue; }
+            if (Dbo(r, k) && k + 1 < r.Count && r[k + 1].t == ".") { r.RemoveRange(k, 2); k--; continue; }
+            if (At(r, k, "with") && k + 3 < r.Count && r[k + 1].k == K.LP && Hints.Contains(r[k + 2].t)) { int e = Close(r, k + 1); r.RemoveRange(k, e - k + 1); k--; continue; }
+            if (r[k].k == K.LP && k + 2 < r.Count && Hints.Contains(r[k + 1].t) && r[k + 1].k == K.Id && r[k + 2].k == K.RP) { r.RemoveRange(k, 3); k--; continue; }
+            if (At(r, k, "scope_identity") && k + 2 < r.Count && r[k + 1].k == K.LP) { r[k] = new T(K.Id, "lastval"); continue; }
+        }
+        return r;
+    }
+
+    static bool Dbo(List<T> r, int i) => i >= 0 && i < r.Count && (r[i].k == K.Id || r[i].k == K.QId) && r[i].t.Equals("dbo", StringComparison.OrdinalIgnoreCase);
+    static bool IsWord(char c) => char.IsLetterOrDigit(c) || c == '_';
+    static bool At(List<T> r, int i, string w) => i >= 0 && i < r.Count && r[i].Is(w);
+    static string AsciiLower(string s) { var a = s.ToCharArray(); for (int i = 0; i < a.Length; i++) if (a[i] >= 'A' && a[i] <= 'Z') a[i] = (char)(a[i] + 32); return new string(a); }
+
+    static int Close(List<T> r, int open)
+    {
+        int d = 0;
+        for (int i = open; i < r.Count; i++)
+        {
+            if (r[i].k == K.LP) d++;
+            else if (r[i].k == K.RP && --d == 0) return i;
+        }
+        return r.Count - 1;
+    }
+
+    static readonly string[] Starters = { "insert", "update", "delete", "declare", "if", "exec", "execute", "create", "drop", "alter", "truncate", "set", "begin", "commit", "rollback" };
+
+    static List<List<T>> Split(List<T> all)
+    {
+        var res = new List<List<T>>();
+        var cur = new List<T>();
+        int depth = 0;
+        bool hasSource = false; // an INSERT has its VALUES or SELECT
+        foreach (var t in all)
+        {
+            if (t.k == K.LP) depth++;
+            if (t.k == K.RP) depth--;
+            if (depth == 0 && (t.k == K.Semi || t.Is("go"))) { Flush(); continue; }
+            if (depth == 0 && cur.Count > 0 && t.k == K.Id)
+            {
+                var prev = cur[^1];
+                bool starter = Starters.Any(t.Is) && !prev.Is("on") && !prev.Is("for") && !(t.Is("set") && (cur[0].Is("update") || cur[0].Is("alter")));
+                if (t.Is("select"))
+                {
+                    bool inUnion = prev.Is("union") || prev.Is("all") || prev.Is("except") || prev.Is("intersect");
+                    bool insertSource = cur[0].Is("insert") && !hasSource;
+                    starter = !inUnion && !insertSource && !cur[0].Is("create") && !cur[0].Is("if");
+                }
+                if (starter) Flush();
+            }
+            if (depth == 0 && cur.Count > 0 && cur[0].Is("insert") && (t.Is("values") || t.Is("select"))) hasSource = true;
+            cur.Add(t);
+        }
+        Flush();
+        return res;
+
+        void Flush() { if (cur.Count > 0) res.Add(cur); cur = new List<T>(); hasSource = false; }
+    }
+
+    static void Types(List<T> r, bool ddl)
+    {
+        for (int i = 0; i < r.Count; i++)
+        {
+            var t = r[i];
+            if (t.k != K.Id) continue;
+            string w = t.t.ToLowerInvariant();
+            bool sized = i + 1 < r.Count && r[i + 1].k == K.LP;
+            bool max = sized && i + 2 < r.Count && r[i + 2].Is("max");
+            bool typePos = i > 0 && (r[i - 1].Is("as") || r[i - 1].k == K.QId || r[i - 1].k == K.Id || (r[i - 1].k == K.LP && i > 1 && r[i - 2].Is("convert")));
+            if (!typePos) continue;
+            switch (w)
+            {
+                case "nvarchar": case "varchar": case "nchar": case "char": case "ntext": case "text": case "sysname":
+                    if (w == "char" && !sized && !ddl) break;
+                    if (ddl) { r[i] = new T(K.Id, "citext"); if (sized) r.RemoveRange(i + 1, Close(r, i + 1) - i); }
+                    else if (max || w == "ntext" || w == "text") { r[i] = new T(K.Id, "text"); if (sized) r.RemoveRange(i + 1, Close(r, i + 1) - i); }
+                    else r[i] = new T(K.Id, "varchar");
+                    break;
+                case "datetime": case "smalldatetime": case "datetime2": r[i] = new T(K.Id, "timestamp"); if (sized) r.RemoveRange(i + 1, Close(r, i + 1) - i); break;
+                case "tinyint": case "bit": r[i] = new T(K.Id, "smallint"); break;
+                case "money": case "smallmoney": r[i] = new T(K.Id, "numeric(19,4)"); break;
+                case "float": r[i] = new T(K.Id, "double precision"); if (sized) r.RemoveRange(i + 1, Close(r, i + 1) - i); break;
+                case "uniqueidentifier": r[i] = new T(K.Id, "uuid"); break;
+                case "image": case "varbinary": case "binary": r[i] = new T(K.Id, "bytea"); if (sized) r.RemoveRange(i + 1, Close(r, i + 1) - i); break;
+                case "identity":
+                    if (!ddl) break;
+                    if (sized) r.RemoveRange(i + 1, Close(r, i + 1) - i);
+                    r[i] = new T(K.Id, "generated by default as identity");
+                    break;
+            }
+        }
+    }
+
+    static void Functions(List<T> r)
+    {
+        for (int i = 0; i + 1 < r.Count; i++)
+        {
+            if (r[i].k != K.Id || r[i + 1].k != K.LP) continue;
+            if (DateParts.Contains(r[i].t) && i + 2 < r.Count && r[i + 2].k == K.Id)
+                r[i + 2] = new T(K.Str, "'" + r[i + 2].t.ToLowerInvariant() + "'");
+            else if (r[i].Is("getdate") || r[i].Is("sysdatetime")) r[i] = new T(K.Id, "getdate");
+            else if (r[i].Is("newid")) r[i] = new T(K.Id, "gen_random_uuid");
+            else if (r[i].Is("convert"))
+            {
+                int end = Close(r, i + 1);
+                var args = Args(r, i + 2, end);
+                var type = args[0];
+                var expr = args.Count > 1 ? args[1] : new List<T>();
+                var o = new List<T>();
+                if (args.Count > 2 && args[2].Count == 1 && Styles.TryGetValue(args[2][0].t, out var fmt) && !type[0].Is("timestamp"))
+                {
+                    string len = type.Count > 2 && type[2].k == K.Num ? type[2].t : null;
+                    if (len != null) { o.Add(new T(K.Id, "left")); o.Add(new T(K.LP, "(")); }
+                    o.Add(new T(K.Id, "to_char")); o.Add(new T(K.LP, "(")); o.AddRange(expr); o.Add(new T(K.Comma, ",")); o.Add(new T(K.Str, "'" + fmt + "'")); o.Add(new T(K.RP, ")"));
+                    if (len != null) { o.Add(new T(K.Comma, ",")); o.Add(new T(K.Num, len)); o.Add(new T(K.RP, ")")); }
+                }
+                else
+                {
+                    o.Add(new T(K.Id, "cast")); o.Add(new T(K.LP, "(")); o.AddRange(expr); o.Add(new T(K.Id, "as")); o.AddRange(type); o.Add(new T(K.RP, ")"));
+                }
+                r.RemoveRange(i, end - i + 1);
+                r.InsertRange(i, o);
+            }
+        }
+    }
+
+    static List<List<T>> Args(List<T> r, int from, int to)
+    {
+        var res = new List<List<T>> { new List<T>() };
+        int d = 0;
+        for (int i = from; i < to; i++)
+        {
+            if (r[i].k == K.LP) d++;
+            if (r[i].k == K.RP) d--;
+            if (d == 0 && r[i].k == K.Comma) { res.Add(new List<T>()); continue; }
+            res[^1].Add(r[i]);
+        }
+        return res;
+    }
+
+    // SELECT [DISTINCT] TOP n ... becomes SELECT ... LIMIT n, at the end of that SELECT.
+    static void Top(List<T> r, int from, int to)
+    {
+        for (int i = from; i < Math.Min(to, r.Count); i++)
+        {
+            if (!r[i].Is("select")) continue;
+            int j = i + 1;
+            if (At(r, j, "distinct") || At(r, j, "all")) j++;
+            if (!At(r, j, "top")) continue;
+            List<T> n;
+            int cut;
+            if (r[j + 1].k == K.LP) { int e = Close(r, j + 1); n = r.GetRange(j + 1, e - j); cut = e + 1 - j; }
+            else { n = new List<T> { r[j + 1] }; cut = 2; }
+            r.RemoveRange(j, cut);
+            if (At(r, j, "percent")) r.RemoveAt(j);
+            int d = 0, k = j;
+            for (; k < r.Count; k++)
+            {
+                if (r[k].k == K.LP) d++;
+                else if (r[k].k == K.RP) { if (d == 0) break; d--; }
+                else if (d == 0 && (r[k].Is("union") || r[k].Is("except") || r[k].Is("intersect"))) break;
+            }
+            var lim = new List<T> { new T(K.Id, "limit") };
+            lim.AddRange(n);
+            if (k < r.Count && r[k].k == K.Id)
+            {
+                lim.Add(new T(K.RP, ")"));
+                r.InsertRange(k, lim);
+                r.Insert(i, new T(K.LP, "("));
+            }
+            else r.InsertRange(k, lim);
+        }
+    }
+
+    // UPDATE a SET a.x=... FROM T AS a WHERE ...  becomes  UPDATE T AS a SET x=... WHERE ...
+    static void UpdateFrom(List<T> r)
+    {
+        if (r.Count < 4 || !r[0].Is("update")) return;
+        int set = 2;
+        if (!r[set].Is("set")) return;
+        string target = r[1].t;
+        int d = 0, from = -1, where = r.Count;
+        for (int i = set; i < r.Count; i++)
+        {
+            if (r[i].k == K.LP) d++;
+            if (r[i].k == K.RP) d--;
+            if (d != 0) continue;
+            if (from < 0 && r[i].Is("from")) from = i;
+            if (r[i].Is("where")) { where = i; break; }
+        }
+        if (from > 0)
+        {
+            int a = from + 2;
+            if (At(r, a, "as")) a++;
+            if (a + 1 == where && a < r.Count && r[a].t.Equals(target, StringComparison.OrdinalIgnoreCase))
+            {
+                var table = r[from + 1];
+                r.RemoveRange(from, where - from);
+                r.InsertRange(1, new[] { table, new T(K.Id, "as") });
+                set += 2;
+            }
+        }
+        d = 0;
+        for (int i = set; i + 3 < r.Count && !r[i].Is("where") && !r[i].Is("from"); i++)
+        {
+            if (r[i].k == K.LP) d++;
+            if (r[i].k == K.RP) d--;
+            if (d == 0 && (i == set || r[i].k == K.Comma) && r[i + 2].t == "." && r[i + 4 < r.Count ? i + 4 : i].t == "=")
+                r.RemoveRange(i + 1, 2);
+        }
+    }
+}

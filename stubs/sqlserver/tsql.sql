@@ -1,0 +1,32 @@
+-- T-SQL built-ins and operators that the project's SQL uses, defined in PostgreSQL
+-- for the SQL Server stand-in. Text columns are citext: compared case-insensitively,
+-- as SQL Server's default collation does.
+create extension if not exists citext;
+create function isnull(anycompatible, anycompatible) returns anycompatible language sql immutable as 'select coalesce($1, $2)';
+create function getdate() returns timestamp language sql volatile as 'select localtimestamp(3)';
+create function year(timestamp) returns int language sql immutable as 'select extract(year from $1)::int';
+create function month(timestamp) returns int language sql immutable as 'select extract(month from $1)::int';
+create function day(timestamp) returns int language sql immutable as 'select extract(day from $1)::int';
+create function len(text) returns int language sql immutable as 'select length(rtrim($1))';
+create function charindex(text, text) returns int language sql immutable as 'select strpos(lower($2), lower($1))';
+create function charindex(text, text, int) returns int language sql immutable as
+  'select case when strpos(lower(substr($2, greatest($3, 1))), lower($1)) = 0 then 0 else strpos(lower(substr($2, greatest($3, 1))), lower($1)) + greatest($3, 1) - 1 end';
+create function dateadd(text, numeric, timestamp) returns timestamp language sql immutable as
+  'select $3 + $2 * (''1 '' || case $1 when ''dd'' then ''day'' when ''d'' then ''day'' when ''mm'' then ''month'' when ''m'' then ''month'' when ''yy'' then ''year'' when ''yyyy'' then ''year'' when ''hh'' then ''hour'' when ''mi'' then ''minute'' when ''n'' then ''minute'' when ''ss'' then ''second'' when ''s'' then ''second'' when ''wk'' then ''week'' when ''ww'' then ''week'' else $1 end)::interval';
+create function datediff(text, timestamp, timestamp) returns int language sql immutable as
+  'select case lower($1)
+     when ''year'' then extract(year from $3)::int - extract(year from $2)::int
+     when ''month'' then (extract(year from $3)::int - extract(year from $2)::int) * 12 + extract(month from $3)::int - extract(month from $2)::int
+     when ''day'' then ($3::date - $2::date)
+     when ''hour'' then floor(extract(epoch from date_trunc(''hour'', $3) - date_trunc(''hour'', $2)) / 3600)::int
+     when ''minute'' then floor(extract(epoch from date_trunc(''minute'', $3) - date_trunc(''minute'', $2)) / 60)::int
+     else floor(extract(epoch from date_trunc(''second'', $3) - date_trunc(''second'', $2)))::int end';
+create function datepart(text, timestamp) returns int language sql immutable as
+  'select case lower($1) when ''weekday'' then extract(dow from $2)::int + 1 when ''dw'' then extract(dow from $2)::int + 1 else date_part($1, $2)::int end'
+  ;
+create function tsql_concat(text, text) returns text language sql immutable as 'select $1 || $2';
+create operator + (leftarg = text, rightarg = text, function = tsql_concat);
+create function tsql_adddays(timestamp, numeric) returns timestamp language sql immutable as 'select $1 + $2 * interval ''1 day''';
+create operator + (leftarg = timestamp, rightarg = numeric, function = tsql_adddays);
+create function tsql_subdays(timestamp, numeric) returns timestamp language sql immutable as 'select $1 - $2 * interval ''1 day''';
+create operator - (leftarg = timestamp, rightarg = numeric, function = tsql_subdays);
