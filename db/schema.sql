@@ -31,3 +31,100 @@ CREATE TABLE [dbo].[S_WAGI] (
     [IDwagi] int PRIMARY KEY, [wagaRodzaj] int, [konh_id] int, [sm_id] int, [Grupaaso] nvarchar(100), [RodzajAso] nvarchar(100), [GrupaProd] nvarchar(100)
 )
 GO
+-- a VAT rate given as text ('23', '8', 'zw') as a number
+CREATE FUNCTION [dbo].[val](@s nvarchar(20)) RETURNS decimal(19,4) AS
+BEGIN
+    RETURN CASE WHEN ISNUMERIC(@s) = 1 THEN CAST(@s AS decimal(19,4)) ELSE 0 END
+END
+GO
+-- customers, shops and tills
+CREATE TABLE [dbo].[KONTRAHENCI] (
+    [KONH_ID] int IDENTITY(1,1) PRIMARY KEY, [KONH_NAZ_SKROT] nvarchar(50) NOT NULL DEFAULT '', [KONH_PLATNIK_KTO] nvarchar(50) DEFAULT '',
+    [LCEN_NAZWA_ID] nvarchar(50) DEFAULT '', [id_gr_konh] int DEFAULT 0, [id_gr_konh2] int DEFAULT 0, [sm_id] int, [konh_activ] int DEFAULT -1
+)
+GO
+-- products, their groups, till codes and parameters
+CREATE TABLE [dbo].[PRODUKTY] (
+    [PROD_ID] int IDENTITY(1,1) PRIMARY KEY, [prod_skrot] nvarchar(50) DEFAULT '', [PROD_NAZWA_ID] nvarchar(100) DEFAULT '', [grupa2] nvarchar(50) DEFAULT '',
+    [rodzaj] nvarchar(20) DEFAULT '', [STVAT_ID] nvarchar(10) DEFAULT '23', [prod_kod] nvarchar(50) DEFAULT '', [prod_numer_id] nvarchar(50) DEFAULT '',
+    [PROD_KOD_EAN] nvarchar(50) DEFAULT '', [prod_jed] nvarchar(10) DEFAULT 'szt', [jednostkaceny] nvarchar(10) DEFAULT 'szt', [WAG_PROD] decimal(19,4) DEFAULT 0,
+    [OKRES_PRZYDATNOSCI] int DEFAULT 0, [naz_w_kasie] nvarchar(100) DEFAULT '', [wazone] int DEFAULT 0, [ILOSC_WAGADLASPRZEDAZY] decimal(19,4) DEFAULT 0,
+    [ACT_SALE_SKLEP] int DEFAULT 0, [prod_on] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[PRODUKTY_PARAMETRY] ([PROD_ID] int PRIMARY KEY, [id_drukarki_kuchennej] int DEFAULT 0, [id_drukarki_barowej] int DEFAULT 0)
+GO
+CREATE TABLE [dbo].[PRODUKTY_KODY_KAS] ([PROD_ID] int NOT NULL, [Nr_w_kasie] int NOT NULL, [NR_KODU] int DEFAULT 0)
+GO
+CREATE TABLE [dbo].[S_GRUPY] (
+    [nazwa] nvarchar(50) PRIMARY KEY, [color] nvarchar(20) DEFAULT '', [id_miejsca_przygotowania] int DEFAULT 0,
+    [act_grupa_pos_kelner] int DEFAULT 0, [kol_ekran] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[S_MIEJSCA_PRZYGOTOWANIA] ([id_miejsca] int IDENTITY(1,1) PRIMARY KEY, [nazwa] nvarchar(50), [Active] int DEFAULT -1)
+GO
+CREATE TABLE [dbo].[PRODUKTY_RECEPTURY] ([id_receptury] int IDENTITY(1,1) PRIMARY KEY, [PROD_ID] int)
+GO
+CREATE TABLE [dbo].[PRODUKTY_RECEPTURY_OPISY] (
+    [id_receptury] int NOT NULL, [nr_opisu] int NOT NULL, [opis] nvarchar(max), [imgd] nvarchar(max), [imgm] nvarchar(max)
+)
+GO
+-- price lists
+CREATE TABLE [dbo].[CENNIKI] (
+    [ID_CENNIKA] int IDENTITY(1,1) PRIMARY KEY, [LCEN_NAZWA_ID] nvarchar(50), [lcen_data] datetime, [lcen_dataDO] datetime,
+    [CennikNadrzedny] nvarchar(50) DEFAULT '', [CennikPromocyjny] nvarchar(50) DEFAULT ''
+)
+GO
+CREATE TABLE [dbo].[CENNIKI_ZAWART] ([id_cennika] int NOT NULL, [PROD_ID] int NOT NULL, [cen_brutto] decimal(19,2) DEFAULT 0, [CEN_Narzut] decimal(19,2) DEFAULT 0)
+GO
+-- document numbering
+CREATE TABLE [dbo].[S_MAGAZYNY] ([mag_id] int IDENTITY(1,1) PRIMARY KEY, [nazwa] nvarchar(50))
+GO
+CREATE TABLE [dbo].[S_GRUPY_PRODUKCYJNE] ([id_grprod] int IDENTITY(1,1) PRIMARY KEY, [Grupa_w_Zam] nvarchar(50), [PrefixNum] nvarchar(10) DEFAULT '')
+GO
+CREATE TABLE [dbo].[S_RODZAJ_MWP] ([ID_MWP] nvarchar(20) PRIMARY KEY, [sm_id] int)
+GO
+CREATE TABLE [dbo].[S_SPOSOB_NUMERACJI] ([sm_id] int PRIMARY KEY, [nag_par] nvarchar(10) DEFAULT '', [nag_fa] nvarchar(10) DEFAULT '')
+GO
+CREATE TABLE [dbo].[S_Grupy_Kosztow] ([id_gk] int PRIMARY KEY, [suffixGK] nvarchar(10) DEFAULT '')
+GO
+-- receipts (DOK_PAR) and the waiter's open table orders (DOK_PAR_POS)
+CREATE TABLE [dbo].[DOK_PAR] (
+    [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [KONH_ID] int, [ID_SKLEPU] int,
+    [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [id_grprod] int DEFAULT 0, [smz_id] int DEFAULT 0, [mwp_id] nvarchar(20) DEFAULT '',
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int,
+    [fplat_nazwa_id] nvarchar(200), [RodzDok] int, [Kwota_GOT] decimal(19,2) DEFAULT 0, [Kwota_BON] decimal(19,2) DEFAULT 0,
+    [Kwota_kar] decimal(19,2) DEFAULT 0, [Kwota_prz] decimal(19,2) DEFAULT 0, [Kwota_kWL] decimal(19,2) DEFAULT 0, [Kwota_deg] decimal(19,2) DEFAULT 0,
+    [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
+    [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
+    [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_PAR_ZAWART] (
+    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [id_par] int DEFAULT 0, [PROD_ID] int, [id_poz] int,
+    [ZDDOUT_CENA_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_CENA_B] decimal(19,2) DEFAULT 0,
+    [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_ILOSC] decimal(19,4) DEFAULT 0, [zddout_ilosc_mag_wyd] decimal(19,4) DEFAULT 0,
+    [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [nr_paragonu] nvarchar(50) DEFAULT '', [ZAW_FAKOUT_WYST] nvarchar(50) DEFAULT '', [zddout_vat] nvarchar(10)
+)
+GO
+CREATE TABLE [dbo].[DOK_PAR_POS] (
+    [parid] int IDENTITY(1,1) PRIMARY KEY, [Stolik_Opis] nvarchar(100) DEFAULT '', [Kasa_id] int, [Sklep_id] int, [Odbiorca_id] int,
+    [Odbiorca_id_rab] int, [Mag_id] int, [id_gr_prod] int, [stolik] int, [Stanowisko] int, [trybrd] int, [loginid] int,
+    [cennik] nvarchar(50) DEFAULT '', [kolwydania] int DEFAULT 1
+)
+GO
+CREATE TABLE [dbo].[DOK_PAR_POS_ZAWART] (
+    [id_poz] int IDENTITY(1,1) PRIMARY KEY, [parid] int NOT NULL, [ZAW_kolejnosc] int DEFAULT 0, [ZDDOUT_ILOSC] decimal(19,4) DEFAULT 0,
+    [zprod_nazwa] nvarchar(100), [zPROD_RODZAJ] nvarchar(20), [zSTVAT_ID] nvarchar(10), [zprod_kod] nvarchar(50), [PROD_ID] int,
+    [zprod_numer] nvarchar(50), [ZPROD_KOD_EAN] nvarchar(50), [Zprod_jed] nvarchar(10), [Jed_sprz] nvarchar(10), [ZPROD_WAGA] decimal(19,4),
+    [ZOKRES_PRZYDATNOSCI] int, [ZNazwaWKasie] nvarchar(100), [Zwazone] int, [ilosc_wds] decimal(19,4), [OPISPOZ] nvarchar(500) DEFAULT '',
+    [Drukowano] int DEFAULT 0, [Storno] int DEFAULT 0, [ZDDOUT_CENA_N_BEZR] decimal(19,2) DEFAULT 0, [ZDDOUT_CENA_B_BEZR] decimal(19,2) DEFAULT 0,
+    [ZAW_RABAT] decimal(19,2) DEFAULT 0, [ZDDOUT_CENA_N] decimal(19,2) DEFAULT 0, [ZDDOUT_CENA_B] decimal(19,2) DEFAULT 0,
+    [ZAW_WARTOSC] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0,
+    [zkolwydania] int DEFAULT 1, [data_wykonano] datetime, [Data_wydania] datetime
+)
+GO
+CREATE TABLE [dbo].[Wydruki_Kolejka] (
+    [id] int IDENTITY(1,1) PRIMARY KEY, [user_name] nvarchar(100), [mac] nvarchar(50), [ip] nvarchar(50), [idwagi] int, [wydruk] nvarchar(100), [ddout_id] int
+)
+GO

@@ -1,12 +1,13 @@
 #!/usr/bin/env bash
 # Starts PostgreSQL in DIR and, on the port that Web.config's "Server" names, the SQL Server
 # stand-in of stubs/sqlserver over it (a new database gets tsql.sql and db/schema.sql).
-# Usage: scripts/db.sh DIR   (PGPORT: PostgreSQL's port, 54330 unless set)
+# Usage: scripts/db.sh DIR   (PGPORT: PostgreSQL's port, 54330 unless set; SQLPORT: the stand-in's, if not Web.config's)
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 dir=$1
 pgport=${PGPORT:-54330}
-sqlport=$(sed -n 's/.*key="Server" value="[^,"]*,\([0-9]*\)".*/\1/p' "$root/Web.config")
+sqlport=${SQLPORT:-}
+[ -n "$sqlport" ] || sqlport=$(sed -n 's/.*key="Server" value="[^,"]*,\([0-9]*\)".*/\1/p' "$root/Web.config")
 db=$(sed -n 's/.*key="Baza" value="\([^"]*\)".*/\1/p' "$root/Web.config")
 bin=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)
 mkdir -p "$dir"

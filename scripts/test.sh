@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Builds the program and its tests and runs the tests under Mono, against a PostgreSQL and a
-# SQL Server stand-in of their own (PGPORT 54331 unless set; the stand-in on Web.config's port).
+# SQL Server stand-in of their own (PGPORT 54331 and SQLPORT 14331 unless set), so that they can
+# run beside the started program: the tests read Web.config with the stand-in's port put in.
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 cd "$root"
@@ -14,6 +15,9 @@ stop() {
   runuser -u postgres -- "$bin/pg_ctl" -D "$dir/pg" -m fast stop >/dev/null 2>&1 || "$bin/pg_ctl" -D "$dir/pg" -m fast stop >/dev/null 2>&1 || true
 }
 trap stop EXIT
+export SQLPORT=${SQLPORT:-14331}
+config=tests/welrotix.Tests/bin/Debug/net48/welrotix.Tests.dll.config
+sed -i "s/\(key=\"Server\" value=\"[^,\"]*,\)[0-9]*/\1$SQLPORT/" "$config"
 PGPORT=${PGPORT:-54331} bash scripts/db.sh "$dir"
 packages=${NUGET_PACKAGES:-$HOME/.nuget/packages}
 set +e

@@ -246,7 +246,7 @@ namespace welrotix
                     ,replace(replace(cast(dz.[ZDDOUT_CENA_B] AS decimal(19,2)),'.',','),'','') as cena
                     ,replace(replace(cast(dz.[ZDDOUT_ILOSC]*dz.[ZDDOUT_CENA_B] AS decimal(19,2)),'.',','),'','') as wartosc
                     ,dz.OPISPOZ+' ' as opis,d.Stolik_Opis +' '  as Stolik_Opis
-                    ,(select nr_opisu from PRODUKTY_RECEPTURY_OPISY as pro where pro.id_receptury=isnull((Select id_receptury from [produkty_receptury] as d where prod_id=p.prod_id order by id_receptury desc),0) order by pro.nr_opisu desc) as krokow
+                    ,(select top 1 nr_opisu from PRODUKTY_RECEPTURY_OPISY as pro where pro.id_receptury=isnull((Select top 1 id_receptury from [produkty_receptury] as d where prod_id=p.prod_id order by id_receptury desc),0) order by pro.nr_opisu desc) as krokow
                     from [DOK_PAR_POS_ZAWART] as dz inner join dok_par_pos as d on d.parid=dz.parid
                             inner join produkty as p on dz.prod_id=p.prod_id
                            inner join produkty_parametry as pp on pp.prod_id=p.prod_id
@@ -262,7 +262,7 @@ namespace welrotix
                     ,replace(replace(cast(dz.[ZDDOUT_CENA_B] AS decimal(19,2)),'.',','),'','') as cena
                     ,replace(replace(cast(dz.[ZDDOUT_ILOSC]*dz.[ZDDOUT_CENA_B] AS decimal(19,2)),'.',','),'','') as wartosc
                     ,dz.OPISPOZ+' ' as opis,d.Stolik_Opis +' '  as Stolik_Opis
-                    ,(select nr_opisu from PRODUKTY_RECEPTURY_OPISY as pro where pro.id_receptury=isnull((Select id_receptury from [produkty_receptury] as d where prod_id=p.prod_id order by id_receptury desc),0) order by pro.nr_opisu desc) as krokow
+                    ,(select top 1 nr_opisu from PRODUKTY_RECEPTURY_OPISY as pro where pro.id_receptury=isnull((Select top 1 id_receptury from [produkty_receptury] as d where prod_id=p.prod_id order by id_receptury desc),0) order by pro.nr_opisu desc) as krokow
                     from [DOK_PAR_POS_ZAWART] as dz inner join dok_par_pos as d on d.parid=dz.parid
                             inner join produkty as p on dz.prod_id=p.prod_id
                            inner join produkty_parametry as pp on pp.prod_id=p.prod_id
@@ -277,7 +277,7 @@ namespace welrotix
                     ,replace(replace(cast(dz.[ZDDOUT_CENA_B] AS decimal(19,2)),'.',','),'','') as cena
                     ,replace(replace(cast(dz.[ZDDOUT_ILOSC]*dz.[ZDDOUT_CENA_B] AS decimal(19,2)),'.',','),'','') as wartosc
                     ,'' as opis,''  as Stolik_Opis
-                    ,(select nr_opisu from PRODUKTY_RECEPTURY_OPISY as pro where pro.id_receptury=isnull((Select id_receptury from [produkty_receptury] as d where prod_id=p.prod_id order by id_receptury desc),0) order by pro.nr_opisu desc) as krokow
+                    ,(select top 1 nr_opisu from PRODUKTY_RECEPTURY_OPISY as pro where pro.id_receptury=isnull((Select top 1 id_receptury from [produkty_receptury] as d where prod_id=p.prod_id order by id_receptury desc),0) order by pro.nr_opisu desc) as krokow
                     from [DOK_PAR_ZAWART] as dz inner join dok_par as d on d.ddout_id=dz.ddout_id
                             inner join produkty as p on dz.prod_id=p.prod_id
                            inner join produkty_parametry as pp on pp.prod_id=p.prod_id
@@ -428,7 +428,7 @@ namespace welrotix
                     {
                         string irsql = string.Format(@"Insert into [DOK_PAR_ZAWART] 
                                   (DDOUT_ID,PROD_ID ,ZDDOUT_CENA_N,ZDDOUT_WART_N,zddout_cena_B,ZDDOUT_WART_B,Zddout_ilosc,ilosc_na_magazyn,nr_paragonu,ZAW_FAKOUT_WYST,zddout_vat,id_poz)
-                                  select{0},zprod_id,ZDDOUT_CENA_N,ZDDOUT_WART_N,zddout_cena_B,ZDDOUT_WART_B,Zddout_ilosc,Zddout_ilosc    ,''         ,''            ,zddout_vat,id_poz from dok_par_pos_zawart where parid={1}", zmr.ReplaceAmrykany(ddout_id), zmr.ReplaceAmrykany(parid));
+                                  select {0},PROD_ID,ZDDOUT_CENA_N,ZDDOUT_WART_N,zddout_cena_B,ZDDOUT_WART_B,Zddout_ilosc,Zddout_ilosc    ,''         ,''            ,zSTVAT_ID,id_poz from dok_par_pos_zawart where parid={1}", zmr.ReplaceAmrykany(ddout_id), zmr.ReplaceAmrykany(parid));
                         if (pb1.WykonajIIN(user, g, idurzadzenia, irsql).Equals("wykonano"))
                         {
                             string igsql = string.Format(@"Update t set ZDDOUT_CENA_N  =round(zddout_cena_B/(1+dbo.val(zddout_vat)/100),2) from dok_par_zawart as t where t.ddout_id=" + ddout_id);

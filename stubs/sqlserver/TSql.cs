@@ -34,6 +34,7 @@ static class TSql
             bool ddl = list[0].Is("create") || list[0].Is("alter");
             Types(list, ddl);
             Functions(list);
+            if (ddl && list.Count > 2 && list[1].Is("function")) { result.Add(new Statement { Sql = Function(list) }); continue; }
             Top(list, 0, list.Count);
             UpdateFrom(list);
             result.Add(new Statement { Sql = Join(list) });
@@ -150,7 +151,7 @@ static class TSql
             if (t.k == K.LP) depth++;
             if (t.k == K.RP) depth--;
             if (depth == 0 && (t.k == K.Semi || t.Is("go"))) { Flush(); continue; }
-            if (depth == 0 && cur.Count > 0 && t.k == K.Id)
+            if (depth == 0 && cur.Count > 0 && t.k == K.Id && !(cur.Count > 1 && cur[0].Is("create") && cur[1].Is("function")))
             {
                 var prev = cur[^1];
                 bool starter = Starters.Any(t.Is) && !prev.Is("on") && !prev.Is("for") && !(t.Is("set") && (cur[0].Is("update") || cur[0].Is("alter")));
@@ -180,7 +181,7 @@ static class TSql
             string w = t.t.ToLowerInvariant();
             bool sized = i + 1 < r.Count && r[i + 1].k == K.LP;
             bool max = sized && i + 2 < r.Count && r[i + 2].Is("max");
-            bool typePos = i > 0 && (r[i - 1].Is("as") || r[i - 1].k == K.QId || r[i - 1].k == K.Id || (r[i - 1].k == K.LP && i > 1 && r[i - 2].Is("convert")));
+            bool typePos = i > 0 && (r[i - 1].Is("as") || r[i - 1].k == K.Var || r[i - 1].k == K.QId || r[i - 1].k == K.Id || (r[i - 1].k == K.LP && i > 1 && r[i - 2].Is("convert")));
             if (!typePos) continue;
             switch (w)
             {
@@ -250,6 +251,22 @@ static class TSql
             res[^1].Add(r[i]);
         }
         return res;
+    }
+
+    // CREATE FUNCTION f(@a type, ...) RETURNS type AS BEGIN RETURN expr END, as an SQL function of PostgreSQL.
+    static string Function(List<T> r)
+    {
+        int open = 3, close = Close(r, open);
+        var names = new List<string>();
+        var types = new List<string>();
+        if (close > open + 1)
+            foreach (var a in Args(r, open + 1, close)) { names.Add(a[0].t); types.Add(Join(a.GetRange(1, a.Count - 1))); }
+        int ret = close + 1, @as = r.FindIndex(ret, x => x.Is("as"));
+        int body = r.FindIndex(@as, x => x.Is("return")) + 1, end = r.FindLastIndex(x => x.Is("end"));
+        var expr = r.GetRange(body, end - body).Select(x => x.k == K.Var && names.Contains(x.t) ? new T(K.Id, "$" + (names.IndexOf(x.t) + 1)) : x).ToList();
+        Top(expr, 0, expr.Count);
+        return "create or replace function " + r[2] + "(" + string.Join(", ", types) + ") returns " + Join(r.GetRange(ret + 1, @as - ret - 1))
+            + " language sql as $f$ select " + Join(expr) + " $f$";
     }
 
     // SELECT [DISTINCT] TOP n ... becomes SELECT ... LIMIT n, at the end of that SELECT.

@@ -30,3 +30,10 @@ create function tsql_adddays(timestamp, numeric) returns timestamp language sql 
 create operator + (leftarg = timestamp, rightarg = numeric, function = tsql_adddays);
 create function tsql_subdays(timestamp, numeric) returns timestamp language sql immutable as 'select $1 - $2 * interval ''1 day''';
 create operator - (leftarg = timestamp, rightarg = numeric, function = tsql_subdays);
+create function isnumeric(text) returns int language sql immutable as
+  'select case when trim($1) ~ ''^[+-]?([0-9]+\.?[0-9]*|\.[0-9]+)$'' then 1 else 0 end';
+-- ISNULL(int, '') gives the int type, '' as 0
+create function isnull(integer, text) returns integer language sql immutable as
+  'select coalesce($1, case when trim($2) = '''' then 0 else trim($2)::int end)';
+-- REPLACE of a number works on its text
+create function replace(numeric, text, text) returns text language sql immutable as 'select replace($1::text, $2, $3)';
