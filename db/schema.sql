@@ -40,7 +40,12 @@ GO
 -- customers, shops and tills
 CREATE TABLE [dbo].[KONTRAHENCI] (
     [KONH_ID] int IDENTITY(1,1) PRIMARY KEY, [KONH_NAZ_SKROT] nvarchar(50) NOT NULL DEFAULT '', [KONH_PLATNIK_KTO] nvarchar(50) DEFAULT '',
-    [LCEN_NAZWA_ID] nvarchar(50) DEFAULT '', [id_gr_konh] int DEFAULT 0, [id_gr_konh2] int DEFAULT 0, [sm_id] int, [konh_activ] int DEFAULT -1
+    [LCEN_NAZWA_ID] nvarchar(50) DEFAULT '', [id_gr_konh] int DEFAULT 0, [id_gr_konh2] int DEFAULT 0, [sm_id] int, [konh_activ] int DEFAULT -1,
+    [KONH_KOD] nvarchar(50) DEFAULT '', [KONH_NUMER] int DEFAULT 0, [KONH_NIP] nvarchar(20) DEFAULT '', [pesel] nvarchar(20) DEFAULT '',
+    [KONH_NAZWA] nvarchar(200) DEFAULT '', [KONH_NAZWA2] nvarchar(200) DEFAULT '', [KONH_NAZWA3] nvarchar(200) DEFAULT '',
+    [KONH_KODPOCZTOWY] nvarchar(10) DEFAULT '', [KONH_MIEJSCOWOSC] nvarchar(100) DEFAULT '', [KONH_ULICA] nvarchar(100) DEFAULT '',
+    [KONH_TEL] nvarchar(50) DEFAULT '', [eMAIL1] nvarchar(100) DEFAULT '', [MiejsceOdbioru] nvarchar(100) DEFAULT '',
+    [ACT_BUY_sklep] int DEFAULT 0, [RKONH_NAZWA_ID] nvarchar(50) DEFAULT '', [KARTOTEKAKH] nvarchar(20) DEFAULT ''
 )
 GO
 -- products, their groups, till codes and parameters
@@ -49,7 +54,7 @@ CREATE TABLE [dbo].[PRODUKTY] (
     [rodzaj] nvarchar(20) DEFAULT '', [STVAT_ID] nvarchar(10) DEFAULT '23', [prod_kod] nvarchar(50) DEFAULT '', [prod_numer_id] nvarchar(50) DEFAULT '',
     [PROD_KOD_EAN] nvarchar(50) DEFAULT '', [prod_jed] nvarchar(10) DEFAULT 'szt', [jednostkaceny] nvarchar(10) DEFAULT 'szt', [WAG_PROD] decimal(19,4) DEFAULT 0,
     [OKRES_PRZYDATNOSCI] int DEFAULT 0, [naz_w_kasie] nvarchar(100) DEFAULT '', [wazone] int DEFAULT 0, [ILOSC_WAGADLASPRZEDAZY] decimal(19,4) DEFAULT 0,
-    [ACT_SALE_SKLEP] int DEFAULT 0, [prod_on] int DEFAULT 0
+    [ACT_SALE_SKLEP] int DEFAULT 0, [prod_on] int DEFAULT 0, [data_operacji] datetime DEFAULT GETDATE()
 )
 GO
 CREATE TABLE [dbo].[PRODUKTY_PARAMETRY] ([PROD_ID] int PRIMARY KEY, [id_drukarki_kuchennej] int DEFAULT 0, [id_drukarki_barowej] int DEFAULT 0)
@@ -104,7 +109,8 @@ CREATE TABLE [dbo].[DOK_PAR_ZAWART] (
     [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [id_par] int DEFAULT 0, [PROD_ID] int, [id_poz] int,
     [ZDDOUT_CENA_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_CENA_B] decimal(19,2) DEFAULT 0,
     [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_ILOSC] decimal(19,4) DEFAULT 0, [zddout_ilosc_mag_wyd] decimal(19,4) DEFAULT 0,
-    [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [nr_paragonu] nvarchar(50) DEFAULT '', [ZAW_FAKOUT_WYST] nvarchar(50) DEFAULT '', [zddout_vat] nvarchar(10)
+    [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [nr_paragonu] nvarchar(50) DEFAULT '', [ZAW_FAKOUT_WYST] nvarchar(50) DEFAULT '', [zddout_vat] nvarchar(10),
+    [nr_larty_klienta] nvarchar(50) DEFAULT ''
 )
 GO
 CREATE TABLE [dbo].[DOK_PAR_POS] (
@@ -126,5 +132,46 @@ CREATE TABLE [dbo].[DOK_PAR_POS_ZAWART] (
 GO
 CREATE TABLE [dbo].[Wydruki_Kolejka] (
     [id] int IDENTITY(1,1) PRIMARY KEY, [user_name] nvarchar(100), [mac] nvarchar(50), [ip] nvarchar(50), [idwagi] int, [wydruk] nvarchar(100), [ddout_id] int
+)
+GO
+-- program variables (SYS_Setup_zm_*)
+CREATE TABLE [dbo].[SETUP_ZM] ([nazwa] nvarchar(200) PRIMARY KEY, [Wartosc] nvarchar(max), [data_operacji] datetime)
+GO
+-- VAT rates and their letters on the fiscal printer
+CREATE TABLE [dbo].[S_VAT_STAWKI] ([stvat_id] nvarchar(10) PRIMARY KEY, [w_drukarcefisk] nvarchar(5))
+GO
+-- invoices from the till
+CREATE TABLE [dbo].[DOK_FAK] (
+    [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [KONH_ID] int, [ID_SKLEPU] int,
+    [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [fplat_nazwa_id] nvarchar(200),
+    [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
+    [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
+    [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_FAK_ZAWART] (
+    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [nr_pozycji] nvarchar(100), [NAZWA_ASORT] nvarchar(200),
+    [ZDDOUT_CENA_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_CENA_B] decimal(19,2) DEFAULT 0,
+    [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_ILOSC] decimal(19,4) DEFAULT 0, [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [zddout_vat] nvarchar(10)
+)
+GO
+-- places and tables of a restaurant
+CREATE TABLE [dbo].[S_Lokalizacje] ([Nazwa] nvarchar(100) PRIMARY KEY, [Active] int DEFAULT -1)
+GO
+CREATE TABLE [dbo].[S_Stoliki] ([Nazwa] nvarchar(100), [Lokalizacja] nvarchar(100), [Active] int DEFAULT -1)
+GO
+-- loyalty cards and their limits per day, week and month
+CREATE TABLE [dbo].[Karty_lojalnosciowe] (
+    [id_kartyl] int IDENTITY(1,1) PRIMARY KEY, [ean] nvarchar(50), [NazwiskoiImie] nvarchar(200), [active] int DEFAULT -1,
+    [Limit1Kw] decimal(19,2) DEFAULT 0, [Limit7Kw] decimal(19,2) DEFAULT 0, [Limit30Kw] decimal(19,2) DEFAULT 0
+)
+GO
+-- customers' orders, a quantity per delivery run (ilosc1..ilosc8)
+CREATE TABLE [dbo].[DOK_ZAM] ([ZAM_ID] int IDENTITY(1,1) PRIMARY KEY, [KONH_ID] int, [DATA] datetime)
+GO
+CREATE TABLE [dbo].[DOK_ZAM_ZAWART] (
+    [countt] int IDENTITY(1,1) PRIMARY KEY, [ZAM_ID] int, [PROD_ID] int,
+    [ilosc1] decimal(19,6) DEFAULT 0, [ilosc2] decimal(19,6) DEFAULT 0, [ilosc3] decimal(19,6) DEFAULT 0, [ilosc4] decimal(19,6) DEFAULT 0,
+    [ilosc5] decimal(19,6) DEFAULT 0, [ilosc6] decimal(19,6) DEFAULT 0, [ilosc7] decimal(19,6) DEFAULT 0, [ilosc8] decimal(19,6) DEFAULT 0
 )
 GO

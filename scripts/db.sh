@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Starts PostgreSQL in DIR and, on the port that Web.config's "Server" names, the SQL Server
-# stand-in of stubs/sqlserver over it (a new database gets tsql.sql and db/schema.sql).
+# stand-in of stubs/sqlserver over it (a new database gets tsql.sql and db/schema.sql); then the
+# company-registry stand-in of stubs/gusbir on the port of Web.config's BIR endpoint.
 # Usage: scripts/db.sh DIR   (PGPORT: PostgreSQL's port, 54330 unless set; SQLPORT: the stand-in's, if not Web.config's)
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
@@ -23,9 +24,17 @@ dotnet build "$root/stubs/sqlserver" -c Release -o "$dir/standin" >"$dir/standin
 nohup dotnet "$dir/standin/sqlserver.dll" --port "$sqlport" --schema "$root/db/schema.sql" \
   --pg "Host=127.0.0.1;Port=$pgport;Username=postgres;Database=$db;Pooling=false" >"$dir/standin.log" 2>&1 &
 echo $! >"$dir/standin.pid"
-for _ in $(seq 1 100); do
-  grep -q listening "$dir/standin.log" && exit 0
-  kill -0 "$(cat "$dir/standin.pid")" 2>/dev/null || break
-  sleep 0.2
+birport=${BIRPORT:-}
+[ -n "$birport" ] || birport=$(sed -n 's/.*address="http:\/\/127.0.0.1:\([0-9]*\)\/wsBIR.*/\1/p' "$root/Web.config")
+[ -f "$dir/gusbir.pid" ] && kill "$(cat "$dir/gusbir.pid")" 2>/dev/null || true
+dotnet build "$root/stubs/gusbir" -c Release -o "$dir/gusbir" >"$dir/gusbir-build.log" 2>&1 || { cat "$dir/gusbir-build.log"; exit 1; }
+nohup dotnet "$dir/gusbir/gusbir.dll" --port "$birport" >"$dir/gusbir.log" 2>&1 &
+echo $! >"$dir/gusbir.pid"
+for name in standin gusbir; do
+  for _ in $(seq 1 100); do
+    grep -q listening "$dir/$name.log" && continue 2
+    kill -0 "$(cat "$dir/$name.pid")" 2>/dev/null || break
+    sleep 0.2
+  done
+  cat "$dir/$name.log"; exit 1
 done
-cat "$dir/standin.log"; exit 1

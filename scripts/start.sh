@@ -12,10 +12,9 @@ bash scripts/install.sh
 dotnet build welrotix.csproj -nologo -v q
 mkdir -p "$run/nginx" "$run/host"
 bin=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)
-[ -f "$run/standin.pid" ] && kill "$(cat "$run/standin.pid")" 2>/dev/null || true
+for p in standin gusbir host; do [ -f "$run/$p.pid" ] && kill "$(cat "$run/$p.pid")" 2>/dev/null || true; done
 [ -f "$run/pg/postmaster.pid" ] && runuser -u postgres -- "$bin/pg_ctl" -D "$run/pg" -m fast stop >/dev/null 2>&1 || true
 [ -f "$run/nginx/nginx.pid" ] && kill "$(cat "$run/nginx/nginx.pid")" 2>/dev/null || true
-[ -f "$run/host.pid" ] && kill "$(cat "$run/host.pid")" 2>/dev/null || true
 sleep 1
 bash scripts/db.sh "$run"
 cat >"$run/nginx/nginx.conf" <<CONF

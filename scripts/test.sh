@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Builds the program and its tests and runs the tests under Mono, against a PostgreSQL and a
-# SQL Server stand-in of their own (PGPORT 54331 and SQLPORT 14331 unless set), so that they can
-# run beside the started program: the tests read Web.config with the stand-in's port put in.
+# SQL Server stand-in of their own (PGPORT 54331, SQLPORT 14331 and BIRPORT 14341 unless set), so that they can
+# run beside the started program: the tests read Web.config with the stand-ins' ports put in.
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 cd "$root"
@@ -11,13 +11,13 @@ dotnet build tests/welrotix.Tests -nologo -v q
 dir=$(mktemp -d /tmp/welrotix-test.XXXXXX)
 bin=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)
 stop() {
-  [ -f "$dir/standin.pid" ] && kill "$(cat "$dir/standin.pid")" 2>/dev/null || true
+  for p in standin gusbir; do [ -f "$dir/$p.pid" ] && kill "$(cat "$dir/$p.pid")" 2>/dev/null || true; done
   runuser -u postgres -- "$bin/pg_ctl" -D "$dir/pg" -m fast stop >/dev/null 2>&1 || "$bin/pg_ctl" -D "$dir/pg" -m fast stop >/dev/null 2>&1 || true
 }
 trap stop EXIT
-export SQLPORT=${SQLPORT:-14331}
+export SQLPORT=${SQLPORT:-14331} BIRPORT=${BIRPORT:-14341}
 config=tests/welrotix.Tests/bin/Debug/net48/welrotix.Tests.dll.config
-sed -i "s/\(key=\"Server\" value=\"[^,\"]*,\)[0-9]*/\1$SQLPORT/" "$config"
+sed -i -e "s/\(key=\"Server\" value=\"[^,\"]*,\)[0-9]*/\1$SQLPORT/" -e "s/127.0.0.1:[0-9]*\/wsBIR/127.0.0.1:$BIRPORT\/wsBIR/" "$config"
 PGPORT=${PGPORT:-54331} bash scripts/db.sh "$dir"
 packages=${NUGET_PACKAGES:-$HOME/.nuget/packages}
 set +e

@@ -189,7 +189,7 @@ namespace welrotix
             else
             {
 
-                sql = string.Format("Select (select top 1 Nr_w_kasie from PRODUKTY_KODY_KAS where PRODUKTY_KODY_KAS.prod_id=produkty.prod_id and PRODUKTY_KODY_KAS.NR_KODU=0) as PLU from produkty where ACT_SALE_SKLEP<>0 and prod_on <>0 and DATEDIFF ( minute , " + dataostatnia + ", data_operacji) >0");
+                sql = string.Format("Select (select top 1 Nr_w_kasie from PRODUKTY_KODY_KAS where PRODUKTY_KODY_KAS.prod_id=produkty.prod_id and PRODUKTY_KODY_KAS.NR_KODU=0) as PLU from produkty where ACT_SALE_SKLEP<>0 and prod_on <>0 and DATEDIFF ( minute , '" + dataostatnia + "', data_operacji) >0");
                 try
                 {
                     string[] fieldssql = new string[1];
@@ -2061,10 +2061,10 @@ namespace welrotix
                 pb1.dologuIU(user, g, idurzadzenia, "POS_Karta_limit:DOdnia:" + doOdnia.ToString());
 
                 string sql = string.Format(@"SELECT NazwiskoiImie
-                        Limit1Kw
-                        Limit7Kw
-                        Limit30Kw
-|                       from  Karty_lojalnosciowe  
+                        ,Limit1Kw
+                        ,Limit7Kw
+                        ,Limit30Kw
+                        from  Karty_lojalnosciowe  
                         where ean='"+zmr.ReplaceAmrykany(Karta)+@"' and active=-1 order by id_kartyl desc", "", "","");
                 string [] fieldssql=new string[4];
                 fieldssql[0]="NazwiskoiImie";
@@ -2086,10 +2086,10 @@ namespace welrotix
 
                 if (kwota1 > 0)
                 {
-                    string sql1 = string.Format(@"SELECT '1' as przekroczone from dok_par_zawart as dpz inner join dok_par as d on dz.ddout_id=d.ddout_id where nr_larty_klienta='+zmr.ReplaceAmrykany(Karta)+' and {0} having sum(zddout_wart_b)+"+kwotabutto.Replace(",",".") + ">"+Dane[1].Replace(",", "."), zmr.Dat(user, g, idurzadzenia, doOdnia, "d.ddout_data_wyst", doOdnia));
+                    string sql1 = string.Format(@"SELECT '1' as przekroczone from dok_par_zawart as dpz inner join dok_par as d on dpz.ddout_id=d.ddout_id where nr_larty_klienta='"+zmr.ReplaceAmrykany(Karta)+@"' and {0} having sum(zddout_wart_b)+"+kwotabutto.Replace(",",".") + ">"+Dane[1].Replace(",", "."), zmr.Dat(user, g, idurzadzenia, doOdnia, "d.ddout_data_wyst", doOdnia));
                     string[] fieldssq1l = new string[1];
                     fieldssq1l[0] = "przekroczone";
-                    if (pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, sql, fieldssql, "#", "!@$!").Equals("1#!@$!"))
+                    if (pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, sql1, fieldssq1l, "#", "!@$!").Equals("1#!@$!"))
                     {
                         return "przekroczony limit dzienny";
                     }
@@ -2097,10 +2097,10 @@ namespace welrotix
                 }
                 if (kwota7 > 0)
                 {
-                    string sql1 = string.Format(@"SELECT '7' as przekroczone from dok_par_zawart as dpz inner join dok_par as d on dz.ddout_id=d.ddout_id where nr_larty_klienta='+zmr.ReplaceAmrykany(Karta)+' and {0} having sum(zddout_wart_b)+" + kwotabutto.Replace(",", ".") + ">" + Dane[1].Replace(",", "."), zmr.Dat(user, g, idurzadzenia, doOdnia.AddDays(-7), "d.ddout_data_wyst", doOdnia));
+                    string sql1 = string.Format(@"SELECT '7' as przekroczone from dok_par_zawart as dpz inner join dok_par as d on dpz.ddout_id=d.ddout_id where nr_larty_klienta='"+zmr.ReplaceAmrykany(Karta)+@"' and {0} having sum(zddout_wart_b)+" + kwotabutto.Replace(",", ".") + ">" + Dane[2].Replace(",", "."), zmr.Dat(user, g, idurzadzenia, doOdnia.AddDays(-7), "d.ddout_data_wyst", doOdnia));
                     string[] fieldssq1l = new string[1];
                     fieldssq1l[0] = "przekroczone";
-                    if (pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, sql, fieldssql, "#", "!@$!").Equals("7#!@$!"))
+                    if (pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, sql1, fieldssq1l, "#", "!@$!").Equals("7#!@$!"))
                     {
                         return "przekroczony limit tygodniowy";
                     }
@@ -2108,10 +2108,10 @@ namespace welrotix
                 }
                 if (kwota30 > 0)
                 {
-                    string sql1 = string.Format(@"SELECT '7' as przekroczone from dok_par_zawart as dpz inner join dok_par as d on dz.ddout_id=d.ddout_id where nr_larty_klienta='+zmr.ReplaceAmrykany(Karta)+' and {0} having sum(zddout_wart_b)+" + kwotabutto.Replace(",", ".") + ">" + Dane[1].Replace(",", "."), zmr.Dat(user, g, idurzadzenia, doOdnia.AddDays(-30), "d.ddout_data_wyst", doOdnia));
+                    string sql1 = string.Format(@"SELECT '30' as przekroczone from dok_par_zawart as dpz inner join dok_par as d on dpz.ddout_id=d.ddout_id where nr_larty_klienta='"+zmr.ReplaceAmrykany(Karta)+@"' and {0} having sum(zddout_wart_b)+" + kwotabutto.Replace(",", ".") + ">" + Dane[3].Replace(",", "."), zmr.Dat(user, g, idurzadzenia, doOdnia.AddDays(-30), "d.ddout_data_wyst", doOdnia));
                     string[] fieldssq1l = new string[1];
                     fieldssq1l[0] = "przekroczone";
-                    if (pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, sql, fieldssql, "#", "!@$!").Equals("30#!@$!"))
+                    if (pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, sql1, fieldssq1l, "#", "!@$!").Equals("30#!@$!"))
                     {
                         return "przekroczony limit miesięczny";
                     }

@@ -51,7 +51,12 @@ static class Baza
             using var q = new NpgsqlCommand("select 1 from pg_database where datname=@d", c);
             q.Parameters.AddWithValue("d", db);
             nowa = q.ExecuteScalar() == null;
-            if (nowa) new NpgsqlCommand("create database \"" + db.Replace("\"", "\"\"") + "\"", c).ExecuteNonQuery();
+            if (nowa)
+            {
+                new NpgsqlCommand("create database \"" + db.Replace("\"", "\"\"") + "\"", c).ExecuteNonQuery();
+                // T-SQL's ROUND and the like, defined in public, come before PostgreSQL's own
+                new NpgsqlCommand("alter database \"" + db.Replace("\"", "\"\"") + "\" set search_path = public, pg_catalog", c).ExecuteNonQuery();
+            }
         }
         if (!nowa) { using var c = new NpgsqlConnection(pgConn); c.Open(); c.ReloadTypes(); return; }
         try

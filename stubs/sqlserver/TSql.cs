@@ -37,6 +37,7 @@ static class TSql
             if (ddl && list.Count > 2 && list[1].Is("function")) { result.Add(new Statement { Sql = Function(list) }); continue; }
             Top(list, 0, list.Count);
             UpdateFrom(list);
+            if (list[0].Is("truncate")) list.Add(new T(K.Id, "restart identity")); // as SQL Server, TRUNCATE reseeds
             result.Add(new Statement { Sql = Join(list) });
         }
         return result;

@@ -37,3 +37,5 @@ create function isnull(integer, text) returns integer language sql immutable as
   'select coalesce($1, case when trim($2) = '''' then 0 else trim($2)::int end)';
 -- REPLACE of a number works on its text
 create function replace(numeric, text, text) returns text language sql immutable as 'select replace($1::text, $2, $3)';
+-- ROUND keeps the scale of its decimal, as in T-SQL (public comes before pg_catalog, see below)
+create function round(numeric, int) returns numeric language sql immutable as 'select pg_catalog.round(pg_catalog.round($1, $2), pg_catalog.scale($1))';

@@ -21,9 +21,32 @@ namespace welrotix.Tests
         // The company the database belongs to, as Polaczenie_Baza and the sign-in read it.
         public static void Firma()
         {
-            Exec("delete from NIERUSZAC; delete from SETUP; " +
+            Exec("truncate table NIERUSZAC; truncate table SETUP; " +
                  "insert into NIERUSZAC values ('3','45','6','7','2603','1'); " +
                  "insert into SETUP (nazwa, wartosc) values ('W:NIP', '123-456-78-90')");
+        }
+
+        // A shop with a till (device 7), two products on its price list and a third one without a price.
+        public static void Sklep()
+        {
+            Firma();
+            Db.Exec(@"truncate table KONTRAHENCI; truncate table S_WAGI; truncate table S_GRUPY; truncate table S_MIEJSCA_PRZYGOTOWANIA; truncate table PRODUKTY;
+                truncate table PRODUKTY_PARAMETRY; truncate table PRODUKTY_KODY_KAS; truncate table CENNIKI; truncate table CENNIKI_ZAWART; truncate table PRODUKTY_RECEPTURY;
+                truncate table PRODUKTY_RECEPTURY_OPISY; truncate table DOK_PAR_POS; truncate table DOK_PAR_POS_ZAWART; truncate table DOK_PAR; truncate table DOK_PAR_ZAWART; truncate table Wydruki_Kolejka;
+                insert into KONTRAHENCI (konh_naz_skrot, konh_platnik_kto, lcen_nazwa_id) values ('SKLEP1', '', ''), ('KASA1', 'SKLEP1', 'DETAL');
+                insert into S_WAGI (IDwagi, wagaRodzaj, konh_id) values (7, 3, 2);
+                insert into S_GRUPY (nazwa, color, id_miejsca_przygotowania, act_grupa_pos_kelner, kol_ekran) values ('NAPOJE', 'blue', 2, -1, 1), ('DANIA', 'red', 1, -1, 2), ('STARE', '', 0, 0, 3);
+                insert into S_MIEJSCA_PRZYGOTOWANIA (nazwa) values ('KUCHNIA'), ('BAR');
+                insert into PRODUKTY (prod_nazwa_id, grupa2, naz_w_kasie, act_sale_sklep, prod_on, stvat_id) values
+                    ('Kawa', 'NAPOJE', 'KAWA', -1, -1, '23'), ('Zupa', 'DANIA', 'ZUPA', -1, -1, '8'), ('Stara', 'STARE', 'ST', -1, -1, '23');
+                insert into PRODUKTY_PARAMETRY values (1, 0, 1), (2, 1, 0), (3, 0, 0);
+                insert into PRODUKTY_KODY_KAS values (1, 101, 0), (2, 102, 0), (3, 103, 0);
+                insert into CENNIKI (lcen_nazwa_id, lcen_data, lcen_datado) values ('DETAL', '20200101', '20991231');
+                insert into CENNIKI_ZAWART (id_cennika, prod_id, cen_brutto) select id_cennika, 1, 8.50 from CENNIKI;
+                insert into CENNIKI_ZAWART (id_cennika, prod_id, cen_brutto) select id_cennika, 2, 12 from CENNIKI;
+                insert into PRODUKTY_RECEPTURY (prod_id) values (2);
+                insert into PRODUKTY_RECEPTURY_OPISY select id_receptury, 1, 'Podgrzać', '', '' from PRODUKTY_RECEPTURY;
+                insert into PRODUKTY_RECEPTURY_OPISY select id_receptury, 2, 'Podać', '', '' from PRODUKTY_RECEPTURY");
         }
     }
 }

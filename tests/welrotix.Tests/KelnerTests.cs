@@ -9,25 +9,7 @@ namespace welrotix.Tests
 
         public KelnerTests()
         {
-            Db.Firma();
-            Db.Exec(@"delete from KONTRAHENCI; delete from S_WAGI; delete from S_GRUPY; delete from S_MIEJSCA_PRZYGOTOWANIA; delete from PRODUKTY;
-                delete from PRODUKTY_PARAMETRY; delete from PRODUKTY_KODY_KAS; delete from CENNIKI; delete from CENNIKI_ZAWART; delete from PRODUKTY_RECEPTURY;
-                delete from PRODUKTY_RECEPTURY_OPISY; delete from DOK_PAR_POS; delete from DOK_PAR_POS_ZAWART; delete from DOK_PAR; delete from DOK_PAR_ZAWART; delete from Wydruki_Kolejka;
-                set identity_insert KONTRAHENCI on;
-                insert into KONTRAHENCI (konh_id, konh_naz_skrot, konh_platnik_kto, lcen_nazwa_id) values (1, 'SKLEP1', '', ''), (2, 'KASA1', 'SKLEP1', 'DETAL');
-                insert into S_WAGI (IDwagi, wagaRodzaj, konh_id) values (7, 3, 2);
-                insert into S_GRUPY (nazwa, color, id_miejsca_przygotowania, act_grupa_pos_kelner, kol_ekran) values ('NAPOJE', 'blue', 2, -1, 1), ('DANIA', 'red', 1, -1, 2), ('STARE', '', 0, 0, 3);
-                insert into S_MIEJSCA_PRZYGOTOWANIA (nazwa) values ('KUCHNIA'), ('BAR');
-                insert into PRODUKTY (prod_id, prod_nazwa_id, grupa2, naz_w_kasie, act_sale_sklep, prod_on, stvat_id) values
-                    (1, 'Kawa', 'NAPOJE', 'KAWA', -1, -1, '23'), (2, 'Zupa', 'DANIA', 'ZUPA', -1, -1, '8'), (3, 'Stara', 'STARE', 'ST', -1, -1, '23');
-                insert into PRODUKTY_PARAMETRY values (1, 0, 1), (2, 1, 0), (3, 0, 0);
-                insert into PRODUKTY_KODY_KAS values (1, 101, 0), (2, 102, 0), (3, 103, 0);
-                insert into CENNIKI (lcen_nazwa_id, lcen_data, lcen_datado) values ('DETAL', '20200101', '20991231');
-                insert into CENNIKI_ZAWART (id_cennika, prod_id, cen_brutto) select id_cennika, 1, 8.50 from CENNIKI;
-                insert into CENNIKI_ZAWART (id_cennika, prod_id, cen_brutto) select id_cennika, 2, 12 from CENNIKI;
-                insert into PRODUKTY_RECEPTURY (prod_id) values (2);
-                insert into PRODUKTY_RECEPTURY_OPISY select id_receptury, 1, 'Podgrzać', '', '' from PRODUKTY_RECEPTURY;
-                insert into PRODUKTY_RECEPTURY_OPISY select id_receptury, 2, 'Podać', '', '' from PRODUKTY_RECEPTURY");
+            Db.Sklep();
             kelner = new ws_kelner();
         }
 

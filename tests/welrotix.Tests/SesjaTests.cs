@@ -8,7 +8,7 @@ namespace welrotix.Tests
         public SesjaTests()
         {
             Db.Firma();
-            Db.Exec("delete from UZYTKOWNICY; delete from S_WAGI; " +
+            Db.Exec("truncate table UZYTKOWNICY; truncate table S_WAGI; " +
                     "insert into UZYTKOWNICY (nazwisko_uzytkownika, active, locked, actkelner) values ('Anna', -1, 0, -1), ('Piotr', -1, 0, -1), ('Ewa', -1, 0, 0), ('Jan', -1, -1, -1); " +
                     "insert into S_WAGI (IDwagi, wagaRodzaj) values (7, 3)");
         }
