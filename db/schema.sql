@@ -50,11 +50,11 @@ CREATE TABLE [dbo].[KONTRAHENCI] (
 GO
 -- products, their groups, till codes and parameters
 CREATE TABLE [dbo].[PRODUKTY] (
-    [PROD_ID] int IDENTITY(1,1) PRIMARY KEY, [prod_skrot] nvarchar(50) DEFAULT '', [PROD_NAZWA_ID] nvarchar(100) DEFAULT '', [grupa2] nvarchar(50) DEFAULT '',
+    [PROD_ID] int IDENTITY(1,1) PRIMARY KEY, [prod_naz_skrot] nvarchar(50) DEFAULT '', [PROD_NAZWA_ID] nvarchar(100) DEFAULT '', [grupa2] nvarchar(50) DEFAULT '',
     [rodzaj] nvarchar(20) DEFAULT '', [STVAT_ID] nvarchar(10) DEFAULT '23', [prod_kod] nvarchar(50) DEFAULT '', [prod_numer_id] nvarchar(50) DEFAULT '',
     [PROD_KOD_EAN] nvarchar(50) DEFAULT '', [prod_jed] nvarchar(10) DEFAULT 'szt', [jednostkaceny] nvarchar(10) DEFAULT 'szt', [WAG_PROD] decimal(19,4) DEFAULT 0,
     [OKRES_PRZYDATNOSCI] int DEFAULT 0, [naz_w_kasie] nvarchar(100) DEFAULT '', [wazone] int DEFAULT 0, [ILOSC_WAGADLASPRZEDAZY] decimal(19,4) DEFAULT 0,
-    [ACT_SALE_SKLEP] int DEFAULT 0, [prod_on] int DEFAULT 0, [data_operacji] datetime DEFAULT GETDATE()
+    [ACT_SALE_SKLEP] int DEFAULT 0, [prod_on] int DEFAULT 0, [data_operacji] datetime DEFAULT GETDATE(), [grupa] nvarchar(50) DEFAULT '', [id_grprod] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[PRODUKTY_PARAMETRY] ([PROD_ID] int PRIMARY KEY, [id_drukarki_kuchennej] int DEFAULT 0, [id_drukarki_barowej] int DEFAULT 0)
@@ -85,18 +85,19 @@ GO
 -- document numbering
 CREATE TABLE [dbo].[S_MAGAZYNY] ([mag_id] int IDENTITY(1,1) PRIMARY KEY, [nazwa] nvarchar(50))
 GO
-CREATE TABLE [dbo].[S_GRUPY_PRODUKCYJNE] ([id_grprod] int IDENTITY(1,1) PRIMARY KEY, [Grupa_w_Zam] nvarchar(50), [PrefixNum] nvarchar(10) DEFAULT '')
+CREATE TABLE [dbo].[S_GRUPY_PRODUKCYJNE] ([id_grprod] int IDENTITY(1,1) PRIMARY KEY, [Grupa_w_Zam] nvarchar(50), [PrefixNum] nvarchar(10) DEFAULT '', [CENNIK] nvarchar(50) DEFAULT '')
 GO
 CREATE TABLE [dbo].[S_RODZAJ_MWP] ([ID_MWP] nvarchar(20) PRIMARY KEY, [sm_id] int)
 GO
-CREATE TABLE [dbo].[S_SPOSOB_NUMERACJI] ([sm_id] int PRIMARY KEY, [nag_par] nvarchar(10) DEFAULT '', [nag_fa] nvarchar(10) DEFAULT '')
+CREATE TABLE [dbo].[S_SPOSOB_NUMERACJI] ([sm_id] int PRIMARY KEY,
+    [nag_cpp] nvarchar(10) DEFAULT '', [nag_dar] nvarchar(10) DEFAULT '', [nag_dd] nvarchar(10) DEFAULT '', [nag_dk] nvarchar(10) DEFAULT '', [nag_dz] nvarchar(10) DEFAULT '', [nag_fa] nvarchar(10) DEFAULT '', [nag_fk] nvarchar(10) DEFAULT '', [nag_fwe] nvarchar(10) DEFAULT '', [nag_inw] nvarchar(10) DEFAULT '', [nag_mma] nvarchar(10) DEFAULT '', [nag_mmz] nvarchar(10) DEFAULT '', [nag_mp] nvarchar(10) DEFAULT '', [nag_mpp] nvarchar(10) DEFAULT '', [nag_mw] nvarchar(10) DEFAULT '', [nag_par] nvarchar(10) DEFAULT '', [nag_pfa] nvarchar(10) DEFAULT '', [nag_pozostale] nvarchar(10) DEFAULT '', [nag_pp] nvarchar(10) DEFAULT '', [nag_ppzw] nvarchar(10) DEFAULT '', [nag_pro] nvarchar(10) DEFAULT '', [nag_prs] nvarchar(10) DEFAULT '', [nag_prz] nvarchar(10) DEFAULT '', [nag_przzw] nvarchar(10) DEFAULT '', [nag_pw] nvarchar(10) DEFAULT '', [nag_pzs] nvarchar(10) DEFAULT '', [nag_sp] nvarchar(10) DEFAULT '', [nag_zk] nvarchar(10) DEFAULT '', [nag_zkra] nvarchar(10) DEFAULT '', [nag_zpf] nvarchar(10) DEFAULT '', [nag_zpz] nvarchar(10) DEFAULT '', [nag_zra] nvarchar(10) DEFAULT '', [nag_zrr] nvarchar(10) DEFAULT '', [nag_zv] nvarchar(10) DEFAULT '', [nag_zwz] nvarchar(10) DEFAULT '')
 GO
 CREATE TABLE [dbo].[S_Grupy_Kosztow] ([id_gk] int PRIMARY KEY, [suffixGK] nvarchar(10) DEFAULT '')
 GO
 -- receipts (DOK_PAR) and the waiter's open table orders (DOK_PAR_POS)
 CREATE TABLE [dbo].[DOK_PAR] (
     [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [KONH_ID] int, [ID_SKLEPU] int,
-    [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [id_grprod] int DEFAULT 0, [smz_id] int DEFAULT 0, [mwp_id] nvarchar(20) DEFAULT '',
+    [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [id_grprod] int DEFAULT 0, [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
     [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int,
     [fplat_nazwa_id] nvarchar(200), [RodzDok] int, [Kwota_GOT] decimal(19,2) DEFAULT 0, [Kwota_BON] decimal(19,2) DEFAULT 0,
     [Kwota_kar] decimal(19,2) DEFAULT 0, [Kwota_prz] decimal(19,2) DEFAULT 0, [Kwota_kWL] decimal(19,2) DEFAULT 0, [Kwota_deg] decimal(19,2) DEFAULT 0,
@@ -173,5 +174,165 @@ CREATE TABLE [dbo].[DOK_ZAM_ZAWART] (
     [countt] int IDENTITY(1,1) PRIMARY KEY, [ZAM_ID] int, [PROD_ID] int,
     [ilosc1] decimal(19,6) DEFAULT 0, [ilosc2] decimal(19,6) DEFAULT 0, [ilosc3] decimal(19,6) DEFAULT 0, [ilosc4] decimal(19,6) DEFAULT 0,
     [ilosc5] decimal(19,6) DEFAULT 0, [ilosc6] decimal(19,6) DEFAULT 0, [ilosc7] decimal(19,6) DEFAULT 0, [ilosc8] decimal(19,6) DEFAULT 0
+)
+GO
+-- routes and the drivers on them per day and run
+CREATE TABLE [dbo].[S_trasyzam] ([ID_KierTr] int IDENTITY(1,1) PRIMARY KEY, [NAZWA_TRASY] nvarchar(50), [active] int DEFAULT -1)
+GO
+CREATE TABLE [dbo].[trasy_dni] (
+    [id_trasy] int, [ID_GRPROD] int DEFAULT 0, [data] datetime, [kier_id1] int DEFAULT 0, [kier_id2] int DEFAULT 0, [kier_id3] int DEFAULT 0,
+    [kier_id4] int DEFAULT 0, [kier_id5] int DEFAULT 0, [kier_id6] int DEFAULT 0, [kier_id7] int DEFAULT 0, [kier_id8] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_ZAM_KIEROWCY] (
+    [ZAM_ID] int, [kier_id1] int DEFAULT 0, [kier_id2] int DEFAULT 0, [kier_id3] int DEFAULT 0, [kier_id4] int DEFAULT 0,
+    [kier_id5] int DEFAULT 0, [kier_id6] int DEFAULT 0, [kier_id7] int DEFAULT 0, [kier_id8] int DEFAULT 0
+)
+GO
+-- warehouse documents: issues (MW) and receipts (MP) of goods and baskets by route, deliveries (DD), issues (RW),
+-- returns (DZ, PW); all with the same head and lines
+CREATE TABLE [dbo].[DOK_MW] (
+    [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
+    [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
+    [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
+    [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
+    [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
+    [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
+    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_MW_ZAWART] (
+    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
+    [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
+    [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
+    [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
+    [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
+    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_MP] (
+    [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
+    [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
+    [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
+    [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
+    [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
+    [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
+    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_MP_ZAWART] (
+    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
+    [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
+    [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
+    [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
+    [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
+    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_DD] (
+    [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
+    [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
+    [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
+    [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
+    [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
+    [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
+    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_DD_ZAWART] (
+    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
+    [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
+    [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
+    [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
+    [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
+    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_RW] (
+    [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
+    [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
+    [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
+    [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
+    [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
+    [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
+    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_RW_ZAWART] (
+    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
+    [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
+    [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
+    [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
+    [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
+    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_DZ] (
+    [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
+    [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
+    [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
+    [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
+    [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
+    [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
+    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_DZ_ZAWART] (
+    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
+    [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
+    [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
+    [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
+    [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
+    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_PW] (
+    [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
+    [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
+    [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
+    [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
+    [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
+    [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
+    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_PW_ZAWART] (
+    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
+    [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
+    [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
+    [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
+    [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
+    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0
+)
+GO
+-- stock per product, batch and place, and the scratch rows a document change is summed from
+CREATE TABLE [dbo].[STANY_MAGAZYNOWE] (
+    [PROD_ID] int, [id_GrProd] int, [id_sklepu] int, [magazyn_id] int, [ALOKACJA_ID] int, [cenamag] decimal(19,2), [id_parti] int,
+    [ilosc_razem] decimal(19,4) DEFAULT 0, [ilosc_zak] decimal(19,4) DEFAULT 0, [ilosc_mmp] decimal(19,4) DEFAULT 0, [ilosc_mmw] decimal(19,4) DEFAULT 0,
+    [Ilosc_RnP] decimal(19,4) DEFAULT 0, [Ilosc_zwr] decimal(19,4) DEFAULT 0, [Ilosc_rozch] decimal(19,4) DEFAULT 0, [Ilosc_zwrsw] decimal(19,4) DEFAULT 0,
+    [Ilosc_RnpZwr] decimal(19,4) DEFAULT 0, [Ilosc_przych] decimal(19,4) DEFAULT 0, [dzien] datetime
+)
+GO
+CREATE TABLE [dbo].[STANY_MAGAZYNOWE_WYC] (
+    [userstr1] nvarchar(300), [PROD_ID] int, [id_GrProd] int, [id_sklepu] int, [magazyn_id] int, [ALOKACJA_ID] int, [cenamag] decimal(19,2),
+    [id_parti] int, [pole1] decimal(19,4), [pole2] decimal(19,4), [dzien] datetime
 )
 GO

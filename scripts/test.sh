@@ -13,6 +13,7 @@ bin=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)
 stop() {
   for p in standin gusbir; do [ -f "$dir/$p.pid" ] && kill "$(cat "$dir/$p.pid")" 2>/dev/null || true; done
   runuser -u postgres -- "$bin/pg_ctl" -D "$dir/pg" -m fast stop >/dev/null 2>&1 || "$bin/pg_ctl" -D "$dir/pg" -m fast stop >/dev/null 2>&1 || true
+  rm -rf "$dir"
 }
 trap stop EXIT
 export SQLPORT=${SQLPORT:-14331} BIRPORT=${BIRPORT:-14341}

@@ -16,8 +16,8 @@ namespace welrotix
     public class ws_emagwyrobow : System.Web.Services.WebService
     {
         private Polaczenie_Baza pb1 = new Polaczenie_Baza("mainsub", "SQL_Authentication", "eMagWyrobow");
-        private Class.Proste zmr = new Class.Proste();
-        private Class.getID zmi = new Class.getID();
+        private Proste zmr = new Proste();
+        private getID zmi = new getID();
         private ws_sys_procs zms = new ws_sys_procs();
         private ws_emag_procs zmm = new ws_emag_procs();
         private int hourgraniczna = 20;

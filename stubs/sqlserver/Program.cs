@@ -85,6 +85,7 @@ class Sesja
     readonly NetworkStream s;
     readonly string pgConn;
     NpgsqlConnection pg;
+    bool inTran; // an explicit transaction is open: each statement runs under a savepoint, so that an error ends only it, as in SQL Server
     int packetSize = 4096;
     byte packetId;
 
@@ -96,8 +97,9 @@ class Sesja
         {
             while (true)
             {
-                var (type, data) = ReadMessage();
+                var (type, status, data) = ReadMessage();
                 if (data == null) break;
+                if ((status & 0x18) != 0 && inTran) { Pg(c => new NpgsqlCommand("rollback", c).ExecuteNonQuery()); inTran = false; } // RESETCONNECTION
                 switch (type)
                 {
                     case 0x12: Send(0x04, PreloginReply()); break;
@@ -117,22 +119,24 @@ class Sesja
 
     static int Skip(byte[] data) => (int)BitConverter.ToUInt32(data, 0);
 
-    (byte, byte[]) ReadMessage()
+    (byte, byte, byte[]) ReadMessage()
     {
         var msg = new MemoryStream();
-        byte type = 0;
+        byte type = 0, status = 0;
+        bool first = true;
         while (true)
         {
             var h = ReadExact(8);
-            if (h == null) return (0, null);
+            if (h == null) return (0, 0, null);
             type = h[0];
+            if (first) { status = h[1]; first = false; }
             int len = (h[2] << 8) | h[3];
             var body = ReadExact(len - 8);
-            if (body == null) return (0, null);
+            if (body == null) return (0, 0, null);
             msg.Write(body);
             if ((h[1] & 0x01) != 0) break;
         }
-        return (type, msg.ToArray());
+        return (type, status, msg.ToArray());
     }
 
     byte[] ReadExact(int n)
@@ -209,6 +213,7 @@ class Sesja
         int req = BitConverter.ToUInt16(d, Skip(d));
         string sql = req == 5 ? "begin" : req == 7 ? "commit" : req == 8 ? "rollback" : null;
         if (sql != null) Pg(c => new NpgsqlCommand(sql, c).ExecuteNonQuery());
+        inTran = req == 5;
         var w = new Tds();
         if (req == 5) { var e = new Tds(); e.Byte(8); e.Byte(8); e.Bytes(new byte[8]); e.Byte(0); w.Byte(0xE3); w.UShort(e.Length); w.Bytes(e.ToArray()); }
         w.Bytes(Done(0xFD, 0, 0, 0));
@@ -257,6 +262,11 @@ class Sesja
         {
             foreach (var st in statements)
             {
+                string slowo = st.Sql.Split(' ')[0].ToLowerInvariant();
+                bool chroniony = inTran && slowo != "commit" && slowo != "rollback" && slowo != "begin";
+                if (chroniony) Pg(c => new NpgsqlCommand("savepoint tsql_st", c).ExecuteNonQuery());
+                try
+                {
                 Pg(c =>
                 {
                     using var cmd = new NpgsqlCommand(st.Sql, c);
@@ -269,6 +279,14 @@ class Sesja
                     else
                         w.Bytes(Done(doneToken, r.RecordsAffected >= 0 ? 0x11 : 0x01, 0, Math.Max(0, r.RecordsAffected)));
                 });
+                }
+                catch (PostgresException) when (chroniony)
+                {
+                    Pg(c => new NpgsqlCommand("rollback to savepoint tsql_st", c).ExecuteNonQuery());
+                    throw;
+                }
+                if (slowo == "begin") inTran = true;
+                if (slowo == "commit" || slowo == "rollback") inTran = false;
             }
         }
         catch (Exception e)

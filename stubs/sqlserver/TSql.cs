@@ -38,6 +38,8 @@ static class TSql
             Top(list, 0, list.Count);
             UpdateFrom(list);
             if (list[0].Is("truncate")) list.Add(new T(K.Id, "restart identity")); // as SQL Server, TRUNCATE reseeds
+            if ((list[0].Is("begin") || list[0].Is("commit") || list[0].Is("rollback")) && list.Count > 1 && (list[1].Is("tran") || list[1].Is("transaction"))) list.RemoveAt(1);
+            if (list[0].Is("with") || list[0].Is("merge")) Merge(list);
             result.Add(new Statement { Sql = Join(list) });
         }
         return result;
@@ -152,7 +154,7 @@ static class TSql
             if (t.k == K.LP) depth++;
             if (t.k == K.RP) depth--;
             if (depth == 0 && (t.k == K.Semi || t.Is("go"))) { Flush(); continue; }
-            if (depth == 0 && cur.Count > 0 && t.k == K.Id && !(cur.Count > 1 && cur[0].Is("create") && cur[1].Is("function")))
+            if (depth == 0 && cur.Count > 0 && t.k == K.Id && !(cur.Count > 1 && cur[0].Is("create") && cur[1].Is("function")) && !cur[0].Is("with") && !cur[0].Is("merge"))
             {
                 var prev = cur[^1];
                 bool starter = Starters.Any(t.Is) && !prev.Is("on") && !prev.Is("for") && !(t.Is("set") && (cur[0].Is("update") || cur[0].Is("alter")));
@@ -268,6 +270,29 @@ static class TSql
         Top(expr, 0, expr.Count);
         return "create or replace function " + r[2] + "(" + string.Join(", ", types) + ") returns " + Join(r.GetRange(ret + 1, @as - ret - 1))
             + " language sql as $f$ select " + Join(expr) + " $f$";
+    }
+
+    // WITH s AS (...) MERGE t AS a USING s AS b ON ... WHEN MATCHED THEN UPDATE SET a.x=...
+    // becomes MERGE INTO t AS a USING (...) AS b ON ... WHEN MATCHED THEN UPDATE SET x=...
+    static void Merge(List<T> r)
+    {
+        if (r[0].Is("with"))
+        {
+            int m = r.FindIndex(x => x.Is("merge"));
+            if (m < 0 || !r[2].Is("as")) return;
+            string name = r[1].t;
+            var body = r.GetRange(3, Close(r, 3) - 2);
+            r.RemoveRange(0, m);
+            int u = r.FindIndex(x => x.Is("using"));
+            if (u < 0 || !r[u + 1].t.Equals(name, StringComparison.OrdinalIgnoreCase)) return;
+            r.RemoveAt(u + 1);
+            r.InsertRange(u + 1, body);
+        }
+        if (!r[1].Is("into")) r.Insert(1, new T(K.Id, "into"));
+        string target = r[3].Is("as") ? r[4].t : null;
+        for (int i = 0; i + 3 < r.Count; i++)
+            if ((r[i].Is("set") || r[i].k == K.Comma) && target != null && r[i + 1].t.Equals(target, StringComparison.OrdinalIgnoreCase) && r[i + 2].t == ".")
+                r.RemoveRange(i + 1, 2);
     }
 
     // SELECT [DISTINCT] TOP n ... becomes SELECT ... LIMIT n, at the end of that SELECT.

@@ -39,3 +39,12 @@ create function isnull(integer, text) returns integer language sql immutable as
 create function replace(numeric, text, text) returns text language sql immutable as 'select replace($1::text, $2, $3)';
 -- ROUND keeps the scale of its decimal, as in T-SQL (public comes before pg_catalog, see below)
 create function round(numeric, int) returns numeric language sql immutable as 'select pg_catalog.round(pg_catalog.round($1, $2), pg_catalog.scale($1))';
+-- ISNULL(text, int) gives text; text compared with a number is taken as a number, as T-SQL converts it
+create function isnull(text, integer) returns text language sql immutable as 'select coalesce($1, $2::text)';
+create function isnull(text, text) returns text language sql immutable as 'select coalesce($1, $2)';
+create function tsql_eq(text, numeric) returns boolean language sql immutable as 'select $1::numeric = $2';
+create function tsql_ne(text, numeric) returns boolean language sql immutable as 'select $1::numeric <> $2';
+create operator = (leftarg = text, rightarg = numeric, function = tsql_eq);
+create operator <> (leftarg = text, rightarg = numeric, function = tsql_ne);
+create function tsql_eq(numeric, text) returns boolean language sql immutable as 'select $1 = $2::numeric';
+create operator = (leftarg = numeric, rightarg = text, function = tsql_eq);
