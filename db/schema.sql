@@ -57,7 +57,8 @@ CREATE TABLE [dbo].[PRODUKTY] (
     [ACT_SALE_SKLEP] int DEFAULT 0, [prod_on] int DEFAULT 0, [data_operacji] datetime DEFAULT GETDATE(), [grupa] nvarchar(50) DEFAULT '', [id_grprod] int DEFAULT 0
 )
 GO
-CREATE TABLE [dbo].[PRODUKTY_PARAMETRY] ([PROD_ID] int PRIMARY KEY, [id_drukarki_kuchennej] int DEFAULT 0, [id_drukarki_barowej] int DEFAULT 0)
+CREATE TABLE [dbo].[PRODUKTY_PARAMETRY] ([PROD_ID] int PRIMARY KEY, [id_drukarki_kuchennej] int DEFAULT 0, [id_drukarki_barowej] int DEFAULT 0,
+    [IMGD] varbinary(max), [IMGM] varbinary(max))
 GO
 CREATE TABLE [dbo].[PRODUKTY_KODY_KAS] ([PROD_ID] int NOT NULL, [Nr_w_kasie] int NOT NULL, [NR_KODU] int DEFAULT 0)
 GO
@@ -177,7 +178,7 @@ CREATE TABLE [dbo].[DOK_ZAM_ZAWART] (
 )
 GO
 -- routes and the drivers on them per day and run
-CREATE TABLE [dbo].[S_trasyzam] ([ID_KierTr] int IDENTITY(1,1) PRIMARY KEY, [NAZWA_TRASY] nvarchar(50), [active] int DEFAULT -1)
+CREATE TABLE [dbo].[S_trasyzam] ([ID_KierTr] int IDENTITY(1,1) PRIMARY KEY, [ID_TRASY] int, [NAZWA_TRASY] nvarchar(50), [active] int DEFAULT -1)
 GO
 CREATE TABLE [dbo].[trasy_dni] (
     [id_trasy] int, [ID_GRPROD] int DEFAULT 0, [data] datetime, [kier_id1] int DEFAULT 0, [kier_id2] int DEFAULT 0, [kier_id3] int DEFAULT 0,
@@ -335,4 +336,36 @@ CREATE TABLE [dbo].[STANY_MAGAZYNOWE_WYC] (
     [userstr1] nvarchar(300), [PROD_ID] int, [id_GrProd] int, [id_sklepu] int, [magazyn_id] int, [ALOKACJA_ID] int, [cenamag] decimal(19,2),
     [id_parti] int, [pole1] decimal(19,4), [pole2] decimal(19,4), [dzien] datetime
 )
+GO
+-- messages between drivers, customers and the office, and the drivers' last positions
+CREATE TABLE [dbo].[KONTRAHENCI_SPRAWY] (
+    [countt] int IDENTITY(1,1) PRIMARY KEY, [ID_TRASY] int, [KONH_ID] int, [ODKOGO] nvarchar(100), [DOKOGO] nvarchar(100),
+    [OPIS] nvarchar(max), [DATA] datetime, [data_odczytu] datetime
+)
+GO
+CREATE TABLE [dbo].[kierowca_pozycja_aktualna] ([id_trasy] int, [pozycja] nvarchar(200), [data] datetime)
+GO
+-- the file store and its queue
+CREATE TABLE [dbo].[Wymiana_Katalogi] (
+    [countt] int IDENTITY(1,1) PRIMARY KEY, [Serwis] nvarchar(50), [NazwaKatalogu] nvarchar(200), [NazwaPliku] nvarchar(200),
+    [ZawartoscPlik] nvarchar(max), [Utworzył] nvarchar(100)
+)
+GO
+CREATE TABLE [dbo].[Wymiana_Kolejka] (
+    [countt] int IDENTITY(1,1) PRIMARY KEY, [Serwis] nvarchar(50), [NazwaKatalogu] nvarchar(200), [NazwaPliku] nvarchar(200),
+    [ZawartoscPlik] nvarchar(max), [Utworzył] nvarchar(100)
+)
+GO
+-- data exchanged with shop (sk_) and warehouse (em_) devices, by device licence code
+CREATE TABLE [dbo].[sk_dane_do_serwera] ([countt] int IDENTITY(1,1) PRIMARY KEY, [licencja] nvarchar(100), [nazwa] nvarchar(200), [wersja] nvarchar(50), [dane] nvarchar(max))
+GO
+CREATE TABLE [dbo].[em_dane_do_serwera] ([countt] int IDENTITY(1,1) PRIMARY KEY, [licencja] nvarchar(100), [nazwa] nvarchar(200), [wersja] nvarchar(50), [dane] nvarchar(max))
+GO
+CREATE TABLE [dbo].[sk_dane_do_urzadzenia] ([countt] int IDENTITY(1,1) PRIMARY KEY, [licencja] nvarchar(100), [nazwa] nvarchar(200), [wersja] nvarchar(50), [dane] nvarchar(max))
+GO
+CREATE TABLE [dbo].[em_dane_do_urzadzenia] ([countt] int IDENTITY(1,1) PRIMARY KEY, [licencja] nvarchar(100), [nazwa] nvarchar(200), [wersja] nvarchar(50), [dane] nvarchar(max))
+GO
+CREATE TABLE [dbo].[sk_dane_do_urzadzenia_archiwum] ([countt] int IDENTITY(1,1) PRIMARY KEY, [licencja] nvarchar(100), [nazwa] nvarchar(200), [wersja] nvarchar(50), [dane] nvarchar(max))
+GO
+CREATE TABLE [dbo].[em_dane_do_urzadzenia_archiwum] ([countt] int IDENTITY(1,1) PRIMARY KEY, [licencja] nvarchar(100), [nazwa] nvarchar(200), [wersja] nvarchar(50), [dane] nvarchar(max))
 GO

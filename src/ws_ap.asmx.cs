@@ -513,7 +513,7 @@ namespace welrotix
             {
                 if (pb1.IsTokenOkIU(user, g, idurzadzenia) == false) { return "Błąd"; }
                 string query = string.Format(@"Insert into [Wymiana_Kolejka](Serwis,NazwaKatalogu,NazwaPliku,ZawartoscPlik,Utworzył)
-                            Values('{0}','{1}','{2}',{3},{4})", "taltavio_ws", zmr.ReplaceAmrykany(katalog), zmr.ReplaceAmrykany(plik), zmr.ReplaceAmrykany(file), zmr.ReplaceAmrykany(Utworzyl));
+                            Values('{0}','{1}','{2}','{3}','{4}')", "taltavio_ws", zmr.ReplaceAmrykany(katalog), zmr.ReplaceAmrykany(plik), zmr.ReplaceAmrykany(file), zmr.ReplaceAmrykany(Utworzyl));
                 return pb1.WykonajIIN(user, g, idurzadzenia, query) + ":"+plik;
             }
             catch (Exception z)
@@ -529,7 +529,7 @@ namespace welrotix
             {
                 if (pb1.IsTokenOkIU(user, g, idurzadzenia) == false) { return "Błąd"; }
                 string query = string.Format(@"Insert into [Wymiana_Katalogi](Serwis,NazwaKatalogu,NazwaPliku,ZawartoscPlik,Utworzył)
-                            Values('{0}','{1}','{2}',{3},{4})", "taltavio_ws", zmr.ReplaceAmrykany(katalog), zmr.ReplaceAmrykany(plik), zmr.ReplaceAmrykany(file), zmr.ReplaceAmrykany(Utworzyl));
+                            Values('{0}','{1}','{2}','{3}','{4}')", "taltavio_ws", zmr.ReplaceAmrykany(katalog), zmr.ReplaceAmrykany(plik), zmr.ReplaceAmrykany(file), zmr.ReplaceAmrykany(Utworzyl));
                 return pb1.WykonajIIN(user, g, idurzadzenia, query) + ":" + plik;
             }
             catch (Exception z)
