@@ -8,7 +8,7 @@ CREATE TABLE [dbo].[NIERUSZAC] (
 )
 GO
 CREATE TABLE [dbo].[SETUP] (
-    [id] int IDENTITY(1,1) PRIMARY KEY, [nazwa] nvarchar(100) NOT NULL, [wartosc] nvarchar(max)
+    [id] int IDENTITY(1,1) PRIMARY KEY, [nazwa] nvarchar(100) NOT NULL, [wartosc] nvarchar(max), [user_id] int NOT NULL DEFAULT 0
 )
 GO
 -- users and their sign-in per application (Act<app> = allowed, <app>_z = session, _z_dta / _w_dta = in / out)
@@ -368,4 +368,7 @@ GO
 CREATE TABLE [dbo].[sk_dane_do_urzadzenia_archiwum] ([countt] int IDENTITY(1,1) PRIMARY KEY, [licencja] nvarchar(100), [nazwa] nvarchar(200), [wersja] nvarchar(50), [dane] nvarchar(max))
 GO
 CREATE TABLE [dbo].[em_dane_do_urzadzenia_archiwum] ([countt] int IDENTITY(1,1) PRIMARY KEY, [licencja] nvarchar(100), [nazwa] nvarchar(200), [wersja] nvarchar(50), [dane] nvarchar(max))
+GO
+-- the menu of an Android application per user
+CREATE TABLE [dbo].[APK_mnu] ([uid] int, [NazwaAPK] nvarchar(50), [NazwaMenu] nvarchar(100), [NazwaOpcji] nvarchar(100))
 GO

@@ -12,9 +12,6 @@ namespace welrotix
     /// <summary>
     /// Summary description for ws_wydawka
     /// </summary>
-    [WebService(Namespace = "http://tempuri.org/")]
-    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
-    [System.ComponentModel.ToolboxItem(false)]
     public partial class ws_wydawka : System.Web.Services.WebService
     {
         [WebMethod]

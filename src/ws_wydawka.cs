@@ -12,18 +12,8 @@ using System.Net.Mime;
 
 namespace welrotix
 {
-    [WebService(Namespace = "http://tempuri.org/")]
-    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
-    [System.ComponentModel.ToolboxItem(false)]
-
-    public class ws_wydawka : System.Web.Services.WebService
+    public partial class ws_wydawka : System.Web.Services.WebService
     {
-        Polaczenie_Baza pb1 = new Polaczenie_Baza();
-        Proste zmr = new Proste();
-
-        getID zmi=new getID();
-        ws_sys_procs zms = new ws_sys_procs();
-        ws_emag_procs zmm = new ws_emag_procs();
 
         [WebMethod, System.Web.Script.Services.ScriptMethod(UseHttpGet = true)]
         public string SYS_pl(string user, string g, string idurzadzenia, string h)
