@@ -45,7 +45,8 @@ CREATE TABLE [dbo].[KONTRAHENCI] (
     [KONH_NAZWA] nvarchar(200) DEFAULT '', [KONH_NAZWA2] nvarchar(200) DEFAULT '', [KONH_NAZWA3] nvarchar(200) DEFAULT '',
     [KONH_KODPOCZTOWY] nvarchar(10) DEFAULT '', [KONH_MIEJSCOWOSC] nvarchar(100) DEFAULT '', [KONH_ULICA] nvarchar(100) DEFAULT '',
     [KONH_TEL] nvarchar(50) DEFAULT '', [eMAIL1] nvarchar(100) DEFAULT '', [MiejsceOdbioru] nvarchar(100) DEFAULT '',
-    [ACT_BUY_sklep] int DEFAULT 0, [RKONH_NAZWA_ID] nvarchar(50) DEFAULT '', [KARTOTEKAKH] nvarchar(20) DEFAULT ''
+    [ACT_BUY_sklep] int DEFAULT 0, [RKONH_NAZWA_ID] nvarchar(50) DEFAULT '', [KARTOTEKAKH] nvarchar(20) DEFAULT '', [kier_id] int DEFAULT 0, [KodKierUKL] int DEFAULT 0, [fplat_nazwa_id] nvarchar(50) DEFAULT '', [FPLAT_DNI_ZWLOKI] int DEFAULT 0,
+    [kier_id1] int DEFAULT 0, [kier_id2] int DEFAULT 0, [kier_id3] int DEFAULT 0, [kier_id4] int DEFAULT 0, [kier_id5] int DEFAULT 0, [kier_id6] int DEFAULT 0, [kier_id7] int DEFAULT 0, [kier_id8] int DEFAULT 0
 )
 GO
 -- products, their groups, till codes and parameters
@@ -54,11 +55,11 @@ CREATE TABLE [dbo].[PRODUKTY] (
     [rodzaj] nvarchar(20) DEFAULT '', [STVAT_ID] nvarchar(10) DEFAULT '23', [prod_kod] nvarchar(50) DEFAULT '', [prod_numer_id] nvarchar(50) DEFAULT '',
     [PROD_KOD_EAN] nvarchar(50) DEFAULT '', [prod_jed] nvarchar(10) DEFAULT 'szt', [jednostkaceny] nvarchar(10) DEFAULT 'szt', [WAG_PROD] decimal(19,4) DEFAULT 0,
     [OKRES_PRZYDATNOSCI] int DEFAULT 0, [naz_w_kasie] nvarchar(100) DEFAULT '', [wazone] int DEFAULT 0, [ILOSC_WAGADLASPRZEDAZY] decimal(19,4) DEFAULT 0,
-    [ACT_SALE_SKLEP] int DEFAULT 0, [prod_on] int DEFAULT 0, [data_operacji] datetime DEFAULT GETDATE(), [grupa] nvarchar(50) DEFAULT '', [id_grprod] int DEFAULT 0
+    [ACT_SALE_SKLEP] int DEFAULT 0, [prod_on] int DEFAULT 0, [data_operacji] datetime DEFAULT GETDATE(), [grupa] nvarchar(50) DEFAULT '', [id_grprod] int DEFAULT 0, [grupa3] nvarchar(50) DEFAULT '', [grupa4] nvarchar(50) DEFAULT '', [grupa5] nvarchar(50) DEFAULT '', [grupa6] nvarchar(50) DEFAULT '', [act_sale] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[PRODUKTY_PARAMETRY] ([PROD_ID] int PRIMARY KEY, [id_drukarki_kuchennej] int DEFAULT 0, [id_drukarki_barowej] int DEFAULT 0,
-    [IMGD] varbinary(max), [IMGM] varbinary(max))
+    [IMGD] varbinary(max), [IMGM] varbinary(max), [act_Ewydawka] int DEFAULT 0)
 GO
 CREATE TABLE [dbo].[PRODUKTY_KODY_KAS] ([PROD_ID] int NOT NULL, [Nr_w_kasie] int NOT NULL, [NR_KODU] int DEFAULT 0)
 GO
@@ -88,7 +89,7 @@ CREATE TABLE [dbo].[S_MAGAZYNY] ([mag_id] int IDENTITY(1,1) PRIMARY KEY, [nazwa]
 GO
 CREATE TABLE [dbo].[S_GRUPY_PRODUKCYJNE] ([id_grprod] int IDENTITY(1,1) PRIMARY KEY, [Grupa_w_Zam] nvarchar(50), [PrefixNum] nvarchar(10) DEFAULT '', [CENNIK] nvarchar(50) DEFAULT '')
 GO
-CREATE TABLE [dbo].[S_RODZAJ_MWP] ([ID_MWP] nvarchar(20) PRIMARY KEY, [sm_id] int)
+CREATE TABLE [dbo].[S_RODZAJ_MWP] ([ID_MWP] nvarchar(20) PRIMARY KEY, [sm_id] int, [NAZWA] nvarchar(100))
 GO
 CREATE TABLE [dbo].[S_SPOSOB_NUMERACJI] ([sm_id] int PRIMARY KEY,
     [nag_cpp] nvarchar(10) DEFAULT '', [nag_dar] nvarchar(10) DEFAULT '', [nag_dd] nvarchar(10) DEFAULT '', [nag_dk] nvarchar(10) DEFAULT '', [nag_dz] nvarchar(10) DEFAULT '', [nag_fa] nvarchar(10) DEFAULT '', [nag_fk] nvarchar(10) DEFAULT '', [nag_fwe] nvarchar(10) DEFAULT '', [nag_inw] nvarchar(10) DEFAULT '', [nag_mma] nvarchar(10) DEFAULT '', [nag_mmz] nvarchar(10) DEFAULT '', [nag_mp] nvarchar(10) DEFAULT '', [nag_mpp] nvarchar(10) DEFAULT '', [nag_mw] nvarchar(10) DEFAULT '', [nag_par] nvarchar(10) DEFAULT '', [nag_pfa] nvarchar(10) DEFAULT '', [nag_pozostale] nvarchar(10) DEFAULT '', [nag_pp] nvarchar(10) DEFAULT '', [nag_ppzw] nvarchar(10) DEFAULT '', [nag_pro] nvarchar(10) DEFAULT '', [nag_prs] nvarchar(10) DEFAULT '', [nag_prz] nvarchar(10) DEFAULT '', [nag_przzw] nvarchar(10) DEFAULT '', [nag_pw] nvarchar(10) DEFAULT '', [nag_pzs] nvarchar(10) DEFAULT '', [nag_sp] nvarchar(10) DEFAULT '', [nag_zk] nvarchar(10) DEFAULT '', [nag_zkra] nvarchar(10) DEFAULT '', [nag_zpf] nvarchar(10) DEFAULT '', [nag_zpz] nvarchar(10) DEFAULT '', [nag_zra] nvarchar(10) DEFAULT '', [nag_zrr] nvarchar(10) DEFAULT '', [nag_zv] nvarchar(10) DEFAULT '', [nag_zwz] nvarchar(10) DEFAULT '')
@@ -99,6 +100,8 @@ GO
 CREATE TABLE [dbo].[DOK_PAR] (
     [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [KONH_ID] int, [ID_SKLEPU] int,
     [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [id_grprod] int DEFAULT 0, [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
+    [id_trasy] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0,
+    [nr_wyjazdu] int DEFAULT 0, [kier_id] int DEFAULT 0, [DDOUT_TERMIN_ZAPLATY] datetime,
     [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int,
     [fplat_nazwa_id] nvarchar(200), [RodzDok] int, [Kwota_GOT] decimal(19,2) DEFAULT 0, [Kwota_BON] decimal(19,2) DEFAULT 0,
     [Kwota_kar] decimal(19,2) DEFAULT 0, [Kwota_prz] decimal(19,2) DEFAULT 0, [Kwota_kWL] decimal(19,2) DEFAULT 0, [Kwota_deg] decimal(19,2) DEFAULT 0,
@@ -112,7 +115,7 @@ CREATE TABLE [dbo].[DOK_PAR_ZAWART] (
     [ZDDOUT_CENA_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_CENA_B] decimal(19,2) DEFAULT 0,
     [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_ILOSC] decimal(19,4) DEFAULT 0, [zddout_ilosc_mag_wyd] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [nr_paragonu] nvarchar(50) DEFAULT '', [ZAW_FAKOUT_WYST] nvarchar(50) DEFAULT '', [zddout_vat] nvarchar(10),
-    [nr_larty_klienta] nvarchar(50) DEFAULT ''
+    [nr_larty_klienta] nvarchar(50) DEFAULT '', [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zkonh_id] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PAR_POS] (
@@ -139,6 +142,8 @@ GO
 -- program variables (SYS_Setup_zm_*)
 CREATE TABLE [dbo].[SETUP_ZM] ([nazwa] nvarchar(200) PRIMARY KEY, [Wartosc] nvarchar(max), [data_operacji] datetime)
 GO
+CREATE TABLE [dbo].[SETUP_ZM_DTA] ([nazwa] nvarchar(200) PRIMARY KEY, [Wartosc] datetime, [data_operacji] datetime)
+GO
 -- VAT rates and their letters on the fiscal printer
 CREATE TABLE [dbo].[S_VAT_STAWKI] ([stvat_id] nvarchar(10) PRIMARY KEY, [w_drukarcefisk] nvarchar(5))
 GO
@@ -146,6 +151,8 @@ GO
 CREATE TABLE [dbo].[DOK_FAK] (
     [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [KONH_ID] int, [ID_SKLEPU] int,
     [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [fplat_nazwa_id] nvarchar(200),
+    [id_trasy] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [id_grprod] int DEFAULT 0,
+    [nr_wyjazdu] int DEFAULT 0, [kier_id] int DEFAULT 0, [DDOUT_TERMIN_ZAPLATY] datetime, [smz_id] int DEFAULT 0,
     [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0
@@ -154,7 +161,7 @@ GO
 CREATE TABLE [dbo].[DOK_FAK_ZAWART] (
     [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [nr_pozycji] nvarchar(100), [NAZWA_ASORT] nvarchar(200),
     [ZDDOUT_CENA_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_CENA_B] decimal(19,2) DEFAULT 0,
-    [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_ILOSC] decimal(19,4) DEFAULT 0, [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [zddout_vat] nvarchar(10)
+    [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_ILOSC] decimal(19,4) DEFAULT 0, [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [zddout_vat] nvarchar(10), [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zkonh_id] int DEFAULT 0
 )
 GO
 -- places and tables of a restaurant
@@ -169,7 +176,7 @@ CREATE TABLE [dbo].[Karty_lojalnosciowe] (
 )
 GO
 -- customers' orders, a quantity per delivery run (ilosc1..ilosc8)
-CREATE TABLE [dbo].[DOK_ZAM] ([ZAM_ID] int IDENTITY(1,1) PRIMARY KEY, [KONH_ID] int, [DATA] datetime)
+CREATE TABLE [dbo].[DOK_ZAM] ([ZAM_ID] int IDENTITY(1,1) PRIMARY KEY, [KONH_ID] int, [DATA] datetime, [tryb] int DEFAULT 0, [id_grprod] int DEFAULT 0)
 GO
 CREATE TABLE [dbo].[DOK_ZAM_ZAWART] (
     [countt] int IDENTITY(1,1) PRIMARY KEY, [ZAM_ID] int, [PROD_ID] int,
@@ -191,7 +198,7 @@ CREATE TABLE [dbo].[DOK_ZAM_KIEROWCY] (
 )
 GO
 -- warehouse documents: issues (MW) and receipts (MP) of goods and baskets by route, deliveries (DD), issues (RW),
--- returns (DZ, PW); all with the same head and lines
+-- returns (DZ, PW), gifts (DAR), invoices in (FWE) and production (PRO, PRP); all with the same head and lines
 CREATE TABLE [dbo].[DOK_MW] (
     [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
     [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
@@ -201,7 +208,9 @@ CREATE TABLE [dbo].[DOK_MW] (
     [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
-    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0
+    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
+    [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime
 )
 GO
 CREATE TABLE [dbo].[DOK_MW_ZAWART] (
@@ -211,7 +220,108 @@ CREATE TABLE [dbo].[DOK_MW_ZAWART] (
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
     [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
-    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0
+    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_DAR] (
+    [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
+    [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
+    [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
+    [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
+    [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
+    [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
+    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
+    [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime
+)
+GO
+CREATE TABLE [dbo].[DOK_DAR_ZAWART] (
+    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
+    [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
+    [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
+    [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
+    [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
+    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_FWE] (
+    [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
+    [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
+    [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
+    [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
+    [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
+    [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
+    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
+    [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime
+)
+GO
+CREATE TABLE [dbo].[DOK_FWE_ZAWART] (
+    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
+    [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
+    [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
+    [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
+    [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
+    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_PRO] (
+    [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
+    [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
+    [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
+    [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
+    [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
+    [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
+    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
+    [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime
+)
+GO
+CREATE TABLE [dbo].[DOK_PRO_ZAWART] (
+    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
+    [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
+    [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
+    [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
+    [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
+    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_PRP] (
+    [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
+    [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
+    [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
+    [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
+    [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
+    [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
+    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
+    [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime
+)
+GO
+CREATE TABLE [dbo].[DOK_PRP_ZAWART] (
+    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
+    [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
+    [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
+    [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
+    [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
+    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_MP] (
@@ -223,7 +333,9 @@ CREATE TABLE [dbo].[DOK_MP] (
     [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
-    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0
+    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
+    [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime
 )
 GO
 CREATE TABLE [dbo].[DOK_MP_ZAWART] (
@@ -233,7 +345,8 @@ CREATE TABLE [dbo].[DOK_MP_ZAWART] (
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
     [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
-    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0
+    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DD] (
@@ -245,7 +358,9 @@ CREATE TABLE [dbo].[DOK_DD] (
     [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
-    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0
+    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
+    [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime
 )
 GO
 CREATE TABLE [dbo].[DOK_DD_ZAWART] (
@@ -255,7 +370,8 @@ CREATE TABLE [dbo].[DOK_DD_ZAWART] (
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
     [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
-    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0
+    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_RW] (
@@ -267,7 +383,9 @@ CREATE TABLE [dbo].[DOK_RW] (
     [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
-    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0
+    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
+    [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime
 )
 GO
 CREATE TABLE [dbo].[DOK_RW_ZAWART] (
@@ -277,7 +395,8 @@ CREATE TABLE [dbo].[DOK_RW_ZAWART] (
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
     [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
-    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0
+    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DZ] (
@@ -289,7 +408,9 @@ CREATE TABLE [dbo].[DOK_DZ] (
     [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
-    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0
+    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
+    [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime
 )
 GO
 CREATE TABLE [dbo].[DOK_DZ_ZAWART] (
@@ -299,7 +420,8 @@ CREATE TABLE [dbo].[DOK_DZ_ZAWART] (
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
     [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
-    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0
+    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PW] (
@@ -311,7 +433,9 @@ CREATE TABLE [dbo].[DOK_PW] (
     [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
-    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0
+    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
+    [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime
 )
 GO
 CREATE TABLE [dbo].[DOK_PW_ZAWART] (
@@ -321,7 +445,8 @@ CREATE TABLE [dbo].[DOK_PW_ZAWART] (
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
     [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
-    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0
+    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0
 )
 GO
 -- stock per product, batch and place, and the scratch rows a document change is summed from
@@ -371,4 +496,42 @@ CREATE TABLE [dbo].[em_dane_do_urzadzenia_archiwum] ([countt] int IDENTITY(1,1) 
 GO
 -- the menu of an Android application per user
 CREATE TABLE [dbo].[APK_mnu] ([uid] int, [NazwaAPK] nvarchar(50), [NazwaMenu] nvarchar(100), [NazwaOpcji] nvarchar(100))
+GO
+-- dispatch: parameters of documents (a released order), customer groups, the drivers of a customer per run,
+-- and products' numbered parameters
+CREATE TABLE [dbo].[DOK_PARAMETRY2] ([dok_id] int, [dok_rodz_id] int, [id_parametru] int, [ddout_data_wyst] datetime, [WartoscL] decimal(19,4) DEFAULT 0)
+GO
+CREATE TABLE [dbo].[S_Grupy_Kontrahentow] ([id_GrKonh] int IDENTITY(1,1) PRIMARY KEY, [Grupa_Konh] nvarchar(100))
+GO
+CREATE TABLE [dbo].[KONTRAHENCI_KIEROWCY] (
+    [konh_id] int, [wyjazd] int DEFAULT 0, [kier_id1] int DEFAULT 0, [kier_id2] int DEFAULT 0, [kier_id3] int DEFAULT 0, [kier_id4] int DEFAULT 0,
+    [kier_id5] int DEFAULT 0, [kier_id6] int DEFAULT 0, [kier_id7] int DEFAULT 0, [kier_id8] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[PRODUKTY_PARAMETRY2] ([prod_id] int, [id_parametru] int, [wartoscl] decimal(19,4) DEFAULT 0, [wartoscM] nvarchar(100) DEFAULT '')
+GO
+-- settings per user
+CREATE TABLE [dbo].[UZYTKOWNICY_SETUP] ([user_id] int, [nazwa] nvarchar(200), [Wartosc] nvarchar(max))
+GO
+-- discounts and special prices per customer, group, product, day and hour
+CREATE TABLE [dbo].[KONTRAHENCI_RABATY_CEN] (
+    [countt] int IDENTITY(1,1) PRIMARY KEY, [konh_id] int DEFAULT 0, [prod_id] int DEFAULT 0, [id_grprod] int DEFAULT 0,
+    [grupaaso1] nvarchar(50) DEFAULT '', [grupaaso2] nvarchar(50) DEFAULT '', [grupaaso3] nvarchar(50) DEFAULT '', [grupaaso4] nvarchar(50) DEFAULT '',
+    [grupaaso5] nvarchar(50) DEFAULT '', [grupaaso6] nvarchar(50) DEFAULT '', [grupaaso7] nvarchar(50) DEFAULT '', [id_gr_konh] int DEFAULT 0,
+    [id_gr_konh2] int DEFAULT 0, [ID_GRKO_INSTR] int DEFAULT 0, [nazwaCennika] nvarchar(50) DEFAULT '', [DzienTygodnia] nvarchar(20) DEFAULT '',
+    [DataOD] datetime, [DataDO] datetime, [odgodziny] int DEFAULT 0, [dogodziny] int DEFAULT 0,
+    [ILOSC_GROD] decimal(19,4) DEFAULT 0, [ILOSC_GRDO] decimal(19,4) DEFAULT 0, [WARTOSC_GROD] decimal(19,2) DEFAULT 0, [WARTOSC_GRDO] decimal(19,2) DEFAULT 0,
+    [rabat] decimal(19,2) DEFAULT 0, [ZLRABAT] decimal(19,2) DEFAULT 0, [ZLRABAT_B] decimal(19,2) DEFAULT 0, [CENA_PO_RABACIE] decimal(19,2) DEFAULT 0,
+    [CENA_PO_RABACIE_B] decimal(19,2) DEFAULT 0, [CENA_PO_RABACIE_n2] decimal(19,2) DEFAULT 0, [CENA_PO_RABACIE_b2] decimal(19,2) DEFAULT 0, [CENA_PO_RABACIE_P1] decimal(19,2) DEFAULT 0,
+    [CENA_PO_RABACIE_P1_B] decimal(19,2) DEFAULT 0, [CENA_PO_RABACIE_P2] decimal(19,2) DEFAULT 0, [CENA_PO_RABACIE_P2_B] decimal(19,2) DEFAULT 0, [ZablokujPrzyjZwr] int DEFAULT 0,
+    [zeznazamnp] int DEFAULT 0, [ProcentPodwyzszeniazamowien] decimal(19,2) DEFAULT 0, [IloscPodwyzszeniazamowien] decimal(19,4) DEFAULT 0, [IloscPodwyzszeniazamowien1] decimal(19,4) DEFAULT 0,
+    [IloscPodwyzszeniazamowien2] decimal(19,4) DEFAULT 0, [IloscPodwyzszeniazamowien3] decimal(19,4) DEFAULT 0, [IloscPodwyzszeniazamowien4] decimal(19,4) DEFAULT 0, [IloscPodwyzszeniazamowien5] decimal(19,4) DEFAULT 0,
+    [IloscPodwyzszeniazamowien6] decimal(19,4) DEFAULT 0, [IloscPodwyzszeniazamowien7] decimal(19,4) DEFAULT 0
+)
+GO
+-- product batches (partie) with their EAN codes
+CREATE TABLE [dbo].[S_PARTIE] (
+    [id_parti] int IDENTITY(1,1) PRIMARY KEY, [Numer_parti] nvarchar(50) DEFAULT '', [Prod_id] int, [KODEan] nvarchar(50) DEFAULT '',
+    [POJEMNOSC_OPAKOWNIA] decimal(19,4) DEFAULT 0, [Termin_waznosci] datetime, [Konh_id] int DEFAULT 0, [wagawyprodukowana] decimal(19,4) DEFAULT 0
+)
 GO

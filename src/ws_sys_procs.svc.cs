@@ -304,7 +304,7 @@ namespace welrotix
                 string[] nazwapol2 = { "data" };
                 string[] ret;
                 ret = pb1.SQL_Select(user, g, idurzadzenia, sqlpolecenie, nazwapol2);
-                return zmr.ReplaceAmrykany(NazwaZmiennej) + "=" + ret[0];
+                return ret[0];
             }
             catch (Exception e1)
             {

@@ -349,7 +349,9 @@ static class TSql
         {
             int a = from + 2;
             if (At(r, a, "as")) a++;
-            if (a + 1 == where && a < r.Count && r[a].t.Equals(target, StringComparison.OrdinalIgnoreCase))
+            if (from + 2 == where && r[from + 1].t.Equals(target, StringComparison.OrdinalIgnoreCase))
+                r.RemoveRange(from, 2); // UPDATE t SET ... FROM t WHERE ...
+            else if (a + 1 == where && a < r.Count && r[a].t.Equals(target, StringComparison.OrdinalIgnoreCase))
             {
                 var table = r[from + 1];
                 r.RemoveRange(from, where - from);
