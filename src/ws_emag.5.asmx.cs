@@ -15,7 +15,7 @@ namespace welrotix
     [WebService(Namespace = "http://tempuri.org/")]
     [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
     [System.ComponentModel.ToolboxItem(false)]
-    public class ws_emag : System.Web.Services.WebService
+    public partial class ws_emag : System.Web.Services.WebService
     {
         Polaczenie_Baza pb1 = new Polaczenie_Baza("mainsub", "SQL_Authentication", "emag");
         Proste zmr = new Proste();

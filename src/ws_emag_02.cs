@@ -7,9 +7,6 @@ using System.Web.Script.Serialization;
 
 namespace welrotix
 {
-    [WebService(Namespace = "http://tempuri.org/")]
-    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
-    [System.ComponentModel.ToolboxItem(false)]
     public partial class ws_emag : System.Web.Services.WebService
     {
 
