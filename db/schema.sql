@@ -55,7 +55,7 @@ CREATE TABLE [dbo].[PRODUKTY] (
     [rodzaj] nvarchar(20) DEFAULT '', [STVAT_ID] nvarchar(10) DEFAULT '23', [prod_kod] nvarchar(50) DEFAULT '', [prod_numer_id] nvarchar(50) DEFAULT '',
     [PROD_KOD_EAN] nvarchar(50) DEFAULT '', [prod_jed] nvarchar(10) DEFAULT 'szt', [jednostkaceny] nvarchar(10) DEFAULT 'szt', [WAG_PROD] decimal(19,4) DEFAULT 0,
     [OKRES_PRZYDATNOSCI] int DEFAULT 0, [naz_w_kasie] nvarchar(100) DEFAULT '', [wazone] int DEFAULT 0, [ILOSC_WAGADLASPRZEDAZY] decimal(19,4) DEFAULT 0,
-    [ACT_SALE_SKLEP] int DEFAULT 0, [prod_on] int DEFAULT 0, [data_operacji] datetime DEFAULT GETDATE(), [grupa] nvarchar(50) DEFAULT '', [id_grprod] int DEFAULT 0, [grupa3] nvarchar(50) DEFAULT '', [grupa4] nvarchar(50) DEFAULT '', [grupa5] nvarchar(50) DEFAULT '', [grupa6] nvarchar(50) DEFAULT '', [act_sale] int DEFAULT 0
+    [ACT_SALE_SKLEP] int DEFAULT 0, [prod_on] int DEFAULT 0, [data_operacji] datetime DEFAULT GETDATE(), [grupa] nvarchar(50) DEFAULT '', [id_grprod] int DEFAULT 0, [grupa3] nvarchar(50) DEFAULT '', [grupa4] nvarchar(50) DEFAULT '', [grupa5] nvarchar(50) DEFAULT '', [grupa6] nvarchar(50) DEFAULT '', [act_sale] int DEFAULT 0, [act_buy] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[PRODUKTY_PARAMETRY] ([PROD_ID] int PRIMARY KEY, [id_drukarki_kuchennej] int DEFAULT 0, [id_drukarki_barowej] int DEFAULT 0,
@@ -85,7 +85,10 @@ GO
 CREATE TABLE [dbo].[CENNIKI_ZAWART] ([id_cennika] int NOT NULL, [PROD_ID] int NOT NULL, [cen_brutto] decimal(19,2) DEFAULT 0, [CEN_Narzut] decimal(19,2) DEFAULT 0)
 GO
 -- document numbering
-CREATE TABLE [dbo].[S_MAGAZYNY] ([mag_id] int IDENTITY(1,1) PRIMARY KEY, [nazwa] nvarchar(50))
+CREATE TABLE [dbo].[S_MAGAZYNY] (
+    [mag_id] int IDENTITY(1,1) PRIMARY KEY, [nazwa] nvarchar(50), [Active] int DEFAULT -1, [MAGPROBY] int DEFAULT 0, [MAGSurowcowy] int DEFAULT 0,
+    [wggruppordukcyjnych] int DEFAULT 0, [id_grprod] int DEFAULT 0
+)
 GO
 CREATE TABLE [dbo].[S_GRUPY_PRODUKCYJNE] ([id_grprod] int IDENTITY(1,1) PRIMARY KEY, [Grupa_w_Zam] nvarchar(50), [PrefixNum] nvarchar(10) DEFAULT '', [CENNIK] nvarchar(50) DEFAULT '')
 GO
@@ -198,7 +201,8 @@ CREATE TABLE [dbo].[DOK_ZAM_KIEROWCY] (
 )
 GO
 -- warehouse documents: issues (MW) and receipts (MP) of goods and baskets by route, deliveries (DD), issues (RW),
--- returns (DZ, PW), gifts (DAR), invoices in (FWE) and production (PRO, PRP); all with the same head and lines
+-- returns (DZ, PW), gifts (DAR), invoices in (FWE) and production (PRO, PRP, PRS, PZS),
+-- transfers (MMZ), pro forma (ZPF) and stocktaking (REI); all with the same head and lines
 CREATE TABLE [dbo].[DOK_MW] (
     [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
     [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
@@ -210,7 +214,7 @@ CREATE TABLE [dbo].[DOK_MW] (
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
-    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_MW_ZAWART] (
@@ -221,7 +225,8 @@ CREATE TABLE [dbo].[DOK_MW_ZAWART] (
     [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
-    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DAR] (
@@ -235,7 +240,7 @@ CREATE TABLE [dbo].[DOK_DAR] (
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
-    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DAR_ZAWART] (
@@ -246,7 +251,8 @@ CREATE TABLE [dbo].[DOK_DAR_ZAWART] (
     [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
-    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_FWE] (
@@ -260,7 +266,7 @@ CREATE TABLE [dbo].[DOK_FWE] (
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
-    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_FWE_ZAWART] (
@@ -271,7 +277,8 @@ CREATE TABLE [dbo].[DOK_FWE_ZAWART] (
     [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
-    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PRO] (
@@ -285,7 +292,7 @@ CREATE TABLE [dbo].[DOK_PRO] (
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
-    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PRO_ZAWART] (
@@ -296,7 +303,8 @@ CREATE TABLE [dbo].[DOK_PRO_ZAWART] (
     [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
-    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PRP] (
@@ -310,7 +318,7 @@ CREATE TABLE [dbo].[DOK_PRP] (
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
-    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PRP_ZAWART] (
@@ -321,7 +329,138 @@ CREATE TABLE [dbo].[DOK_PRP_ZAWART] (
     [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
-    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_PRS] (
+    [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
+    [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
+    [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
+    [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
+    [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
+    [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
+    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
+    [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_PRS_ZAWART] (
+    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
+    [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
+    [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
+    [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
+    [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
+    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_PZS] (
+    [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
+    [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
+    [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
+    [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
+    [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
+    [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
+    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
+    [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_PZS_ZAWART] (
+    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
+    [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
+    [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
+    [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
+    [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
+    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_MMZ] (
+    [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
+    [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
+    [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
+    [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
+    [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
+    [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
+    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
+    [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_MMZ_ZAWART] (
+    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
+    [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
+    [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
+    [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
+    [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
+    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_ZPF] (
+    [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
+    [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
+    [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
+    [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
+    [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
+    [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
+    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
+    [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_ZPF_ZAWART] (
+    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
+    [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
+    [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
+    [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
+    [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
+    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_REI] (
+    [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
+    [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
+    [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
+    [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
+    [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
+    [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
+    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
+    [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_REI_ZAWART] (
+    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
+    [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
+    [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
+    [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
+    [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
+    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_MP] (
@@ -335,7 +474,7 @@ CREATE TABLE [dbo].[DOK_MP] (
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
-    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_MP_ZAWART] (
@@ -346,7 +485,8 @@ CREATE TABLE [dbo].[DOK_MP_ZAWART] (
     [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
-    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DD] (
@@ -360,7 +500,7 @@ CREATE TABLE [dbo].[DOK_DD] (
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
-    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DD_ZAWART] (
@@ -371,7 +511,8 @@ CREATE TABLE [dbo].[DOK_DD_ZAWART] (
     [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
-    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_RW] (
@@ -385,7 +526,7 @@ CREATE TABLE [dbo].[DOK_RW] (
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
-    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_RW_ZAWART] (
@@ -396,7 +537,8 @@ CREATE TABLE [dbo].[DOK_RW_ZAWART] (
     [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
-    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DZ] (
@@ -410,7 +552,7 @@ CREATE TABLE [dbo].[DOK_DZ] (
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
-    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DZ_ZAWART] (
@@ -421,7 +563,8 @@ CREATE TABLE [dbo].[DOK_DZ_ZAWART] (
     [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
-    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PW] (
@@ -435,7 +578,7 @@ CREATE TABLE [dbo].[DOK_PW] (
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
-    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PW_ZAWART] (
@@ -446,7 +589,8 @@ CREATE TABLE [dbo].[DOK_PW_ZAWART] (
     [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
-    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
 )
 GO
 -- stock per product, batch and place, and the scratch rows a document change is summed from
@@ -533,5 +677,29 @@ GO
 CREATE TABLE [dbo].[S_PARTIE] (
     [id_parti] int IDENTITY(1,1) PRIMARY KEY, [Numer_parti] nvarchar(50) DEFAULT '', [Prod_id] int, [KODEan] nvarchar(50) DEFAULT '',
     [POJEMNOSC_OPAKOWNIA] decimal(19,4) DEFAULT 0, [Termin_waznosci] datetime, [Konh_id] int DEFAULT 0, [wagawyprodukowana] decimal(19,4) DEFAULT 0
+)
+GO
+-- the warehouse handheld: storage places, production lines, users' warehouses, shop parameters, scans, needs
+CREATE TABLE [dbo].[S_ALOKACJE] (
+    [alokacja_id] int IDENTITY(1,1) PRIMARY KEY, [magazyn_id] int DEFAULT 0, [magaz] nvarchar(20) DEFAULT '', [regal] nvarchar(20) DEFAULT '',
+    [polka] nvarchar(20) DEFAULT '', [miejs] nvarchar(20) DEFAULT ''
+)
+GO
+CREATE TABLE [dbo].[S_LINIEPRODUKCYJNE] (
+    [id_lini] int IDENTITY(1,1) PRIMARY KEY, [nazwa] nvarchar(100), [mag_id] int DEFAULT 0, [konh_id] int DEFAULT 0, [act_mag] int DEFAULT 0, [Active] int DEFAULT -1
+)
+GO
+CREATE TABLE [dbo].[UZYTKOWNICY_MAGAZYNY] ([user_id] int, [Magazyn_id] int, [addmenu] nvarchar(200) DEFAULT '')
+GO
+CREATE TABLE [dbo].[KONTRAHENCI_PARAMETRY] ([konh_id] int, [jestsklepStacionarny] int DEFAULT 0)
+GO
+CREATE TABLE [dbo].[DOK_ZDJECIA] (
+    [countt] int IDENTITY(1,1) PRIMARY KEY, [dok_rodz_id] int, [dok_ID] int, [ZDJECIE_NAZWAPLIKU] nvarchar(200), [ZDJECIE_RODZAJ] nvarchar(20),
+    [ZDJECIE_komentarz] nvarchar(500), [ZDJECIE_kierunek] nvarchar(20), [ZDJECIE_IMG] nvarchar(max)
+)
+GO
+CREATE TABLE [dbo].[ZAPOTRZEBOWANIE_ZAMOWIENIA] (
+    [magazyn_id] int, [sklep_id] int, [id_grprod] int, [prod_id] int, [data] datetime, [ilosc] decimal(19,4) DEFAULT 0,
+    [iloscmag] decimal(19,4) DEFAULT 0, [pojopakwania] decimal(19,4) DEFAULT 0
 )
 GO
