@@ -86,11 +86,11 @@ CREATE TABLE [dbo].[CENNIKI_ZAWART] ([id_cennika] int NOT NULL, [PROD_ID] int NO
 GO
 -- document numbering
 CREATE TABLE [dbo].[S_MAGAZYNY] (
-    [mag_id] int IDENTITY(1,1) PRIMARY KEY, [nazwa] nvarchar(50), [Active] int DEFAULT -1, [MAGPROBY] int DEFAULT 0, [MAGSurowcowy] int DEFAULT 0,
+    [mag_id] int IDENTITY(1,1) PRIMARY KEY, [nazwa] nvarchar(50), [Active] int DEFAULT -1, [MAGPROBY] int DEFAULT 0, [MAGSurowcowy] int DEFAULT 0, [MAGProdukcyjny] int DEFAULT 0,
     [wggruppordukcyjnych] int DEFAULT 0, [id_grprod] int DEFAULT 0
 )
 GO
-CREATE TABLE [dbo].[S_GRUPY_PRODUKCYJNE] ([id_grprod] int IDENTITY(1,1) PRIMARY KEY, [Grupa_w_Zam] nvarchar(50), [PrefixNum] nvarchar(10) DEFAULT '', [CENNIK] nvarchar(50) DEFAULT '')
+CREATE TABLE [dbo].[S_GRUPY_PRODUKCYJNE] ([id_grprod] int IDENTITY(1,1) PRIMARY KEY, [Grupa_w_Zam] nvarchar(50), [PrefixNum] nvarchar(10) DEFAULT '', [CENNIK] nvarchar(50) DEFAULT '', [Active] int DEFAULT -1)
 GO
 CREATE TABLE [dbo].[S_RODZAJ_MWP] ([ID_MWP] nvarchar(20) PRIMARY KEY, [sm_id] int, [NAZWA] nvarchar(100))
 GO
@@ -202,7 +202,7 @@ CREATE TABLE [dbo].[DOK_ZAM_KIEROWCY] (
 GO
 -- warehouse documents: issues (MW) and receipts (MP) of goods and baskets by route, deliveries (DD), issues (RW),
 -- returns (DZ, PW), gifts (DAR), invoices in (FWE) and production (PRO, PRP, PRS, PZS),
--- transfers (MMZ), pro forma (ZPF) and stocktaking (REI); all with the same head and lines
+-- transfers (MMZ), pro forma (ZPF), stocktaking (REI) and purchases (PZ, ZAK); all with the same head and lines
 CREATE TABLE [dbo].[DOK_MW] (
     [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
     [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
@@ -214,7 +214,8 @@ CREATE TABLE [dbo].[DOK_MW] (
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
-    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_MW_ZAWART] (
@@ -226,7 +227,7 @@ CREATE TABLE [dbo].[DOK_MW_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DAR] (
@@ -240,7 +241,8 @@ CREATE TABLE [dbo].[DOK_DAR] (
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
-    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DAR_ZAWART] (
@@ -252,7 +254,7 @@ CREATE TABLE [dbo].[DOK_DAR_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_FWE] (
@@ -266,7 +268,8 @@ CREATE TABLE [dbo].[DOK_FWE] (
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
-    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_FWE_ZAWART] (
@@ -278,7 +281,7 @@ CREATE TABLE [dbo].[DOK_FWE_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PRO] (
@@ -292,7 +295,8 @@ CREATE TABLE [dbo].[DOK_PRO] (
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
-    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PRO_ZAWART] (
@@ -304,7 +308,7 @@ CREATE TABLE [dbo].[DOK_PRO_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PRP] (
@@ -318,7 +322,8 @@ CREATE TABLE [dbo].[DOK_PRP] (
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
-    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PRP_ZAWART] (
@@ -330,7 +335,7 @@ CREATE TABLE [dbo].[DOK_PRP_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PRS] (
@@ -344,7 +349,8 @@ CREATE TABLE [dbo].[DOK_PRS] (
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
-    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PRS_ZAWART] (
@@ -356,7 +362,7 @@ CREATE TABLE [dbo].[DOK_PRS_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PZS] (
@@ -370,7 +376,8 @@ CREATE TABLE [dbo].[DOK_PZS] (
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
-    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PZS_ZAWART] (
@@ -382,7 +389,7 @@ CREATE TABLE [dbo].[DOK_PZS_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_MMZ] (
@@ -396,7 +403,8 @@ CREATE TABLE [dbo].[DOK_MMZ] (
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
-    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_MMZ_ZAWART] (
@@ -408,7 +416,7 @@ CREATE TABLE [dbo].[DOK_MMZ_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_ZPF] (
@@ -422,7 +430,8 @@ CREATE TABLE [dbo].[DOK_ZPF] (
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
-    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_ZPF_ZAWART] (
@@ -434,7 +443,7 @@ CREATE TABLE [dbo].[DOK_ZPF_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_REI] (
@@ -448,7 +457,8 @@ CREATE TABLE [dbo].[DOK_REI] (
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
-    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_REI_ZAWART] (
@@ -460,7 +470,61 @@ CREATE TABLE [dbo].[DOK_REI_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_PZ] (
+    [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
+    [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
+    [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
+    [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
+    [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
+    [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
+    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
+    [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_PZ_ZAWART] (
+    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
+    [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
+    [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
+    [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
+    [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
+    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_ZAK] (
+    [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
+    [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
+    [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
+    [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
+    [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
+    [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
+    [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
+    [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_ZAK_ZAWART] (
+    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
+    [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
+    [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
+    [zddout_cena_N] decimal(19,2) DEFAULT 0, [zddout_cena_B] decimal(19,2) DEFAULT 0, [zddout_vat] nvarchar(10) DEFAULT '', [cenamag] decimal(19,2) DEFAULT 0,
+    [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
+    [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
+    [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_MP] (
@@ -474,7 +538,8 @@ CREATE TABLE [dbo].[DOK_MP] (
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
-    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_MP_ZAWART] (
@@ -486,7 +551,7 @@ CREATE TABLE [dbo].[DOK_MP_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DD] (
@@ -500,7 +565,8 @@ CREATE TABLE [dbo].[DOK_DD] (
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
-    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DD_ZAWART] (
@@ -512,7 +578,7 @@ CREATE TABLE [dbo].[DOK_DD_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_RW] (
@@ -526,7 +592,8 @@ CREATE TABLE [dbo].[DOK_RW] (
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
-    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_RW_ZAWART] (
@@ -538,7 +605,7 @@ CREATE TABLE [dbo].[DOK_RW_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DZ] (
@@ -552,7 +619,8 @@ CREATE TABLE [dbo].[DOK_DZ] (
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
-    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DZ_ZAWART] (
@@ -564,7 +632,7 @@ CREATE TABLE [dbo].[DOK_DZ_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PW] (
@@ -578,7 +646,8 @@ CREATE TABLE [dbo].[DOK_PW] (
     [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [n0] decimal(19,2) DEFAULT 0, [nnp] decimal(19,2) DEFAULT 0, [nzw] decimal(19,2) DEFAULT 0,
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
-    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0
+    [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PW_ZAWART] (
@@ -590,7 +659,7 @@ CREATE TABLE [dbo].[DOK_PW_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
 )
 GO
 -- stock per product, batch and place, and the scratch rows a document change is summed from
@@ -691,7 +760,7 @@ CREATE TABLE [dbo].[S_LINIEPRODUKCYJNE] (
 GO
 CREATE TABLE [dbo].[UZYTKOWNICY_MAGAZYNY] ([user_id] int, [Magazyn_id] int, [addmenu] nvarchar(200) DEFAULT '')
 GO
-CREATE TABLE [dbo].[KONTRAHENCI_PARAMETRY] ([konh_id] int, [jestsklepStacionarny] int DEFAULT 0)
+CREATE TABLE [dbo].[KONTRAHENCI_PARAMETRY] ([konh_id] int, [jestsklepStacionarny] int DEFAULT 0, [ActMagazyn] int DEFAULT 0)
 GO
 CREATE TABLE [dbo].[DOK_ZDJECIA] (
     [countt] int IDENTITY(1,1) PRIMARY KEY, [dok_rodz_id] int, [dok_ID] int, [ZDJECIE_NAZWAPLIKU] nvarchar(200), [ZDJECIE_RODZAJ] nvarchar(20),

@@ -21,7 +21,8 @@ static class TSql
     static readonly Dictionary<string, string> Styles = new()
     {
         ["120"] = "YYYY-MM-DD HH24:MI:SS", ["20"] = "YYYY-MM-DD HH24:MI:SS", ["121"] = "YYYY-MM-DD HH24:MI:SS.MS", ["23"] = "YYYY-MM-DD",
-        ["112"] = "YYYYMMDD", ["102"] = "YYYY.MM.DD", ["104"] = "DD.MM.YYYY", ["103"] = "DD/MM/YYYY", ["108"] = "HH24:MI:SS", ["101"] = "MM/DD/YYYY"
+        ["112"] = "YYYYMMDD", ["102"] = "YYYY.MM.DD", ["104"] = "DD.MM.YYYY", ["103"] = "DD/MM/YYYY", ["108"] = "HH24:MI:SS", ["101"] = "MM/DD/YYYY",
+        ["105"] = "DD-MM-YYYY", ["110"] = "MM-DD-YYYY"
     };
 
     public static List<Statement> Translate(string sql, Dictionary<string, string> parameters = null)
@@ -35,6 +36,7 @@ static class TSql
             Types(list, ddl);
             Functions(list);
             if (ddl && list.Count > 2 && list[1].Is("function")) { result.Add(new Statement { Sql = Function(list) }); continue; }
+            EmptyText(list);
             Top(list, 0, list.Count);
             UpdateFrom(list);
             if (list[0].Is("truncate")) list.Add(new T(K.Id, "restart identity")); // as SQL Server, TRUNCATE reseeds
@@ -225,7 +227,15 @@ static class TSql
                 var type = args[0];
                 var expr = args.Count > 1 ? args[1] : new List<T>();
                 var o = new List<T>();
-                if (args.Count > 2 && args[2].Count == 1 && Styles.TryGetValue(args[2][0].t, out var fmt) && !type[0].Is("timestamp"))
+                bool naDate = type[0].Is("timestamp") || type[0].Is("date");
+                if (args.Count > 2 && args[2].Count == 1 && naDate && Styles.TryGetValue(args[2][0].t, out var wzor))
+                {
+                    // text to a date in the given style
+                    o.Add(new T(K.Id, "cast")); o.Add(new T(K.LP, "(")); o.Add(new T(K.Id, "to_timestamp")); o.Add(new T(K.LP, "("));
+                    o.AddRange(expr); o.Add(new T(K.Comma, ",")); o.Add(new T(K.Str, "'" + wzor + "'")); o.Add(new T(K.RP, ")"));
+                    o.Add(new T(K.Id, "as")); o.AddRange(type); o.Add(new T(K.RP, ")"));
+                }
+                else if (args.Count > 2 && args[2].Count == 1 && Styles.TryGetValue(args[2][0].t, out var fmt))
                 {
                     string len = type.Count > 2 && type[2].k == K.Num ? type[2].t : null;
                     if (len != null) { o.Add(new T(K.Id, "left")); o.Add(new T(K.LP, "(")); }
@@ -293,6 +303,19 @@ static class TSql
         for (int i = 0; i + 3 < r.Count; i++)
             if ((r[i].Is("set") || r[i].k == K.Comma) && target != null && r[i + 1].t.Equals(target, StringComparison.OrdinalIgnoreCase) && r[i + 2].t == ".")
                 r.RemoveRange(i + 1, 2);
+    }
+
+    // In a condition, = '' and <> '' compare as text, so that a number or a date meets '' as T-SQL converts it (tsql.sql).
+    static void EmptyText(List<T> r)
+    {
+        bool warunek = false;
+        for (int i = 0; i + 1 < r.Count; i++)
+        {
+            if (r[i].Is("set")) warunek = false;
+            if (r[i].Is("where") || r[i].Is("on") || r[i].Is("when") || r[i].Is("having")) warunek = true;
+            if (warunek && r[i].k == K.Sym && (r[i].t == "=" || r[i].t == "<>") && r[i + 1].k == K.Str && r[i + 1].t == "''")
+                r[i + 1] = new T(K.Str, "''::text");
+        }
     }
 
     // SELECT [DISTINCT] TOP n ... becomes SELECT ... LIMIT n, at the end of that SELECT.

@@ -46,5 +46,12 @@ create function tsql_eq(text, numeric) returns boolean language sql immutable as
 create function tsql_ne(text, numeric) returns boolean language sql immutable as 'select $1::numeric <> $2';
 create operator = (leftarg = text, rightarg = numeric, function = tsql_eq);
 create operator <> (leftarg = text, rightarg = numeric, function = tsql_ne);
-create function tsql_eq(numeric, text) returns boolean language sql immutable as 'select $1 = $2::numeric';
+create function tsql_eq(numeric, text) returns boolean language sql immutable as 'select $1 = coalesce(nullif(trim($2), ''''), ''0'')::numeric';
+create function tsql_ne(numeric, text) returns boolean language sql immutable as 'select $1 <> coalesce(nullif(trim($2), ''''), ''0'')::numeric';
 create operator = (leftarg = numeric, rightarg = text, function = tsql_eq);
+create operator <> (leftarg = numeric, rightarg = text, function = tsql_ne);
+-- a date compared with '' meets 1900-01-01, as in T-SQL
+create function tsql_eq(timestamp, text) returns boolean language sql immutable as 'select $1 = case when trim($2) = '''' then timestamp ''1900-01-01'' else $2::timestamp end';
+create function tsql_ne(timestamp, text) returns boolean language sql immutable as 'select $1 <> case when trim($2) = '''' then timestamp ''1900-01-01'' else $2::timestamp end';
+create operator = (leftarg = timestamp, rightarg = text, function = tsql_eq);
+create operator <> (leftarg = timestamp, rightarg = text, function = tsql_ne);
