@@ -227,7 +227,8 @@ CREATE TABLE [dbo].[DOK_MW_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DAR] (
@@ -254,7 +255,8 @@ CREATE TABLE [dbo].[DOK_DAR_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_FWE] (
@@ -281,7 +283,8 @@ CREATE TABLE [dbo].[DOK_FWE_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PRO] (
@@ -308,7 +311,8 @@ CREATE TABLE [dbo].[DOK_PRO_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PRP] (
@@ -335,7 +339,8 @@ CREATE TABLE [dbo].[DOK_PRP_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PRS] (
@@ -362,7 +367,8 @@ CREATE TABLE [dbo].[DOK_PRS_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PZS] (
@@ -389,7 +395,8 @@ CREATE TABLE [dbo].[DOK_PZS_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_MMZ] (
@@ -416,7 +423,8 @@ CREATE TABLE [dbo].[DOK_MMZ_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_ZPF] (
@@ -443,7 +451,8 @@ CREATE TABLE [dbo].[DOK_ZPF_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_REI] (
@@ -470,7 +479,8 @@ CREATE TABLE [dbo].[DOK_REI_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PZ] (
@@ -497,7 +507,8 @@ CREATE TABLE [dbo].[DOK_PZ_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_ZAK] (
@@ -524,7 +535,8 @@ CREATE TABLE [dbo].[DOK_ZAK_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_MP] (
@@ -551,7 +563,8 @@ CREATE TABLE [dbo].[DOK_MP_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DD] (
@@ -578,7 +591,8 @@ CREATE TABLE [dbo].[DOK_DD_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_RW] (
@@ -605,7 +619,8 @@ CREATE TABLE [dbo].[DOK_RW_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DZ] (
@@ -632,7 +647,8 @@ CREATE TABLE [dbo].[DOK_DZ_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PW] (
@@ -659,7 +675,8 @@ CREATE TABLE [dbo].[DOK_PW_ZAWART] (
     [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_VAT] decimal(19,2) DEFAULT 0,
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
-    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0
+    [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
 )
 GO
 -- stock per product, batch and place, and the scratch rows a document change is summed from

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 
 namespace welrotix
 {
@@ -77,7 +78,8 @@ namespace welrotix
 
         public DateTime ToDateTimeYYYYMMDD(string tekst)
         {
-            return DateTime.ParseExact((tekst ?? "").Trim(), "yyyyMMdd", CultureInfo.InvariantCulture);
+            string cyfry = new string((tekst ?? "").Trim().Take(10).Where(char.IsDigit).ToArray()); // "20261218" or "2026-12-18"
+            return DateTime.ParseExact(cyfry, "yyyyMMdd", CultureInfo.InvariantCulture);
         }
 
         public string dzieńTyg(DateTime dzien)
