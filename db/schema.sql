@@ -215,7 +215,7 @@ CREATE TABLE [dbo].[DOK_MW] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_MW_ZAWART] (
@@ -243,7 +243,7 @@ CREATE TABLE [dbo].[DOK_DAR] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DAR_ZAWART] (
@@ -271,7 +271,7 @@ CREATE TABLE [dbo].[DOK_FWE] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_FWE_ZAWART] (
@@ -299,7 +299,7 @@ CREATE TABLE [dbo].[DOK_PRO] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PRO_ZAWART] (
@@ -327,7 +327,7 @@ CREATE TABLE [dbo].[DOK_PRP] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PRP_ZAWART] (
@@ -355,7 +355,7 @@ CREATE TABLE [dbo].[DOK_PRS] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PRS_ZAWART] (
@@ -383,7 +383,7 @@ CREATE TABLE [dbo].[DOK_PZS] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PZS_ZAWART] (
@@ -411,7 +411,7 @@ CREATE TABLE [dbo].[DOK_MMZ] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_MMZ_ZAWART] (
@@ -439,7 +439,7 @@ CREATE TABLE [dbo].[DOK_ZPF] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_ZPF_ZAWART] (
@@ -467,7 +467,7 @@ CREATE TABLE [dbo].[DOK_REI] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_REI_ZAWART] (
@@ -495,7 +495,7 @@ CREATE TABLE [dbo].[DOK_PZ] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PZ_ZAWART] (
@@ -523,7 +523,7 @@ CREATE TABLE [dbo].[DOK_ZAK] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_ZAK_ZAWART] (
@@ -551,7 +551,7 @@ CREATE TABLE [dbo].[DOK_MP] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_MP_ZAWART] (
@@ -579,7 +579,7 @@ CREATE TABLE [dbo].[DOK_DD] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DD_ZAWART] (
@@ -607,7 +607,7 @@ CREATE TABLE [dbo].[DOK_RW] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_RW_ZAWART] (
@@ -635,7 +635,7 @@ CREATE TABLE [dbo].[DOK_DZ] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DZ_ZAWART] (
@@ -663,7 +663,7 @@ CREATE TABLE [dbo].[DOK_PW] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PW_ZAWART] (
