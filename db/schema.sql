@@ -781,7 +781,7 @@ CREATE TABLE [dbo].[KONTRAHENCI_PARAMETRY] ([konh_id] int, [jestsklepStacionarny
 GO
 CREATE TABLE [dbo].[DOK_ZDJECIA] (
     [countt] int IDENTITY(1,1) PRIMARY KEY, [dok_rodz_id] int, [dok_ID] int, [ZDJECIE_NAZWAPLIKU] nvarchar(200), [ZDJECIE_RODZAJ] nvarchar(20),
-    [ZDJECIE_komentarz] nvarchar(500), [ZDJECIE_kierunek] nvarchar(20), [ZDJECIE_IMG] nvarchar(max)
+    [ZDJECIE_komentarz] nvarchar(500), [ZDJECIE_kierunek] nvarchar(20), [ZDJECIE_IMG] varbinary(max)
 )
 GO
 CREATE TABLE [dbo].[ZAPOTRZEBOWANIE_ZAMOWIENIA] (

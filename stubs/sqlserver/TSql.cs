@@ -28,6 +28,10 @@ static class TSql
     public static List<Statement> Translate(string sql, Dictionary<string, string> parameters = null)
     {
         var result = new List<Statement>();
+        // base64 text to bytes through T-SQL's XML: CAST(CAST(N'' AS XML).value('xs:base64Binary(sql:column("c"))', 'VARBINARY(MAX)') AS VARCHAR(MAX))
+        sql = System.Text.RegularExpressions.Regex.Replace(sql,
+            @"CAST\(\s*CAST\(\s*N?''\s*AS\s+XML\s*\)\s*\.\s*value\(\s*'xs:base64Binary\(sql:column\(""(\w+)""\)\)'\s*,\s*'VARBINARY\(MAX\)'\s*\)\s*AS\s+VARCHAR\(MAX\)\s*\)",
+            "decode($1, 'base64')", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         foreach (var st in Split(Tokens(sql, parameters)))
         {
             if (st.Count == 0 || st[0].Is("set") || st[0].Is("use")) continue;

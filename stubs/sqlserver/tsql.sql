@@ -55,3 +55,6 @@ create function tsql_eq(timestamp, text) returns boolean language sql immutable 
 create function tsql_ne(timestamp, text) returns boolean language sql immutable as 'select $1 <> case when trim($2) = '''' then timestamp ''1900-01-01'' else $2::timestamp end';
 create operator = (leftarg = timestamp, rightarg = text, function = tsql_eq);
 create operator <> (leftarg = timestamp, rightarg = text, function = tsql_ne);
+-- bytes are joined with +
+create function tsql_concat(bytea, bytea) returns bytea language sql immutable as 'select $1 || $2';
+create operator + (leftarg = bytea, rightarg = bytea, function = tsql_concat);

@@ -11,7 +11,7 @@ namespace welrotix.Tests
         {
             Db.Sklep();
             Db.Exec(@"truncate table S_MAGAZYNY; truncate table S_GRUPY_PRODUKCYJNE; truncate table DOK_REI; truncate table DOK_PZ; truncate table DOK_PZ_ZAWART;
-                truncate table S_PARTIE; truncate table STANY_MAGAZYNOWE; truncate table STANY_MAGAZYNOWE_WYC; truncate table UZYTKOWNICY;
+                truncate table S_PARTIE; truncate table STANY_MAGAZYNOWE; truncate table STANY_MAGAZYNOWE_WYC; truncate table UZYTKOWNICY; truncate table DOK_ZDJECIA;
                 insert into S_MAGAZYNY (nazwa) values ('MAG1');
                 insert into S_GRUPY_PRODUKCYJNE (grupa_w_zam) values ('P2');
                 update PRODUKTY set prod_naz_skrot = naz_w_kasie, prod_kod = naz_w_kasie;
@@ -31,6 +31,15 @@ namespace welrotix.Tests
             Assert.StartsWith("P1~1~", emag.Wypisz_partie_dla_produkty("Jan", Db.G, "7", "MAG1", "KAWA", "P2"));
             Db.Exec("truncate table DOK_REI");
             Assert.StartsWith("Błąd:Brak inwetaryzacji", emag.Dodaj_DOK_konh_naz_skrot("Jan", Db.G, "7", "DOK_PZ", "SKLEP1", "MAG1", "", "SKLEP1", "P2", "", "", "", "", ""));
+        }
+
+        [Fact]
+        public void Scan_of_a_document_is_stored_from_its_base64_parts()
+        {
+            Assert.Equal("countt:1", emag.DodajScan("Jan", Db.G, "7", "DOK_PZ", "1", "skan", "QUJD"));
+            Assert.Equal("DodajScanADD:ok", emag.DodajScanAdd("Jan", Db.G, "7", "1", "REVG"));
+            var img = new Polaczenie_Baza("mainsub", "SQL_Authentication", "test").SQL_Select_byte("", "", "", "select ZDJECIE_IMG from DOK_ZDJECIA", new[] { "ZDJECIE_IMG" });
+            Assert.Equal("ABCDEF", System.Text.Encoding.ASCII.GetString(img));
         }
 
         [Fact]
