@@ -156,6 +156,7 @@ namespace welrotix
                                         ,isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)
                                         ,{4}
                                         ,{10}
+                                        ,'{8}'
                                         ,{11}
                                 ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{12}'),0)
                                 ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{13}'), 0)
