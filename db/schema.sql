@@ -219,7 +219,7 @@ CREATE TABLE [dbo].[DOK_MW] (
 )
 GO
 CREATE TABLE [dbo].[DOK_MW_ZAWART] (
-    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -247,7 +247,7 @@ CREATE TABLE [dbo].[DOK_DAR] (
 )
 GO
 CREATE TABLE [dbo].[DOK_DAR_ZAWART] (
-    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -275,7 +275,7 @@ CREATE TABLE [dbo].[DOK_FWE] (
 )
 GO
 CREATE TABLE [dbo].[DOK_FWE_ZAWART] (
-    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -303,7 +303,7 @@ CREATE TABLE [dbo].[DOK_PRO] (
 )
 GO
 CREATE TABLE [dbo].[DOK_PRO_ZAWART] (
-    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -331,7 +331,7 @@ CREATE TABLE [dbo].[DOK_PRP] (
 )
 GO
 CREATE TABLE [dbo].[DOK_PRP_ZAWART] (
-    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -359,7 +359,7 @@ CREATE TABLE [dbo].[DOK_PRS] (
 )
 GO
 CREATE TABLE [dbo].[DOK_PRS_ZAWART] (
-    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -387,7 +387,7 @@ CREATE TABLE [dbo].[DOK_PZS] (
 )
 GO
 CREATE TABLE [dbo].[DOK_PZS_ZAWART] (
-    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -415,7 +415,7 @@ CREATE TABLE [dbo].[DOK_MMZ] (
 )
 GO
 CREATE TABLE [dbo].[DOK_MMZ_ZAWART] (
-    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -443,7 +443,7 @@ CREATE TABLE [dbo].[DOK_ZPF] (
 )
 GO
 CREATE TABLE [dbo].[DOK_ZPF_ZAWART] (
-    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -471,7 +471,7 @@ CREATE TABLE [dbo].[DOK_REI] (
 )
 GO
 CREATE TABLE [dbo].[DOK_REI_ZAWART] (
-    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -499,7 +499,7 @@ CREATE TABLE [dbo].[DOK_PZ] (
 )
 GO
 CREATE TABLE [dbo].[DOK_PZ_ZAWART] (
-    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -527,7 +527,7 @@ CREATE TABLE [dbo].[DOK_ZAK] (
 )
 GO
 CREATE TABLE [dbo].[DOK_ZAK_ZAWART] (
-    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -555,7 +555,7 @@ CREATE TABLE [dbo].[DOK_MP] (
 )
 GO
 CREATE TABLE [dbo].[DOK_MP_ZAWART] (
-    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -583,7 +583,7 @@ CREATE TABLE [dbo].[DOK_DD] (
 )
 GO
 CREATE TABLE [dbo].[DOK_DD_ZAWART] (
-    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -611,7 +611,7 @@ CREATE TABLE [dbo].[DOK_RW] (
 )
 GO
 CREATE TABLE [dbo].[DOK_RW_ZAWART] (
-    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -639,7 +639,7 @@ CREATE TABLE [dbo].[DOK_DZ] (
 )
 GO
 CREATE TABLE [dbo].[DOK_DZ_ZAWART] (
-    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -667,7 +667,7 @@ CREATE TABLE [dbo].[DOK_PW] (
 )
 GO
 CREATE TABLE [dbo].[DOK_PW_ZAWART] (
-    [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,

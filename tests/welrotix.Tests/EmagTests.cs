@@ -34,6 +34,18 @@ namespace welrotix.Tests
         }
 
         [Fact]
+        public void Warehouse_stock_counts_the_received_batches()
+        {
+            Db.Exec("insert into DOK_REI (ddout_data_sprz, status_id, magazyn_id, id_grprod, id_sklepu) values (dateadd(day, -10, getdate()), 0, 1, 0, 0); update PRODUKTY set prod_kod_ean = '590001' where prod_id = 1");
+            string dok = emag.Dodaj_DOK_konh_naz_skrot("Jan", Db.G, "7", "DOK_PZ", "SKLEP1", "MAG1", "", "", "", "", "", "", "", "");
+            emag.Dodaj_Pozycje_naz_skrot("Jan", Db.G, "7", "DOK_PZ", dok, "KAWA", "4", "P2", "2", "", "", "", "4");
+            emag.Dodaj_Pozycje_naz_skrot("Jan", Db.G, "7", "DOK_PZ", dok, "KAWA", "1", "P3", "2", "", "", "", "1");
+            Assert.Equal("KAWA ~~ 5.000 ~~  ~~  ~~ 590001", emag.StanyMagazynu("Jan", Db.G, "7", "MAG1", ""));
+            Assert.Equal("4.000", emag.Wypisz_stan_dla_partie_dla_produkty("Jan", Db.G, "7", "MAG1", "KAWA", "1"));
+            Assert.Equal("!pusta!", emag.StanyMagazynu("Jan", Db.G, "7", "MAG2", ""));
+        }
+
+        [Fact]
         public void Scan_of_a_document_is_stored_from_its_base64_parts()
         {
             Assert.Equal("countt:1", emag.DodajScan("Jan", Db.G, "7", "DOK_PZ", "1", "skan", "QUJD"));
