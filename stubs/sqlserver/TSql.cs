@@ -42,6 +42,7 @@ static class TSql
             if (ddl && list.Count > 2 && list[1].Is("function")) { result.Add(new Statement { Sql = Function(list) }); continue; }
             EmptyText(list);
             Top(list, 0, list.Count);
+            NullsOrder(list);
             UpdateFrom(list);
             if (list[0].Is("truncate")) list.Add(new T(K.Id, "restart identity")); // as SQL Server, TRUNCATE reseeds
             if ((list[0].Is("begin") || list[0].Is("commit") || list[0].Is("rollback")) && list.Count > 1 && (list[1].Is("tran") || list[1].Is("transaction"))) list.RemoveAt(1);
@@ -284,6 +285,30 @@ static class TSql
         Top(expr, 0, expr.Count);
         return "create or replace function " + r[2] + "(" + string.Join(", ", types) + ") returns " + Join(r.GetRange(ret + 1, @as - ret - 1))
             + " language sql as $f$ select " + Join(expr) + " $f$";
+    }
+
+    // SQL Server sorts NULLs first ascending and last descending: ORDER BY items say so to PostgreSQL.
+    static void NullsOrder(List<T> r)
+    {
+        for (int i = 0; i + 1 < r.Count; i++)
+        {
+            if (!r[i].Is("order") || !r[i + 1].Is("by")) continue;
+            int d = 0, k = i + 2;
+            for (; k <= r.Count; k++)
+            {
+                bool koniec = k == r.Count || (d == 0 && (r[k].k == K.RP || r[k].Is("limit") || r[k].Is("union") || r[k].Is("for") || r[k].Is("offset") || r[k].k == K.Semi));
+                if (koniec || (d == 0 && r[k].k == K.Comma))
+                {
+                    var ost = r[k - 1];
+                    r.InsertRange(k, new[] { new T(K.Id, "nulls"), new T(K.Id, ost.Is("desc") ? "last" : "first") });
+                    k += 2;
+                    if (koniec) break;
+                    continue;
+                }
+                if (r[k].k == K.LP) d++;
+                if (r[k].k == K.RP) d--;
+            }
+        }
     }
 
     // WITH s AS (...) MERGE t AS a USING s AS b ON ... WHEN MATCHED THEN UPDATE SET a.x=...
