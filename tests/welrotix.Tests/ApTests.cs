@@ -33,7 +33,7 @@ namespace welrotix.Tests
         public void Device_data_goes_to_the_server_and_the_newest_waiting_data_to_the_device_once()
         {
             Assert.Equal("Wyslano", ap.sk_WyslijDoSerwera("Jan", Db.G, "7", "L1", "stany", "2", "d'1"));
-            Assert.Equal("d'1", new Polaczenie_Baza("mainsub", "SQL_Authentication", "test").SQL_Select("", "", "", "select dane from sk_dane_do_serwera where licencja = 'L1'", new[] { "dane" })[0]);
+            Assert.Equal("d'1", Db.Wiersz("select dane from sk_dane_do_serwera where licencja = 'L1'", new[] { "dane" })[0]);
             Db.Exec("insert into em_dane_do_urzadzenia (licencja, nazwa, wersja, dane) values ('L2', 'cennik', '1', 'stare'), ('L2', 'cennik', '2', 'nowe')");
             Assert.Equal("cennik!nmjk$12*2!nmjk$12*nowe", ap.em_PobierzDoUrzadzenia("Jan", Db.G, "7", "L2"));
             Assert.Equal("cennik!nmjk$12*1!nmjk$12*stare", ap.em_PobierzDoUrzadzenia("Jan", Db.G, "7", "L2"));
@@ -45,8 +45,7 @@ namespace welrotix.Tests
         {
             Assert.Equal("Wyslano", ap.A_Monitorowanie_trasy_Pocket("Jan", Db.G, "7", "50.06,19.94", "T1"));
             Assert.Equal("Wyslano", ap.A_Monitorowanie_trasy_Pocket("Jan", Db.G, "7", "50.07,19.95", "T1"));
-            Assert.Equal(new[] { "4", "50.07,19.95" }, new Polaczenie_Baza("mainsub", "SQL_Authentication", "test").SQL_Select("", "", "",
-                "select id_trasy, pozycja from kierowca_pozycja_aktualna", new[] { "id_trasy", "pozycja" }));
+            Assert.Equal(new[] { "4", "50.07,19.95" }, Db.Wiersz("select id_trasy, pozycja from kierowca_pozycja_aktualna", new[] { "id_trasy", "pozycja" }));
         }
     }
 }

@@ -18,6 +18,10 @@ namespace welrotix.Tests
             }
         }
 
+        // The values of the given columns in the rows a query gives, read as the program reads them.
+        public static string[] Wiersz(string sql, params string[] kolumny) =>
+            new Polaczenie_Baza("mainsub", "SQL_Authentication", "test").SQL_Select("", "", "", sql, kolumny);
+
         // The company the database belongs to, as Polaczenie_Baza and the sign-in read it.
         public static void Firma()
         {

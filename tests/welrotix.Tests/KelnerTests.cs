@@ -80,8 +80,7 @@ namespace welrotix.Tests
             Assert.Equal("GOTÓWKA#KARTA#BON#PRZELEW##ZMIEŃ NAZWĘ STOLIKA##ANULUJ PARAGON##ZAKOŃCZ PARAGON#", kelner.kelner_rozliczenie_platnosci("Anna", Db.G, "7", ""));
 
             Assert.Equal("kelner_zakoncz_pos-OK:" + parid, kelner.kelner_zakoncz_pos("Anna", Db.G, "7", parid, "GOTÓWKA:20;KARTA:17"));
-            var paragon = new Polaczenie_Baza("mainsub", "SQL_Authentication", "test").SQL_Select("", "", "",
-                "select top 1 konh_id, id_sklepu, kwota_got, kwota_kar, ddout_wart_n, vat23, n23, vat8, n8 from DOK_PAR",
+            var paragon = Db.Wiersz("select top 1 konh_id, id_sklepu, kwota_got, kwota_kar, ddout_wart_n, vat23, n23, vat8, n8 from DOK_PAR",
                 new[] { "konh_id", "id_sklepu", "kwota_got", "kwota_kar", "ddout_wart_n", "vat23", "n23", "vat8", "n8" });
             Assert.Equal(new[] { "2", "1", "20.00", "17.00", "31.38", "4.77", "20.73", "0.85", "10.65" }, paragon);
             Assert.Equal("!pusta!", kelner.kelner_lista_zamowien("Anna", Db.G, "7"));
@@ -92,8 +91,7 @@ namespace welrotix.Tests
         {
             Assert.Equal("kelner_Drukuj-OK:'kelner_Drukuj_na_kuchni'", kelner.kelner_Drukuj("Anna", Db.G, "7", "kelner_Drukuj_na_kuchni", "5"));
             Assert.Equal("kelner_Drukuj-BrakWydruku:'rachunek'", kelner.kelner_Drukuj("Anna", Db.G, "7", "rachunek", "5"));
-            Assert.Equal(new[] { "Anna", "7", "5" }, new Polaczenie_Baza("mainsub", "SQL_Authentication", "test").SQL_Select("", "", "",
-                "select user_name, idwagi, ddout_id from Wydruki_Kolejka", new[] { "user_name", "idwagi", "ddout_id" }));
+            Assert.Equal(new[] { "Anna", "7", "5" }, Db.Wiersz("select user_name, idwagi, ddout_id from Wydruki_Kolejka", new[] { "user_name", "idwagi", "ddout_id" }));
         }
 
         [Fact]

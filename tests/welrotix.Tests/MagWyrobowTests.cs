@@ -39,8 +39,7 @@ namespace welrotix.Tests
             Assert.Equal("wykonano", Pozycja("DOK_MW", dok, "2"));
             Assert.Equal("Błąd", mag.Dodaj_Pozycje_naz_skrot("Jan", Db.G, "7", "DOK_MW", dok, "", "1", "P2", "", "", ""));
 
-            var linia = new Polaczenie_Baza("mainsub", "SQL_Authentication", "test").SQL_Select("", "", "",
-                "select d.ddout_numer, d.id_trasy, z.zddout_ilosc, z.cenamag from DOK_MW as d join DOK_MW_ZAWART as z on z.ddout_id = d.ddout_id where d.ddout_id = " + dok,
+            var linia = Db.Wiersz("select d.ddout_numer, d.id_trasy, z.zddout_ilosc, z.cenamag from DOK_MW as d join DOK_MW_ZAWART as z on z.ddout_id = d.ddout_id where d.ddout_id = " + dok,
                 new[] { "ddout_numer", "id_trasy", "zddout_ilosc", "cenamag" });
             Assert.Equal(new[] { "1/" + DateTime.Now.Month + "/" + DateTime.Now.Year + "/MAG1/SKL", "1", "7.0000", "5.50" }, linia);
             Assert.Equal("KAWA ~~ Kawa~~stan:~~ 7.000~~wyd:~~ 7.000~~przyj:~~ ",
@@ -52,8 +51,7 @@ namespace welrotix.Tests
         {
             string dok = mag.Dodaj_DOK("Jan", Db.G, "7", "DOK_MP", "", "MAG1", "", "SKLEP1", "P2", "", "", "");
             Assert.Equal("wykonano", Pozycja("DOK_MP", dok, "3"));
-            Assert.Equal(new[] { "1", "1", "3.0000", "3.0000" }, new Polaczenie_Baza("mainsub", "SQL_Authentication", "test").SQL_Select("", "", "",
-                "select prod_id, magazyn_id, ilosc_razem, ilosc_mmp from STANY_MAGAZYNOWE", new[] { "prod_id", "magazyn_id", "ilosc_razem", "ilosc_mmp" }));
+            Assert.Equal(new[] { "1", "1", "3.0000", "3.0000" }, Db.Wiersz("select prod_id, magazyn_id, ilosc_razem, ilosc_mmp from STANY_MAGAZYNOWE", new[] { "prod_id", "magazyn_id", "ilosc_razem", "ilosc_mmp" }));
         }
 
         [Fact]

@@ -111,8 +111,7 @@ namespace welrotix.Tests
             Assert.Equal("Zapisano do:P1", Sprzedaj("P1", "2", "102", 1, 12, "B"));
             Assert.Equal("2", pos.POS_ilepozucjijest("Ola", Db.G, "7"));
             Assert.Equal("KAWA#2.0000#17.00#!nowyrekord!ZUPA#1.0000#12.00#!nowyrekord!", pos.POS_RaportIlosciowy("Ola", Db.G, "7"));
-            var p = new Polaczenie_Baza("mainsub", "SQL_Authentication", "test").SQL_Select("", "", "",
-                "select top 1 konh_id, id_sklepu, fplat_nazwa_id, vat23, n23, vat8, n8 from DOK_PAR order by ddout_id desc",
+            var p = Db.Wiersz("select top 1 konh_id, id_sklepu, fplat_nazwa_id, vat23, n23, vat8, n8 from DOK_PAR order by ddout_id desc",
                 new[] { "konh_id", "id_sklepu", "fplat_nazwa_id", "vat23", "n23", "vat8", "n8" });
             Assert.Equal(new[] { "2", "1", "GOTÓWKA", "3.18", "13.82", "0.89", "11.11" }, p);
         }
@@ -126,8 +125,7 @@ namespace welrotix.Tests
                 "777", "Firma X", "00-002", "Łódź", "Krótka 1", "FIRMAX", 0, 0, 17, 1));
             Assert.Equal("OK", pos.POS_NrFaktury_czyjuzjest("Ola", Db.G, "7", "1/1/2026/SKLEP1"));
             Assert.Equal("2/" + DateTime.Today.Month + "/" + DateTime.Today.Year + "/SKLEP1", pos.POS_NrFaktury("Ola", Db.G, "7"));
-            Assert.Equal(new[] { "Kawa", "8.50", "23", "FIRMAX" }, new Polaczenie_Baza("mainsub", "SQL_Authentication", "test").SQL_Select("", "", "",
-                "select z.NAZWA_ASORT, z.zddout_cena_b, z.zddout_vat, k.konh_naz_skrot from DOK_FAK_ZAWART as z join DOK_FAK as d on d.ddout_id = z.ddout_id join KONTRAHENCI as k on k.konh_id = d.konh_id",
+            Assert.Equal(new[] { "Kawa", "8.50", "23", "FIRMAX" }, Db.Wiersz("select z.NAZWA_ASORT, z.zddout_cena_b, z.zddout_vat, k.konh_naz_skrot from DOK_FAK_ZAWART as z join DOK_FAK as d on d.ddout_id = z.ddout_id join KONTRAHENCI as k on k.konh_id = d.konh_id",
                 new[] { "NAZWA_ASORT", "zddout_cena_b", "zddout_vat", "konh_naz_skrot" }));
         }
 

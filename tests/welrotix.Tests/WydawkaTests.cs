@@ -31,21 +31,18 @@ namespace welrotix.Tests
         string Wydaj(string prod, string ilosc) =>
             wydawka.zam_Dodaj_Dok_i_Pozycje_naz_skrot("Ala", Db.G, "7", "SKLEP1", prod, ilosc, "1", "T1", Dzis, "1", "dd", ilosc, "0", "", "P2");
 
-        string[] Wiersz(string sql, params string[] kolumny) =>
-            new Polaczenie_Baza("mainsub", "SQL_Authentication", "test").SQL_Select("", "", "", sql, kolumny);
-
         [Fact]
         public void Dispatch_document_is_made_for_the_order_and_its_lines_add_up()
         {
             Assert.Equal("ok", Wydaj("KAWA", "3"));
             Assert.Equal("ok", Wydaj("KAWA", "1"));
             Assert.Equal("ok", wydawka.zam_Dodaj_Pozycje_ean("Ala", Db.G, "7", "SKLEP1", "590001", "1", "T1", Dzis, "1", "1", "dd", "1", "0", "", "P2", ""));
-            Assert.Equal(new[] { "1", "1", "1", "4.0000" }, Wiersz("select d.konh_id, d.zam_id, d.id_trasy, z.zddout_ilosc from DOK_DD as d join DOK_DD_ZAWART as z on z.ddout_id = d.ddout_id where z.zid_parti = 0",
+            Assert.Equal(new[] { "1", "1", "1", "4.0000" }, Db.Wiersz("select d.konh_id, d.zam_id, d.id_trasy, z.zddout_ilosc from DOK_DD as d join DOK_DD_ZAWART as z on z.ddout_id = d.ddout_id where z.zid_parti = 0",
                 "konh_id", "zam_id", "id_trasy", "zddout_ilosc"));
-            Assert.Equal(new[] { "1" }, Wiersz("select prod_id from DOK_DD_ZAWART where zid_parti = 1", "prod_id"));
+            Assert.Equal(new[] { "1" }, Db.Wiersz("select prod_id from DOK_DD_ZAWART where zid_parti = 1", "prod_id"));
             Assert.Equal("Błąd", Wydaj("", "1"));
             Assert.Equal("ok", wydawka.DOK_PARAMETRY2_setL("Ala", Db.G, "7", Dzis, "dd", "P2", "", "1", "", "1", "1"));
-            Assert.Equal(new[] { "1", "1.0000" }, Wiersz("select dok_id, wartoscl from DOK_PARAMETRY2", "dok_id", "wartoscl"));
+            Assert.Equal(new[] { "1", "1.0000" }, Db.Wiersz("select dok_id, wartoscl from DOK_PARAMETRY2", "dok_id", "wartoscl"));
         }
 
         [Fact]
@@ -111,7 +108,7 @@ namespace welrotix.Tests
             Assert.Equal("Brak", wydawka.drukuj_dokument("Ala", Db.G, "7", "SKLEP1", Dzis, "dd", "", "", "P2", "1", "T1", "", "1", ""));
             Wydaj("KAWA", "1");
             wydawka.drukuj_dokument("Ala", Db.G, "7", "SKLEP1", Dzis, "dd", "", "", "P2", "1", "T1", "", "1", "");
-            Assert.Equal(new[] { "0" }, Wiersz("select count(*) as n from DOK_DD where mozna_drukowac is null", "n"));
+            Assert.Equal(new[] { "0" }, Db.Wiersz("select count(*) as n from DOK_DD where mozna_drukowac is null", "n"));
         }
     }
 }
