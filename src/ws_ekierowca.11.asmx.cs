@@ -12,7 +12,7 @@ namespace welrotix
 [WebService(Namespace = "http://tempuri.org/")]
 [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
 [System.ComponentModel.ToolboxItem(false)]
-public class ws_ekierowca : System.Web.Services.WebService
+public partial class ws_ekierowca : System.Web.Services.WebService
 {
 
     Polaczenie_Baza pb1 = new Polaczenie_Baza("mainsub", "SQL_Authentication", "ekier");

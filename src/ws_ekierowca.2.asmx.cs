@@ -39,7 +39,7 @@ namespace welrotix
             if (pb1.NIP.Equals("9441860268") || pb1.NIP.Equals("9442182089"))
             {
                 string sql = string.Format("Select top 1 data,id_grprod FROM [dok_zam] where zam_id={0}",
-                    LiczbaSql(zmr.ReplaceAmrykany(zamid)));
+                    LiczbaDziesietnaSql(zmr.ReplaceAmrykany(zamid)));
                 string[] b = { "data", "id_grprod" };
                 var ba = pb1.SQL_Select(user, g, idurzadzenia, sql, b);
                 string ba_data = ba[0].Substring(0, 10);
@@ -163,7 +163,7 @@ namespace welrotix
                     try
                     {
                         q = string.Format(@"SELECT top 1 poprawiano_id FROM [usunieto] where id_dokumentu={0} and rodzaj='zamowienia' and login_id={1} and kto_usunol='{2}' and komp='ANDR:'+'{3}' order by poprawiano_id desc",
-                   LiczbaSql(zmr.ReplaceAmrykany(zamid)),
+                   LiczbaDziesietnaSql(zmr.ReplaceAmrykany(zamid)),
                    uidd,
                    zmr.ReplaceAmrykany(user),
                    zmr.ReplaceAmrykany(idurzadzenia));
@@ -188,7 +188,7 @@ namespace welrotix
                                 ) select top 1 'zamowienia',zam_id,konh_id,data,getdate(),'popraw',{0},'{2}','ANDR:'+'{3}',''
                                 from dok_zam where zam_id={1}"
                        , uidd
-                       , LiczbaSql(zmr.ReplaceAmrykany(zamid))
+                       , LiczbaDziesietnaSql(zmr.ReplaceAmrykany(zamid))
                        , zmr.ReplaceAmrykany(user)
                        , zmr.ReplaceAmrykany(idurzadzenia)
                        );
@@ -204,7 +204,7 @@ namespace welrotix
                 try
                 {
                     q = string.Format(@"SELECT top 1 countt,id_poz FROM [dok_zam_zawart] where zam_id={0} and prod_id={1}"
-                    , LiczbaSql(zmr.ReplaceAmrykany(zamid))
+                    , LiczbaDziesietnaSql(zmr.ReplaceAmrykany(zamid))
                     , prod_id);
                     string[] wu = { "countt", "id_poz" };
                     var td2 = pb1.SQL_Select(user, g, idurzadzenia, q, wu);
@@ -240,10 +240,10 @@ namespace welrotix
                         ,[ilosc_wds]={1}
                         ,[zlogin_id]={6}
                         from dok_zam_zawart as t where zam_id={3} and prod_id={4} and countt={5}"
-                        , LiczbaSql(zmr.ReplaceAmrykany(ilosc.Replace(", ", ".")))
+                        , LiczbaDziesietnaSql(zmr.ReplaceAmrykany(ilosc.Replace(", ", ".")))
                         , 1
                         , ""
-                        , LiczbaSql(zmr.ReplaceAmrykany(zamid))
+                        , LiczbaDziesietnaSql(zmr.ReplaceAmrykany(zamid))
                         , prod_id
                         , countt
                          , uidd
@@ -258,10 +258,10 @@ namespace welrotix
                         ,[ilosc_wds]={1}
                         ,[zlogin_id]={6}
                         from dok_zam_zawart as t where zam_id={3} and prod_id={4} and countt={5}"
-                        , LiczbaSql(zmr.ReplaceAmrykany(ilosc.Replace(", ", ".")))
+                        , LiczbaDziesietnaSql(zmr.ReplaceAmrykany(ilosc.Replace(", ", ".")))
                         , 1
                         , ""
-                        , LiczbaSql(zmr.ReplaceAmrykany(zamid))
+                        , LiczbaDziesietnaSql(zmr.ReplaceAmrykany(zamid))
                         , prod_id
                         , countt
                          , uidd
@@ -286,7 +286,7 @@ namespace welrotix
                         ,ilosc_wds
                         from dok_zam_zawart as t where zam_id={1} and prod_id={2} and countt={3}"
                        , poprawiano_id
-                       , LiczbaSql(zmr.ReplaceAmrykany(zamid))
+                       , LiczbaDziesietnaSql(zmr.ReplaceAmrykany(zamid))
                        , prod_id
                        , countt
                        , NazwaSql("ilosc" + zmr.ReplaceAmrykany(kurs))
@@ -297,7 +297,7 @@ namespace welrotix
                     if (ilosc.Equals("0"))
                     {
                         sql = string.Format(@"delete from dok_zam_zawart where zam_id={0} and ilosc1=0 and ilosc2=0 and ilosc3=0 and ilosc4=0 and ilosc5=0 and ilosc6=0 and ilosc7=0 and ilosc8=0 and ilosc9=0"
-                            , LiczbaSql(zmr.ReplaceAmrykany(zamid)));
+                            , LiczbaDziesietnaSql(zmr.ReplaceAmrykany(zamid)));
                         pb1.WykonajDEL(user, g, idurzadzenia, sql);
                     }
 
@@ -311,7 +311,7 @@ namespace welrotix
                             ,'{0}'
                             from dok_zam_zawart as t where zam_id={1} and prod_id={2} and countt={3}"
                         , zmr.ReplaceAmrykany(odbiorca)
-                        , LiczbaSql(zmr.ReplaceAmrykany(zamid))
+                        , LiczbaDziesietnaSql(zmr.ReplaceAmrykany(zamid))
                         , prod_id                        
                         , countt
                         );
@@ -326,7 +326,7 @@ namespace welrotix
                     try
                     {
                         q = string.Format(@"SELECT top 1 id_poz FROM [dok_zam_zawart] where zam_id={0} order by id_poz desc"
-                        , LiczbaSql(zmr.ReplaceAmrykany(zamid)));
+                        , LiczbaDziesietnaSql(zmr.ReplaceAmrykany(zamid)));
                         string[] w1 = { "id_poz" };
                         var t1 = pb1.SQL_Select(user, g, idurzadzenia, q, w1);
                         pb1.dologuIU(user, g, idurzadzenia, "id_poz:" + t1[0]);
@@ -361,9 +361,9 @@ namespace welrotix
                         ,{4}
                         ,{5}
                         from produkty where prod_id={3}"
-                       , LiczbaSql(zmr.ReplaceAmrykany(zamid))
+                       , LiczbaDziesietnaSql(zmr.ReplaceAmrykany(zamid))
                        , id_poz
-                       , LiczbaSql(zmr.ReplaceAmrykany(ilosc.Replace(",", ".")))
+                       , LiczbaDziesietnaSql(zmr.ReplaceAmrykany(ilosc.Replace(",", ".")))
                        , prod_id
                        , "1"
                        , uidd
@@ -383,9 +383,9 @@ namespace welrotix
                     ,{3}
                     ,{4}
                     from produkty where prod_id={3}"
-                       , LiczbaSql(zmr.ReplaceAmrykany(zamid))
+                       , LiczbaDziesietnaSql(zmr.ReplaceAmrykany(zamid))
                        , id_poz
-                       , LiczbaSql(zmr.ReplaceAmrykany(ilosc.Replace(",", ".")))
+                       , LiczbaDziesietnaSql(zmr.ReplaceAmrykany(ilosc.Replace(",", ".")))
                        , prod_id
                        , "1"
                        , poprawiano_id
@@ -401,7 +401,7 @@ namespace welrotix
                             ,'{0}'
                             from dok_zam_zawart as t where zam_id={1} and prod_id={2} and id_poz={3}"
                         , zmr.ReplaceAmrykany(odbiorca)
-                        , LiczbaSql(zmr.ReplaceAmrykany(zamid))
+                        , LiczbaDziesietnaSql(zmr.ReplaceAmrykany(zamid))
                         , prod_id
                         , id_poz
                         );
@@ -687,7 +687,7 @@ namespace welrotix
             return "[" + nazwa.Replace("]", "]]") + "]";
         }
 
-        private static string LiczbaSql(string liczba)
+        private static string LiczbaDziesietnaSql(string liczba)
         {
             decimal d = decimal.Parse(liczba,
                 System.Globalization.NumberStyles.AllowLeadingWhite

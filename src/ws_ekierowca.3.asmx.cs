@@ -11,7 +11,7 @@ namespace welrotix
     /// </summary>
     public partial class ws_ekierowca : System.Web.Services.WebService
     {
-        private static string NazwaTabeli(string tablica)
+        private string NazwaTabeliAmerykany(string tablica)
         {
             return zmr.ReplaceAmrykany(tablica).Replace("]", "]]");
         }
@@ -60,7 +60,7 @@ namespace welrotix
                     and {4}
                     {5}
                     ",
-                NazwaTabeli(Tablica),
+                NazwaTabeliAmerykany(Tablica),
                 zmr.ReplaceAmrykany(Magazyn),
                 zmr.ReplaceAmrykany(GrupaProd),
                 zmr.ReplaceAmrykany(kon_naz_skrot),
@@ -131,7 +131,7 @@ namespace welrotix
                 zmr.ReplaceAmrykany(kon_naz_skrot),//string knh
                     DateTime.Today.AddDays(dni_z_przodu).Month.ToString(),
                     DateTime.Today.AddDays(dni_z_przodu).Year.ToString(),
-                    NazwaTabeli(Tablica),//string tab
+                    NazwaTabeliAmerykany(Tablica),//string tab
                     Status_ID,
                 sellisttax,//sellisttax
                 "",//string token
@@ -213,7 +213,7 @@ namespace welrotix
                 }
                 string PID = prod[0].Replace(",", ".");
                 int id_poz = 0;
-                string sql5dni = string.Format(@"SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and Prod_id = " + zmr.ReplaceAmrykany(PID) + " order by id_poz desc", NazwaTabeli(Tablica));
+                string sql5dni = string.Format(@"SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and Prod_id = " + zmr.ReplaceAmrykany(PID) + " order by id_poz desc", NazwaTabeliAmerykany(Tablica));
                 string[] t55 = { "id_poz" };
                 string[] id_poz0 = pb1.SQL_Select(user, g, idurzadzenia, sql5dni, t55);
                 try
@@ -229,7 +229,7 @@ namespace welrotix
                 if (id_poz == 0)
                 {
                     pb1.dologuIU(user, g, idurzadzenia, "Dodaję nową pozycję");
-                    string sql6kier = string.Format(@"SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " order by id_poz desc", NazwaTabeli(Tablica));
+                    string sql6kier = string.Format(@"SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " order by id_poz desc", NazwaTabeliAmerykany(Tablica));
                     string[] t5 = { "id_poz" };
                     string[] id_pozmax = pb1.SQL_Select(user, g, idurzadzenia, sql6kier, t5);
                      id_poz = 0;
@@ -250,7 +250,7 @@ namespace welrotix
                     pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_inw_pozycje(Cena):" + cena.Replace(",", "."));
                     pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_inw_pozycje(ILOSC):" + Ilosc.Replace(",", "."));
                     pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_inw_pozycje(id_poz):" + id_poz);
-                    string insp = string.Format(@"Insert into [{0}_ZAWART](DDOUT_ID,PROD_ID,CENAMAG,ilosc_stanfaktyczny,zid_parti,id_poz) Values({1},{2},{3},{4},{5},{6})", NazwaTabeli(Tablica),
+                    string insp = string.Format(@"Insert into [{0}_ZAWART](DDOUT_ID,PROD_ID,CENAMAG,ilosc_stanfaktyczny,zid_parti,id_poz) Values({1},{2},{3},{4},{5},{6})", NazwaTabeliAmerykany(Tablica),
                        zmr.ReplaceAmrykany(ZwrotId), zmr.ReplaceAmrykany(PID), zmr.ReplaceAmrykany(cena.Replace(",", ".")), zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")), 0, id_poz);
                     pb1.dologuIU(user, g, idurzadzenia, "1komenda" + insp);
                     komenda = pb1.WykonajIIN(user, g, idurzadzenia, insp);
@@ -261,7 +261,7 @@ namespace welrotix
                     string sqlupd = "";
                     sqlupd = string.Format(@"update t set ilosc_stanfaktyczny={1} from [{0}_ZAWART] as t 
                         where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and id_poz=" + id_poz + " and prod_id=" + PID,
-                        NazwaTabeli(Tablica),
+                        NazwaTabeliAmerykany(Tablica),
                     zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")));
                     komenda = pb1.WykonajUPD_pusta(user, g, idurzadzenia, sqlupd);
                 }

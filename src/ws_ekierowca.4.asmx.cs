@@ -8,14 +8,8 @@ using System.Globalization;
 
 namespace welrotix
 {
-    [WebService(Namespace = "http://tempuri.org/")]
-    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
-    [System.ComponentModel.ToolboxItem(false)]
-    public class ws_ekierowca : System.Web.Services.WebService
+    public partial class ws_ekierowca : System.Web.Services.WebService
     {
-        private Polaczenie_Baza pb1;
-        private Proste zmr;
-        private ws_emag_procs zmm;
 
         private static string Tabela(string nazwa)
         {

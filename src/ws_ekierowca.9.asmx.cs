@@ -8,14 +8,8 @@ namespace welrotix
     /// <summary>
     /// Summary description for ws_ekierowca
     /// </summary>
-    [WebService(Namespace = "http://tempuri.org/")]
-    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
-    [System.ComponentModel.ToolboxItem(false)]
-    public class ws_ekierowca : System.Web.Services.WebService
+    public partial class ws_ekierowca : System.Web.Services.WebService
     {
-        Polaczenie_Baza pb1;
-        Proste zmr;
-        ws_sys_procs zms;
 
         //00107
         [WebMethod]

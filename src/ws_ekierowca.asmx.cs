@@ -12,9 +12,6 @@ namespace welrotix
     /// <summary>
     /// Summary description for ws_ekierowca
     /// </summary>
-    [WebService(Namespace = "http://tempuri.org/")]
-    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
-    [System.ComponentModel.ToolboxItem(false)]
     public partial class ws_ekierowca : System.Web.Services.WebService
     {
         //POMOCNICZE-------------------------------------------------------------------------------------------------------------

@@ -29,13 +29,13 @@ namespace welrotix
             {
 
 
-                if (!pb1.IsTokenOkIU(userTaltavio: user, database: g, idurzadzenia: idurzadzenia, procedura: "mk_Zamowienia_DajStatus")) { return "Błąd"; }
+                if (!pb1.IsTokenOkIU(user: user, g: g, idurzadzenia: idurzadzenia, procedura: "mk_Zamowienia_DajStatus")) { return "Błąd"; }
                 string s2b = "";
 
                 int dni2 = 0;
                 dni2 = zmr.varlong(dni);
 
-                string greq = zms.SYS_WAR_grpr(user: user, database: g, idurzadzenia: idurzadzenia, pole_filtro: "dz.ID_GRPROD", filtr: zmr.ReplaceAmrykany(grupaPr));
+                string greq = zms.SYS_WAR_grpr(user: user, g: g, idurzadzenia: idurzadzenia, Pole: "dz.ID_GRPROD", grupaPr: zmr.ReplaceAmrykany(grupaPr));
 
                 s2b = string.Format(@"
                         select top 1 dz.status_id from dok_zam as dz where dz.konh_id= isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot = '{0}'), 0)

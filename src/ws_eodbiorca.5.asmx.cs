@@ -19,7 +19,7 @@ namespace welrotix
     [WebService(Namespace = "http://tempuri.org/")]
     [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
     [System.ComponentModel.ToolboxItem(false)]
-    public class ws_eodbiorca : System.Web.Services.WebService
+    public partial class ws_eodbiorca : System.Web.Services.WebService
     {
         private string dokdok = "dok_dd";
         private string dokzwr= "dok_dz";

@@ -7,9 +7,6 @@ using System.Web.Services;
 
 namespace welrotix
 {
-    [WebService(Namespace = "http://tempuri.org/")]
-    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
-    [System.ComponentModel.ToolboxItem(false)]
     public partial class ws_eodbiorca : System.Web.Services.WebService
     {
         #region "SYSTEM"

@@ -14,7 +14,7 @@ namespace welrotix
 {
     public partial class ws_eodbiorcy : System.Web.Services.WebService
     {
-        private static bool LiczbaCalkowita(string wartosc)
+        private static bool CzyLiczbaCalkowita(string wartosc)
         {
             long liczba;
             return long.TryParse(wartosc, NumberStyles.Integer, CultureInfo.InvariantCulture, out liczba);
@@ -34,7 +34,7 @@ namespace welrotix
                    return "mk_Dodaj_zam_pozycje-Błąd(1):";
              }
 
-             if (!LiczbaCalkowita(pid) || (!id_poz.Equals("") && !LiczbaCalkowita(id_poz)))
+             if (!CzyLiczbaCalkowita(pid) || (!id_poz.Equals("") && !CzyLiczbaCalkowita(id_poz)))
              {
                    return "mk_Dodaj_zam_pozycje-Błąd(2):";
              }

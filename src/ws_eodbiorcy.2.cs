@@ -6,14 +6,8 @@ using System.Web.Services;
 
 namespace welrotix
 {
-    [WebService(Namespace = "http://tempuri.org/")]
-    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
-    [System.ComponentModel.ToolboxItem(false)]
-    public class ws_eodbiorcy : System.Web.Services.WebService
+    public partial class ws_eodbiorcy : System.Web.Services.WebService
     {
-        Polaczenie_Baza pb1;
-        Proste zmr;
-        ws_sys_procs zms;
 
         // -----------------------------------------------------------------------------------------
         // -- dostawcy jako id

@@ -11,16 +11,8 @@ namespace welrotix
     /// <summary>
     /// Opis podsumowujący dla ws_eodbiorcy
     /// </summary>
-    [WebService(Namespace = "http://tempuri.org/")]
-    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
-    [System.ComponentModel.ToolboxItem(false)]
-    public class ws_eodbiorcy : System.Web.Services.WebService
+    public partial class ws_eodbiorcy : System.Web.Services.WebService
     {
-        Polaczenie_Baza pb1 = new Polaczenie_Baza();
-        Proste zmr = new Proste();
-        getID zmi = new getID();
-        ws_sys_procs zms = new ws_sys_procs();
-        ws_emag_procs zmm = new ws_emag_procs();
 
         private static string LiczbaSql(string wartosc)
         {

@@ -9,16 +9,9 @@ namespace welrotix
     /// <summary>
     /// Opis podsumowania dla ws_eodbiorcy
     /// </summary>
-    [WebService(Namespace = "http://tempuri.org/")]
-    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
-    [System.ComponentModel.ToolboxItem(false)]
-    public class ws_eodbiorcy : System.Web.Services.WebService
+    public partial class ws_eodbiorcy : System.Web.Services.WebService
     {
 
-
-        Polaczenie_Baza pb1;
-        Proste zmr;
-        string pole_zwr;
 
         /*lista grup DKH*/
         [WebMethod]

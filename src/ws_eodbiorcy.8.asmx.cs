@@ -14,7 +14,7 @@ namespace welrotix
     [WebService(Namespace = "http://tempuri.org/")]
     [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
     [System.ComponentModel.ToolboxItem(false)]
-    public class ws_eodbiorcy : System.Web.Services.WebService
+    public partial class ws_eodbiorcy : System.Web.Services.WebService
     {
         private string t_FT_N = "replace(CAST(";
         private string T_0 = "0";

@@ -2,17 +2,10 @@ using System.Web.Services;
 
 namespace welrotix
 {
-	[WebService(Namespace = "http://tempuri.org/")]
-	[WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
-	[System.ComponentModel.ToolboxItem(false)]
-	public class ws_eodbiorcy : System.Web.Services.WebService
+	public partial class ws_eodbiorcy : System.Web.Services.WebService
 	{
-		Polaczenie_Baza pb1 = new Polaczenie_Baza();
-		Proste zmr = new Proste();
-		getID zmi = new getID();
-		ws_sys_procs zms = new ws_sys_procs();
 
-		private static string LiczbaSql(string wartosc)
+		private static string LiczbaCalkowitaSql(string wartosc)
 		{
 			return long.Parse(wartosc, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture)
 				.ToString(System.Globalization.CultureInfo.InvariantCulture);
@@ -249,7 +242,7 @@ namespace welrotix
                         and dzz.prod_id=p.prod_id
                         order by p.prod_naz_skrot",
 					zmr.ReplaceAmrykany(sklep_skrot),
-					LiczbaSql(zam_id));
+					LiczbaCalkowitaSql(zam_id));
 				string[] pola = new string[] {
 					"prod_id",
 					"id_poz",
@@ -310,7 +303,7 @@ namespace welrotix
 				                            zmi.Conver_Szablony(user, g, idurzadzenia, System.DateTime.Today.AddDays(dni),"0"),
 				                            "",
 				                            war,
-				                            LiczbaSql(czyswiateczne)
+				                            LiczbaCalkowitaSql(czyswiateczne)
 				                          );
 				string[] pola = new string[]{"ok"};
 				string[] war1 = pb1.SQL_Select(user, g, idurzadzenia , zap, pola);
@@ -703,7 +696,7 @@ namespace welrotix
 				                           zmr.ReplaceAmrykany(Sklep_skr),
 				                           war,
 				                           zmr.Dat(user, g, idurzadzenia , dzienY.Date, "Dz.data", dzienY.Date),
-				                           LiczbaSql(czyswiateczne)
+				                           LiczbaCalkowitaSql(czyswiateczne)
 				                          );
 				string USZ2000_ST_prod_grpzalezGOtoweZmie = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp2000!");
 				if (USZ2000_ST_prod_grpzalezGOtoweZmie.Equals("1"))
@@ -743,7 +736,7 @@ namespace welrotix
 				                     zmr.ReplaceAmrykany(Status),
 				                     dzienY.ToString("yyyy-MM-dd HH:mm:ss"),
 				                     zmr.ReplaceAmrykany(GrupaProd),
-				                     LiczbaSql(czyswiateczne),
+				                     LiczbaCalkowitaSql(czyswiateczne),
 				                     "'"+zmr.ReplaceAmrykany(ZRODLO_IMPORTU)+"'"
 				                    );
 

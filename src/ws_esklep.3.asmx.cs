@@ -22,7 +22,7 @@ namespace welrotix
             return decimal.TryParse(wartosc, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out v);
         }
 
-        private static string mk_NazwaTabeli(string nazwa)
+        private string mk_NazwaTabeli(string nazwa)
         {
             return zmr.ReplaceAmrykany(nazwa).Replace("]", "]]");
         }

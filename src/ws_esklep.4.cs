@@ -11,7 +11,7 @@ namespace welrotix
 {
     public partial class ws_esklep : System.Web.Services.WebService
     {
-        private static string NazwaTabeliSql(string nazwa)
+        private static string NazwaTabeliSqlBezNawiasow(string nazwa)
         {
             return nazwa.Replace("]", "]]");
         }
@@ -57,7 +57,7 @@ namespace welrotix
 
                     ///mmid
                     Int32 konh_id = 0;
-                    string s = string.Format("SELECT top 1 konh_id FROM [{0}] where ddout_id=" + zmr.ReplaceAmrykany(MMId) + " ", NazwaTabeliSql(zmr.ReplaceAmrykany(TablDST)));
+                    string s = string.Format("SELECT top 1 konh_id FROM [{0}] where ddout_id=" + zmr.ReplaceAmrykany(MMId) + " ", NazwaTabeliSqlBezNawiasow(zmr.ReplaceAmrykany(TablDST)));
                     string[] w = { "konh_id" };
                     string[] wartosci = pb1.SQL_Select(user, g, idurzadzenia, s, w);
 
@@ -75,7 +75,7 @@ namespace welrotix
                     Int32 id_poz = 0;
                     s = string.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id=" + zmr.ReplaceAmrykany(MMId) 
                     +" and Prod_id = " + zmr.ReplaceAmrykany(pid)
-                    +" order by id_poz desc", NazwaTabeliSql(zmr.ReplaceAmrykany(TablDST)));
+                    +" order by id_poz desc", NazwaTabeliSqlBezNawiasow(zmr.ReplaceAmrykany(TablDST)));
                     string[] w3 = { "id_poz" };
                     string[] wartosci3 = pb1.SQL_Select(user, g, idurzadzenia, s, w3);
 
@@ -97,7 +97,7 @@ namespace welrotix
                     {
                         pb1.dologuIU(user, g, idurzadzenia, "Dodaję nową pozycję");
                         string s1 = string.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id=" + zmr.ReplaceAmrykany(MMId) 
-                        + " order by id_poz desc", NazwaTabeliSql(zmr.ReplaceAmrykany(TablDST)));
+                        + " order by id_poz desc", NazwaTabeliSqlBezNawiasow(zmr.ReplaceAmrykany(TablDST)));
                         string[] w1 = { "id_poz" };
                         string[] wartosci1 = pb1.SQL_Select(user, g, idurzadzenia, s1, w1);
                         id_poz = 0;
@@ -115,7 +115,7 @@ namespace welrotix
                         string wartosc_Cena = "0";
                         pb1.dologuIU(user, g, idurzadzenia, "id_poz:" + id_poz.ToString());
 
-                        string z = NazwaTabeliSql(TablZWR);
+                        string z = NazwaTabeliSqlBezNawiasow(TablZWR);
 
                         string a = string.Format("isnull((SELECT top 1 ZDDOUT_CENA_n_BEZR  FROM [{0}_zawart] as tz inner join [{0}] as t on tz.ddout_id=t.ddout_id where t.konh_id={1} and tz.prod_id={2} order by t.ddout_id desc,id_poz desc),0)",z, konh_id.ToString(), pid);
                         string b = string.Format("isnull((SELECT top 1 ZDDOUT_CENA_B_BEZR  FROM [{0}_zawart] as tz inner join [{0}] as t on tz.ddout_id=t.ddout_id where t.konh_id={1} and tz.prod_id={2} order by t.ddout_id desc,id_poz desc),0)", z, konh_id.ToString(), pid);
@@ -140,7 +140,7 @@ namespace welrotix
                             znak + zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")),
                             "0",
                             znak + zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")),
-                            NazwaTabeliSql(zmr.ReplaceAmrykany(TablDST)),
+                            NazwaTabeliSqlBezNawiasow(zmr.ReplaceAmrykany(TablDST)),
                             id_poz,
                             a,
                             b,
@@ -170,7 +170,7 @@ namespace welrotix
                         }
 
                         string sql512 = "";
-                        sql512 = string.Format(@"update t set Zddout_ilosc={1},ilosc_na_magazyn={1}   from [{0}_ZAWART] as t where ddout_id=" + zmr.ReplaceAmrykany(MMId) + " and id_poz=" + id_poz, NazwaTabeliSql(zmr.ReplaceAmrykany(TablDST)), znak + zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")));
+                        sql512 = string.Format(@"update t set Zddout_ilosc={1},ilosc_na_magazyn={1}   from [{0}_ZAWART] as t where ddout_id=" + zmr.ReplaceAmrykany(MMId) + " and id_poz=" + id_poz, NazwaTabeliSqlBezNawiasow(zmr.ReplaceAmrykany(TablDST)), znak + zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")));
                         rezultat = pb1.WykonajUPD_pusta(user, g, idurzadzenia, sql512);
 
                         if (!zmm.setmagazynDOK_ilosc_(user, g, idurzadzenia, TablDST, MMId, id_poz.ToString(), Ilosc, IdGuida).Equals("wykonano"))
@@ -246,7 +246,7 @@ namespace welrotix
                         {5}
                         and {4} 
                         and status_id=1
-                        ", NazwaTabeliSql(TablDST), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(na_sklep_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today, "D.ddout_data_wyst", DateTime.Today), tmpwhere, zmr.ReplaceAmrykany(sklep_skrot));
+                        ", NazwaTabeliSqlBezNawiasow(TablDST), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(na_sklep_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today, "D.ddout_data_wyst", DateTime.Today), tmpwhere, zmr.ReplaceAmrykany(sklep_skrot));
                     string[] rezultat11 = { "DDOUT_ID" };
 
                     string[] wartosci = pb1.SQL_Select(user, g, idurzadzenia, sql, rezultat11);
@@ -294,7 +294,7 @@ namespace welrotix
                                 zmr.ReplaceAmrykany(na_sklep_skrot),
                                 DateTime.Now.Month.ToString(),
                                 DateTime.Now.Year.ToString(),
-                                NazwaTabeliSql(zmr.ReplaceAmrykany(TablDST)),
+                                NazwaTabeliSqlBezNawiasow(zmr.ReplaceAmrykany(TablDST)),
                                 "", "1", "",
                                 zmr.ReplaceAmrykany(Magazyn),
                                 zmr.ReplaceAmrykany(user),
@@ -310,7 +310,7 @@ namespace welrotix
                     string rezultat212 = pb1.WykonajIIN(user, g, idurzadzenia, sql212222);
                     if (rezultat212.Equals("wykonano"))
                     {
-                        string sql1 = string.Format("SELECT top 1 DDOUT_ID FROM [{0}] order by DDOUT_ID desc", NazwaTabeliSql(TablDST));
+                        string sql1 = string.Format("SELECT top 1 DDOUT_ID FROM [{0}] order by DDOUT_ID desc", NazwaTabeliSqlBezNawiasow(TablDST));
 
                         string[] rezultat1 = { "DDOUT_ID" };
 

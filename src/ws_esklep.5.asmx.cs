@@ -8,13 +8,8 @@ namespace welrotix
     [WebService(Namespace = "http://tempuri.org/")]
     [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
     [System.ComponentModel.ToolboxItem(false)]
-    public class ws_esklep : System.Web.Services.WebService
+    public partial class ws_esklep : System.Web.Services.WebService
     {
-        Polaczenie_Baza pb1 = new Polaczenie_Baza();
-        Proste zmr= new Proste();
-        Wspolne zmw = new Wspolne();
-        getID zmi = new getID();
-        ws_sys_procs zms = new ws_sys_procs();
 
         [WebMethod]
         public string mk_Zamowienia_Lista_pozycje(string user, string g, string idurzadzenia, string sklep_skrot, string grupaPr, string dni, string tryb, string grAso, string kurs, string rodzajzam, string rodzajaso)

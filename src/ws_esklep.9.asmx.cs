@@ -7,7 +7,7 @@ namespace welrotix
 {
     public partial class ws_esklep : System.Web.Services.WebService
     {
-        private static string NazwaTabeli(string nazwa)
+        private static string NazwaTabeliOczyszczona(string nazwa)
         {
             return Regex.Replace(nazwa ?? "", @"[^A-Za-z0-9_\.]", "");
         }
@@ -316,7 +316,7 @@ namespace welrotix
             try
             {
                 if (pb1.IsTokenOkIU(user, g, idurzadzenia, "mk_czy_sa_dokumenty_do_potwierdzenia") == false) return "Błąd";
-                TablDST = NazwaTabeli(TablDST);
+                TablDST = NazwaTabeliOczyszczona(TablDST);
 
                 string p1038 = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1038");
 
@@ -436,7 +436,7 @@ zmr.ReplaceAmrykany(sklep_skrot),
             {
 
                 if (pb1.IsTokenOkIU(user, g, idurzadzenia, "mk_dost_Lista") == false) return "Błąd";
-                TablDST = NazwaTabeli(TablDST);
+                TablDST = NazwaTabeliOczyszczona(TablDST);
                 string wynik = "";
                 int dancux = 0;
 
@@ -502,7 +502,7 @@ zmr.ReplaceAmrykany(sklep_skrot),
             {
 
                 if (pb1.IsTokenOkIU(user, g, idurzadzenia, "mk_MM_Lista_pozycje") == false) return "Błąd";
-                TablDST = NazwaTabeli(TablDST);
+                TablDST = NazwaTabeliOczyszczona(TablDST);
                 string wynik = "";
 
                 int dancux = 0;

@@ -7,15 +7,8 @@ using System.Web.Services;
 
 namespace welrotix
 {
-    [WebService(Namespace = "http://tempuri.org/")]
-    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
-    [System.ComponentModel.ToolboxItem(false)]
-    public class ws_esklep : System.Web.Services.WebService
+    public partial class ws_esklep : System.Web.Services.WebService
     {
-        Polaczenie_Baza pb1 = new Polaczenie_Baza();
-        Proste zmr = new Proste();
-        getID zmi = new getID();
-        ws_sys_procs zms = new ws_sys_procs();
 
         [WebMethod]
         public string SYS_katoteka_kontrahenta(string user, string g, string idurzadzenia, string konh_skrot)
@@ -192,7 +185,7 @@ namespace welrotix
                         where s.[konh_naz_skrot] = '{0}' 
                         and dz.zam_id={1}
                         and dzz.prod_id=p.prod_id
-                        order by p.prod_naz_skrot", zmr.ReplaceAmrykany(sklep_skrot), LiczbaSql(zam_id));
+                        order by p.prod_naz_skrot", zmr.ReplaceAmrykany(sklep_skrot), LiczbaCalkowitaSql(zam_id));
                 string[] tabela = { "prod_id", "id_poz", "prod_naz_skrot", "ilosc1", "ilosc2", "opis", "sys_op" };
                 return pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, q, tabela, "#", "!@$!");
             }
@@ -222,7 +215,7 @@ namespace welrotix
                     and dz.konh_id = isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot = '{0}'), 0)
                     and dz.id_rodzaju_szablonu = isnull((select top 1 kp.id_rodzaju_szablonu from kontrahenci_parametry as kp where kp.konh_id = dz.konh_id), 0)
                     {4}
-                    ", zmr.ReplaceAmrykany(Sklep_skr), "", zmi.Conver_Szablony(user, g, idurzadzenia, DateTime.Today.AddDays(dni), "0"), "", zapytanieGP, LiczbaSql(czyswiateczne));
+                    ", zmr.ReplaceAmrykany(Sklep_skr), "", zmi.Conver_Szablony(user, g, idurzadzenia, DateTime.Today.AddDays(dni), "0"), "", zapytanieGP, LiczbaCalkowitaSql(czyswiateczne));
                 string[] tabela_p = { "ok" };
                 string[] odp = pb1.SQL_Select(user, g, idurzadzenia, q, tabela_p);
                 try
@@ -468,7 +461,7 @@ namespace welrotix
                         and {2}
                         {1}
                         and czyswiateczne={3}
-                        ", zmr.ReplaceAmrykany(Sklep_skr), zapytanieGP, zmr.Dat(user, g, idurzadzenia, dzienOK.Date, @"Dz.data", dzienOK.Date), LiczbaSql(czyswiateczne));
+                        ", zmr.ReplaceAmrykany(Sklep_skr), zapytanieGP, zmr.Dat(user, g, idurzadzenia, dzienOK.Date, @"Dz.data", dzienOK.Date), LiczbaCalkowitaSql(czyswiateczne));
                 string zrodlo = "eSklep." + user + "." + g + "'";
                 string xzr = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
                 if (xzr.Equals("1"))
@@ -501,7 +494,7 @@ namespace welrotix
                                 ,{4}
                                 ,{5}
                                 ,isnull((select top 1 3 FROM kontrahenci where konh_naz_skrot<>'' and konh_naz_skrot= '{0}' and DOKRODZ_ID=4),1)
-                                )", zmr.ReplaceAmrykany(Sklep_skr), zmr.ReplaceAmrykany(Status), dzienOK.ToString("yyyy-MM-dd"), zmr.ReplaceAmrykany(GrupaProd), LiczbaSql(czyswiateczne), "'" + zmr.ReplaceAmrykany(zrodlo) + "'");
+                                )", zmr.ReplaceAmrykany(Sklep_skr), zmr.ReplaceAmrykany(Status), dzienOK.ToString("yyyy-MM-dd"), zmr.ReplaceAmrykany(GrupaProd), LiczbaCalkowitaSql(czyswiateczne), "'" + zmr.ReplaceAmrykany(zrodlo) + "'");
                 string odp2 = pb1.WykonajIIN_pusta(user, g, idurzadzenia, zapytania_1);
                 if (odp2.Equals("wykonano"))
                 {
@@ -534,7 +527,7 @@ namespace welrotix
                 return "Błąd";
             }
         }
-        private static string LiczbaSql(string wartosc)
+        private static string LiczbaCalkowitaSql(string wartosc)
         {
             return long.Parse(wartosc, NumberStyles.Integer, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
         }

@@ -8,8 +8,23 @@ namespace welrotix
     using System.Globalization;
     using System.Net.Mail;
 
+    [WebService(Namespace = "http://tempuri.org/")]
+    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
+    [System.ComponentModel.ToolboxItem(false)]
     public partial class ws_esklepy : System.Web.Services.WebService
     {
+        Polaczenie_Baza pb1 = new Polaczenie_Baza("mainsub", "SQL_Authentication", "esklepy");
+        Proste zmr = new Proste();
+        getID zmi = new getID();
+        ws_sys_procs zms = new ws_sys_procs();
+        ws_emag_procs zmm = new ws_emag_procs();
+
+        // Produkty na sklepie: ta sama odpowiedź co w aplikacji odbiorcy (ws_eodbiorca).
+        private string Wypisz_Produkty_skrot_na_sklepie_odp(string user, string g, string idurzadzenia, string sklep_skrot, string prod_skrot)
+        {
+            return new ws_eodbiorca().Wypisz_Produkty_skrot_na_sklepie_odp(user, g, idurzadzenia, sklep_skrot, prod_skrot);
+        }
+
         #region zamówienia
         /// <summary>
         /// Dodaje zamówienie : (dodaj,popraw,wyczyść}

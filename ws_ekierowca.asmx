@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="welrotix.ws_ekierowca" %>
