@@ -23,7 +23,7 @@ CREATE TABLE [dbo].[UZYTKOWNICY] (
     [ActEMagazyn] int NOT NULL DEFAULT 0, [ActEMagazyn_z] nvarchar(200) DEFAULT '', [ActEMagazyn_z_dta] datetime, [ActEMagazyn_w_dta] datetime,
     [ActEMpMw] int NOT NULL DEFAULT 0, [ActEMpMw_z] nvarchar(200) DEFAULT '', [ActEMpMw_z_dta] datetime, [ActEMpMw_w_dta] datetime,
     [ActEWydawka] int NOT NULL DEFAULT 0, [ActEWydawka_z] nvarchar(200) DEFAULT '', [ActEWydawka_z_dta] datetime, [ActEWydawka_w_dta] datetime,
-    [ActeOdbiorcy] int NOT NULL DEFAULT 0, [ActeOdbiorcy_z] nvarchar(200) DEFAULT '', [ActeOdbiorcy_z_dta] datetime, [ActeOdbiorcy_w_dta] datetime
+    [ActeOdbiorcy] int NOT NULL DEFAULT 0, [ActeOdbiorcy_z] nvarchar(200) DEFAULT '', [ActeOdbiorcy_z_dta] datetime, [ActeOdbiorcy_w_dta] datetime, [widocznynasklepach] int DEFAULT 0
 )
 GO
 -- devices (scales, tills, handhelds)
@@ -46,7 +46,8 @@ CREATE TABLE [dbo].[KONTRAHENCI] (
     [KONH_KODPOCZTOWY] nvarchar(10) DEFAULT '', [KONH_MIEJSCOWOSC] nvarchar(100) DEFAULT '', [KONH_ULICA] nvarchar(100) DEFAULT '',
     [KONH_TEL] nvarchar(50) DEFAULT '', [eMAIL1] nvarchar(100) DEFAULT '', [MiejsceOdbioru] nvarchar(100) DEFAULT '',
     [ACT_BUY_sklep] int DEFAULT 0, [RKONH_NAZWA_ID] nvarchar(50) DEFAULT '', [KARTOTEKAKH] nvarchar(20) DEFAULT '', [kier_id] int DEFAULT 0, [KodKierUKL] int DEFAULT 0, [fplat_nazwa_id] nvarchar(50) DEFAULT '', [FPLAT_DNI_ZWLOKI] int DEFAULT 0,
-    [kier_id1] int DEFAULT 0, [kier_id2] int DEFAULT 0, [kier_id3] int DEFAULT 0, [kier_id4] int DEFAULT 0, [kier_id5] int DEFAULT 0, [kier_id6] int DEFAULT 0, [kier_id7] int DEFAULT 0, [kier_id8] int DEFAULT 0
+    [kier_id1] int DEFAULT 0, [kier_id2] int DEFAULT 0, [kier_id3] int DEFAULT 0, [kier_id4] int DEFAULT 0, [kier_id5] int DEFAULT 0, [kier_id6] int DEFAULT 0, [kier_id7] int DEFAULT 0, [kier_id8] int DEFAULT 0,
+    [DOKRODZ_ID] int DEFAULT 0, [DOZAM] int DEFAULT 0, [przedstawiciel] nvarchar(100) DEFAULT ''
 )
 GO
 -- products, their groups, till codes and parameters
@@ -55,11 +56,13 @@ CREATE TABLE [dbo].[PRODUKTY] (
     [rodzaj] nvarchar(20) DEFAULT '', [STVAT_ID] nvarchar(10) DEFAULT '23', [prod_kod] nvarchar(50) DEFAULT '', [prod_numer_id] nvarchar(50) DEFAULT '',
     [PROD_KOD_EAN] nvarchar(50) DEFAULT '', [prod_jed] nvarchar(10) DEFAULT 'szt', [jednostkaceny] nvarchar(10) DEFAULT 'szt', [WAG_PROD] decimal(19,4) DEFAULT 0,
     [OKRES_PRZYDATNOSCI] int DEFAULT 0, [naz_w_kasie] nvarchar(100) DEFAULT '', [wazone] int DEFAULT 0, [ILOSC_WAGADLASPRZEDAZY] decimal(19,4) DEFAULT 0,
-    [ACT_SALE_SKLEP] int DEFAULT 0, [prod_on] int DEFAULT 0, [data_operacji] datetime DEFAULT GETDATE(), [grupa] nvarchar(50) DEFAULT '', [id_grprod] int DEFAULT 0, [grupa3] nvarchar(50) DEFAULT '', [grupa4] nvarchar(50) DEFAULT '', [grupa5] nvarchar(50) DEFAULT '', [grupa6] nvarchar(50) DEFAULT '', [act_sale] int DEFAULT 0, [act_buy] int DEFAULT 0
+    [ACT_SALE_SKLEP] int DEFAULT 0, [prod_on] int DEFAULT 0, [data_operacji] datetime DEFAULT GETDATE(), [grupa] nvarchar(50) DEFAULT '', [id_grprod] int DEFAULT 0, [grupa3] nvarchar(50) DEFAULT '', [grupa4] nvarchar(50) DEFAULT '', [grupa5] nvarchar(50) DEFAULT '', [grupa6] nvarchar(50) DEFAULT '', [act_sale] int DEFAULT 0, [act_buy] int DEFAULT 0, [grupa7] nvarchar(50) DEFAULT '', [act_mobile_sklep] int DEFAULT 0, [actswietamob] int DEFAULT 0,
+    [DOZAM] int DEFAULT 0, [act_zwr] int DEFAULT 0, [act_ezam] int DEFAULT 0, [czymusibycwprowadzone] int DEFAULT 0, [no_act_rei_sklep] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[PRODUKTY_PARAMETRY] ([PROD_ID] int PRIMARY KEY, [id_drukarki_kuchennej] int DEFAULT 0, [id_drukarki_barowej] int DEFAULT 0,
-    [IMGD] varbinary(max), [IMGM] varbinary(max), [act_Ewydawka] int DEFAULT 0)
+    [IMGD] varbinary(max), [IMGM] varbinary(max), [act_Ewydawka] int DEFAULT 0, [wielkoscopak] decimal(19,4) DEFAULT 0,
+    [czynieprod_1] int DEFAULT 0, [czynieprodsw_1] int DEFAULT 0, [czynieprod_2] int DEFAULT 0, [czynieprodsw_2] int DEFAULT 0, [czynieprod_3] int DEFAULT 0, [czynieprodsw_3] int DEFAULT 0, [czynieprod_4] int DEFAULT 0, [czynieprodsw_4] int DEFAULT 0, [czynieprod_5] int DEFAULT 0, [czynieprodsw_5] int DEFAULT 0, [czynieprod_6] int DEFAULT 0, [czynieprodsw_6] int DEFAULT 0, [czynieprod_7] int DEFAULT 0, [czynieprodsw_7] int DEFAULT 0, [czynieprod_8] int DEFAULT 0, [czynieprodsw_8] int DEFAULT 0)
 GO
 CREATE TABLE [dbo].[PRODUKTY_KODY_KAS] ([PROD_ID] int NOT NULL, [Nr_w_kasie] int NOT NULL, [NR_KODU] int DEFAULT 0)
 GO
@@ -110,7 +113,7 @@ CREATE TABLE [dbo].[DOK_PAR] (
     [Kwota_kar] decimal(19,2) DEFAULT 0, [Kwota_prz] decimal(19,2) DEFAULT 0, [Kwota_kWL] decimal(19,2) DEFAULT 0, [Kwota_deg] decimal(19,2) DEFAULT 0,
     [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
-    [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0
+    [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [wart_kp] decimal(19,2) DEFAULT 0, [wart_dd] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PAR_ZAWART] (
@@ -118,7 +121,7 @@ CREATE TABLE [dbo].[DOK_PAR_ZAWART] (
     [ZDDOUT_CENA_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_CENA_B] decimal(19,2) DEFAULT 0,
     [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_ILOSC] decimal(19,4) DEFAULT 0, [zddout_ilosc_mag_wyd] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [nr_paragonu] nvarchar(50) DEFAULT '', [ZAW_FAKOUT_WYST] nvarchar(50) DEFAULT '', [zddout_vat] nvarchar(10),
-    [nr_larty_klienta] nvarchar(50) DEFAULT '', [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zkonh_id] int DEFAULT 0
+    [nr_larty_klienta] nvarchar(50) DEFAULT '', [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zkonh_id] int DEFAULT 0, [zdata_operacji] datetime DEFAULT GETDATE()
 )
 GO
 CREATE TABLE [dbo].[DOK_PAR_POS] (
@@ -158,13 +161,13 @@ CREATE TABLE [dbo].[DOK_FAK] (
     [nr_wyjazdu] int DEFAULT 0, [kier_id] int DEFAULT 0, [DDOUT_TERMIN_ZAPLATY] datetime, [smz_id] int DEFAULT 0,
     [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
-    [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0
+    [vat5] decimal(19,2) DEFAULT 0, [n5] decimal(19,2) DEFAULT 0, [wart_kp] decimal(19,2) DEFAULT 0, [wart_dd] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_FAK_ZAWART] (
     [COUNTT] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [PROD_ID] int, [id_poz] int, [nr_pozycji] nvarchar(100), [NAZWA_ASORT] nvarchar(200),
     [ZDDOUT_CENA_N] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_N] decimal(19,2) DEFAULT 0, [ZDDOUT_CENA_B] decimal(19,2) DEFAULT 0,
-    [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_ILOSC] decimal(19,4) DEFAULT 0, [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [zddout_vat] nvarchar(10), [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zkonh_id] int DEFAULT 0
+    [ZDDOUT_WART_B] decimal(19,2) DEFAULT 0, [ZDDOUT_ILOSC] decimal(19,4) DEFAULT 0, [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [zddout_vat] nvarchar(10), [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zkonh_id] int DEFAULT 0, [zdata_operacji] datetime DEFAULT GETDATE()
 )
 GO
 -- places and tables of a restaurant
@@ -179,12 +182,14 @@ CREATE TABLE [dbo].[Karty_lojalnosciowe] (
 )
 GO
 -- customers' orders, a quantity per delivery run (ilosc1..ilosc8)
-CREATE TABLE [dbo].[DOK_ZAM] ([ZAM_ID] int IDENTITY(1,1) PRIMARY KEY, [KONH_ID] int, [DATA] datetime, [tryb] int DEFAULT 0, [id_grprod] int DEFAULT 0)
+CREATE TABLE [dbo].[DOK_ZAM] ([ZAM_ID] int IDENTITY(1,1) PRIMARY KEY, [KONH_ID] int, [DATA] datetime, [tryb] int DEFAULT 0, [id_grprod] int DEFAULT 0,
+    [STATUS_ID] int DEFAULT 0, [czyswiateczne] int DEFAULT 0, [ZRODLO_IMPORTU] nvarchar(50) DEFAULT '', [OdbiorcaStr] nvarchar(200) DEFAULT '', [zdata_utworzenia] datetime DEFAULT GETDATE(), [data_potwierdzenia_przez_sklep] datetime)
 GO
 CREATE TABLE [dbo].[DOK_ZAM_ZAWART] (
     [countt] int IDENTITY(1,1) PRIMARY KEY, [ZAM_ID] int, [PROD_ID] int,
     [ilosc1] decimal(19,6) DEFAULT 0, [ilosc2] decimal(19,6) DEFAULT 0, [ilosc3] decimal(19,6) DEFAULT 0, [ilosc4] decimal(19,6) DEFAULT 0,
-    [ilosc5] decimal(19,6) DEFAULT 0, [ilosc6] decimal(19,6) DEFAULT 0, [ilosc7] decimal(19,6) DEFAULT 0, [ilosc8] decimal(19,6) DEFAULT 0
+    [ilosc5] decimal(19,6) DEFAULT 0, [ilosc6] decimal(19,6) DEFAULT 0, [ilosc7] decimal(19,6) DEFAULT 0, [ilosc8] decimal(19,6) DEFAULT 0,
+    [id_poz] int DEFAULT 0, [wyjazd] int DEFAULT 0, [ilosc_wds] decimal(19,6) DEFAULT 0, [zlogin_id] int DEFAULT 0, [zdata_operacji] datetime DEFAULT GETDATE()
 )
 GO
 -- routes and the drivers on them per day and run
@@ -196,7 +201,7 @@ CREATE TABLE [dbo].[trasy_dni] (
 )
 GO
 CREATE TABLE [dbo].[DOK_ZAM_KIEROWCY] (
-    [ZAM_ID] int, [kier_id1] int DEFAULT 0, [kier_id2] int DEFAULT 0, [kier_id3] int DEFAULT 0, [kier_id4] int DEFAULT 0,
+    [ZAM_ID] int, [wyjazd] int DEFAULT 0, [kier_id1] int DEFAULT 0, [kier_id2] int DEFAULT 0, [kier_id3] int DEFAULT 0, [kier_id4] int DEFAULT 0,
     [kier_id5] int DEFAULT 0, [kier_id6] int DEFAULT 0, [kier_id7] int DEFAULT 0, [kier_id8] int DEFAULT 0
 )
 GO
@@ -207,7 +212,7 @@ CREATE TABLE [dbo].[DOK_MW] (
     [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
     [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
     [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
-    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100), [numer_dok_wis] nvarchar(50) DEFAULT '', [data_potwierdzenia_przez_sklep] datetime, [PodTypDokumentu] int DEFAULT 0,
     [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
     [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
@@ -219,7 +224,7 @@ CREATE TABLE [dbo].[DOK_MW] (
 )
 GO
 CREATE TABLE [dbo].[DOK_MW_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -235,7 +240,7 @@ CREATE TABLE [dbo].[DOK_DAR] (
     [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
     [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
     [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
-    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100), [numer_dok_wis] nvarchar(50) DEFAULT '', [data_potwierdzenia_przez_sklep] datetime, [PodTypDokumentu] int DEFAULT 0,
     [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
     [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
@@ -247,7 +252,7 @@ CREATE TABLE [dbo].[DOK_DAR] (
 )
 GO
 CREATE TABLE [dbo].[DOK_DAR_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -263,7 +268,7 @@ CREATE TABLE [dbo].[DOK_FWE] (
     [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
     [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
     [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
-    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100), [numer_dok_wis] nvarchar(50) DEFAULT '', [data_potwierdzenia_przez_sklep] datetime, [PodTypDokumentu] int DEFAULT 0,
     [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
     [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
@@ -275,7 +280,7 @@ CREATE TABLE [dbo].[DOK_FWE] (
 )
 GO
 CREATE TABLE [dbo].[DOK_FWE_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -291,7 +296,7 @@ CREATE TABLE [dbo].[DOK_PRO] (
     [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
     [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
     [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
-    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100), [numer_dok_wis] nvarchar(50) DEFAULT '', [data_potwierdzenia_przez_sklep] datetime, [PodTypDokumentu] int DEFAULT 0,
     [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
     [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
@@ -303,7 +308,7 @@ CREATE TABLE [dbo].[DOK_PRO] (
 )
 GO
 CREATE TABLE [dbo].[DOK_PRO_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -319,7 +324,7 @@ CREATE TABLE [dbo].[DOK_PRP] (
     [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
     [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
     [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
-    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100), [numer_dok_wis] nvarchar(50) DEFAULT '', [data_potwierdzenia_przez_sklep] datetime, [PodTypDokumentu] int DEFAULT 0,
     [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
     [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
@@ -331,7 +336,7 @@ CREATE TABLE [dbo].[DOK_PRP] (
 )
 GO
 CREATE TABLE [dbo].[DOK_PRP_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -347,7 +352,7 @@ CREATE TABLE [dbo].[DOK_PRS] (
     [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
     [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
     [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
-    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100), [numer_dok_wis] nvarchar(50) DEFAULT '', [data_potwierdzenia_przez_sklep] datetime, [PodTypDokumentu] int DEFAULT 0,
     [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
     [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
@@ -359,7 +364,7 @@ CREATE TABLE [dbo].[DOK_PRS] (
 )
 GO
 CREATE TABLE [dbo].[DOK_PRS_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -375,7 +380,7 @@ CREATE TABLE [dbo].[DOK_PZS] (
     [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
     [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
     [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
-    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100), [numer_dok_wis] nvarchar(50) DEFAULT '', [data_potwierdzenia_przez_sklep] datetime, [PodTypDokumentu] int DEFAULT 0,
     [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
     [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
@@ -387,7 +392,7 @@ CREATE TABLE [dbo].[DOK_PZS] (
 )
 GO
 CREATE TABLE [dbo].[DOK_PZS_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -403,7 +408,7 @@ CREATE TABLE [dbo].[DOK_MMZ] (
     [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
     [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
     [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
-    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100), [numer_dok_wis] nvarchar(50) DEFAULT '', [data_potwierdzenia_przez_sklep] datetime, [PodTypDokumentu] int DEFAULT 0,
     [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
     [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
@@ -415,7 +420,7 @@ CREATE TABLE [dbo].[DOK_MMZ] (
 )
 GO
 CREATE TABLE [dbo].[DOK_MMZ_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -431,7 +436,7 @@ CREATE TABLE [dbo].[DOK_ZPF] (
     [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
     [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
     [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
-    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100), [numer_dok_wis] nvarchar(50) DEFAULT '', [data_potwierdzenia_przez_sklep] datetime, [PodTypDokumentu] int DEFAULT 0,
     [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
     [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
@@ -443,7 +448,7 @@ CREATE TABLE [dbo].[DOK_ZPF] (
 )
 GO
 CREATE TABLE [dbo].[DOK_ZPF_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -459,7 +464,7 @@ CREATE TABLE [dbo].[DOK_REI] (
     [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
     [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
     [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
-    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100), [numer_dok_wis] nvarchar(50) DEFAULT '', [data_potwierdzenia_przez_sklep] datetime, [PodTypDokumentu] int DEFAULT 0,
     [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
     [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
@@ -471,7 +476,7 @@ CREATE TABLE [dbo].[DOK_REI] (
 )
 GO
 CREATE TABLE [dbo].[DOK_REI_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -487,7 +492,7 @@ CREATE TABLE [dbo].[DOK_PZ] (
     [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
     [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
     [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
-    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100), [numer_dok_wis] nvarchar(50) DEFAULT '', [data_potwierdzenia_przez_sklep] datetime, [PodTypDokumentu] int DEFAULT 0,
     [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
     [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
@@ -499,7 +504,7 @@ CREATE TABLE [dbo].[DOK_PZ] (
 )
 GO
 CREATE TABLE [dbo].[DOK_PZ_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -515,7 +520,7 @@ CREATE TABLE [dbo].[DOK_ZAK] (
     [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
     [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
     [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
-    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100), [numer_dok_wis] nvarchar(50) DEFAULT '', [data_potwierdzenia_przez_sklep] datetime, [PodTypDokumentu] int DEFAULT 0,
     [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
     [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
@@ -527,7 +532,7 @@ CREATE TABLE [dbo].[DOK_ZAK] (
 )
 GO
 CREATE TABLE [dbo].[DOK_ZAK_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -543,7 +548,7 @@ CREATE TABLE [dbo].[DOK_MP] (
     [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
     [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
     [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
-    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100), [numer_dok_wis] nvarchar(50) DEFAULT '', [data_potwierdzenia_przez_sklep] datetime, [PodTypDokumentu] int DEFAULT 0,
     [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
     [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
@@ -555,7 +560,7 @@ CREATE TABLE [dbo].[DOK_MP] (
 )
 GO
 CREATE TABLE [dbo].[DOK_MP_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -571,7 +576,7 @@ CREATE TABLE [dbo].[DOK_DD] (
     [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
     [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
     [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
-    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100), [numer_dok_wis] nvarchar(50) DEFAULT '', [data_potwierdzenia_przez_sklep] datetime, [PodTypDokumentu] int DEFAULT 0,
     [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
     [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
@@ -583,7 +588,7 @@ CREATE TABLE [dbo].[DOK_DD] (
 )
 GO
 CREATE TABLE [dbo].[DOK_DD_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -599,7 +604,7 @@ CREATE TABLE [dbo].[DOK_RW] (
     [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
     [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
     [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
-    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100), [numer_dok_wis] nvarchar(50) DEFAULT '', [data_potwierdzenia_przez_sklep] datetime, [PodTypDokumentu] int DEFAULT 0,
     [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
     [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
@@ -611,7 +616,7 @@ CREATE TABLE [dbo].[DOK_RW] (
 )
 GO
 CREATE TABLE [dbo].[DOK_RW_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -627,7 +632,7 @@ CREATE TABLE [dbo].[DOK_DZ] (
     [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
     [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
     [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
-    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100), [numer_dok_wis] nvarchar(50) DEFAULT '', [data_potwierdzenia_przez_sklep] datetime, [PodTypDokumentu] int DEFAULT 0,
     [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
     [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
@@ -639,7 +644,7 @@ CREATE TABLE [dbo].[DOK_DZ] (
 )
 GO
 CREATE TABLE [dbo].[DOK_DZ_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -655,7 +660,7 @@ CREATE TABLE [dbo].[DOK_PW] (
     [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [DDOUT_DATA_SPRZ] datetime, [data_mag] datetime, [data_operacji] datetime,
     [KONH_ID] int DEFAULT 0, [STATUS_ID] int DEFAULT 0, [MAGAZYN_ID] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [id_sklepu] int DEFAULT 0,
     [id_trasy] int DEFAULT 0, [Kier_ID] int DEFAULT 0, [zmiany_nr] nvarchar(10) DEFAULT '', [smz_id] int DEFAULT 0, [mwp_id] int DEFAULT 0,
-    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100),
+    [id_gk] nvarchar(20) DEFAULT '', [Nr_zm_prod] nvarchar(20) DEFAULT '', [DDOUT_NUMER] nvarchar(50), [num_ndok] int, [FAKOUT_WYST] nvarchar(100), [numer_dok_wis] nvarchar(50) DEFAULT '', [data_potwierdzenia_przez_sklep] datetime, [PodTypDokumentu] int DEFAULT 0,
     [RodzDok] int, [drukowano] int DEFAULT 0, [odbrutto] int DEFAULT 0, [rabat] decimal(19,2) DEFAULT 0, [b_rabat_n] decimal(19,2) DEFAULT 0,
     [b_rabat_v] decimal(19,2) DEFAULT 0, [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0,
     [vat23] decimal(19,2) DEFAULT 0, [n23] decimal(19,2) DEFAULT 0, [vat8] decimal(19,2) DEFAULT 0, [n8] decimal(19,2) DEFAULT 0,
@@ -667,7 +672,7 @@ CREATE TABLE [dbo].[DOK_PW] (
 )
 GO
 CREATE TABLE [dbo].[DOK_PW_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -694,8 +699,9 @@ CREATE TABLE [dbo].[STANY_MAGAZYNOWE_WYC] (
 GO
 -- messages between drivers, customers and the office, and the drivers' last positions
 CREATE TABLE [dbo].[KONTRAHENCI_SPRAWY] (
-    [countt] int IDENTITY(1,1) PRIMARY KEY, [ID_TRASY] int, [KONH_ID] int, [ODKOGO] nvarchar(100), [DOKOGO] nvarchar(100),
-    [OPIS] nvarchar(max), [DATA] datetime, [data_odczytu] datetime
+    [id_sprawy] int IDENTITY(1,1) PRIMARY KEY, [ID_TRASY] int, [KONH_ID] int, [ODKOGO] nvarchar(100), [DOKOGO] nvarchar(100),
+    [OPIS] nvarchar(max), [DATA] datetime, [data_odczytu] datetime, [id_sklepu] int DEFAULT 0, [StatusID] int DEFAULT 0, [rodzajid] int DEFAULT 0,
+    [wiadomosckrotka] int DEFAULT 0, [sys_opis_operacji] nvarchar(500) DEFAULT '', [login_id_powiadomienia_str] nvarchar(200) DEFAULT '', [Data_Set_wykonano] datetime
 )
 GO
 CREATE TABLE [dbo].[kierowca_pozycja_aktualna] ([id_trasy] int, [pozycja] nvarchar(200), [data] datetime)
@@ -734,7 +740,7 @@ GO
 CREATE TABLE [dbo].[S_Grupy_Kontrahentow] ([id_GrKonh] int IDENTITY(1,1) PRIMARY KEY, [Grupa_Konh] nvarchar(100))
 GO
 CREATE TABLE [dbo].[KONTRAHENCI_KIEROWCY] (
-    [konh_id] int, [wyjazd] int DEFAULT 0, [kier_id1] int DEFAULT 0, [kier_id2] int DEFAULT 0, [kier_id3] int DEFAULT 0, [kier_id4] int DEFAULT 0,
+    [konh_id] int, [wyjazd] int DEFAULT 0, [SZABLON] nvarchar(50) DEFAULT '', [ID_GRPROD] int DEFAULT 0, [czyswiateczne] int DEFAULT 0, [kier_id1] int DEFAULT 0, [kier_id2] int DEFAULT 0, [kier_id3] int DEFAULT 0, [kier_id4] int DEFAULT 0,
     [kier_id5] int DEFAULT 0, [kier_id6] int DEFAULT 0, [kier_id7] int DEFAULT 0, [kier_id8] int DEFAULT 0
 )
 GO
@@ -777,7 +783,7 @@ CREATE TABLE [dbo].[S_LINIEPRODUKCYJNE] (
 GO
 CREATE TABLE [dbo].[UZYTKOWNICY_MAGAZYNY] ([user_id] int, [Magazyn_id] int, [addmenu] nvarchar(200) DEFAULT '')
 GO
-CREATE TABLE [dbo].[KONTRAHENCI_PARAMETRY] ([konh_id] int, [jestsklepStacionarny] int DEFAULT 0, [ActMagazyn] int DEFAULT 0)
+CREATE TABLE [dbo].[KONTRAHENCI_PARAMETRY] ([konh_id] int, [jestsklepStacionarny] int DEFAULT 0, [ActMagazyn] int DEFAULT 0, [id_rodzaju_szablonu] int DEFAULT 0)
 GO
 CREATE TABLE [dbo].[DOK_ZDJECIA] (
     [countt] int IDENTITY(1,1) PRIMARY KEY, [dok_rodz_id] int, [dok_ID] int, [ZDJECIE_NAZWAPLIKU] nvarchar(200), [ZDJECIE_RODZAJ] nvarchar(20),
@@ -788,4 +794,73 @@ CREATE TABLE [dbo].[ZAPOTRZEBOWANIE_ZAMOWIENIA] (
     [magazyn_id] int, [sklep_id] int, [id_grprod] int, [prod_id] int, [data] datetime, [ilosc] decimal(19,4) DEFAULT 0,
     [iloscmag] decimal(19,4) DEFAULT 0, [pojopakwania] decimal(19,4) DEFAULT 0
 )
+GO
+-- the shop, driver and customer apps (ws_ekierowca, ws_eodbiorca, ws_eodbiorcy, ws_esklep, ws_esklepy):
+-- order templates per weekday, comments and cake features of order lines, order kinds and cake-order fields
+CREATE TABLE [dbo].[DOK_ZAM_SZABLONY] (
+    [countt] int IDENTITY(1,1) PRIMARY KEY, [konh_id] int, [id_sklepu] int DEFAULT 0, [dzien] nvarchar(20), [czyswiateczne] int DEFAULT 0,
+    [ACTIVE] int DEFAULT -1, [id_rodzaju_szablonu] int DEFAULT 0, [ID_GRPROD] int DEFAULT 0, [tryb] int DEFAULT 0, [wyjazd] int DEFAULT 0,
+    [prod_id] int, [znacznikwydruku] int DEFAULT 0, [ilosc1] decimal(19,6) DEFAULT 0, [ilosc2] decimal(19,6) DEFAULT 0, [ilosc3] decimal(19,6) DEFAULT 0,
+    [ilosc4] decimal(19,6) DEFAULT 0, [ilosc5] decimal(19,6) DEFAULT 0, [ilosc6] decimal(19,6) DEFAULT 0, [ilosc7] decimal(19,6) DEFAULT 0, [ilosc8] decimal(19,6) DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[DOK_ZAM_KOMENTARZE] (
+    [countt] int IDENTITY(1,1) PRIMARY KEY, [zam_id] int, [prod_id] int, [id_poz] int DEFAULT 0, [wyjazd] int DEFAULT 0,
+    [OdbiorcaStr1] nvarchar(200) DEFAULT '', [tekst0] nvarchar(max) DEFAULT '', [TEKST1] nvarchar(max) DEFAULT '', [tekst2] nvarchar(max) DEFAULT '', [tekst3] nvarchar(max) DEFAULT ''
+)
+GO
+CREATE TABLE [dbo].[DOK_ZAM_ZAWART_CECHY] (
+    [countt] int IDENTITY(1,1) PRIMARY KEY, [zam_id] int, [kurs] int DEFAULT 0, [wyjazd] int DEFAULT 0, [prod_id] int, [id_poz] int DEFAULT 0,
+    [NRCECHY] int, [sur_id] int DEFAULT 0, [OpisCechy] nvarchar(500) DEFAULT ''
+)
+GO
+CREATE TABLE [dbo].[S_zamowienia_rodzaje] ([ID_RODZAJU_ZAM] int IDENTITY(1,1) PRIMARY KEY, [nazwa] nvarchar(100), [warunekzapytanie] nvarchar(500) DEFAULT '', [ACTIVE] int DEFAULT -1, [act_ezam] int DEFAULT -1)
+GO
+CREATE TABLE [dbo].[S_Zamowienia_detal] (
+    [id_lp] int IDENTITY(1,1) PRIMARY KEY, [Nazwa] nvarchar(100), [id_cechy] int DEFAULT 0, [rodzajpola] int DEFAULT 0, [komunikat] nvarchar(200) DEFAULT '', [active] int DEFAULT -1
+)
+GO
+CREATE TABLE [dbo].[S_Zamowienia_detal_slownik] ([id_lp] int IDENTITY(1,1) PRIMARY KEY, [id_zd] int, [nazwa] nvarchar(100), [active] int DEFAULT -1)
+GO
+-- corrective invoices, payments (RUD) and their kinds, surveys, deleted documents, shop logins and cashiers
+CREATE TABLE [dbo].[DOK_KFA] (
+    [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [KONH_ID] int, [ID_SKLEPU] int DEFAULT 0, [STATUS_ID] int DEFAULT 0,
+    [DDOUT_NUMER] nvarchar(50), [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0, [wart_kp] decimal(19,2) DEFAULT 0
+)
+GO
+CREATE TABLE [dbo].[S_RUD] ([id_RUD] int IDENTITY(1,1) PRIMARY KEY, [Nazwa] nvarchar(100), [Rodzajpola] int DEFAULT 0, [komunikat] nvarchar(200) DEFAULT '', [active] int DEFAULT -1, [id_lp] int DEFAULT 0)
+GO
+CREATE TABLE [dbo].[DOK_RUD] ([DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [KONH_ID] int, [FAKOUT_WYST] nvarchar(100) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE())
+GO
+CREATE TABLE [dbo].[DOK_RUD_ZAWART] ([countt] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [id_RUD] int, [kwota] decimal(19,2) DEFAULT 0, [zdata_operacji] datetime DEFAULT GETDATE())
+GO
+CREATE TABLE [dbo].[S_ANKIETY_SKL] ([id_pytania] int IDENTITY(1,1) PRIMARY KEY, [Pytanie] nvarchar(500), [typ] nvarchar(20) DEFAULT '', [active] int DEFAULT -1)
+GO
+CREATE TABLE [dbo].[DOK_ANS] ([DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [KONH_ID] int)
+GO
+CREATE TABLE [dbo].[DOK_ANS_ZAWART] ([countt] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_ID] int, [id_pytania] int, [odpowiedz] nvarchar(max))
+GO
+CREATE TABLE [dbo].[USUNIETO] (
+    [poprawiano_id] int IDENTITY(1,1) PRIMARY KEY, [rodzaj] nvarchar(50), [id_dokumentu] int, [id_kontrahenta] int, [data_dokumentu] datetime,
+    [data_usuniecia] datetime, [kto_usunol] nvarchar(100), [login_id] int DEFAULT 0, [operacja] nvarchar(100), [ip] nvarchar(50), [komp] nvarchar(100)
+)
+GO
+CREATE TABLE [dbo].[USUNIETO_ZAWART] ([countt] int IDENTITY(1,1) PRIMARY KEY, [poprawiano_id] int, [ddout_id] int, [prod_id] int, [id_poz] int, [zddout_ilosc] decimal(19,6) DEFAULT 0, [ilosc_wds] decimal(19,6) DEFAULT 0)
+GO
+CREATE TABLE [dbo].[Kontrahenci_loginy] ([konh_id] int, [konh_login] nvarchar(100), [konh_haslo] nvarchar(100), [active] int DEFAULT -1, [ActESklep_z] nvarchar(100) DEFAULT '')
+GO
+CREATE TABLE [dbo].[Kontrahenci_kasyekspedientki] ([konh_id] int, [NazwiskoIImie] nvarchar(100), [haslo] nvarchar(100), [ActESklep_z] nvarchar(100) DEFAULT '')
+GO
+-- shop equipment and where it stands
+CREATE TABLE [dbo].[SRODKI_TRWALE] ([id] int IDENTITY(1,1) PRIMARY KEY, [Nazwa_st] nvarchar(200), [Opis] nvarchar(max), [RODZDOK] int, [data_n] datetime, [data_wpr_e] datetime, [data_zdj_e] datetime)
+GO
+CREATE TABLE [dbo].[SRODKI_TRWALE_MIEJSCA] (
+    [countt] int IDENTITY(1,1) PRIMARY KEY, [id] int, [id_sklepu] int, [ODDNIA] datetime, [active] int DEFAULT -1, [sys_opis_operacji] nvarchar(500) DEFAULT '',
+    [IMGD3] varbinary(max), [IMGD_PATH] nvarchar(300) DEFAULT '', [DataOtrzymania] datetime, [OpisOtrzymania] nvarchar(500) DEFAULT '', [OsobaPrzyjmujaca] nvarchar(100) DEFAULT '',
+    [DataStwierdzeniaZniszczenia] datetime, [OpisZniszczenia] nvarchar(500) DEFAULT '', [OsobaStwierdzajacaZniszczenie] nvarchar(100) DEFAULT '',
+    [DataZdaniaPrzeniesienia] datetime, [OpisZdaniaPrzeniesienia] nvarchar(500) DEFAULT '', [OsobaWykonujacaZdaniePrzeniesienie] nvarchar(100) DEFAULT '',
+    [OsobaWykonujaca] nvarchar(100) DEFAULT '', [TerminPrzegladu] datetime, [TerminZdaniaPrzeniesinia] datetime
+)
+GO
+CREATE TABLE [dbo].[PRODUKTY_ZEZWOLENIE_CZASOWE] ([prod_id] int, [rodzaj_id] int, [oddnia] datetime, [dodnia] datetime)
 GO

@@ -109,7 +109,7 @@ namespace welrotix
                 string komenda = "";
                 string smz_id = zmi.Get_smz_id(user, g, idurzadzenia, kon_naz_skrot, "0", "0");
                 string c1 = @"
-                            Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,id_grprod,kier_id,RodzDok,id_sklepu,smz_id) 
+                            Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,id_grprod,kier_id,RodzDok,id_sklepu,smz_id,numer_dok_wis) 
                             Values( 
                             DATEADD(day, {10}, getdate())
                             ,DATEADD(day, {10}, getdate())
@@ -124,6 +124,7 @@ namespace welrotix
                             ,{14}
                                 ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{15}'),0)
                                 ,{16}
+                                ,'{17}'
                             )";
 
 
@@ -140,7 +141,7 @@ namespace welrotix
                 zmr.ReplaceAmrykany(GrupaProd),//string grprod
                     dni_z_przodu,
                  zmr.ReplaceAmrykany(kier_skrot),
-                    numndokstr, new_nrrrrr, rodzdoku, nro_recznie,smz_id
+                    numndokstr, new_nrrrrr, rodzdoku, nro_recznie,smz_id, numerdookumentu
                     
                     );
                 string zwrot0 = pb1.WykonajIIN_pusta(user, g, idurzadzenia, komenda);

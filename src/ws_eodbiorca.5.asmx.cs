@@ -507,7 +507,7 @@ namespace welrotix
 
                 string Wynt = "";
                 Wynt = string.Format(@"
-                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,rodzdok,numer_dok_wis,RodzDok) 
+                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,numer_dok_wis,RodzDok) 
                                 Values(
                                 getdate()
                                 ,getdate()
@@ -518,7 +518,6 @@ namespace welrotix
                                 ,{4}
                                 ,{11}
                                 ,'{8}'
-                                ,29
                                 ,'{9}'
                                 ,{12}
                                 )"

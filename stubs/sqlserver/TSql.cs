@@ -40,6 +40,7 @@ static class TSql
             Types(list, ddl);
             Functions(list);
             if (ddl && list.Count > 2 && list[1].Is("function")) { result.Add(new Statement { Sql = Function(list) }); continue; }
+            ForXmlPath(list);
             EmptyText(list);
             Top(list, 0, list.Count);
             NullsOrder(list);
@@ -335,6 +336,26 @@ static class TSql
     }
 
     // In a condition, = '' and <> '' compare as text, so that a number or a date meets '' as T-SQL converts it (tsql.sql).
+    // (SELECT e FROM … FOR XML PATH('')) joins the rows' e into one text: string_agg
+    static void ForXmlPath(List<T> l)
+    {
+        for (int i = 0; i + 5 < l.Count; i++)
+        {
+            if (!(l[i].Is("for") && l[i + 1].Is("xml") && l[i + 2].Is("path") && l[i + 3].k == K.LP && l[i + 4].k == K.Str && l[i + 5].k == K.RP)) continue;
+            int d = 0, s = -1, f = -1;
+            for (int j = i - 1; j >= 0 && s < 0; j--)
+                if (l[j].k == K.RP) d++; else if (l[j].k == K.LP) { if (d == 0) s = j + 1; else d--; }
+            if (s < 0 || !l[s].Is("select")) continue;
+            d = 0;
+            for (int j = s + 1; j < i && f < 0; j++)
+                if (l[j].k == K.LP) d++; else if (l[j].k == K.RP) d--; else if (d == 0 && l[j].Is("from")) f = j;
+            if (f < 0) continue;
+            l.RemoveRange(i, 6);
+            l.Insert(f, new T(K.Sym, ")::text, '')"));
+            l.Insert(s + 1, new T(K.Sym, "string_agg(("));
+        }
+    }
+
     static void EmptyText(List<T> r)
     {
         bool warunek = false;
@@ -384,6 +405,8 @@ static class TSql
     // UPDATE a SET a.x=... FROM T AS a WHERE ...  becomes  UPDATE T AS a SET x=... WHERE ...
     static void UpdateFrom(List<T> r)
     {
+        // DELETE t FROM table AS t WHERE … deletes from table
+        if (r.Count > 4 && r[0].Is("delete") && r[2].Is("from") && (r[1].k == K.Id || r[1].k == K.QId) && !r[1].Is("from")) { r.RemoveAt(1); return; }
         if (r.Count < 4 || !r[0].Is("update")) return;
         int set = 2;
         if (!r[set].Is("set")) return;

@@ -24,6 +24,7 @@ create function datediff(text, timestamp, timestamp) returns int language sql im
 create function datepart(text, timestamp) returns int language sql immutable as
   'select case lower($1) when ''weekday'' then extract(dow from $2)::int + 1 when ''dw'' then extract(dow from $2)::int + 1 else date_part($1, $2)::int end'
   ;
+create function stuff(text, int, int, text) returns text language sql immutable as 'select overlay($1 placing $4 from $2 for $3)';
 create function tsql_concat(text, text) returns text language sql immutable as 'select $1 || $2';
 create operator + (leftarg = text, rightarg = text, function = tsql_concat);
 create function tsql_adddays(timestamp, numeric) returns timestamp language sql immutable as 'select $1 + $2 * interval ''1 day''';

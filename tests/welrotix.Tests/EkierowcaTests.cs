@@ -1,0 +1,73 @@
+using Xunit;
+
+namespace welrotix.Tests
+{
+    // ws_ekierowca: the driver's app doing the shops' jobs, through the service as the web host creates it.
+    public class EkierowcaTests
+    {
+        readonly ws_ekierowca kier;
+
+        public EkierowcaTests()
+        {
+            Db.Sklep();
+            Db.Exec(@"truncate table S_MAGAZYNY; truncate table S_GRUPY_PRODUKCYJNE; truncate table DOK_ZAM; truncate table DOK_ZAM_ZAWART; truncate table KONTRAHENCI_SPRAWY;
+                truncate table SRODKI_TRWALE; truncate table SRODKI_TRWALE_MIEJSCA; truncate table DOK_REI; truncate table DOK_REI_ZAWART; truncate table DOK_DZ; truncate table DOK_DZ_ZAWART; truncate table UZYTKOWNICY;
+                insert into UZYTKOWNICY (nazwisko_uzytkownika, active, locked, actekierowca) values ('Jan', -1, 0, -1);
+                insert into S_MAGAZYNY (nazwa) values ('MAG1');
+                insert into S_GRUPY_PRODUKCYJNE (grupa_w_zam) values ('P2');
+                update PRODUKTY set prod_naz_skrot = naz_w_kasie, act_mobile_sklep = -1, act_sale = -1, dozam = -1, id_grprod = 1");
+            kier = new ws_ekierowca();
+        }
+
+        [Fact]
+        public void Order_for_a_shop_takes_lines_that_its_list_shows()
+        {
+            Assert.Equal("", kier.jest_zam("Jan", Db.G, "7", "SKLEP1", "P2", "1", "0", "0"));
+            string zam = kier.mk_Dodaj_zam("Jan", Db.G, "7", "SKLEP1", "P2", "1", "0", "", "");
+            Assert.Equal("1", zam);
+            Assert.Equal(zam, kier.jest_zam("Jan", Db.G, "7", "SKLEP1", "P2", "1", "0", "0"));
+            Assert.Equal("mk_Dodaj_zam_pozycje:" + zam, kier.mk_Dodaj_zam_pozycje("Jan", Db.G, "7", zam, "KAWA", "4", "", "SKLEP1", "", "", "1"));
+            Assert.Equal("1#1#KAWA Kawa#4#0###!@$!", kier.Zamowienia_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", zam));
+            Assert.StartsWith(zam + "#", kier.Zamowienia_Lista("Jan", Db.G, "7", "SKLEP1"));
+        }
+
+        [Fact]
+        public void Note_for_a_shop_is_listed_until_it_is_done()
+        {
+            Assert.Equal("Notatki_Dodaj-OK:", kier.Notatki_Dodaj("Jan", Db.G, "7", "SKLEP1", "Brak chleba", ""));
+            Assert.StartsWith("Brak chleba#", kier.Notatki_Pobierz_liste("Jan", Db.G, "7", "SKLEP1"));
+            kier.Notatki_Ustaw_wykoana("Jan", Db.G, "7", "1");
+            Assert.Equal("!pusta!", kier.Notatki_Pobierz_liste("Jan", Db.G, "7", "SKLEP1"));
+        }
+
+        [Fact]
+        public void Equipment_added_to_a_shop_is_listed_there()
+        {
+            Assert.Equal("Wyposazenie_Dodaj -OK:", kier.Wyposazenie_Dodaj("Jan", Db.G, "7", "SKLEP1", "", "Lada", "chłodnicza", ""));
+            Assert.Equal("1#Lada#chłodnicza # #!@$!", kier.Wyposazenie_Pobierz_liste("Jan", Db.G, "7", "SKLEP1"));
+            Assert.Equal("!pusta!", kier.Wyposazenie_Pobierz_liste("Jan", Db.G, "7", "KASA1"));
+        }
+
+        [Fact]
+        public void Stocktaking_and_return_lines_are_counted_per_product()
+        {
+            string inw = kier.mk_Dodaj_inw("Jan", Db.G, "7", "DOK_REI", "SKLEP1", "MAG1", "SKLEP1", "P2");
+            Assert.Equal("mk_Dodaj_inw_pozycje:1", kier.mk_Dodaj_inw_pozycje("Jan", Db.G, "7", "DOK_REI", inw, "KAWA", "7"));
+            Assert.Equal("Błąd", kier.mk_Dodaj_inw_pozycje("Jan", Db.G, "7", "DOK_REI", inw, "KAWA", "siedem"));
+            Assert.Equal("1#KAWA#7.0000#Kawa#!@$!", kier.mk_inw_Lista_pozycje2("Jan", Db.G, "7", "SKLEP1", "P2", "0", ""));
+
+            string zwr = kier.mk_Dodaj_zwr2("Jan", Db.G, "7", "DOK_DZ", "SKLEP1", "MAG1", "P2", "", "0", "");
+            Assert.Equal("1", zwr);
+            Assert.Equal(zwr, kier.mk_Dodaj_zwr2("Jan", Db.G, "7", "DOK_DZ", "SKLEP1", "MAG1", "P2", "", "0", ""));
+            Assert.Equal("mk_Dodaj_zwr_pozycje:1", kier.mk_Dodaj_zwr_pozycje2("Jan", Db.G, "7", "DOK_DZ", zwr, "KAWA", "2", ""));
+            Assert.StartsWith("1#KAWA#2.0000#Kawa#", kier.mk_Zwroty_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "P2", "0", ""));
+        }
+
+        [Fact]
+        public void Reference_lists_give_the_runs_and_document_kinds()
+        {
+            Assert.Equal("1#2#", kier.Wypisz_kursy("Jan", Db.G, "7", "SKLEP1"));
+            Assert.Equal("NOTATKI#ZAMÓWIENIA#ZWROTY", kier.Wypisz_rodzaje_dokumentow("Jan", Db.G, "7", "SKLEP1"));
+        }
+    }
+}
