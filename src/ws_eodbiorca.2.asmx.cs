@@ -538,6 +538,7 @@ namespace welrotix
                                 ,getdate()
                                 ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                                 ,'{5}'
+                                ,isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)
                                 ,{4}
                                 ,{9}
                                 ,{10}

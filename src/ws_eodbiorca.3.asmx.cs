@@ -107,7 +107,7 @@ namespace welrotix
                             ,DDOUT_NUMER
                             ,num_ndok
                             ,FAKOUT_WYST
-                            ,id_grprod,numer_dok_wis) 
+                            ,id_grprod,numer_dok_wis,RodzDok) 
                             Values(
                             getdate()
                             ,getdate()
@@ -119,7 +119,7 @@ namespace welrotix
                             ,'{8}'
                             ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{10}'), 0)
                             ,'{11}'
-,{12}
+,{13}
                             )"
                              , zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), ""
                              , flaga, "", zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user), num_ndok, zmr.ReplaceAmrykany(GrupaProd), bkn, num_next_ndok_nr, rodzdok

@@ -1,0 +1,80 @@
+using System;
+using Xunit;
+
+namespace welrotix.Tests
+{
+    // ws_eodbiorca: the shop's app, through the service as the web host creates it.
+    public class EodbiorcaTests
+    {
+        readonly ws_eodbiorca sklep;
+
+        public EodbiorcaTests()
+        {
+            Db.Sklep();
+            Db.Exec(@"truncate table S_MAGAZYNY; truncate table S_GRUPY_PRODUKCYJNE; truncate table DOK_ZAM; truncate table DOK_ZAM_ZAWART; truncate table DOK_DD; truncate table DOK_DD_ZAWART;
+                truncate table DOK_DZ; truncate table DOK_DZ_ZAWART; truncate table DOK_REI; truncate table DOK_REI_ZAWART; truncate table S_RUD; truncate table DOK_RUD; truncate table DOK_RUD_ZAWART;
+                truncate table UZYTKOWNICY;
+                insert into UZYTKOWNICY (nazwisko_uzytkownika, active, locked, acteodbiorcy) values ('Jan', -1, 0, -1);
+                insert into S_MAGAZYNY (nazwa) values ('MAG1');
+                insert into S_GRUPY_PRODUKCYJNE (grupa_w_zam) values ('P2');
+                update PRODUKTY set prod_naz_skrot = naz_w_kasie, prod_kod = naz_w_kasie, act_sale = -1, dozam = -1, act_zwr = -1, act_mobile_sklep = -1, id_grprod = 1");
+            sklep = new ws_eodbiorca();
+        }
+
+        [Fact]
+        public void Order_for_tomorrow_takes_lines_that_its_list_shows()
+        {
+            string zam = sklep.mk_Dodaj_zam("Jan", Db.G, "7", "SKLEP1", "P2", "1", "1", "0");
+            Assert.Equal("1", zam);
+            Assert.Equal("mk_Dodaj_zam_pozycje:" + zam, sklep.mk_Dodaj_zam_pozycje("Jan", Db.G, "7", zam, "KAWA", "3", "", "SKLEP1", "", "", "1"));
+            Assert.Equal("1#1#KAWA Kawa#3#0###!@$!", sklep.Zamowienia_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", zam));
+        }
+
+        [Fact]
+        public void Transfer_to_another_shop_lists_its_lines()
+        {
+            string mm = sklep.mk_Dodaj_MM("Jan", Db.G, "7", "DOK_DD", "SKLEP1", "MAG1", "KASA1", "P2");
+            Assert.Equal("1", mm);
+            Assert.Equal("mk_Dodaj_MM_pozycje:1", sklep.mk_Dodaj_MM_pozycje("Jan", Db.G, "7", "DOK_DD", mm, "KAWA", "2"));
+            Assert.Equal("1#KAWA#2.0000#Kawa#!@$!", sklep.mk_MM_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "P2", "0", "", mm, "KASA1"));
+        }
+
+        [Fact]
+        public void Payments_of_the_day_take_an_amount_per_kind()
+        {
+            Db.Exec("insert into S_RUD (nazwa, rodzajpola, komunikat, active, id_lp) values ('Gotówka', 1, '', -1, 1), ('Karta', 1, '', -1, 2), ('Stara', 1, '', 0, 3)");
+            string rud = sklep.mk_Dodaj_RUD("Jan", Db.G, "7", "SKLEP1");
+            Assert.Equal("1", rud);
+            Assert.Equal("mk_Dodaj_RUD_pozycje:1", sklep.mk_Dodaj_RUD_pozycje("Jan", Db.G, "7", rud, "1", "120.5"));
+            Assert.Equal("1#1#Gotówka#120.50#1###!@$!1#2#Karta##1###!@$!", sklep.mk_RUD_lista("Jan", Db.G, "7", "SKLEP1", DateTime.Today.ToString("yyyyMMdd")));
+        }
+
+        [Fact]
+        public void Delivery_waits_for_the_shop_to_confirm_it()
+        {
+            Db.Exec("insert into DOK_DD (ddout_data_wyst, konh_id, status_id, ddout_numer, id_grprod) values (getdate(), 1, 0, 'D/1', 1); insert into DOK_DD_ZAWART (ddout_id, prod_id, zddout_ilosc) values (1, 1, 6)");
+            string dzis = DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+            Assert.Equal("D/1#!@$!", sklep.mk_czy_sa_dokumenty_do_potwierdzenia("Jan", Db.G, "7", "SKLEP1", "P2", dzis));
+            Assert.Equal("1#D/1#Centrala##0#!@$!", sklep.mk_dost_Lista("Jan", Db.G, "7", "SKLEP1", "P2", "0", ""));
+            Assert.StartsWith("1#KAWA#6.0000#Kawa#", sklep.mk_dost_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "P2", "0", "", "1"));
+            Assert.Equal("mk_Potw_Dost_zmienStatus:Brak", sklep.mk_Potw_Dost_zmienStatus("Jan", Db.G, "7", "1", "0")); // no return to confirm with it
+            Assert.Equal("!pusta!", sklep.mk_czy_sa_dokumenty_do_potwierdzenia("Jan", Db.G, "7", "SKLEP1", "P2", dzis));
+            Assert.Equal("mk_Potw_Dost_zmienStatus-Błąd:", sklep.mk_Potw_Dost_zmienStatus("Jan", Db.G, "7", "1", "jeden"));
+        }
+
+        [Fact]
+        public void Stocktaking_and_returns_count_what_the_shop_entered()
+        {
+            string inw = sklep.mk_Dodaj_inw("Jan", Db.G, "7", "DOK_REI", "SKLEP1", "MAG1", "SKLEP1", "P2");
+            Assert.Equal("1", inw);
+            Assert.Equal("mk_Dodaj_inw_pozycje:1", sklep.mk_Dodaj_inw_pozycje_pid("Jan", Db.G, "7", "DOK_REI", inw, "1", "5"));
+            Assert.Equal("1#KAWA#5.0000#Kawa#!@$!", sklep.mk_inw_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "P2", "0", ""));
+
+            string zwr = sklep.mk_Dodaj_zwr("Jan", Db.G, "7", "DOK_DZ", "SKLEP1", "MAG1", "SKLEP1", "P2", "", "");
+            Assert.Equal("1", zwr);
+            Assert.Equal("mk_Dodaj_zwr_pozycje:1", sklep.mk_Dodaj_zwr_pozycje("Jan", Db.G, "7", "DOK_DZ", zwr, "KAWA", "3", ""));
+            Assert.Equal("Brak ASORTYMENTU :BRAK", sklep.mk_Dodaj_zwr_pozycje("Jan", Db.G, "7", "DOK_DZ", zwr, "BRAK", "3", ""));
+            Assert.Equal("1#KAWA#3.0000#Kawa#-3.0000#!@$!", sklep.mk_Zwroty_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "P2", "0", ""));
+        }
+    }
+}
