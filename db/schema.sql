@@ -224,7 +224,9 @@ CREATE TABLE [dbo].[DOK_MW] (
 )
 GO
 CREATE TABLE [dbo].[DOK_MW_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0,
+    [zOpisWybr] nvarchar(500) DEFAULT '', [ZDDOUT_ILOSC_BRAKI_unas] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_UTYLIZACJA] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_zwrotznadwyzki] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_ILOSC_NIEWROCILO] decimal(19,4) DEFAULT 0, [Zddout_ilosc_degustacje] decimal(19,4) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -252,7 +254,9 @@ CREATE TABLE [dbo].[DOK_DAR] (
 )
 GO
 CREATE TABLE [dbo].[DOK_DAR_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0,
+    [zOpisWybr] nvarchar(500) DEFAULT '', [ZDDOUT_ILOSC_BRAKI_unas] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_UTYLIZACJA] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_zwrotznadwyzki] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_ILOSC_NIEWROCILO] decimal(19,4) DEFAULT 0, [Zddout_ilosc_degustacje] decimal(19,4) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -280,7 +284,9 @@ CREATE TABLE [dbo].[DOK_FWE] (
 )
 GO
 CREATE TABLE [dbo].[DOK_FWE_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0,
+    [zOpisWybr] nvarchar(500) DEFAULT '', [ZDDOUT_ILOSC_BRAKI_unas] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_UTYLIZACJA] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_zwrotznadwyzki] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_ILOSC_NIEWROCILO] decimal(19,4) DEFAULT 0, [Zddout_ilosc_degustacje] decimal(19,4) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -308,7 +314,9 @@ CREATE TABLE [dbo].[DOK_PRO] (
 )
 GO
 CREATE TABLE [dbo].[DOK_PRO_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0,
+    [zOpisWybr] nvarchar(500) DEFAULT '', [ZDDOUT_ILOSC_BRAKI_unas] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_UTYLIZACJA] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_zwrotznadwyzki] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_ILOSC_NIEWROCILO] decimal(19,4) DEFAULT 0, [Zddout_ilosc_degustacje] decimal(19,4) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -336,7 +344,9 @@ CREATE TABLE [dbo].[DOK_PRP] (
 )
 GO
 CREATE TABLE [dbo].[DOK_PRP_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0,
+    [zOpisWybr] nvarchar(500) DEFAULT '', [ZDDOUT_ILOSC_BRAKI_unas] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_UTYLIZACJA] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_zwrotznadwyzki] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_ILOSC_NIEWROCILO] decimal(19,4) DEFAULT 0, [Zddout_ilosc_degustacje] decimal(19,4) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -364,7 +374,9 @@ CREATE TABLE [dbo].[DOK_PRS] (
 )
 GO
 CREATE TABLE [dbo].[DOK_PRS_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0,
+    [zOpisWybr] nvarchar(500) DEFAULT '', [ZDDOUT_ILOSC_BRAKI_unas] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_UTYLIZACJA] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_zwrotznadwyzki] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_ILOSC_NIEWROCILO] decimal(19,4) DEFAULT 0, [Zddout_ilosc_degustacje] decimal(19,4) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -392,7 +404,9 @@ CREATE TABLE [dbo].[DOK_PZS] (
 )
 GO
 CREATE TABLE [dbo].[DOK_PZS_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0,
+    [zOpisWybr] nvarchar(500) DEFAULT '', [ZDDOUT_ILOSC_BRAKI_unas] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_UTYLIZACJA] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_zwrotznadwyzki] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_ILOSC_NIEWROCILO] decimal(19,4) DEFAULT 0, [Zddout_ilosc_degustacje] decimal(19,4) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -420,7 +434,9 @@ CREATE TABLE [dbo].[DOK_MMZ] (
 )
 GO
 CREATE TABLE [dbo].[DOK_MMZ_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0,
+    [zOpisWybr] nvarchar(500) DEFAULT '', [ZDDOUT_ILOSC_BRAKI_unas] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_UTYLIZACJA] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_zwrotznadwyzki] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_ILOSC_NIEWROCILO] decimal(19,4) DEFAULT 0, [Zddout_ilosc_degustacje] decimal(19,4) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -448,7 +464,9 @@ CREATE TABLE [dbo].[DOK_ZPF] (
 )
 GO
 CREATE TABLE [dbo].[DOK_ZPF_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0,
+    [zOpisWybr] nvarchar(500) DEFAULT '', [ZDDOUT_ILOSC_BRAKI_unas] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_UTYLIZACJA] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_zwrotznadwyzki] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_ILOSC_NIEWROCILO] decimal(19,4) DEFAULT 0, [Zddout_ilosc_degustacje] decimal(19,4) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -476,7 +494,9 @@ CREATE TABLE [dbo].[DOK_REI] (
 )
 GO
 CREATE TABLE [dbo].[DOK_REI_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0,
+    [zOpisWybr] nvarchar(500) DEFAULT '', [ZDDOUT_ILOSC_BRAKI_unas] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_UTYLIZACJA] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_zwrotznadwyzki] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_ILOSC_NIEWROCILO] decimal(19,4) DEFAULT 0, [Zddout_ilosc_degustacje] decimal(19,4) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -504,7 +524,9 @@ CREATE TABLE [dbo].[DOK_PZ] (
 )
 GO
 CREATE TABLE [dbo].[DOK_PZ_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0,
+    [zOpisWybr] nvarchar(500) DEFAULT '', [ZDDOUT_ILOSC_BRAKI_unas] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_UTYLIZACJA] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_zwrotznadwyzki] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_ILOSC_NIEWROCILO] decimal(19,4) DEFAULT 0, [Zddout_ilosc_degustacje] decimal(19,4) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -532,7 +554,9 @@ CREATE TABLE [dbo].[DOK_ZAK] (
 )
 GO
 CREATE TABLE [dbo].[DOK_ZAK_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0,
+    [zOpisWybr] nvarchar(500) DEFAULT '', [ZDDOUT_ILOSC_BRAKI_unas] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_UTYLIZACJA] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_zwrotznadwyzki] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_ILOSC_NIEWROCILO] decimal(19,4) DEFAULT 0, [Zddout_ilosc_degustacje] decimal(19,4) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -560,7 +584,9 @@ CREATE TABLE [dbo].[DOK_MP] (
 )
 GO
 CREATE TABLE [dbo].[DOK_MP_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0,
+    [zOpisWybr] nvarchar(500) DEFAULT '', [ZDDOUT_ILOSC_BRAKI_unas] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_UTYLIZACJA] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_zwrotznadwyzki] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_ILOSC_NIEWROCILO] decimal(19,4) DEFAULT 0, [Zddout_ilosc_degustacje] decimal(19,4) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -588,7 +614,9 @@ CREATE TABLE [dbo].[DOK_DD] (
 )
 GO
 CREATE TABLE [dbo].[DOK_DD_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0,
+    [zOpisWybr] nvarchar(500) DEFAULT '', [ZDDOUT_ILOSC_BRAKI_unas] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_UTYLIZACJA] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_zwrotznadwyzki] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_ILOSC_NIEWROCILO] decimal(19,4) DEFAULT 0, [Zddout_ilosc_degustacje] decimal(19,4) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -616,7 +644,9 @@ CREATE TABLE [dbo].[DOK_RW] (
 )
 GO
 CREATE TABLE [dbo].[DOK_RW_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0,
+    [zOpisWybr] nvarchar(500) DEFAULT '', [ZDDOUT_ILOSC_BRAKI_unas] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_UTYLIZACJA] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_zwrotznadwyzki] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_ILOSC_NIEWROCILO] decimal(19,4) DEFAULT 0, [Zddout_ilosc_degustacje] decimal(19,4) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -644,7 +674,9 @@ CREATE TABLE [dbo].[DOK_DZ] (
 )
 GO
 CREATE TABLE [dbo].[DOK_DZ_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0,
+    [zOpisWybr] nvarchar(500) DEFAULT '', [ZDDOUT_ILOSC_BRAKI_unas] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_UTYLIZACJA] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_zwrotznadwyzki] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_ILOSC_NIEWROCILO] decimal(19,4) DEFAULT 0, [Zddout_ilosc_degustacje] decimal(19,4) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,
@@ -672,7 +704,9 @@ CREATE TABLE [dbo].[DOK_PW] (
 )
 GO
 CREATE TABLE [dbo].[DOK_PW_ZAWART] (
-    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
+    [id_poz] int IDENTITY(1,1), [DDOUT_ID] int, [PROD_ID] int, [zddout_cena_n2] decimal(19,2) DEFAULT 0, [zddout_cena_b2] decimal(19,2) DEFAULT 0,
+    [zOpisWybr] nvarchar(500) DEFAULT '', [ZDDOUT_ILOSC_BRAKI_unas] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_UTYLIZACJA] decimal(19,4) DEFAULT 0, [ZDDOUT_ILOSC_zwrotznadwyzki] decimal(19,4) DEFAULT 0,
+    [ZDDOUT_ILOSC_NIEWROCILO] decimal(19,4) DEFAULT 0, [Zddout_ilosc_degustacje] decimal(19,4) DEFAULT 0, [Zddout_ilosc] decimal(19,4) DEFAULT 0,
     [ilosc_na_magazyn] decimal(19,4) DEFAULT 0, [ILOSC_zwazona] decimal(19,4) DEFAULT 0, [ILOSC_zwazonaszt] decimal(19,4) DEFAULT 0,
     [zddout_ilosc_braki] decimal(19,4) DEFAULT 0, [zid_parti] int DEFAULT 0, [zALOKACJA_ID] int DEFAULT 0, [zkonh_id] int DEFAULT 0,
     [zddout_cena_N_bezr] decimal(19,2) DEFAULT 0, [zddout_cena_B_bezr] decimal(19,2) DEFAULT 0, [RABAT_CEN] decimal(19,2) DEFAULT 0,

@@ -1,0 +1,66 @@
+using System;
+using Xunit;
+
+namespace welrotix.Tests
+{
+    // ws_eodbiorcy: the customers' app with cake orders, through the service as the web host creates it.
+    public class EodbiorcyTests
+    {
+        readonly ws_eodbiorcy odb;
+        readonly string jutro = DateTime.Today.AddDays(1).ToString("yyyyMMdd");
+
+        public EodbiorcyTests()
+        {
+            Db.Sklep();
+            Db.Exec(@"truncate table S_MAGAZYNY; truncate table S_GRUPY_PRODUKCYJNE; truncate table DOK_ZAM; truncate table DOK_ZAM_ZAWART; truncate table DOK_ZAM_ZAWART_CECHY;
+                truncate table DOK_ZAM_KOMENTARZE; truncate table S_Zamowienia_detal; truncate table S_Zamowienia_detal_slownik; truncate table DOK_DD; truncate table DOK_DD_ZAWART;
+                truncate table DOK_DZ; truncate table DOK_DZ_ZAWART; truncate table DOK_REI; truncate table DOK_REI_ZAWART; truncate table UZYTKOWNICY; truncate table KONTRAHENCI_SPRAWY; truncate table SRODKI_TRWALE; truncate table SRODKI_TRWALE_MIEJSCA;
+                insert into UZYTKOWNICY (nazwisko_uzytkownika, active, locked, acteodbiorcy) values ('Jan', -1, 0, -1);
+                insert into S_MAGAZYNY (nazwa) values ('MAG1');
+                insert into S_GRUPY_PRODUKCYJNE (grupa_w_zam) values ('P2');
+                update PRODUKTY set prod_naz_skrot = naz_w_kasie, prod_kod = naz_w_kasie, act_sale = -1, dozam = -1, act_zwr = -1, act_mobile_sklep = -1, id_grprod = 1");
+            odb = new ws_eodbiorcy();
+        }
+
+        [Fact]
+        public void Cake_order_for_a_customer_keeps_its_inscription()
+        {
+            Db.Exec(@"insert into S_Zamowienia_detal (nazwa, id_cechy, rodzajpola, komunikat) values ('Napis', 1, 0, ''), ('Data', 0, 1, '');
+                insert into S_Zamowienia_detal_slownik (id_zd, nazwa) values (1, 'Sto lat'), (2, 'Inny')");
+            string zam = odb.mk_Dodaj_zam_dta("Jan", Db.G, "7", "SKLEP1", "P2", "1", jutro, "0", "Kowalski", "");
+            Assert.Equal("1", zam);
+            Assert.Equal("mk_Dodaj_zam_pozycje:1", odb.mk_Dodaj_zam_pozycje("Jan", Db.G, "7", zam, "ZUPA", "1", "", "SKLEP1", "Kowalski", "", "1"));
+            Assert.Equal("1#" + DateTime.Today.AddDays(1).ToString("MM/dd/yyyy 00:00:00", System.Globalization.CultureInfo.InvariantCulture) + "#Kowalski#!@$!",
+                odb.Zamowienia_Torty_Lista("Jan", Db.G, "7", "SKLEP1", ""));
+            Assert.Equal("Sto lat!@$!", odb.Zamowienia_Torty_Lista_Slowniki("Jan", Db.G, "7", "1"));
+            Assert.Equal("Zamowienia_Torty_Lista_pozycje_opisowo_dodaj_pozycje:1",
+                odb.Zamowienia_Torty_Lista_pozycje_opisowo_dodaj_pozycje("Jan", Db.G, "7", zam, "1", "1", "ZUPA", "1", "", "Sto lat", ""));
+            Assert.StartsWith("1#1#Napis#Sto lat#", odb.Zamowienia_Torty_Lista_pozycje_opisowo("Jan", Db.G, "7", "SKLEP1", zam, "1", "1", "ZUPA"));
+        }
+
+        [Fact]
+        public void Transfer_stocktaking_and_return_lines_are_listed()
+        {
+            string mm = odb.mk_Dodaj_MM("Jan", Db.G, "7", "DOK_DD", "SKLEP1", "MAG1", "KASA1", "P2");
+            Assert.Equal("mk_Dodaj_MM_pozycje:1", odb.mk_Dodaj_MM_pozycje("Jan", Db.G, "7", "DOK_DD", "DOK_DZ", mm, "KAWA", "2", ""));
+            Assert.Equal("1#KAWA#2.0000#Kawa#!@$!", odb.mk_MM_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "P2", "0", "", mm, "KASA1", "DOK_DD"));
+
+            string inw = odb.mk_Dodaj_inw("Jan", Db.G, "7", "DOK_REI", "SKLEP1", "MAG1", "SKLEP1", "P2");
+            Assert.Equal("mk_Dodaj_inw_pozycje:1", odb.mk_Dodaj_inw_pozycje("Jan", Db.G, "7", "DOK_REI", inw, "KAWA", "5"));
+            Assert.Equal("1#KAWA#5.0000#Kawa##!@$!", odb.mk_inw_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "P2", "0", ""));
+
+            string zwr = odb.mk_Dodaj_zwr("Jan", Db.G, "7", "DOK_DZ", "SKLEP1", "MAG1", "SKLEP1", "P2", "", "");
+            Assert.Equal("mk_Dodaj_zwr_pozycje:1", odb.mk_Dodaj_zwr_pozycje("Jan", Db.G, "7", "DOK_DD", "DOK_DZ", zwr, "KAWA", "2", "", ""));
+            Assert.Equal("1#KAWA#2.0000#Kawa#-2.0000#!@$!", odb.mk_Zwroty_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "P2", "0", "", "DOK_DD", "DOK_DZ", ""));
+        }
+
+        [Fact]
+        public void Notes_and_equipment_of_a_shop_are_listed()
+        {
+            Assert.Equal("Notatki_Dodaj-OK:", odb.Notatki_Dodaj("Jan", Db.G, "7", "SKLEP1", "Brak chleba", ""));
+            Assert.StartsWith("Brak chleba#", odb.Notatki_Pobierz_liste("Jan", Db.G, "7", "SKLEP1"));
+            Assert.Equal("Wyposazenie_Dodaj -OK:", odb.Wyposazenie_Dodaj("Jan", Db.G, "7", "SKLEP1", "", "Lada", "chłodnicza", ""));
+            Assert.Equal("1#Lada#chłodnicza # #!@$!", odb.Wyposazenie_Pobierz_liste("Jan", Db.G, "7", "SKLEP1"));
+        }
+    }
+}
