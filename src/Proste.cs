@@ -6,11 +6,12 @@ namespace welrotix
 {
     public class Proste
     {
+        // User text goes into SQL between '…': quotes and apostrophes become ` (some callers end the text with a ' of their own).
         public string ReplaceAmrykany(string tekst)
         {
             if (tekst == null) return "";
             return tekst.Replace('\u201C', '"').Replace('\u201D', '"').Replace('\u201E', '"')
-                .Replace('\u2018', '`').Replace('\u2019', '`').Replace('\u201A', '`');
+                .Replace('\u2018', '`').Replace('\u2019', '`').Replace('\u201A', '`').Replace('\'', '`');
         }
 
         string DataSql(DateTime dzien)

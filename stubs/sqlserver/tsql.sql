@@ -59,3 +59,8 @@ create operator <> (leftarg = timestamp, rightarg = text, function = tsql_ne);
 -- bytes are joined with +
 create function tsql_concat(bytea, bytea) returns bytea language sql immutable as 'select $1 || $2';
 create operator + (leftarg = bytea, rightarg = bytea, function = tsql_concat);
+-- text put into a datetime column is converted, as SQL Server does ('20261218', '2026-12-18 10:00')
+create function tsql_text_timestamp(text) returns timestamp language sql immutable as 'select timestamp_in(textout($1), 0, -1)';
+create cast (text as timestamp) with function tsql_text_timestamp(text) as assignment;
+create function tsql_citext_timestamp(citext) returns timestamp language sql immutable as 'select timestamp_in(textout($1::text), 0, -1)';
+create cast (citext as timestamp) with function tsql_citext_timestamp(citext) as assignment;
