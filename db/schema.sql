@@ -883,7 +883,7 @@ CREATE TABLE [dbo].[USUNIETO_ZAWART] ([countt] int IDENTITY(1,1) PRIMARY KEY, [p
 GO
 CREATE TABLE [dbo].[Kontrahenci_loginy] ([konh_id] int, [konh_login] nvarchar(100), [konh_haslo] nvarchar(100), [active] int DEFAULT -1, [ActESklep_z] nvarchar(100) DEFAULT '')
 GO
-CREATE TABLE [dbo].[Kontrahenci_kasyekspedientki] ([konh_id] int, [NazwiskoIImie] nvarchar(100), [haslo] nvarchar(100), [ActESklep_z] nvarchar(100) DEFAULT '')
+CREATE TABLE [dbo].[Kontrahenci_kasyekspedientki] ([countt] int IDENTITY(1,1) PRIMARY KEY, [konh_id] int, [NazwiskoIImie] nvarchar(100), [haslo] nvarchar(100), [ActESklep_z] nvarchar(100) DEFAULT '')
 GO
 -- shop equipment and where it stands
 CREATE TABLE [dbo].[SRODKI_TRWALE] ([id] int IDENTITY(1,1) PRIMARY KEY, [Nazwa_st] nvarchar(200), [Opis] nvarchar(max), [RODZDOK] int, [data_n] datetime, [data_wpr_e] datetime, [data_zdj_e] datetime)

@@ -493,21 +493,24 @@ namespace welrotix
                 string RodzDok = zmi.Get_Sql_rodzdok(Tablica);
                 string sqlu = "";
                 sqlu = string.Format(@"
-                            Insert into {3}(DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,id_grprod,RodzDok) 
+                            Insert into {3}(DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,id_grprod,RodzDok,numer_dok_wis) 
                             Values(
                             getdate()
                             ,getdate()
                             ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                             ,'{5}'
+                            ,isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)
                             ,{10}
                             ,{9}
                             ,'{8}'
+                            ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{12}'), 0)
                             ,{11}
+                            ,'{13}'
                             )"
                         , zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString()
                         , SqlNazwaTabeli(Tablica)
                         , "", devnum
-                        , "", zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user), num_ndok,DDOUT_NUMER,RodzDok);
+                        , "", zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user), num_ndok,DDOUT_NUMER,RodzDok, zmr.ReplaceAmrykany(GrupaProd), tna);
                 string wyn4 = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sqlu);
                 if (wyn4.Equals("wykonano"))
                 {
