@@ -290,34 +290,34 @@ namespace welrotix
                 string strSQL = String.Format(@"Select 
                         konh_id
                         ,konh_naz_skrot as nazwa
-                        ,isnull((select round(sum(ddout_wart_n+ddoout_wart_v),2) 
+                        ,isnull((select round(sum(ddout_wart_n+ddout_wart_vat),2) 
                                     from  [dok_par] as dz 
                                     where 
-                                    and dz.konh_id=k.konh_id" + "\r\n" +
+                                    dz.konh_id=k.konh_id" + "\r\n" +
                              @"                                    and {2}),0)  as sprzedaz
                         ,isnull((select count(zdata_operacji) 
                                     from  [dok_par] as dz inner join [dok_par_zawart] as dzz on dz.ddout_id=dzz.ddout_id 
                                     where 
-                                    and dz.konh_id=k.konh_id" + "\r\n" +
+                                    dz.konh_id=k.konh_id" + "\r\n" +
                              @"                                    and {2}),1)  
                          as iloscpar
-                        ,isnull((select round(sum(ddout_wart_n+ddoout_wart_v),2) 
+                        ,isnull((select round(sum(ddout_wart_n+ddout_wart_vat),2) 
                                     from  [dok_par] as dz 
                                     where 
-                                    and dz.konh_id=k.konh_id" + "\r\n" +
+                                    dz.konh_id=k.konh_id" + "\r\n" +
                              @"                                    and {2}),0)  / 
                             isnull((select count(zdata_operacji) 
                                     from  [dok_par] as dz inner join [dok_par_zawart] as dzz on dz.ddout_id=dzz.ddout_id 
                                     where 
-                                    and dz.konh_id=k.konh_id" + "\r\n" +
+                                    dz.konh_id=k.konh_id" + "\r\n" +
                              @"                                    and {2}),1)  
                          as koszyk
 
-                        from kontrahenci where katrtotekakh='KS' and konh_activ<>0 ", "", "", zmr.Dat(user, g, idurzadzenia, odDnia, "Dz.ddout_data_wyst", doDnia));
+                        from kontrahenci as k where KARTOTEKAKH='KS' and konh_activ<>0 ", "", "", zmr.Dat(user, g, idurzadzenia, odDnia, "Dz.ddout_data_wyst", doDnia));
 
                 if (!grupa.Equals(""))
                 {
-                    strSQL += String.Format(" and przedstawieciel='{0}'", zmr.ReplaceAmrykany(grupa));
+                    strSQL += String.Format(" and przedstawiciel='{0}'", zmr.ReplaceAmrykany(grupa));
                 }
 
 

@@ -11,7 +11,8 @@ namespace welrotix.Tests
         {
             Db.Sklep();
             Db.Exec(@"truncate table S_MAGAZYNY; truncate table S_GRUPY_PRODUKCYJNE; truncate table DOK_ZAM; truncate table DOK_ZAM_ZAWART; truncate table KONTRAHENCI_SPRAWY;
-                truncate table SRODKI_TRWALE; truncate table SRODKI_TRWALE_MIEJSCA; truncate table DOK_REI; truncate table DOK_REI_ZAWART; truncate table DOK_DZ; truncate table DOK_DZ_ZAWART; truncate table UZYTKOWNICY;
+                truncate table SRODKI_TRWALE; truncate table SRODKI_TRWALE_MIEJSCA; truncate table DOK_REI; truncate table DOK_REI_ZAWART; truncate table DOK_DZ; truncate table DOK_DZ_ZAWART; truncate table UZYTKOWNICY; truncate table DOK_DD; truncate table DOK_DD_ZAWART;
+                truncate table DOK_ZAM_SZABLONY; truncate table DOK_PAR; truncate table DOK_PAR_ZAWART; truncate table S_ANKIETY_SKL;
                 insert into UZYTKOWNICY (nazwisko_uzytkownika, active, locked, actekierowca) values ('Jan', -1, 0, -1);
                 insert into S_MAGAZYNY (nazwa) values ('MAG1');
                 insert into S_GRUPY_PRODUKCYJNE (grupa_w_zam) values ('P2');
@@ -64,10 +65,45 @@ namespace welrotix.Tests
         }
 
         [Fact]
+        public void Order_saved_as_the_weekday_template_is_found_there()
+        {
+            string zam = kier.mk_Dodaj_zam("Jan", Db.G, "7", "SKLEP1", "P2", "1", "0", "", "");
+            kier.mk_Dodaj_zam_pozycje("Jan", Db.G, "7", zam, "KAWA", "4", "", "SKLEP1", "", "", "1");
+            Assert.Equal("", kier.jest_Szablon("Jan", Db.G, "7", "SKLEP1", "P2", "1", "0", "0"));
+            Assert.Equal("mk_zapisz_do_szablonu:OK", kier.mk_zapisz_do_szablonu("Jan", Db.G, "7", zam, "SKLEP1", "P2", "0"));
+            Assert.Equal("ok", kier.jest_Szablon("Jan", Db.G, "7", "SKLEP1", "P2", "1", "0", "0"));
+            Assert.Equal(new[] { "1", "4.000000" }, Db.Wiersz("select prod_id, ilosc1 from DOK_ZAM_SZABLONY", "prod_id", "ilosc1"));
+        }
+
+        [Fact]
+        public void Delivery_is_listed_and_confirmed()
+        {
+            Db.Exec("insert into DOK_DD (ddout_data_wyst, konh_id, status_id, ddout_numer, id_grprod) values (getdate(), 1, 1, 'D/1', 1); insert into DOK_DD_ZAWART (ddout_id, prod_id, zddout_ilosc) values (1, 1, 6)");
+            Assert.Equal("1#KAWA#6.0000#Kawa#6.0000#!@$!", kier.mk_dost_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "P2", "0", ""));
+            Assert.Equal("mk_Potw_Dost_zmienStatus:wykonano", kier.mk_Potw_Dost_zmienStatus("Jan", Db.G, "7", "DOK_DD", "1"));
+            Assert.Equal("0", Db.Wiersz("select status_id from DOK_DD", "status_id")[0]);
+        }
+
+        [Fact]
+        public void Shop_report_sums_the_day_s_receipts_of_a_representative()
+        {
+            Db.Exec(@"update KONTRAHENCI set kartotekakh = 'KS', przedstawiciel = 'Nowak' where konh_id = 1;
+                insert into DOK_PAR (ddout_data_wyst, konh_id, id_sklepu, ddout_wart_n, ddout_wart_vat) values (getdate(), 1, 1, 10, 2.3);
+                insert into DOK_PAR_ZAWART (ddout_id, prod_id, zddout_ilosc) values (1, 1, 1), (1, 2, 1)");
+            string dzis = System.DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+            Assert.StartsWith("SKLEP1#12.30#2#6.15", kier.ZEST_BOSW("Jan", Db.G, "7", "SKLEP1", "Nowak", dzis, dzis));
+            Assert.Equal("!pusta!", kier.ZEST_BOSW("Jan", Db.G, "7", "SKLEP1", "Kowal", dzis, dzis));
+        }
+
+        [Fact]
         public void Reference_lists_give_the_runs_and_document_kinds()
         {
             Assert.Equal("1#2#", kier.Wypisz_kursy("Jan", Db.G, "7", "SKLEP1"));
             Assert.Equal("NOTATKI#ZAMÓWIENIA#ZWROTY", kier.Wypisz_rodzaje_dokumentow("Jan", Db.G, "7", "SKLEP1"));
+            Db.Exec("insert into S_ANKIETY_SKL (pytanie, typ) values ('Czysto?', 'TN')");
+            Assert.Equal("1#Czysto?#TN#", kier.ankieta_skl_lista("Jan", Db.G, "7", "SKLEP1"));
+            Assert.Equal("Jan", kier.SYS_ListaUserow("Jan", Db.G, "7", "1", ""));
+            Assert.StartsWith("Kawa/KAWA/#Zupa/ZUPA/", kier.Wypisz_Produkty_skrot_na_sklepie2("Jan", Db.G, "7", "SKLEP1"));
         }
     }
 }
