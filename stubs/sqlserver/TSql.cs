@@ -43,6 +43,7 @@ static class TSql
             ForXmlPath(list);
             EmptyText(list);
             Top(list, 0, list.Count);
+            UnionOrder(list);
             NullsOrder(list);
             UpdateFrom(list);
             if (list[0].Is("truncate")) list.Add(new T(K.Id, "restart identity")); // as SQL Server, TRUNCATE reseeds
@@ -289,6 +290,31 @@ static class TSql
     }
 
     // SQL Server sorts NULLs first ascending and last descending: ORDER BY items say so to PostgreSQL.
+    // ORDER BY after a UNION may name a column of the first SELECT that the SELECT gave an alias: the alias is meant
+    static void UnionOrder(List<T> r)
+    {
+        int d = 0, union = -1, order = -1;
+        for (int i = 0; i < r.Count; i++)
+        {
+            if (r[i].k == K.LP) d++;
+            else if (r[i].k == K.RP) d--;
+            else if (d == 0 && union < 0 && r[i].Is("union")) union = i;
+            else if (d == 0 && union > 0 && r[i].Is("order") && At(r, i + 1, "by")) order = i;
+        }
+        if (order < 0 || !r[0].Is("select")) return;
+        var alias = new Dictionary<string, T>(StringComparer.OrdinalIgnoreCase);
+        d = 0;
+        for (int i = 1; i + 3 < union; i++)
+        {
+            if (r[i].k == K.LP) d++;
+            else if (r[i].k == K.RP) d--;
+            else if (d == 0 && (r[i - 1].k == K.Comma || r[i - 1].Is("select")) && r[i].k == K.Id && r[i + 1].Is("as") && (r[i + 3].k == K.Comma || r[i + 3].Is("from")))
+                alias[r[i].t] = r[i + 2];
+        }
+        for (int i = order + 2; i < r.Count; i++)
+            if (r[i].k == K.Id && r[i - 1].t != "." && alias.TryGetValue(r[i].t, out var a)) r[i] = a;
+    }
+
     static void NullsOrder(List<T> r)
     {
         for (int i = 0; i + 1 < r.Count; i++)

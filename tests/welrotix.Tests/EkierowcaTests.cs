@@ -12,7 +12,7 @@ namespace welrotix.Tests
             Db.Sklep();
             Db.Exec(@"truncate table S_MAGAZYNY; truncate table S_GRUPY_PRODUKCYJNE; truncate table DOK_ZAM; truncate table DOK_ZAM_ZAWART; truncate table KONTRAHENCI_SPRAWY;
                 truncate table SRODKI_TRWALE; truncate table SRODKI_TRWALE_MIEJSCA; truncate table DOK_REI; truncate table DOK_REI_ZAWART; truncate table DOK_DZ; truncate table DOK_DZ_ZAWART; truncate table UZYTKOWNICY; truncate table DOK_DD; truncate table DOK_DD_ZAWART;
-                truncate table DOK_ZAM_SZABLONY; truncate table DOK_PAR; truncate table DOK_PAR_ZAWART; truncate table S_ANKIETY_SKL;
+                truncate table DOK_ZAM_SZABLONY; truncate table DOK_PAR; truncate table DOK_PAR_ZAWART; truncate table S_ANKIETY_SKL; truncate table DOK_FAK;
                 insert into UZYTKOWNICY (nazwisko_uzytkownika, active, locked, actekierowca) values ('Jan', -1, 0, -1);
                 insert into S_MAGAZYNY (nazwa) values ('MAG1');
                 insert into S_GRUPY_PRODUKCYJNE (grupa_w_zam) values ('P2');
@@ -93,6 +93,18 @@ namespace welrotix.Tests
             string dzis = System.DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
             Assert.StartsWith("SKLEP1#12.30#2#6.15", kier.ZEST_BOSW("Jan", Db.G, "7", "SKLEP1", "Nowak", dzis, dzis));
             Assert.Equal("!pusta!", kier.ZEST_BOSW("Jan", Db.G, "7", "SKLEP1", "Kowal", dzis, dzis));
+        }
+
+        [Fact]
+        public void Debts_list_the_unpaid_invoices_and_receipts()
+        {
+            Db.Exec(@"insert into DOK_FAK (ddout_data_wyst, konh_id, ddout_numer, ddout_wart_n, ddout_wart_vat, wart_kp) values (getdate() - 1, 1, 'F/1', 100, 23, 50), (getdate(), 1, 'F/2', 10, 0, 10);
+                insert into DOK_PAR (ddout_data_wyst, konh_id, ddout_numer, ddout_wart_n, ddout_wart_vat, wart_kp) values (getdate(), 1, 'P/1', 10, 2.3, 0)");
+            string dlugi = kier.mk_zadluzenie_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "", "0", "");
+            Assert.StartsWith("SV#1#SV:F/1#", dlugi);
+            Assert.Contains("#123.00#50.00#73.00#!@$!PA#1#PA:P/1#", dlugi);
+            Assert.EndsWith("#12.30#0.00#12.30#!@$!", dlugi);
+            Assert.Equal("Błąd", kier.mk_zadluzenie_zaplac("Jan", Db.G, "7", "SV", "1", "73"));
         }
 
         [Fact]
