@@ -132,8 +132,9 @@ public partial class ws_ekierowca : System.Web.Services.WebService
                             ,'{8}'
                             ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{10}'), 0)
                             ,'{11}'
-                                ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{12}'),0)
-                            ,'{13}'
+                            ,{13}
+                                ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{14}'),0)
+                            ,{15}
                             )"
                                     , zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), NazwaTabeli(zmr.ReplaceAmrykany(TablZWR)), "", xIlePozNaFakture, "", zmr.ReplaceAmrykany(Magazyn), user, numndok, zmr.ReplaceAmrykany(GrupaProd), pNUMER_DOK_WIS, numerstr, sqlRodzDok, xkonto_id, id_sklepu);
 

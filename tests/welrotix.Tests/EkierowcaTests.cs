@@ -61,7 +61,12 @@ namespace welrotix.Tests
             Assert.Equal("1", zwr);
             Assert.Equal(zwr, kier.mk_Dodaj_zwr2("Jan", Db.G, "7", "DOK_DZ", "SKLEP1", "MAG1", "P2", "", "0", ""));
             Assert.Equal("mk_Dodaj_zwr_pozycje:1", kier.mk_Dodaj_zwr_pozycje2("Jan", Db.G, "7", "DOK_DZ", zwr, "KAWA", "2", ""));
-            Assert.StartsWith("1#KAWA#2.0000#Kawa#", kier.mk_Zwroty_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "P2", "0", ""));
+            Assert.Equal(zwr, kier.mk_Dodaj_zwr("Jan", Db.G, "7", "DOK_DZ", "SKLEP1", "MAG1", "SKLEP1", "P2", "", ""));
+            Assert.Equal("mk_Dodaj_zwr_pozycje:1", kier.mk_Dodaj_zwr_pozycje_pid("Jan", Db.G, "7", "DOK_DD", "DOK_DZ", zwr, "2", "1", "", ""));
+            Assert.Equal("1#KAWA#2.0000#Kawa#-2.0000#!@$!2#ZUPA#1.0000#Zupa#-1.0000#!@$!", kier.mk_Zwroty_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "P2", "0", ""));
+            Db.Exec("truncate table DOK_DZ");
+            Assert.Equal("1", kier.mk_Dodaj_zwr("Jan", Db.G, "7", "DOK_DZ", "SKLEP1", "MAG1", "SKLEP1", "P2", "", ""));
+            Assert.Equal(new[] { "1", "1", "Z", "29" }, Db.Wiersz("select magazyn_id, id_grprod, numer_dok_wis, rodzdok from DOK_DZ", "magazyn_id", "id_grprod", "numer_dok_wis", "rodzdok"));
         }
 
         [Fact]
@@ -85,7 +90,7 @@ namespace welrotix.Tests
         }
 
         [Fact]
-        public void Shop_report_sums_the_day_s_receipts_of_a_representative()
+        public void Reports_sum_the_day_s_receipts_deliveries_and_returns()
         {
             Db.Exec(@"update KONTRAHENCI set kartotekakh = 'KS', przedstawiciel = 'Nowak' where konh_id = 1;
                 insert into DOK_PAR (ddout_data_wyst, konh_id, id_sklepu, ddout_wart_n, ddout_wart_vat) values (getdate(), 1, 1, 10, 2.3);
@@ -93,6 +98,12 @@ namespace welrotix.Tests
             string dzis = System.DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
             Assert.StartsWith("SKLEP1#12.30#2#6.15", kier.ZEST_BOSW("Jan", Db.G, "7", "SKLEP1", "Nowak", dzis, dzis));
             Assert.Equal("!pusta!", kier.ZEST_BOSW("Jan", Db.G, "7", "SKLEP1", "Kowal", dzis, dzis));
+
+            Db.Exec(@"update PRODUKTY set grupa7 = 'Pieczywo';
+                insert into DOK_DD (ddout_data_wyst, konh_id, ddout_numer) values (getdate(), 1, 'D/1'); insert into DOK_DD_ZAWART (ddout_id, prod_id, zddout_ilosc) values (1, 1, 6);
+                insert into DOK_DZ (ddout_data_wyst, konh_id, ddout_numer) values (getdate(), 1, 'Z/1'); insert into DOK_DZ_ZAWART (ddout_id, prod_id, zddout_ilosc) values (1, 1, 2)");
+            Assert.Equal("Pieczywo", kier.ListaGrup_AZSiZ("Jan", Db.G, "7", "SKLEP1", dzis, dzis));
+            Assert.StartsWith("Kawa#6.0000#2.0000#33.33", kier.AZSiZ("Jan", Db.G, "7", "SKLEP1", "Pieczywo", dzis, dzis));
         }
 
         [Fact]
