@@ -33,6 +33,20 @@ namespace welrotix.Tests
         }
 
         [Fact]
+        public void Order_status_is_set_and_its_lines_zeroed()
+        {
+            string jutro = System.DateTime.Today.AddDays(1).ToString("yyyyMMdd");
+            Assert.Equal("ok", kier.mk_czy_moge_wpr_zam("Jan", Db.G, "7", "SKLEP1", "P2", jutro));
+            string zam = kier.mk_Dodaj_zam_dta("Jan", Db.G, "7", "SKLEP1", "P2", "1", jutro, "0", "", "");
+            kier.mk_Dodaj_zam_pozycje("Jan", Db.G, "7", zam, "KAWA", "4", "", "SKLEP1", "", "", "1");
+            Assert.Equal("1", kier.mk_Zamowienia_DajStatus("Jan", Db.G, "7", "SKLEP1", "P2", "1", "", "1"));
+            Assert.Equal("wykonano", kier.mk_Zamowienia_UstawStatus("Jan", Db.G, "7", "SKLEP1", "P2", "1", "", "2"));
+            Assert.Equal("2", kier.mk_Zamowienia_DajStatus("Jan", Db.G, "7", "SKLEP1", "P2", "1", "", "1"));
+            Assert.Equal("mk_zeruj_zamowienie:OK", kier.mk_zeruj_zamowienie("Jan", Db.G, "7", zam, "1"));
+            Assert.Equal("1#1#KAWA Kawa#0#0###!@$!", kier.Zamowienia_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", zam));
+        }
+
+        [Fact]
         public void Note_for_a_shop_is_listed_until_it_is_done()
         {
             Assert.Equal("Notatki_Dodaj-OK:", kier.Notatki_Dodaj("Jan", Db.G, "7", "SKLEP1", "Brak chleba", ""));
