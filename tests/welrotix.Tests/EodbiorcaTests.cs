@@ -13,7 +13,8 @@ namespace welrotix.Tests
             Db.Sklep();
             Db.Exec(@"truncate table S_MAGAZYNY; truncate table S_GRUPY_PRODUKCYJNE; truncate table DOK_ZAM; truncate table DOK_ZAM_ZAWART; truncate table DOK_DD; truncate table DOK_DD_ZAWART;
                 truncate table DOK_DZ; truncate table DOK_DZ_ZAWART; truncate table DOK_REI; truncate table DOK_REI_ZAWART; truncate table S_RUD; truncate table DOK_RUD; truncate table DOK_RUD_ZAWART;
-                truncate table UZYTKOWNICY;
+                truncate table UZYTKOWNICY; truncate table DOK_ZAM_SZABLONY; truncate table DOK_PAR; truncate table DOK_PAR_ZAWART; truncate table S_ANKIETY_SKL;
+                truncate table KONTRAHENCI_SPRAWY; truncate table SRODKI_TRWALE; truncate table SRODKI_TRWALE_MIEJSCA;
                 insert into UZYTKOWNICY (nazwisko_uzytkownika, active, locked, acteodbiorcy) values ('Jan', -1, 0, -1);
                 insert into S_MAGAZYNY (nazwa) values ('MAG1');
                 insert into S_GRUPY_PRODUKCYJNE (grupa_w_zam) values ('P2');
@@ -28,6 +29,42 @@ namespace welrotix.Tests
             Assert.Equal("1", zam);
             Assert.Equal("mk_Dodaj_zam_pozycje:" + zam, sklep.mk_Dodaj_zam_pozycje("Jan", Db.G, "7", zam, "KAWA", "3", "", "SKLEP1", "", "", "1"));
             Assert.Equal("1#1#KAWA Kawa#3#0###!@$!", sklep.Zamowienia_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", zam));
+        }
+
+        [Fact]
+        public void Order_saved_as_a_template_is_found_there()
+        {
+            string zam = sklep.mk_Dodaj_zam("Jan", Db.G, "7", "SKLEP1", "P2", "1", "0", "0");
+            sklep.mk_Dodaj_zam_pozycje("Jan", Db.G, "7", zam, "KAWA", "4", "", "SKLEP1", "", "", "1");
+            Assert.Equal("!pusta!", sklep.jest_Szablon("Jan", Db.G, "7", "SKLEP1", "P2", "1", "0", "0"));
+            Assert.Equal("mk_zapisz_do_szablonu:OK", sklep.mk_zapisz_do_szablonu("Jan", Db.G, "7", zam, "SKLEP1", "P2", "0"));
+            Assert.Equal("ok", sklep.jest_Szablon("Jan", Db.G, "7", "SKLEP1", "P2", "1", "0", "0"));
+        }
+
+        [Fact]
+        public void Reports_sum_the_day_s_receipts_and_deliveries()
+        {
+            Db.Exec(@"update PRODUKTY set grupa7 = 'Pieczywo'; update KONTRAHENCI set kartotekakh = 'KS', przedstawiciel = 'Nowak' where konh_id = 1;
+                insert into DOK_PAR (ddout_data_wyst, konh_id, id_sklepu, ddout_wart_n, ddout_wart_vat) values (getdate(), 1, 1, 10, 2.3);
+                insert into DOK_PAR_ZAWART (ddout_id, prod_id, zddout_ilosc) values (1, 1, 1);
+                insert into DOK_DD (ddout_data_wyst, konh_id, ddout_numer) values (getdate(), 1, 'D/1'); insert into DOK_DD_ZAWART (ddout_id, prod_id, zddout_ilosc) values (1, 1, 6)");
+            string dzis = DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+            Assert.StartsWith("SKLEP1#12.30#1#12.3", sklep.ZEST_BOSW("Jan", Db.G, "7", "SKLEP1", "Nowak", dzis, dzis));
+            Assert.Equal("Pieczywo", sklep.ListaGrup_AZSiZ("Jan", Db.G, "7", "SKLEP1", dzis, dzis));
+            Assert.StartsWith("Kawa#6.0000#0#0", sklep.AZSiZ("Jan", Db.G, "7", "SKLEP1", "Pieczywo", dzis, dzis));
+        }
+
+        [Fact]
+        public void Shop_lists_its_products_survey_notes_and_equipment()
+        {
+            Db.Exec("update PRODUKTY set prod_numer_id = prod_id");
+            Assert.Equal("KAWA#ZUPA#ST", sklep.Wypisz_Produkty_skrot_na_sklepie("Jan", Db.G, "7", "SKLEP1"));
+            Db.Exec("insert into S_ANKIETY_SKL (pytanie, typ) values ('Czysto?', 'TN')");
+            Assert.Equal("1#Czysto?#TN##!@$!", sklep.ankieta_skl_lista("Jan", Db.G, "7", "SKLEP1"));
+            Assert.Equal("Notatki_Dodaj-OK:", sklep.Notatki_Dodaj("Jan", Db.G, "7", "SKLEP1", "Brak chleba", ""));
+            Assert.StartsWith("Brak chleba#", sklep.Notatki_Pobierz_liste("Jan", Db.G, "7", "SKLEP1"));
+            Assert.Equal("Wyposazenie_Dodaj -OK:", sklep.Wyposazenie_Dodaj("Jan", Db.G, "7", "SKLEP1", "", "Lada", "chłodnicza", ""));
+            Assert.StartsWith("1#Lada#chłodnicza ###", sklep.Wyposazenie_Pobierz_wg_id("Jan", Db.G, "7", "1"));
         }
 
         [Fact]
