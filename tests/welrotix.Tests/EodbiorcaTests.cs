@@ -14,7 +14,7 @@ namespace welrotix.Tests
             Db.Exec(@"truncate table S_MAGAZYNY; truncate table S_GRUPY_PRODUKCYJNE; truncate table DOK_ZAM; truncate table DOK_ZAM_ZAWART; truncate table DOK_DD; truncate table DOK_DD_ZAWART;
                 truncate table DOK_DZ; truncate table DOK_DZ_ZAWART; truncate table DOK_REI; truncate table DOK_REI_ZAWART; truncate table S_RUD; truncate table DOK_RUD; truncate table DOK_RUD_ZAWART;
                 truncate table UZYTKOWNICY; truncate table DOK_ZAM_SZABLONY; truncate table DOK_PAR; truncate table DOK_PAR_ZAWART; truncate table S_ANKIETY_SKL;
-                truncate table KONTRAHENCI_SPRAWY; truncate table SRODKI_TRWALE; truncate table SRODKI_TRWALE_MIEJSCA;
+                truncate table KONTRAHENCI_SPRAWY; truncate table KONTRAHENCI_PARAMETRY; truncate table SRODKI_TRWALE; truncate table SRODKI_TRWALE_MIEJSCA;
                 insert into UZYTKOWNICY (nazwisko_uzytkownika, active, locked, acteodbiorcy) values ('Jan', -1, 0, -1);
                 insert into S_MAGAZYNY (nazwa) values ('MAG1');
                 insert into S_GRUPY_PRODUKCYJNE (grupa_w_zam) values ('P2');
@@ -65,6 +65,22 @@ namespace welrotix.Tests
             Assert.StartsWith("Brak chleba#", sklep.Notatki_Pobierz_liste("Jan", Db.G, "7", "SKLEP1"));
             Assert.Equal("Wyposazenie_Dodaj -OK:", sklep.Wyposazenie_Dodaj("Jan", Db.G, "7", "SKLEP1", "", "Lada", "chłodnicza", ""));
             Assert.StartsWith("1#Lada#chłodnicza ###", sklep.Wyposazenie_Pobierz_wg_id("Jan", Db.G, "7", "1"));
+        }
+
+        [Fact]
+        public void Reference_lists_give_shops_suppliers_and_customers_by_their_kind()
+        {
+            Db.Exec(@"update KONTRAHENCI set kartotekakh = 'KS', konh_nazwa = 'Sklep Rynek' where konh_id = 1;
+                insert into KONTRAHENCI (konh_naz_skrot, konh_nazwa, kartotekakh) values ('MLYN', 'Młyn', 'KD'), ('HOTEL', 'Hotel', 'KO'), ('STARY', 'Stary', 'KO');
+                update KONTRAHENCI set konh_activ = 0 where konh_naz_skrot = 'STARY';
+                insert into KONTRAHENCI_PARAMETRY (konh_id, actmagazyn) values (3, -1);
+                insert into KONTRAHENCI_PARAMETRY (konh_id, jestsklepstacionarny) values (2, -1), (4, 0)");
+            Assert.Equal("SKLEP1", sklep.Wypisz_Sklepy_skrot("Jan", Db.G, "7"));
+            Assert.Equal("Sklep Rynek", sklep.Wypisz_Sklepy("Jan", Db.G, "7"));
+            Assert.Equal("MLYN", sklep.Wypisz_Dostawcy_skrot("Jan", Db.G, "7"));
+            Assert.Equal("HOTEL", sklep.Wypisz_Odbiorcy_skrot("Jan", Db.G, "7"));
+            Assert.Equal("HOTEL", sklep.Zwroc_List_Kontrahentow("Jan", Db.G, "7"));
+            Assert.Equal("KASA1", sklep.Zwroc_List_SklepowWlasnych("Jan", Db.G, "7", "SKLEP1"));
         }
 
         [Fact]
