@@ -14,7 +14,7 @@ namespace welrotix.Tests
             Db.Sklep();
             Db.Exec(@"truncate table S_MAGAZYNY; truncate table S_GRUPY_PRODUKCYJNE; truncate table DOK_ZAM; truncate table DOK_ZAM_ZAWART; truncate table DOK_ZAM_ZAWART_CECHY;
                 truncate table DOK_ZAM_KOMENTARZE; truncate table S_Zamowienia_detal; truncate table S_Zamowienia_detal_slownik; truncate table DOK_DD; truncate table DOK_DD_ZAWART;
-                truncate table DOK_DZ; truncate table DOK_DZ_ZAWART; truncate table DOK_REI; truncate table DOK_REI_ZAWART; truncate table UZYTKOWNICY; truncate table KONTRAHENCI_SPRAWY; truncate table SRODKI_TRWALE; truncate table SRODKI_TRWALE_MIEJSCA;
+                truncate table DOK_DZ; truncate table DOK_DZ_ZAWART; truncate table DOK_REI; truncate table DOK_REI_ZAWART; truncate table UZYTKOWNICY; truncate table DOK_PAR; truncate table DOK_PAR_ZAWART; truncate table S_ANKIETY_SKL; truncate table KONTRAHENCI_SPRAWY; truncate table SRODKI_TRWALE; truncate table SRODKI_TRWALE_MIEJSCA;
                 insert into UZYTKOWNICY (nazwisko_uzytkownika, active, locked, acteodbiorcy) values ('Jan', -1, 0, -1);
                 insert into S_MAGAZYNY (nazwa) values ('MAG1');
                 insert into S_GRUPY_PRODUKCYJNE (grupa_w_zam) values ('P2');
@@ -61,6 +61,35 @@ namespace welrotix.Tests
             Assert.StartsWith("Brak chleba#", odb.Notatki_Pobierz_liste("Jan", Db.G, "7", "SKLEP1"));
             Assert.Equal("Wyposazenie_Dodaj -OK:", odb.Wyposazenie_Dodaj("Jan", Db.G, "7", "SKLEP1", "", "Lada", "chłodnicza", ""));
             Assert.Equal("1#Lada#chłodnicza # #!@$!", odb.Wyposazenie_Pobierz_liste("Jan", Db.G, "7", "SKLEP1"));
+        }
+        [Fact]
+        public void Delivery_of_a_run_is_listed_and_confirmed()
+        {
+            Db.Exec("insert into DOK_DD (ddout_data_wyst, konh_id, status_id, ddout_numer, id_grprod, zmiany_nr) values (getdate(), 1, 0, 'D/1', 1, '1'); insert into DOK_DD_ZAWART (ddout_id, prod_id, zddout_ilosc) values (1, 1, 6)");
+            string dzis = DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+            Assert.Equal("D/1#!@$!", odb.mk_czy_sa_dokumenty_do_potwierdzenia("Jan", Db.G, "7", "SKLEP1", "P2", dzis, "DOK_DD", ""));
+            Assert.Equal("1#D/1#Centrala#1#1#P2#!@$!", odb.mk_dost_Lista("Jan", Db.G, "7", "SKLEP1", "P2", "0", "", "DOK_DD"));
+            Assert.StartsWith("1#KAWA#6.0000#Kawa#6.0000#0#0#", odb.mk_dost_Lista_pozycje("Jan", Db.G, "7", "P2", "", "1", "DOK_DD", "DOK_DZ"));
+            odb.mk_Potw_Dost_zmienStatus("Jan", Db.G, "7", "1", "0", "DOK_DD", "DOK_DZ");
+            Assert.Equal("!pusta!", odb.mk_czy_sa_dokumenty_do_potwierdzenia("Jan", Db.G, "7", "SKLEP1", "P2", dzis, "DOK_DD", ""));
+        }
+
+        [Fact]
+        public void Reports_survey_and_reference_lists_read_the_shop_s_rows()
+        {
+            Db.Exec(@"update PRODUKTY set grupa7 = 'Pieczywo'; update KONTRAHENCI set kartotekakh = 'KS', przedstawiciel = 'Nowak' where konh_id = 1;
+                insert into DOK_PAR (ddout_data_wyst, konh_id, id_sklepu, ddout_wart_n, ddout_wart_vat) values (getdate(), 1, 1, 10, 2.3);
+                insert into DOK_PAR_ZAWART (ddout_id, prod_id, zddout_ilosc) values (1, 1, 1);
+                insert into DOK_DD (ddout_data_wyst, konh_id, ddout_numer) values (getdate(), 1, 'D/1'); insert into DOK_DD_ZAWART (ddout_id, prod_id, zddout_ilosc) values (1, 1, 6);
+                insert into S_ANKIETY_SKL (pytanie, typ) values ('Czysto?', 'TN')");
+            string dzis = DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+            Assert.StartsWith("SKLEP1#12.30#1#12.3", odb.ZEST_BOSW("Jan", Db.G, "7", "SKLEP1", "Nowak", dzis, dzis));
+            Assert.Equal("Pieczywo", odb.ListaGrup_AZSiZ("Jan", Db.G, "7", "SKLEP1", dzis, dzis, "DOK_DD", "DOK_DZ"));
+            Assert.StartsWith("Kawa#6.0000#0#0", odb.AZSiZ("Jan", Db.G, "7", "SKLEP1", "Pieczywo", dzis, dzis, "DOK_DD", "DOK_DZ"));
+            Assert.Equal("1#Czysto?#TN##!@$!", odb.ankieta_skl_lista("Jan", Db.G, "7", "SKLEP1"));
+            Assert.Equal("SKLEP1", odb.Wypisz_Sklepy_skrot("Jan", Db.G, "7"));
+            Assert.Equal("KS", odb.SYS_katoteka_kontrahenta("Jan", Db.G, "7", "SKLEP1"));
+            Assert.StartsWith("P2#", odb.ListaGrProdZam("Jan", Db.G, "7", ""));
         }
     }
 }
