@@ -39,6 +39,8 @@ namespace welrotix.Tests
             Assert.Equal("ok", kier.mk_czy_moge_wpr_zam("Jan", Db.G, "7", "SKLEP1", "P2", jutro));
             string zam = kier.mk_Dodaj_zam_dta("Jan", Db.G, "7", "SKLEP1", "P2", "1", jutro, "0", "", "");
             kier.mk_Dodaj_zam_pozycje("Jan", Db.G, "7", zam, "KAWA", "4", "", "SKLEP1", "", "", "1");
+            Db.Exec("update KONTRAHENCI set lcen_nazwa_id = 'DETAL' where konh_id = 1");
+            Assert.Equal("1#KAWA#4#0#0#0#Kawa#0#1#0#0#0#NAPOJE#!@$!", kier.mk_Zamowienia_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "P2", "1", "", "", "1"));
             Assert.Equal("1", kier.mk_Zamowienia_DajStatus("Jan", Db.G, "7", "SKLEP1", "P2", "1", "", "1"));
             Assert.Equal("wykonano", kier.mk_Zamowienia_UstawStatus("Jan", Db.G, "7", "SKLEP1", "P2", "1", "", "2"));
             Assert.Equal("2", kier.mk_Zamowienia_DajStatus("Jan", Db.G, "7", "SKLEP1", "P2", "1", "", "1"));
