@@ -60,5 +60,30 @@ namespace welrotix.Tests
             Assert.Equal("Jan", emag.SYS_ListaUserow("Jan", Db.G, "7", "1", ""));
             Assert.Equal("3", emag.SYS_rodzaj_z_ID_urzadzenia("Jan", Db.G, "7"));
         }
+        [Fact]
+        public void Document_is_found_by_its_number_and_its_fields_change()
+        {
+            string dok = emag.Dodaj_DOK_konh_naz_skrot("Jan", Db.G, "7", "DOK_PZ", "SKLEP1", "MAG1", "", "SKLEP1", "P2", "", "", "", "", "");
+            string numer = Db.Wiersz("select ddout_numer from DOK_PZ", "ddout_numer")[0];
+            Assert.Equal("1#0#" + System.DateTime.Today.ToString("yyyy-MM-dd"), emag.Zwroc_Dok_id("Jan", Db.G, "7", "DOK_PZ", numer));
+            Assert.Equal(numer + " ~~ " + System.DateTime.Today.ToString("yyyy-MM-dd") + " ~~ SKLEP1 ~~ ", emag.Zwroc_Dok("Jan", Db.G, "7", "DOK_PZ", "MAG1"));
+            Assert.Equal("wykonano", emag.ZmienPolaDokpzStr("Jan", Db.G, "7", "DOK_PZ", dok, "FAKOUT_WYST", "FV/9"));
+            Assert.Equal("wykonano", emag.ZmienPolaDokpzLiczba("Jan", Db.G, "7", "DOK_PZ", dok, "status_id", "2"));
+            Assert.Equal(new[] { "FV/9", "2" }, Db.Wiersz("select fakout_wyst, status_id from DOK_PZ", "fakout_wyst", "status_id"));
+        }
+
+        [Fact]
+        public void Reference_lists_and_EAN_codes_read_the_warehouse_rows()
+        {
+            Db.Exec(@"update S_MAGAZYNY set magsurowcowy = -1, wggruppordukcyjnych = 1;
+                insert into KONTRAHENCI (konh_naz_skrot, kartotekakh) values ('MLYN', 'KD'); insert into KONTRAHENCI_PARAMETRY (konh_id, actmagazyn) values (3, -1)");
+            Assert.Equal("MAG1;P2", emag.Wypisz_Magazyny("Jan", Db.G, "7"));
+            Assert.Equal("MLYN", emag.Wypisz_Dostawcy_skrot("Jan", Db.G, "7"));
+            Assert.StartsWith("STAN MAGAZYNU#", emag.Wypisz_rodzaje_dokumentow("Jan", Db.G, "7", "MAG1", "P2"));
+            emag.wpisz_ean_dla_asortymentu("Jan", Db.G, "7", "KAWA", "5901234");
+            Assert.Equal("5901234", Db.Wiersz("select prod_kod_ean from PRODUKTY where prod_id = 1", "prod_kod_ean")[0]);
+            Db.Exec("insert into S_PARTIE (prod_id, numer_parti, kodean, pojemnosc_opakownia) values (1, 'P7', '5901234', 6)");
+            Assert.StartsWith("Kawa#1#5901234#P7#6", emag.Nazawa_Produktu_Po_EAN_NEPI("Jan", Db.G, "7", "5901234", ""));
+        }
     }
 }
