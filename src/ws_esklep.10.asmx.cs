@@ -311,23 +311,23 @@ namespace welrotix
                 string sel01 = String.Format(@"
                     Select  dzienYYYYMMDDk ,typ,sum(wartosc) as kwota from 
                     (
-                      Select substring(convert(nvarchar,ddout_data_wyst,120),1,10) as dzienYYYYMMDDk ,'RW' as typ,(ddout_wart_n+ddoout_wart_vat) as wartosc
+                      Select substring(convert(nvarchar,ddout_data_wyst,120),1,10) as dzienYYYYMMDDk ,'RW' as typ,(ddout_wart_n+ddout_wart_vat) as wartosc
                       from  [dok_rw] as d
                       where d.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                       {1}
                       union all
-                      Select substring(convert(nvarchar,ddout_data_wyst,120),1,10) as dzienYYYYMMDDk ,'PW' as typ,(ddout_wart_n+ddoout_wart_vat) as wartosc
+                      Select substring(convert(nvarchar,ddout_data_wyst,120),1,10) as dzienYYYYMMDDk ,'PW' as typ,(ddout_wart_n+ddout_wart_vat) as wartosc
                       from  [dok_pw] as d
                       where d.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                       {1}
                       union all
-                      Select substring(convert(nvarchar,ddout_data_wyst,120),1,10) as dzienYYYYMMDDk ,'PW' as typ,(ddout_wart_n+ddoout_wart_vat) as wartosc
+                      Select substring(convert(nvarchar,ddout_data_wyst,120),1,10) as dzienYYYYMMDDk ,'PW' as typ,(ddout_wart_n+ddout_wart_vat) as wartosc
                       from  [dok_par] as d
                       where d.id_sklepu=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                       {1}
                     ) as t
                     group by t.dzienYYYYMMDDk ,t.typ
-                    ", zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, oddniaic, "Dz.ddout_data_wyst", dodniaic));
+                    ", zmr.ReplaceAmrykany(sklep_skrot), "and " + zmr.Dat(user, g, idurzadzenia, oddniaic, "d.ddout_data_wyst", dodniaic));
 
                 string[] kol = {"dzienYYYYMMDDk","typ","kwota"};
                 try

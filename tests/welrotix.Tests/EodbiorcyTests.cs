@@ -14,7 +14,7 @@ namespace welrotix.Tests
             Db.Sklep();
             Db.Exec(@"truncate table S_MAGAZYNY; truncate table S_GRUPY_PRODUKCYJNE; truncate table DOK_ZAM; truncate table DOK_ZAM_ZAWART; truncate table DOK_ZAM_ZAWART_CECHY;
                 truncate table DOK_ZAM_KOMENTARZE; truncate table S_Zamowienia_detal; truncate table S_Zamowienia_detal_slownik; truncate table DOK_DD; truncate table DOK_DD_ZAWART;
-                truncate table DOK_DZ; truncate table DOK_DZ_ZAWART; truncate table DOK_REI; truncate table DOK_REI_ZAWART; truncate table UZYTKOWNICY; truncate table DOK_PAR; truncate table DOK_PAR_ZAWART; truncate table S_ANKIETY_SKL; truncate table KONTRAHENCI_SPRAWY; truncate table SRODKI_TRWALE; truncate table SRODKI_TRWALE_MIEJSCA;
+                truncate table DOK_DZ; truncate table DOK_DZ_ZAWART; truncate table DOK_REI; truncate table DOK_REI_ZAWART; truncate table UZYTKOWNICY; truncate table DOK_ZAM_SZABLONY; truncate table S_RUD; truncate table DOK_RUD; truncate table DOK_RUD_ZAWART; truncate table DOK_PAR; truncate table DOK_PAR_ZAWART; truncate table S_ANKIETY_SKL; truncate table KONTRAHENCI_SPRAWY; truncate table SRODKI_TRWALE; truncate table SRODKI_TRWALE_MIEJSCA;
                 insert into UZYTKOWNICY (nazwisko_uzytkownika, active, locked, acteodbiorcy) values ('Jan', -1, 0, -1);
                 insert into S_MAGAZYNY (nazwa) values ('MAG1');
                 insert into S_GRUPY_PRODUKCYJNE (grupa_w_zam) values ('P2');
@@ -90,6 +90,32 @@ namespace welrotix.Tests
             Assert.Equal("SKLEP1", odb.Wypisz_Sklepy_skrot("Jan", Db.G, "7"));
             Assert.Equal("KS", odb.SYS_katoteka_kontrahenta("Jan", Db.G, "7", "SKLEP1"));
             Assert.StartsWith("P2#", odb.ListaGrProdZam("Jan", Db.G, "7", ""));
+        }
+        [Fact]
+        public void Order_saved_as_a_template_is_found_there()
+        {
+            string zam = odb.mk_Dodaj_zam("Jan", Db.G, "7", "SKLEP1", "P2", "1", "0", "", "");
+            odb.mk_Dodaj_zam_pozycje("Jan", Db.G, "7", zam, "KAWA", "4", "", "SKLEP1", "", "", "1");
+            Assert.Equal("!pusta!", odb.jest_Szablon("Jan", Db.G, "7", "SKLEP1", "P2", "1", "0", "0"));
+            Assert.Equal("mk_zapisz_do_szablonu:OK", odb.mk_zapisz_do_szablonu("Jan", Db.G, "7", zam, "SKLEP1", "P2", "0", ""));
+            Assert.Equal("ok", odb.jest_Szablon("Jan", Db.G, "7", "SKLEP1", "P2", "1", "0", "0"));
+        }
+
+        [Fact]
+        public void Products_offered_to_the_shop_are_listed_with_today_s_order()
+        {
+            Db.Exec("update PRODUKTY set prod_numer_id = prod_id; insert into DOK_ZAM (konh_id, data) values (1, getdate()); insert into DOK_ZAM_ZAWART (zam_id, prod_id, ilosc1) values (1, 1, 5)");
+            Assert.Equal("KAWA#ZUPA#ST", odb.Wypisz_Produkty_skrot_na_sklepie("Jan", Db.G, "7", "SKLEP1"));
+            Assert.Equal("Kawa/KAWA/#Zupa/ZUPA/#Stara/ST/", odb.Wypisz_Produkty_skrot_na_sklepie2("Jan", Db.G, "7", "SKLEP1"));
+            Assert.StartsWith("Nazwa:Kawa#Wczorajsze zamówienie:-#Wczorajsza Sprzedaż:-#Wczorajszy Zwrot:-#Zamówiono na dziś:5#", odb.Wypisz_Produkty_skrot_na_sklepie_odp("Jan", Db.G, "7", "SKLEP1", "KAWA", "DOK_DZ"));
+        }
+        [Fact]
+        public void Payments_of_the_day_take_an_amount_per_kind()
+        {
+            Db.Exec("insert into S_RUD (nazwa, rodzajpola, komunikat, active, id_lp) values ('Gotówka', 1, '', -1, 1)");
+            string rud = odb.mk_Dodaj_RUD("Jan", Db.G, "7", "SKLEP1");
+            Assert.Equal("mk_Dodaj_RUD_pozycje:1", odb.mk_Dodaj_RUD_pozycje("Jan", Db.G, "7", rud, "1", "10"));
+            Assert.Equal("1#1#Gotówka#10.00#1###!@$!", odb.mk_RUD_lista("Jan", Db.G, "7", "SKLEP1", DateTime.Today.ToString("yyyyMMdd")));
         }
     }
 }

@@ -13,7 +13,7 @@ namespace welrotix.Tests
             Db.Sklep();
             Db.Exec(@"truncate table S_MAGAZYNY; truncate table S_GRUPY_PRODUKCYJNE; truncate table DOK_ZAM; truncate table DOK_ZAM_ZAWART; truncate table DOK_DD; truncate table DOK_DD_ZAWART;
                 truncate table DOK_DZ; truncate table DOK_DZ_ZAWART; truncate table DOK_REI; truncate table DOK_REI_ZAWART; truncate table S_RUD; truncate table DOK_RUD; truncate table DOK_RUD_ZAWART;
-                truncate table UZYTKOWNICY; truncate table DOK_PAR; truncate table DOK_PAR_ZAWART; truncate table S_ANKIETY_SKL; truncate table KONTRAHENCI_SPRAWY; truncate table SRODKI_TRWALE; truncate table SRODKI_TRWALE_MIEJSCA;
+                truncate table UZYTKOWNICY; truncate table DOK_ZAM_SZABLONY; truncate table DOK_ZAM_ZAWART_CECHY; truncate table S_Zamowienia_detal; truncate table S_Zamowienia_detal_slownik; truncate table DOK_PAR; truncate table DOK_PAR_ZAWART; truncate table S_ANKIETY_SKL; truncate table KONTRAHENCI_SPRAWY; truncate table SRODKI_TRWALE; truncate table SRODKI_TRWALE_MIEJSCA;
                 insert into UZYTKOWNICY (nazwisko_uzytkownika, active, locked, actesklep) values ('Jan', -1, 0, -1);
                 insert into S_MAGAZYNY (nazwa) values ('MAG1');
                 insert into S_GRUPY_PRODUKCYJNE (grupa_w_zam) values ('P2');
@@ -92,6 +92,40 @@ namespace welrotix.Tests
             Assert.Equal("SKLEP1", esklep.Wypisz_Sklepy_skrot("Jan", Db.G, "7"));
             Assert.Equal("KS", esklep.SYS_katoteka_kontrahenta("Jan", Db.G, "7", "SKLEP1"));
             Assert.StartsWith("P2#", esklep.ListaGrProdZam("Jan", Db.G, "7", ""));
+        }
+        [Fact]
+        public void Order_saved_as_a_template_is_found_there()
+        {
+            string zam = esklep.mk_Dodaj_zam("Jan", Db.G, "7", "SKLEP1", "P2", "1", "0", "");
+            esklep.mk_Dodaj_zam_pozycje("Jan", Db.G, "7", zam, "KAWA", "4", "", "SKLEP1", "", "", "1");
+            Assert.Equal("!pusta!", esklep.jest_Szablon("Jan", Db.G, "7", "SKLEP1", "P2", "1", "0", "0"));
+            Assert.Equal("mk_zapisz_do_szablonu:OK", esklep.mk_zapisz_do_szablonu("Jan", Db.G, "7", zam, "SKLEP1", "P2", "0", ""));
+            Assert.Equal("ok", esklep.jest_Szablon("Jan", Db.G, "7", "SKLEP1", "P2", "1", "0", "0"));
+        }
+
+        [Fact]
+        public void Products_offered_to_the_shop_are_listed_with_today_s_order()
+        {
+            Db.Exec("update PRODUKTY set prod_numer_id = prod_id; insert into DOK_ZAM (konh_id, data) values (1, getdate()); insert into DOK_ZAM_ZAWART (zam_id, prod_id, ilosc1) values (1, 1, 5)");
+            Assert.Equal("KAWA#ZUPA#ST", esklep.Wypisz_Produkty_skrot_na_sklepie("Jan", Db.G, "7", "SKLEP1"));
+            Assert.Equal("Kawa/KAWA/#Zupa/ZUPA/#Stara/ST/", esklep.Wypisz_Produkty_skrot_na_sklepie2("Jan", Db.G, "7", "SKLEP1"));
+            Assert.StartsWith("Nazwa:Kawa#Wczorajsze zamówienie:-#Wczorajsza Sprzedaż:-#Wczorajszy Zwrot:-#Zamówiono na dziś:5#", esklep.Wypisz_Produkty_skrot_na_sklepie_odp("Jan", Db.G, "7", "SKLEP1", "KAWA", "DOK_DZ"));
+        }
+        [Fact]
+        public void Cake_order_keeps_its_inscription_and_the_day_s_turnover_is_summed()
+        {
+            Db.Exec(@"insert into S_Zamowienia_detal (nazwa, id_cechy, rodzajpola, komunikat) values ('Napis', 1, 0, '');
+                insert into S_Zamowienia_detal_slownik (id_zd, nazwa) values (1, 'Sto lat')");
+            string zam = esklep.mk_Dodaj_zam_dta("Jan", Db.G, "7", "SKLEP1", "P2", "1", DateTime.Today.AddDays(1).ToString("yyyyMMdd"), "0", "Kowalski");
+            Assert.Equal("1", zam);
+            Assert.Equal("mk_Dodaj_zam_pozycje:1", esklep.mk_Dodaj_zam_pozycje("Jan", Db.G, "7", zam, "ZUPA", "1", "", "SKLEP1", "Kowalski", "", "1"));
+            Assert.Equal("1#" + DateTime.Today.AddDays(1).ToString("MM/dd/yyyy 00:00:00", System.Globalization.CultureInfo.InvariantCulture) + "#Kowalski#!@$!", esklep.Zamowienia_Torty_Lista("Jan", Db.G, "7", "SKLEP1", ""));
+            Assert.Equal("Sto lat!@$!", esklep.Zamowienia_Torty_Lista_Slowniki("Jan", Db.G, "7", "1"));
+            Assert.Equal("Zamowienia_Torty_Lista_pozycje_opisowo_dodaj_pozycje:1", esklep.Zamowienia_Torty_Lista_pozycje_opisowo_dodaj_pozycje("Jan", Db.G, "7", zam, "1", "1", "ZUPA", "1", "", "Sto lat", ""));
+            Assert.Equal("1#1#Napis#Sto lat#0###1#!@$!", esklep.Zamowienia_Torty_Lista_pozycje_opisowo("Jan", Db.G, "7", "SKLEP1", zam, "1", "1", "ZUPA"));
+            Db.Exec("insert into DOK_PAR (ddout_data_wyst, konh_id, id_sklepu, ddout_wart_n, ddout_wart_vat) values (getdate(), 1, 1, 10, 2.3)");
+            string dzis = DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+            Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd") + "#PW#12.30#!@$!", esklep.ZEST_OBROTY("Jan", Db.G, "7", "SKLEP1", dzis, dzis));
         }
     }
 }
