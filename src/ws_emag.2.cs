@@ -46,7 +46,7 @@ namespace welrotix
                             where sp.Numer_parti<>'' 
                             and dz.prod_id = sp.prod_id 
                             and d.ddout_id = {0}
-                            GROUP BY  d.MAGAZYN_ID,dz.zid_parti,d.ddout_id,dz.prod_id,d.data_utworzenia,p." + pb1.Pskr() + @",sp.Numer_parti,sp.Termin_waznosci
+                            GROUP BY  d.MAGAZYN_ID,dz.zid_parti,d.ddout_id,dz.prod_id,d.data_utworzenia,p." + pb1.Pskr() + @",sp.Numer_parti,sp.Termin_waznosci,p.prod_kod_ean,zddout_cena_n
                             HAVING {1}>0
                             and isnull(
                               (Select round(sum(SM.ILOSC_RAZEM),3) as Ilosc 

@@ -559,7 +559,7 @@ namespace welrotix
                 string sql = string.Format(@"Select konh_naz_skrot + ' ' + replace(CAST(sum(SM.ILOSC_RAZEM)  AS decimal(19,3)),'.','.') as Iloscop  FROM [STANY_MAGAZYNOWE] as SM
                         inner join  Produkty as P on P.PROD_ID = SM.PROD_ID
                         inner join kontrahenci as k on k.konh_id=sm.id_sklepu
-                        Where p." + pb1.Pskr() + @"='{0}' and SM.ID_SKLEPU<>0 and SM.ID_GRPROD=0 and SM.MAGAZYN_ID=0  group by P.PROD_ID", zmr.ReplaceAmrykany(prodnazskrot).Replace("'", "''"));
+                        Where p." + pb1.Pskr() + @"='{0}' and SM.ID_SKLEPU<>0 and SM.ID_GRPROD=0 and SM.MAGAZYN_ID=0  group by P.PROD_ID, konh_naz_skrot", zmr.ReplaceAmrykany(prodnazskrot).Replace("'", "''"));
                 var df = new string[] { "Iloscop" };
                 try
                 {
@@ -595,7 +595,7 @@ namespace welrotix
                 string sql = string.Format(@"Select konh_naz_skrot + ' ' + replace(CAST(sum(SM.ILOSC_RAZEM)  AS decimal(19,3)),'.','.') as Iloscop  FROM [STANY_MAGAZYNOWE] as SM
                         inner join  Produkty as P on P.PROD_ID = SM.PROD_ID
                         inner join kontrahenci as k on k.konh_id=sm.id_sklepu
-                        Where p." + pb1.Pskr() + @"='{0}' and SM.ID_SKLEPU<>0 and SM.ID_GRPROD=0 and SM.MAGAZYN_ID=0  group by P.PROD_ID", zmr.ReplaceAmrykany(prodnazskrot).Replace("'", "''"));
+                        Where p." + pb1.Pskr() + @"='{0}' and SM.ID_SKLEPU<>0 and SM.ID_GRPROD=0 and SM.MAGAZYN_ID=0  group by P.PROD_ID, konh_naz_skrot", zmr.ReplaceAmrykany(prodnazskrot).Replace("'", "''"));
                 var df = new string[] { "Iloscop" };
                 try
                 {

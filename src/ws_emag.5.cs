@@ -42,7 +42,7 @@ namespace welrotix
                     FROM produkty as p inner join [dok_zpf_zawart] as dz on p.prod_id=dz.prod_id inner join [dok_zpf] as d on dz.ddout_id = d.ddout_id  
                     where 1=1 AND przyjecie_zamkniete IS NULL
                     {0} and d.ddout_id={2}
-                    order by p." + pb1.Pskr() + "", rozwin_sql, "", JakoLiczba(zmr.ReplaceAmrykany(ID_Zpf)));
+                    order by dane", rozwin_sql, "", JakoLiczba(zmr.ReplaceAmrykany(ID_Zpf)));
 
                 string[] t_30 = { "dane" };
                 return pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, wyk_sql, t_30);

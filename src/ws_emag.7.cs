@@ -38,7 +38,7 @@ namespace welrotix
                     FROM " + pb1.Spartie() + @" as sp inner join produkty as p on sp.prod_id=p.prod_id 
                     where 1=1 
                     {0}
-                    order by p." + pb1.Pskr() + "", rozwin_sql);
+                    order by dane", rozwin_sql);
 
                 string[] t_30 = { "dane" };
                 return pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, wyk_sql, t_30);

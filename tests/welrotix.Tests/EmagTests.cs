@@ -11,7 +11,7 @@ namespace welrotix.Tests
         {
             Db.Sklep();
             Db.Exec(@"truncate table S_MAGAZYNY; truncate table S_GRUPY_PRODUKCYJNE; truncate table DOK_REI; truncate table DOK_PZ; truncate table DOK_PZ_ZAWART;
-                truncate table S_PARTIE; truncate table STANY_MAGAZYNOWE; truncate table STANY_MAGAZYNOWE_WYC; truncate table UZYTKOWNICY; truncate table DOK_ZDJECIA;
+                truncate table S_PARTIE; truncate table STANY_MAGAZYNOWE; truncate table STANY_MAGAZYNOWE_WYC; truncate table UZYTKOWNICY; truncate table DOK_ZDJECIA; truncate table S_ALOKACJE;
                 insert into S_MAGAZYNY (nazwa) values ('MAG1');
                 insert into S_GRUPY_PRODUKCYJNE (grupa_w_zam) values ('P2');
                 update PRODUKTY set prod_naz_skrot = naz_w_kasie, prod_kod = naz_w_kasie;
@@ -84,6 +84,20 @@ namespace welrotix.Tests
             Assert.Equal("5901234", Db.Wiersz("select prod_kod_ean from PRODUKTY where prod_id = 1", "prod_kod_ean")[0]);
             Db.Exec("insert into S_PARTIE (prod_id, numer_parti, kodean, pojemnosc_opakownia) values (1, 'P7', '5901234', 6)");
             Assert.StartsWith("Kawa#1#5901234#P7#6", emag.Nazawa_Produktu_Po_EAN_NEPI("Jan", Db.G, "7", "5901234", ""));
+        }
+        [Fact]
+        public void Pro_forma_lists_what_is_still_to_be_received_and_shops_show_their_stock()
+        {
+            Db.Exec(@"truncate table DOK_ZPF; truncate table DOK_ZPF_ZAWART; update PRODUKTY set prod_kod_ean = '';
+                insert into DOK_ZPF (ddout_data_wyst, konh_id, ddout_numer) values (getdate(), 1, 'ZPF/1');
+                insert into DOK_ZPF_ZAWART (ddout_id, prod_id, ilosc_na_magazyn) values (1, 1, 10), (1, 2, 3);
+                insert into DOK_PZ (ddout_data_wyst, konh_id, ddout_numer, id_zpf) values (getdate(), 1, 'PZ/9', 1);
+                insert into DOK_PZ_ZAWART (ddout_id, prod_id, ilosc_na_magazyn) values (1, 2, 3)");
+            Assert.Equal("KAWA~~~~~~~~", emag.Wypisz_Surowce_skrot_na_zpf2("Jan", Db.G, "7", "1", "1", ""));
+            Assert.Equal("KAWA#10.0000####!@$!", emag.Wypisz_Surowce_skrot_na_zpf("Jan", Db.G, "7", "1", "1", ""));
+
+            Db.Exec("insert into STANY_MAGAZYNOWE (prod_id, id_grprod, id_sklepu, magazyn_id, ilosc_razem) values (1, 0, 2, 0, 4), (1, 0, 2, 0, 1)");
+            Assert.Equal("KASA1 5.000", emag.StanMagazynuProduktdlaSklepow("Jan", Db.G, "7", "KAWA"));
         }
     }
 }
