@@ -23,7 +23,7 @@ CREATE TABLE [dbo].[UZYTKOWNICY] (
     [ActEMagazyn] int NOT NULL DEFAULT 0, [ActEMagazyn_z] nvarchar(200) DEFAULT '', [ActEMagazyn_z_dta] datetime, [ActEMagazyn_w_dta] datetime,
     [ActEMpMw] int NOT NULL DEFAULT 0, [ActEMpMw_z] nvarchar(200) DEFAULT '', [ActEMpMw_z_dta] datetime, [ActEMpMw_w_dta] datetime,
     [ActEWydawka] int NOT NULL DEFAULT 0, [ActEWydawka_z] nvarchar(200) DEFAULT '', [ActEWydawka_z_dta] datetime, [ActEWydawka_w_dta] datetime,
-    [ActeOdbiorcy] int NOT NULL DEFAULT 0, [ActeOdbiorcy_z] nvarchar(200) DEFAULT '', [ActeOdbiorcy_z_dta] datetime, [ActeOdbiorcy_w_dta] datetime, [widocznynasklepach] int DEFAULT 0
+    [ActeOdbiorcy] int NOT NULL DEFAULT 0, [ActeOdbiorcy_z] nvarchar(200) DEFAULT '', [ActeOdbiorcy_z_dta] datetime, [ActeOdbiorcy_w_dta] datetime, [WidocznyNaSklepach] nvarchar(500) DEFAULT ''
 )
 GO
 -- devices (scales, tills, handhelds)
