@@ -47,6 +47,7 @@ namespace welrotix.Tests
 
             string inw = odb.mk_Dodaj_inw("Jan", Db.G, "7", "DOK_REI", "SKLEP1", "MAG1", "SKLEP1", "P2");
             Assert.Equal("mk_Dodaj_inw_pozycje:1", odb.mk_Dodaj_inw_pozycje("Jan", Db.G, "7", "DOK_REI", inw, "KAWA", "5"));
+            Assert.Equal("Brak ASORTYMENTU :BRAK", odb.mk_Dodaj_inw_pozycje("Jan", Db.G, "7", "DOK_REI", inw, "BRAK", "5"));
             Assert.Equal("1#KAWA#5.0000#Kawa##!@$!", odb.mk_inw_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "P2", "0", ""));
 
             string zwr = odb.mk_Dodaj_zwr("Jan", Db.G, "7", "DOK_DZ", "SKLEP1", "MAG1", "SKLEP1", "P2", "", "");

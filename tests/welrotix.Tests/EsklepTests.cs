@@ -49,6 +49,7 @@ namespace welrotix.Tests
         {
             string inw = esklep.mk_Dodaj_inw("Jan", Db.G, "7", "DOK_REI", "SKLEP1", "MAG1", "SKLEP1", "P2");
             Assert.Equal("mk_Dodaj_inw_pozycje:1", esklep.mk_Dodaj_inw_pozycje("Jan", Db.G, "7", "DOK_REI", inw, "KAWA", "5"));
+            Assert.Equal("Brak ASORTYMENTU :BRAK", esklep.mk_Dodaj_inw_pozycje("Jan", Db.G, "7", "DOK_REI", inw, "BRAK", "5"));
             Assert.Equal("1#KAWA#5.0000#Kawa##!@$!", esklep.mk_inw_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "P2", "0", ""));
 
             string zwr = esklep.mk_Dodaj_zwr("Jan", Db.G, "7", "DOK_DZ", "SKLEP1", "MAG1", "SKLEP1", "P2", "", "");

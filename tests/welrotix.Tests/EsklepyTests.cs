@@ -37,6 +37,8 @@ namespace welrotix.Tests
             Assert.Equal("Dodaj_dost_pozycje:1", sklepy.mk_Dodaj_dost_pozycje("Jan", Db.G, "7", "DOK_DD", dost, "KAWA", "6"));
             string inw = sklepy.mk_Dodaj_inw("Jan", Db.G, "7", "DOK_REI", "SKLEP1", "MAG1", "SKLEP1", "P2");
             Assert.Equal("Dodaj_inw_pozycje:1", sklepy.mk_Dodaj_inw_pozycje("Jan", Db.G, "7", "DOK_REI", inw, "KAWA", "4"));
+            Assert.Equal("Błąd", sklepy.mk_Dodaj_inw_pozycje("Jan", Db.G, "7", "DOK_REI", inw, "", "4"));
+            Assert.Equal("Błąd", sklepy.mk_Dodaj_inw_pozycje("Jan", Db.G, "7", "DOK_REI", inw, "KAWA", "cztery"));
             Db.Exec("insert into DOK_ZAM (konh_id, data) values (1, getdate())");
             Assert.Equal("Dodaj_zam_pozycje:1", sklepy.mk_Dodaj_zam_pozycje("Jan", Db.G, "7", "1", "ZUPA", "2", "", "SKLEP1", "", "", "1"));
             Assert.Equal(new[] { "6.0000", "4.0000", "2.000000" }, Db.Wiersz(
