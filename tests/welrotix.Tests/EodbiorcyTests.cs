@@ -45,6 +45,9 @@ namespace welrotix.Tests
             Assert.Equal("mk_Dodaj_MM_pozycje:1", odb.mk_Dodaj_MM_pozycje("Jan", Db.G, "7", "DOK_DD", "DOK_DZ", mm, "KAWA", "2", ""));
             Assert.Equal("1#KAWA#2.0000#Kawa#!@$!", odb.mk_MM_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "P2", "0", "", mm, "KASA1", "DOK_DD"));
 
+            string dzis = DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+            Assert.Equal("ok", odb.mk_czy_moge_wpr_inw("Jan", Db.G, "7", "SKLEP1", "P2", dzis));
+            Assert.Equal("ok", odb.mk_czy_moge_wpr_zwr("Jan", Db.G, "7", "SKLEP1", "P2", dzis));
             string inw = odb.mk_Dodaj_inw("Jan", Db.G, "7", "DOK_REI", "SKLEP1", "MAG1", "SKLEP1", "P2");
             Assert.Equal("mk_Dodaj_inw_pozycje:1", odb.mk_Dodaj_inw_pozycje("Jan", Db.G, "7", "DOK_REI", inw, "KAWA", "5"));
             Assert.Equal("Brak ASORTYMENTU :BRAK", odb.mk_Dodaj_inw_pozycje("Jan", Db.G, "7", "DOK_REI", inw, "BRAK", "5"));

@@ -47,6 +47,9 @@ namespace welrotix.Tests
         [Fact]
         public void Stocktaking_and_return_lines_are_listed()
         {
+            string dzis = DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+            Assert.Equal("ok", esklep.mk_czy_moge_wpr_inw("Jan", Db.G, "7", "SKLEP1", "P2", dzis));
+            Assert.Equal("ok", esklep.mk_czy_moge_wpr_zwr("Jan", Db.G, "7", "SKLEP1", "P2", dzis));
             string inw = esklep.mk_Dodaj_inw("Jan", Db.G, "7", "DOK_REI", "SKLEP1", "MAG1", "SKLEP1", "P2");
             Assert.Equal("mk_Dodaj_inw_pozycje:1", esklep.mk_Dodaj_inw_pozycje("Jan", Db.G, "7", "DOK_REI", inw, "KAWA", "5"));
             Assert.Equal("Brak ASORTYMENTU :BRAK", esklep.mk_Dodaj_inw_pozycje("Jan", Db.G, "7", "DOK_REI", inw, "BRAK", "5"));
