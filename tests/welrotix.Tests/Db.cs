@@ -52,5 +52,20 @@ namespace welrotix.Tests
                 insert into PRODUKTY_RECEPTURY_OPISY select id_receptury, 1, 'Podgrzać', '', '' from PRODUKTY_RECEPTURY;
                 insert into PRODUKTY_RECEPTURY_OPISY select id_receptury, 2, 'Podać', '', '' from PRODUKTY_RECEPTURY");
         }
+        // A shop as the shop and driver apps see it: user Jan of the given app, warehouse MAG1, production group P2,
+        // the products on sale there, and none of the documents those apps make.
+        public static void SklepAplikacji(string aplikacja)
+        {
+            Sklep();
+            Exec(@"truncate table S_MAGAZYNY; truncate table S_GRUPY_PRODUKCYJNE; truncate table UZYTKOWNICY; truncate table DOK_ZAM; truncate table DOK_ZAM_ZAWART;
+                truncate table DOK_ZAM_ZAWART_CECHY; truncate table DOK_ZAM_KOMENTARZE; truncate table DOK_ZAM_SZABLONY; truncate table S_Zamowienia_detal; truncate table S_Zamowienia_detal_slownik;
+                truncate table DOK_DD; truncate table DOK_DD_ZAWART; truncate table DOK_DZ; truncate table DOK_DZ_ZAWART; truncate table DOK_REI; truncate table DOK_REI_ZAWART;
+                truncate table DOK_PAR; truncate table DOK_PAR_ZAWART; truncate table DOK_FAK; truncate table S_RUD; truncate table DOK_RUD; truncate table DOK_RUD_ZAWART;
+                truncate table S_ANKIETY_SKL; truncate table KONTRAHENCI_SPRAWY; truncate table KONTRAHENCI_PARAMETRY; truncate table SRODKI_TRWALE; truncate table SRODKI_TRWALE_MIEJSCA;
+                insert into S_MAGAZYNY (nazwa) values ('MAG1');
+                insert into S_GRUPY_PRODUKCYJNE (grupa_w_zam) values ('P2');
+                update PRODUKTY set prod_naz_skrot = naz_w_kasie, prod_kod = naz_w_kasie, act_sale = -1, dozam = -1, act_zwr = -1, act_mobile_sklep = -1, id_grprod = 1;
+                insert into UZYTKOWNICY (nazwisko_uzytkownika, active, locked, " + aplikacja + ") values ('Jan', -1, 0, -1)");
+        }
     }
 }

@@ -9,14 +9,7 @@ namespace welrotix.Tests
 
         public EkierowcaTests()
         {
-            Db.Sklep();
-            Db.Exec(@"truncate table S_MAGAZYNY; truncate table S_GRUPY_PRODUKCYJNE; truncate table DOK_ZAM; truncate table DOK_ZAM_ZAWART; truncate table KONTRAHENCI_SPRAWY;
-                truncate table SRODKI_TRWALE; truncate table SRODKI_TRWALE_MIEJSCA; truncate table DOK_REI; truncate table DOK_REI_ZAWART; truncate table DOK_DZ; truncate table DOK_DZ_ZAWART; truncate table UZYTKOWNICY; truncate table DOK_DD; truncate table DOK_DD_ZAWART;
-                truncate table DOK_ZAM_SZABLONY; truncate table DOK_PAR; truncate table DOK_PAR_ZAWART; truncate table S_ANKIETY_SKL; truncate table DOK_FAK;
-                insert into UZYTKOWNICY (nazwisko_uzytkownika, active, locked, actekierowca) values ('Jan', -1, 0, -1);
-                insert into S_MAGAZYNY (nazwa) values ('MAG1');
-                insert into S_GRUPY_PRODUKCYJNE (grupa_w_zam) values ('P2');
-                update PRODUKTY set prod_naz_skrot = naz_w_kasie, act_mobile_sklep = -1, act_sale = -1, dozam = -1, id_grprod = 1");
+            Db.SklepAplikacji("actekierowca");
             kier = new ws_ekierowca();
         }
 

@@ -10,14 +10,7 @@ namespace welrotix.Tests
 
         public EsklepTests()
         {
-            Db.Sklep();
-            Db.Exec(@"truncate table S_MAGAZYNY; truncate table S_GRUPY_PRODUKCYJNE; truncate table DOK_ZAM; truncate table DOK_ZAM_ZAWART; truncate table DOK_DD; truncate table DOK_DD_ZAWART;
-                truncate table DOK_DZ; truncate table DOK_DZ_ZAWART; truncate table DOK_REI; truncate table DOK_REI_ZAWART; truncate table S_RUD; truncate table DOK_RUD; truncate table DOK_RUD_ZAWART;
-                truncate table UZYTKOWNICY; truncate table DOK_ZAM_SZABLONY; truncate table DOK_ZAM_ZAWART_CECHY; truncate table S_Zamowienia_detal; truncate table S_Zamowienia_detal_slownik; truncate table DOK_PAR; truncate table DOK_PAR_ZAWART; truncate table S_ANKIETY_SKL; truncate table KONTRAHENCI_SPRAWY; truncate table SRODKI_TRWALE; truncate table SRODKI_TRWALE_MIEJSCA;
-                insert into UZYTKOWNICY (nazwisko_uzytkownika, active, locked, actesklep) values ('Jan', -1, 0, -1);
-                insert into S_MAGAZYNY (nazwa) values ('MAG1');
-                insert into S_GRUPY_PRODUKCYJNE (grupa_w_zam) values ('P2');
-                update PRODUKTY set prod_naz_skrot = naz_w_kasie, prod_kod = naz_w_kasie, act_sale = -1, dozam = -1, act_zwr = -1, act_mobile_sklep = -1, id_grprod = 1");
+            Db.SklepAplikacji("actesklep");
             esklep = new ws_esklep();
         }
 

@@ -9,13 +9,7 @@ namespace welrotix.Tests
 
         public EsklepyTests()
         {
-            Db.Sklep();
-            Db.Exec(@"truncate table S_MAGAZYNY; truncate table S_GRUPY_PRODUKCYJNE; truncate table DOK_ZAM; truncate table DOK_ZAM_ZAWART; truncate table DOK_DD; truncate table DOK_DD_ZAWART;
-                truncate table DOK_DZ; truncate table DOK_DZ_ZAWART; truncate table DOK_REI; truncate table DOK_REI_ZAWART; truncate table UZYTKOWNICY;
-                insert into UZYTKOWNICY (nazwisko_uzytkownika, active, locked, actesklep) values ('Jan', -1, 0, -1);
-                insert into S_MAGAZYNY (nazwa) values ('MAG1');
-                insert into S_GRUPY_PRODUKCYJNE (grupa_w_zam) values ('P2');
-                update PRODUKTY set prod_naz_skrot = naz_w_kasie, prod_kod = naz_w_kasie, act_sale = -1, act_zwr = -1, act_mobile_sklep = -1, id_grprod = 1");
+            Db.SklepAplikacji("actesklep");
             sklepy = new ws_esklepy();
         }
 
