@@ -22,7 +22,7 @@ as_pg "$bin/pg_ctl" -D "$dir/pg" -l "$dir/pg.log" -w \
   -o "-p $pgport -k $dir -c listen_addresses=127.0.0.1 -c max_connections=500 -c fsync=off" start >/dev/null
 dotnet build "$root/stubs/sqlserver" -c Release -o "$dir/standin" >"$dir/standin-build.log" 2>&1 || { cat "$dir/standin-build.log"; exit 1; }
 nohup dotnet "$dir/standin/sqlserver.dll" --port "$sqlport" --schema "$root/db/schema.sql" \
-  --pg "Host=127.0.0.1;Port=$pgport;Username=postgres;Database=$db;Pooling=false" >"$dir/standin.log" 2>&1 &
+  --pg "Host=127.0.0.1;Port=$pgport;Username=postgres;Database=$db;Maximum Pool Size=100" >"$dir/standin.log" 2>&1 &
 echo $! >"$dir/standin.pid"
 birport=${BIRPORT:-}
 [ -n "$birport" ] || birport=$(sed -n 's/.*address="http:\/\/127.0.0.1:\([0-9]*\)\/wsBIR.*/\1/p' "$root/Web.config")

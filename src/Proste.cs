@@ -44,9 +44,13 @@ namespace welrotix
             return DataSql(dzien);
         }
 
+        // The whole number the text starts with ("41;" gives 41), 0 where there is none.
         public int varlong(string tekst)
         {
-            int.TryParse((tekst ?? "").Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out int liczba);
+            string t = (tekst ?? "").TrimStart();
+            int dl = t.StartsWith("-") || t.StartsWith("+") ? 1 : 0;
+            while (dl < t.Length && t[dl] >= '0' && t[dl] <= '9') dl++;
+            int.TryParse(t.Substring(0, dl), NumberStyles.Integer, CultureInfo.InvariantCulture, out int liczba);
             return liczba;
         }
 

@@ -110,6 +110,8 @@ class Sesja
                     case 0x0E: Send(0x04, Transaction(data)); break;
                     default: Send(0x04, ErrorAndDone("TDS packet type " + type + " is not handled by the stand-in", 0xFD)); break;
                 }
+                // the PostgreSQL connection goes back to Npgsql's pool between batches, held only through an open transaction
+                if (!inTran && pg != null) { pg.Dispose(); pg = null; }
             }
         }
         catch (IOException) { }

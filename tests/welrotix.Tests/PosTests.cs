@@ -31,7 +31,10 @@ namespace welrotix.Tests
         public void Customer_is_found_in_the_database_added_and_found_in_the_registry()
         {
             Assert.Equal("Brak", pos.POS_DajKontrahenta("Ola", Db.G, "7", true, false, "111-222"));
+            Db.Exec("update KONTRAHENCI set konh_numer = 41 where konh_id = 2");
             Assert.Equal("3;", pos.DodajKontrahenta("Ola", Db.G, "7", "NOWY", "NOWY", "1112220000", "", "", "Nowa firma", "", "", "", "00-001", "Warszawa", "Prosta 1", "", ""));
+            Assert.Equal("4;", pos.DodajKontrahenta("Ola", Db.G, "7", "NOWY2", "NOWY2", "1112220001", "", "", "Druga firma", "", "", "", "00-001", "Warszawa", "Prosta 2", "", ""));
+            Assert.Equal(new[] { "42", "43" }, Db.Wiersz("select min(konh_numer) as pierwszy, max(konh_numer) as drugi from KONTRAHENCI where konh_id > 2", "pierwszy", "drugi"));
             Assert.Equal("NOWY!23;123;NOWY!23;123;Nowa firma !23;123;00-001 Warszawa!23;123;Prosta 1!23;123;00-001!23;123;Warszawa!23;123;Prosta 1!23;123;!23;123;!23;123;",
                 pos.POS_DajKontrahenta("Ola", Db.G, "7", true, false, "111-222-00-00"));
 
