@@ -47,7 +47,7 @@ CREATE TABLE [dbo].[KONTRAHENCI] (
     [KONH_TEL] nvarchar(50) DEFAULT '', [eMAIL1] nvarchar(100) DEFAULT '', [MiejsceOdbioru] nvarchar(100) DEFAULT '',
     [ACT_BUY_sklep] int DEFAULT 0, [RKONH_NAZWA_ID] nvarchar(50) DEFAULT '', [KARTOTEKAKH] nvarchar(20) DEFAULT '', [kier_id] int DEFAULT 0, [KodKierUKL] int DEFAULT 0, [fplat_nazwa_id] nvarchar(50) DEFAULT '', [FPLAT_DNI_ZWLOKI] int DEFAULT 0,
     [kier_id1] int DEFAULT 0, [kier_id2] int DEFAULT 0, [kier_id3] int DEFAULT 0, [kier_id4] int DEFAULT 0, [kier_id5] int DEFAULT 0, [kier_id6] int DEFAULT 0, [kier_id7] int DEFAULT 0, [kier_id8] int DEFAULT 0,
-    [DOKRODZ_ID] int DEFAULT 0, [DOZAM] int DEFAULT 0, [przedstawiciel] nvarchar(100) DEFAULT ''
+    [DOKRODZ_ID] int DEFAULT 0, [DOZAM] int DEFAULT 0, [przedstawiciel] nvarchar(100) DEFAULT '', [nazwa] nvarchar(200) DEFAULT ''
 )
 GO
 -- products, their groups, till codes and parameters
@@ -62,7 +62,7 @@ CREATE TABLE [dbo].[PRODUKTY] (
 GO
 CREATE TABLE [dbo].[PRODUKTY_PARAMETRY] ([PROD_ID] int PRIMARY KEY, [id_drukarki_kuchennej] int DEFAULT 0, [id_drukarki_barowej] int DEFAULT 0,
     [IMGD] varbinary(max), [IMGM] varbinary(max), [act_Ewydawka] int DEFAULT 0, [wielkoscopak] decimal(19,4) DEFAULT 0,
-    [czynieprod_1] int DEFAULT 0, [czynieprodsw_1] int DEFAULT 0, [czynieprod_2] int DEFAULT 0, [czynieprodsw_2] int DEFAULT 0, [czynieprod_3] int DEFAULT 0, [czynieprodsw_3] int DEFAULT 0, [czynieprod_4] int DEFAULT 0, [czynieprodsw_4] int DEFAULT 0, [czynieprod_5] int DEFAULT 0, [czynieprodsw_5] int DEFAULT 0, [czynieprod_6] int DEFAULT 0, [czynieprodsw_6] int DEFAULT 0, [czynieprod_7] int DEFAULT 0, [czynieprodsw_7] int DEFAULT 0, [czynieprod_8] int DEFAULT 0, [czynieprodsw_8] int DEFAULT 0)
+    [czynieprod_0] int DEFAULT 0, [czynieprodsw_0] int DEFAULT 0, [czynieprod_1] int DEFAULT 0, [czynieprodsw_1] int DEFAULT 0, [czynieprod_2] int DEFAULT 0, [czynieprodsw_2] int DEFAULT 0, [czynieprod_3] int DEFAULT 0, [czynieprodsw_3] int DEFAULT 0, [czynieprod_4] int DEFAULT 0, [czynieprodsw_4] int DEFAULT 0, [czynieprod_5] int DEFAULT 0, [czynieprodsw_5] int DEFAULT 0, [czynieprod_6] int DEFAULT 0, [czynieprodsw_6] int DEFAULT 0, [czynieprod_7] int DEFAULT 0, [czynieprodsw_7] int DEFAULT 0, [czynieprod_8] int DEFAULT 0, [czynieprodsw_8] int DEFAULT 0)
 GO
 CREATE TABLE [dbo].[PRODUKTY_KODY_KAS] ([PROD_ID] int NOT NULL, [Nr_w_kasie] int NOT NULL, [NR_KODU] int DEFAULT 0)
 GO
@@ -188,7 +188,7 @@ GO
 CREATE TABLE [dbo].[DOK_ZAM_ZAWART] (
     [countt] int IDENTITY(1,1) PRIMARY KEY, [ZAM_ID] int, [PROD_ID] int,
     [ilosc1] decimal(19,6) DEFAULT 0, [ilosc2] decimal(19,6) DEFAULT 0, [ilosc3] decimal(19,6) DEFAULT 0, [ilosc4] decimal(19,6) DEFAULT 0,
-    [ilosc5] decimal(19,6) DEFAULT 0, [ilosc6] decimal(19,6) DEFAULT 0, [ilosc7] decimal(19,6) DEFAULT 0, [ilosc8] decimal(19,6) DEFAULT 0,
+    [ilosc5] decimal(19,6) DEFAULT 0, [ilosc6] decimal(19,6) DEFAULT 0, [ilosc7] decimal(19,6) DEFAULT 0, [ilosc8] decimal(19,6) DEFAULT 0, [ilosc9] decimal(19,6) DEFAULT 0,
     [id_poz] int DEFAULT 0, [wyjazd] int DEFAULT 0, [ilosc_wds] decimal(19,6) DEFAULT 0, [zlogin_id] int DEFAULT 0, [zdata_operacji] datetime DEFAULT GETDATE()
 )
 GO
@@ -220,7 +220,8 @@ CREATE TABLE [dbo].[DOK_MW] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0,
+    [opis] nvarchar(max) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0, [zbiorczy_id] int DEFAULT 0, [id_korfak] int DEFAULT 0, [czyswiateczne] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_MW_ZAWART] (
@@ -235,7 +236,8 @@ CREATE TABLE [dbo].[DOK_MW_ZAWART] (
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
     [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
-    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0,
+    [zddout_ilosc_dowyd_mag] decimal(19,4) DEFAULT 0, [zean_wybrany] nvarchar(50) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DAR] (
@@ -250,7 +252,8 @@ CREATE TABLE [dbo].[DOK_DAR] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0,
+    [opis] nvarchar(max) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0, [zbiorczy_id] int DEFAULT 0, [id_korfak] int DEFAULT 0, [czyswiateczne] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DAR_ZAWART] (
@@ -265,7 +268,8 @@ CREATE TABLE [dbo].[DOK_DAR_ZAWART] (
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
     [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
-    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0,
+    [zddout_ilosc_dowyd_mag] decimal(19,4) DEFAULT 0, [zean_wybrany] nvarchar(50) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_FWE] (
@@ -280,7 +284,8 @@ CREATE TABLE [dbo].[DOK_FWE] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0,
+    [opis] nvarchar(max) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0, [zbiorczy_id] int DEFAULT 0, [id_korfak] int DEFAULT 0, [czyswiateczne] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_FWE_ZAWART] (
@@ -295,7 +300,8 @@ CREATE TABLE [dbo].[DOK_FWE_ZAWART] (
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
     [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
-    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0,
+    [zddout_ilosc_dowyd_mag] decimal(19,4) DEFAULT 0, [zean_wybrany] nvarchar(50) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PRO] (
@@ -310,7 +316,8 @@ CREATE TABLE [dbo].[DOK_PRO] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0,
+    [opis] nvarchar(max) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0, [zbiorczy_id] int DEFAULT 0, [id_korfak] int DEFAULT 0, [czyswiateczne] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PRO_ZAWART] (
@@ -325,7 +332,8 @@ CREATE TABLE [dbo].[DOK_PRO_ZAWART] (
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
     [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
-    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0,
+    [zddout_ilosc_dowyd_mag] decimal(19,4) DEFAULT 0, [zean_wybrany] nvarchar(50) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PRP] (
@@ -340,7 +348,8 @@ CREATE TABLE [dbo].[DOK_PRP] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0,
+    [opis] nvarchar(max) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0, [zbiorczy_id] int DEFAULT 0, [id_korfak] int DEFAULT 0, [czyswiateczne] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PRP_ZAWART] (
@@ -355,7 +364,8 @@ CREATE TABLE [dbo].[DOK_PRP_ZAWART] (
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
     [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
-    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0,
+    [zddout_ilosc_dowyd_mag] decimal(19,4) DEFAULT 0, [zean_wybrany] nvarchar(50) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PRS] (
@@ -370,7 +380,8 @@ CREATE TABLE [dbo].[DOK_PRS] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0,
+    [opis] nvarchar(max) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0, [zbiorczy_id] int DEFAULT 0, [id_korfak] int DEFAULT 0, [czyswiateczne] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PRS_ZAWART] (
@@ -385,7 +396,8 @@ CREATE TABLE [dbo].[DOK_PRS_ZAWART] (
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
     [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
-    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0,
+    [zddout_ilosc_dowyd_mag] decimal(19,4) DEFAULT 0, [zean_wybrany] nvarchar(50) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PZS] (
@@ -400,7 +412,8 @@ CREATE TABLE [dbo].[DOK_PZS] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0,
+    [opis] nvarchar(max) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0, [zbiorczy_id] int DEFAULT 0, [id_korfak] int DEFAULT 0, [czyswiateczne] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PZS_ZAWART] (
@@ -415,7 +428,8 @@ CREATE TABLE [dbo].[DOK_PZS_ZAWART] (
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
     [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
-    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0,
+    [zddout_ilosc_dowyd_mag] decimal(19,4) DEFAULT 0, [zean_wybrany] nvarchar(50) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_MMZ] (
@@ -430,7 +444,8 @@ CREATE TABLE [dbo].[DOK_MMZ] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0,
+    [opis] nvarchar(max) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0, [zbiorczy_id] int DEFAULT 0, [id_korfak] int DEFAULT 0, [czyswiateczne] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_MMZ_ZAWART] (
@@ -445,7 +460,8 @@ CREATE TABLE [dbo].[DOK_MMZ_ZAWART] (
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
     [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
-    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0,
+    [zddout_ilosc_dowyd_mag] decimal(19,4) DEFAULT 0, [zean_wybrany] nvarchar(50) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_ZPF] (
@@ -460,7 +476,8 @@ CREATE TABLE [dbo].[DOK_ZPF] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0,
+    [opis] nvarchar(max) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0, [zbiorczy_id] int DEFAULT 0, [id_korfak] int DEFAULT 0, [czyswiateczne] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_ZPF_ZAWART] (
@@ -475,7 +492,8 @@ CREATE TABLE [dbo].[DOK_ZPF_ZAWART] (
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
     [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
-    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0,
+    [zddout_ilosc_dowyd_mag] decimal(19,4) DEFAULT 0, [zean_wybrany] nvarchar(50) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_REI] (
@@ -490,7 +508,8 @@ CREATE TABLE [dbo].[DOK_REI] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0,
+    [opis] nvarchar(max) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0, [zbiorczy_id] int DEFAULT 0, [id_korfak] int DEFAULT 0, [czyswiateczne] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_REI_ZAWART] (
@@ -505,7 +524,8 @@ CREATE TABLE [dbo].[DOK_REI_ZAWART] (
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
     [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
-    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0,
+    [zddout_ilosc_dowyd_mag] decimal(19,4) DEFAULT 0, [zean_wybrany] nvarchar(50) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PZ] (
@@ -520,7 +540,8 @@ CREATE TABLE [dbo].[DOK_PZ] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0,
+    [opis] nvarchar(max) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0, [zbiorczy_id] int DEFAULT 0, [id_korfak] int DEFAULT 0, [czyswiateczne] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PZ_ZAWART] (
@@ -535,7 +556,8 @@ CREATE TABLE [dbo].[DOK_PZ_ZAWART] (
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
     [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
-    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0,
+    [zddout_ilosc_dowyd_mag] decimal(19,4) DEFAULT 0, [zean_wybrany] nvarchar(50) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_ZAK] (
@@ -550,7 +572,8 @@ CREATE TABLE [dbo].[DOK_ZAK] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0,
+    [opis] nvarchar(max) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0, [zbiorczy_id] int DEFAULT 0, [id_korfak] int DEFAULT 0, [czyswiateczne] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_ZAK_ZAWART] (
@@ -565,7 +588,8 @@ CREATE TABLE [dbo].[DOK_ZAK_ZAWART] (
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
     [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
-    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0,
+    [zddout_ilosc_dowyd_mag] decimal(19,4) DEFAULT 0, [zean_wybrany] nvarchar(50) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_MP] (
@@ -580,7 +604,8 @@ CREATE TABLE [dbo].[DOK_MP] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0,
+    [opis] nvarchar(max) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0, [zbiorczy_id] int DEFAULT 0, [id_korfak] int DEFAULT 0, [czyswiateczne] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_MP_ZAWART] (
@@ -595,7 +620,8 @@ CREATE TABLE [dbo].[DOK_MP_ZAWART] (
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
     [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
-    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0,
+    [zddout_ilosc_dowyd_mag] decimal(19,4) DEFAULT 0, [zean_wybrany] nvarchar(50) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DD] (
@@ -610,7 +636,8 @@ CREATE TABLE [dbo].[DOK_DD] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0,
+    [opis] nvarchar(max) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0, [zbiorczy_id] int DEFAULT 0, [id_korfak] int DEFAULT 0, [czyswiateczne] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DD_ZAWART] (
@@ -625,7 +652,8 @@ CREATE TABLE [dbo].[DOK_DD_ZAWART] (
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
     [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
-    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0,
+    [zddout_ilosc_dowyd_mag] decimal(19,4) DEFAULT 0, [zean_wybrany] nvarchar(50) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_RW] (
@@ -640,7 +668,8 @@ CREATE TABLE [dbo].[DOK_RW] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0,
+    [opis] nvarchar(max) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0, [zbiorczy_id] int DEFAULT 0, [id_korfak] int DEFAULT 0, [czyswiateczne] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_RW_ZAWART] (
@@ -655,7 +684,8 @@ CREATE TABLE [dbo].[DOK_RW_ZAWART] (
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
     [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
-    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0,
+    [zddout_ilosc_dowyd_mag] decimal(19,4) DEFAULT 0, [zean_wybrany] nvarchar(50) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DZ] (
@@ -670,7 +700,8 @@ CREATE TABLE [dbo].[DOK_DZ] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0,
+    [opis] nvarchar(max) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0, [zbiorczy_id] int DEFAULT 0, [id_korfak] int DEFAULT 0, [czyswiateczne] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_DZ_ZAWART] (
@@ -685,7 +716,8 @@ CREATE TABLE [dbo].[DOK_DZ_ZAWART] (
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
     [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
-    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0,
+    [zddout_ilosc_dowyd_mag] decimal(19,4) DEFAULT 0, [zean_wybrany] nvarchar(50) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PW] (
@@ -700,7 +732,8 @@ CREATE TABLE [dbo].[DOK_PW] (
     [na_id_Magazynu] int DEFAULT 0, [na_id_sklepu] int DEFAULT 0, [na_id_GRProd] int DEFAULT 0, [id_lini] int DEFAULT 0, [id_dok_pzs] int DEFAULT 0, [id_dok_prs] int DEFAULT 0,
     [zam_id] int DEFAULT 0, [zbiorcza] int DEFAULT 0, [nr_wyjazdu] int DEFAULT 0, [fplat_nazwa_id] nvarchar(200) DEFAULT '', [DDOUT_TERMIN_ZAPLATY] datetime,
     [mozna_drukowac] datetime, [mozna_drukowac_drukowano] datetime, [komisja] nvarchar(100) DEFAULT '', [czy_czesciowa] int DEFAULT 0, [id_zpf] int DEFAULT 0,
-    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0
+    [komentarz] nvarchar(500) DEFAULT '', [data_utworzenia] datetime DEFAULT GETDATE(), [przyjecie_zamkniete] datetime, [UZNAJZASPAROWANY] int DEFAULT 0, [id_PZ] int DEFAULT 0,
+    [opis] nvarchar(max) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0, [zbiorczy_id] int DEFAULT 0, [id_korfak] int DEFAULT 0, [czyswiateczne] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[DOK_PW_ZAWART] (
@@ -715,7 +748,8 @@ CREATE TABLE [dbo].[DOK_PW_ZAWART] (
     [zdata_operacji] datetime DEFAULT GETDATE(), [zdata_utworzenia] datetime DEFAULT GETDATE(), [ile_kopi_wydruku_et] int DEFAULT 0,
     [zddout_ilosc_wybraki] decimal(19,4) DEFAULT 0, [tryb_kor] nvarchar(1) DEFAULT '', [Ilosc_stanfaktyczny] decimal(19,4) DEFAULT 0,
     [Nazwa_Asort] nvarchar(200) DEFAULT '', [WSP_PRZEL_WSP4] decimal(19,4) DEFAULT 1, [zkraj_pochodzenia] nvarchar(50) DEFAULT '', [ID_RECEPTURY] int DEFAULT 0, [zddout_ilosc_normatyw] decimal(19,4) DEFAULT 0,
-    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0
+    [ZDDOUT_WART_VAT_Odl] decimal(19,2) DEFAULT 0, [ZDDOUT_WART_NETTO_ODL] decimal(19,2) DEFAULT 0,
+    [zddout_ilosc_dowyd_mag] decimal(19,4) DEFAULT 0, [zean_wybrany] nvarchar(50) DEFAULT '', [wartoscpo] decimal(19,2) DEFAULT 0
 )
 GO
 -- stock per product, batch and place, and the scratch rows a document change is summed from
@@ -723,7 +757,7 @@ CREATE TABLE [dbo].[STANY_MAGAZYNOWE] (
     [PROD_ID] int, [id_GrProd] int, [id_sklepu] int, [magazyn_id] int, [ALOKACJA_ID] int, [cenamag] decimal(19,2), [id_parti] int,
     [ilosc_razem] decimal(19,4) DEFAULT 0, [ilosc_zak] decimal(19,4) DEFAULT 0, [ilosc_mmp] decimal(19,4) DEFAULT 0, [ilosc_mmw] decimal(19,4) DEFAULT 0,
     [Ilosc_RnP] decimal(19,4) DEFAULT 0, [Ilosc_zwr] decimal(19,4) DEFAULT 0, [Ilosc_rozch] decimal(19,4) DEFAULT 0, [Ilosc_zwrsw] decimal(19,4) DEFAULT 0,
-    [Ilosc_RnpZwr] decimal(19,4) DEFAULT 0, [Ilosc_przych] decimal(19,4) DEFAULT 0, [dzien] datetime
+    [Ilosc_RnpZwr] decimal(19,4) DEFAULT 0, [Ilosc_przych] decimal(19,4) DEFAULT 0, [dzien] datetime, [ddout_id] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[STANY_MAGAZYNOWE_WYC] (
@@ -817,7 +851,8 @@ CREATE TABLE [dbo].[S_LINIEPRODUKCYJNE] (
 GO
 CREATE TABLE [dbo].[UZYTKOWNICY_MAGAZYNY] ([user_id] int, [Magazyn_id] int, [addmenu] nvarchar(200) DEFAULT '')
 GO
-CREATE TABLE [dbo].[KONTRAHENCI_PARAMETRY] ([konh_id] int, [jestsklepStacionarny] int DEFAULT 0, [ActMagazyn] int DEFAULT 0, [id_rodzaju_szablonu] int DEFAULT 0)
+CREATE TABLE [dbo].[KONTRAHENCI_PARAMETRY] ([konh_id] int, [jestsklepStacionarny] int DEFAULT 0, [ActMagazyn] int DEFAULT 0, [id_rodzaju_szablonu] int DEFAULT 0,
+    [otwarty_tyd_do] nvarchar(5) DEFAULT '', [otwarty_sob_do] nvarchar(5) DEFAULT '', [otwarty_nie_do] nvarchar(5) DEFAULT '')
 GO
 CREATE TABLE [dbo].[DOK_ZDJECIA] (
     [countt] int IDENTITY(1,1) PRIMARY KEY, [dok_rodz_id] int, [dok_ID] int, [ZDJECIE_NAZWAPLIKU] nvarchar(200), [ZDJECIE_RODZAJ] nvarchar(20),
@@ -859,7 +894,7 @@ GO
 -- corrective invoices, payments (RUD) and their kinds, surveys, deleted documents, shop logins and cashiers
 CREATE TABLE [dbo].[DOK_KFA] (
     [DDOUT_ID] int IDENTITY(1,1) PRIMARY KEY, [DDOUT_DATA_WYST] datetime, [KONH_ID] int, [ID_SKLEPU] int DEFAULT 0, [STATUS_ID] int DEFAULT 0,
-    [DDOUT_NUMER] nvarchar(50), [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0, [wart_kp] decimal(19,2) DEFAULT 0
+    [DDOUT_NUMER] nvarchar(50), [ddout_wart_vat] decimal(19,2) DEFAULT 0, [ddout_wart_n] decimal(19,2) DEFAULT 0, [wart_kp] decimal(19,2) DEFAULT 0, [id_grprod] int DEFAULT 0
 )
 GO
 CREATE TABLE [dbo].[S_RUD] ([id_RUD] int IDENTITY(1,1) PRIMARY KEY, [Nazwa] nvarchar(100), [Rodzajpola] int DEFAULT 0, [komunikat] nvarchar(200) DEFAULT '', [active] int DEFAULT -1, [id_lp] int DEFAULT 0)

@@ -46,6 +46,19 @@ namespace welrotix.Tests
         }
 
         [Fact]
+        public void Order_for_a_Sunday_is_listed_and_a_line_set_to_0_leaves_it()
+        {
+            var niedziela = System.DateTime.Today.AddDays((7 - (int)System.DateTime.Today.DayOfWeek) % 7);
+            string zam = kier.mk_Dodaj_zam_dta("Jan", Db.G, "7", "SKLEP1", "P2", "1", niedziela.ToString("yyyyMMdd"), "0", "", "");
+            kier.mk_Dodaj_zam_pozycje("Jan", Db.G, "7", zam, "KAWA", "4", "", "SKLEP1", "", "", "1");
+            Db.Exec("update KONTRAHENCI set lcen_nazwa_id = 'DETAL' where konh_id = 1");
+            Assert.Equal("1#KAWA#4#0#0#0#Kawa#0#1#0#0#0#NAPOJE#!@$!",
+                kier.mk_Zamowienia_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "P2", (niedziela - System.DateTime.Today).Days.ToString(), "", "", "1"));
+            kier.mk_Dodaj_zam_pozycje("Jan", Db.G, "7", zam, "KAWA", "0", "", "SKLEP1", "", "", "1");
+            Assert.Equal("0", Db.Wiersz("select count(*) as ile from DOK_ZAM_ZAWART", "ile")[0]);
+        }
+
+        [Fact]
         public void Note_for_a_shop_is_listed_until_it_is_done()
         {
             Assert.Equal("Notatki_Dodaj-OK:", kier.Notatki_Dodaj("Jan", Db.G, "7", "SKLEP1", "Brak chleba", ""));

@@ -55,6 +55,26 @@ namespace welrotix.Tests
         }
 
         [Fact]
+        public void Issue_transfer_and_stocktaking_documents_read_their_own_columns()
+        {
+            Db.Exec(@"truncate table DOK_RW; truncate table DOK_RW_ZAWART; truncate table DOK_MMZ; truncate table DOK_MMZ_ZAWART; truncate table DOK_REI_ZAWART;
+                update KONTRAHENCI set nazwa = 'Sklep Pierwszy' where konh_id = 1;
+                insert into DOK_RW (ddout_numer, konh_id, magazyn_id, ddout_data_wyst) values ('RW/1', 1, 1, getdate());
+                insert into DOK_RW_ZAWART (ddout_id, prod_id, zddout_ilosc, zddout_ilosc_dowyd_mag, zddout_cena_n, tryb_kor) values (1, 1, 5, 2, 1.5, '-');
+                update DOK_REI set ddout_numer = 'REI/1', ddout_data_wyst = getdate(), komisja = 'K', opis = 'spis';
+                insert into DOK_MMZ (magazyn_id) values (1);
+                insert into S_PARTIE (numer_parti, prod_id, kodean) values ('P7', 1, '590001');
+                insert into STANY_MAGAZYNOWE (prod_id, id_grprod, id_sklepu, magazyn_id, alokacja_id, cenamag, id_parti, ddout_id) values (1, 0, 0, 1, 0, 3.25, 1, 5)");
+            Assert.Equal("Sklep Pierwszy", emag.Zwroc_z_dok_RW("Jan", Db.G, "7", "DOK_RW", "RW/1"));
+            Assert.Equal("KAWA ~ 5.0000 ~  ~ 1.50 ~ 2.0000 ~ 1", emag.Zwroc_Dok_zawart2("Jan", Db.G, "7", "DOK_RW", "1", ""));
+            Assert.StartsWith("REI/1 ~~ " + System.DateTime.Today.ToString("yyyy-MM-dd") + " ~~ K ~~ spis", emag.Zwroc_Dok2("Jan", Db.G, "7", "DOK_REI", "MAG1", ""));
+            Assert.Equal("wykonano", emag.Dodaj_PZ_PozycjeEAN("Jan", Db.G, "7", "DOK_MMZ", "1", "590001", "2", "", "", "", "", "", ""));
+            Assert.Equal("KAWA ~ 2.0000 ~ P7(1) ~ 3.25 ~ 0.0000 ~ 1", emag.Zwroc_Dok_zawart2("Jan", Db.G, "7", "DOK_MMZ", "1", ""));
+            Assert.Equal("wykonano", emag.Dodaj_Pozycje_naz_skrot("Jan", Db.G, "7", "DOK_REI", "1", "KAWA", "4", "P7", "2.5", "", "", "", "4"));
+            Assert.Equal("10.00", Db.Wiersz("select wartoscpo from DOK_REI", "wartoscpo")[0]);
+        }
+
+        [Fact]
         public void Sign_in_lists_the_warehouse_users()
         {
             Assert.Equal("Jan", emag.SYS_ListaUserow("Jan", Db.G, "7", "1", ""));
