@@ -58,7 +58,7 @@ static class Baza
                 new NpgsqlCommand("alter database \"" + db.Replace("\"", "\"\"") + "\" set search_path = public, pg_catalog", c).ExecuteNonQuery();
             }
         }
-        if (!nowa) { using var c = new NpgsqlConnection(pgConn); c.Open(); c.ReloadTypes(); return; }
+        if (!nowa) { using var c = new NpgsqlConnection(pgConn); c.Open(); c.ReloadTypes(); TSql.Skale(c); return; }
         try
         {
             using var con = new NpgsqlConnection(pgConn);
@@ -68,6 +68,7 @@ static class Baza
                 foreach (var st in TSql.Translate(File.ReadAllText(schema)))
                     new NpgsqlCommand(st.Sql, con).ExecuteNonQuery();
             con.ReloadTypes();
+            TSql.Skale(con);
         }
         catch
         {

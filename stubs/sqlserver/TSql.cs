@@ -39,6 +39,7 @@ static class TSql
             bool ddl = list[0].Is("create") || list[0].Is("alter");
             Types(list, ddl);
             Functions(list);
+            IsNullScale(list);
             if (ddl && list.Count > 2 && list[1].Is("function")) { result.Add(new Statement { Sql = Function(list) }); continue; }
             ForXmlPath(list);
             EmptyText(list);
@@ -130,6 +131,7 @@ static class TSql
             if (At(r, k, "with") && k + 3 < r.Count && r[k + 1].k == K.LP && Hints.Contains(r[k + 2].t)) { int e = Close(r, k + 1); r.RemoveRange(k, e - k + 1); k--; continue; }
             if (r[k].k == K.LP && k + 2 < r.Count && Hints.Contains(r[k + 1].t) && r[k + 1].k == K.Id && r[k + 2].k == K.RP) { r.RemoveRange(k, 3); k--; continue; }
             if (At(r, k, "scope_identity") && k + 2 < r.Count && r[k + 1].k == K.LP) { r[k] = new T(K.Id, "lastval"); continue; }
+            if (At(r, k, "information_schema") && k + 2 < r.Count && r[k + 1].t == "." && r[k + 2].Is("columns")) { r.RemoveRange(k, 3); r.Insert(k, new T(K.Id, "tsql_columns")); } // tsql.sql
         }
         return r;
     }
@@ -256,6 +258,53 @@ static class TSql
                 r.RemoveRange(i, end - i + 1);
                 r.InsertRange(i, o);
             }
+        }
+    }
+
+    // The scale of each decimal column, as "table.column", and as "column" where every table gives it the same scale
+    // (-1 where they differ); read when the stand-in starts.
+    static readonly Dictionary<string, int> Scales = new(StringComparer.OrdinalIgnoreCase);
+
+    public static void Skale(Npgsql.NpgsqlConnection c)
+    {
+        using var q = new Npgsql.NpgsqlCommand("select table_name::text, column_name::text, numeric_scale::int from information_schema.columns where table_schema = 'public' and data_type = 'numeric'", c);
+        using var r = q.ExecuteReader();
+        while (r.Read())
+        {
+            int skala = r.GetInt32(2);
+            Scales[r.GetString(0) + "." + r.GetString(1)] = skala;
+            Scales[r.GetString(1)] = Scales.TryGetValue(r.GetString(1), out int jest) && jest != skala ? -1 : skala;
+        }
+    }
+
+    // ISNULL takes the type of its first argument: where that is a decimal column, or SUM/MIN/MAX of one (also as a
+    // one-column subquery), a number given as the second argument gets the column's scale: isnull(sum(x),0) gives 0.000000.
+    static void IsNullScale(List<T> r)
+    {
+        for (int i = 0; i + 1 < r.Count; i++)
+        {
+            if (!r[i].Is("isnull") || r[i + 1].k != K.LP) continue;
+            var args = Args(r, i + 2, Close(r, i + 1));
+            if (args.Count != 2 || args[1].Count != 1 || args[1][0].k != K.Num) continue;
+            var a = args[0];
+            var zrodlo = a;
+            if (a.Count > 3 && a[0].k == K.LP && a[1].Is("select") && a[^1].k == K.RP)
+            {
+                int f = a.FindIndex(x => x.Is("from"));
+                if (f < 0) continue;
+                a = a.GetRange(2, f - 2);
+            }
+            if (a.Count > 3 && (a[0].Is("sum") || a[0].Is("min") || a[0].Is("max")) && a[1].k == K.LP && a[^1].k == K.RP) a = a.GetRange(2, a.Count - 3);
+            string col = a.Count == 1 ? a[0].t : a.Count == 3 && a[1].t == "." ? a[2].t : null;
+            if (col == null) continue;
+            for (int k = 0; a.Count == 3 && k + 2 < zrodlo.Count; k++) // the table that the column's alias names
+            {
+                if (!zrodlo[k].Is("from") && !zrodlo[k].Is("join")) continue;
+                int al = At(zrodlo, k + 2, "as") ? k + 3 : k + 2;
+                if (al < zrodlo.Count && zrodlo[al].t.Equals(a[0].t, StringComparison.OrdinalIgnoreCase)) col = zrodlo[k + 1].t + "." + col;
+            }
+            if (!Scales.TryGetValue(col, out int skala) || skala <= 0) continue;
+            args[1][0].t = decimal.Parse(args[1][0].t, System.Globalization.CultureInfo.InvariantCulture).ToString("F" + skala, System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 
@@ -428,7 +477,8 @@ static class TSql
         }
     }
 
-    // UPDATE a SET a.x=... FROM T AS a WHERE ...  becomes  UPDATE T AS a SET x=... WHERE ...
+    // UPDATE a SET a.x=... FROM T AS a WHERE ...  becomes  UPDATE T AS a SET x=... WHERE ...;
+    // UPDATE a SET ... FROM T AS a INNER JOIN U AS b ON c [WHERE w]  becomes  UPDATE T AS a SET ... FROM U AS b WHERE (c) AND (w)
     static void UpdateFrom(List<T> r)
     {
         // DELETE t FROM table AS t WHERE … deletes from table
@@ -457,6 +507,29 @@ static class TSql
                 var table = r[from + 1];
                 r.RemoveRange(from, where - from);
                 r.InsertRange(1, new[] { table, new T(K.Id, "as") });
+                set += 2;
+            }
+            else if (a < r.Count && r[a].t.Equals(target, StringComparison.OrdinalIgnoreCase) && (At(r, a + 1, "join") || (At(r, a + 1, "inner") && At(r, a + 2, "join"))))
+            {
+                int jt = At(r, a + 1, "join") ? a + 2 : a + 3, on = -1, e = where;
+                d = 0;
+                for (int i = jt; i < where; i++)
+                {
+                    if (r[i].k == K.LP) d++;
+                    if (r[i].k == K.RP) d--;
+                    if (d != 0) continue;
+                    if (on < 0 && r[i].Is("on")) on = i;
+                    else if (on > 0 && (r[i].Is("inner") || r[i].Is("left") || r[i].Is("right") || r[i].Is("join") || r[i].Is("cross"))) { e = i; break; }
+                }
+                if (on < 0) return;
+                var o = new List<T> { r[0], r[from + 1], new T(K.Id, "as"), r[1] };
+                o.AddRange(r.GetRange(2, from - 2));
+                o.Add(r[from]);
+                o.AddRange(r.GetRange(jt, on - jt));
+                o.AddRange(r.GetRange(e, where - e));
+                o.Add(new T(K.Id, "where")); o.Add(new T(K.LP, "(")); o.AddRange(r.GetRange(on + 1, e - on - 1)); o.Add(new T(K.RP, ")"));
+                if (where < r.Count) { o.Add(new T(K.Id, "and")); o.Add(new T(K.LP, "(")); o.AddRange(r.GetRange(where + 1, r.Count - where - 1)); o.Add(new T(K.RP, ")")); }
+                r.Clear(); r.AddRange(o);
                 set += 2;
             }
         }

@@ -64,3 +64,19 @@ create function tsql_text_timestamp(text) returns timestamp language sql immutab
 create cast (text as timestamp) with function tsql_text_timestamp(text) as assignment;
 create function tsql_citext_timestamp(citext) returns timestamp language sql immutable as 'select timestamp_in(textout($1::text), 0, -1)';
 create cast (citext as timestamp) with function tsql_citext_timestamp(citext) as assignment;
+-- ISNULL(number or datetime, '') converts '' to the type of the first argument: 0, 1900-01-01
+create function isnull(numeric, text) returns numeric language sql immutable as 'select coalesce($1, case when trim($2) = '''' then 0 else trim($2)::numeric end)';
+create function isnull(timestamp, text) returns timestamp language sql immutable as
+  'select coalesce($1, case when trim($2) = '''' then timestamp ''1900-01-01'' else $2::timestamp end)';
+-- a datetime cast to text with no style reads as SQL Server's default: 'Dec 21 2026 12:00AM'
+create function tsql_datetime_text(timestamp) returns varchar language sql immutable as
+  'select to_char($1, ''Mon'') || '' '' || lpad(to_char($1, ''FMDD''), 2) || '' '' || to_char($1, ''YYYY'') || '' '' || lpad(to_char($1, ''FMHH12''), 2) || '':'' || to_char($1, ''MIAM'')';
+create cast (timestamp as varchar) with function tsql_datetime_text(timestamp) as assignment;
+create function tsql_datetime_longtext(timestamp) returns text language sql immutable as 'select tsql_datetime_text($1)::text';
+create cast (timestamp as text) with function tsql_datetime_longtext(timestamp) as assignment;
+-- text put into an int column is converted, as SQL Server does
+create cast (text as integer) with inout as assignment;
+create cast (citext as integer) with inout as assignment;
+-- INFORMATION_SCHEMA.COLUMNS, its names compared without regard to case
+create view tsql_columns as select table_catalog, table_schema, table_name::citext as table_name, column_name::citext as column_name,
+  ordinal_position, data_type from information_schema.columns where table_schema = 'public';

@@ -59,7 +59,7 @@ namespace welrotix.Tests
             Sklep();
             Exec(@"truncate table S_MAGAZYNY; truncate table S_GRUPY_PRODUKCYJNE; truncate table UZYTKOWNICY; truncate table DOK_ZAM; truncate table DOK_ZAM_ZAWART;
                 truncate table DOK_ZAM_ZAWART_CECHY; truncate table DOK_ZAM_KOMENTARZE; truncate table DOK_ZAM_SZABLONY; truncate table S_Zamowienia_detal; truncate table S_Zamowienia_detal_slownik;
-                truncate table DOK_DD; truncate table DOK_DD_ZAWART; truncate table DOK_DZ; truncate table DOK_DZ_ZAWART; truncate table DOK_REI; truncate table DOK_REI_ZAWART;
+                truncate table DOK_DD; truncate table DOK_DD_ZAWART; truncate table DOK_DZ; truncate table DOK_DZ_ZAWART; truncate table DOK_REI; truncate table DOK_REI_ZAWART; truncate table DOK_RW; truncate table DOK_PW;
                 truncate table DOK_PAR; truncate table DOK_PAR_ZAWART; truncate table DOK_FAK; truncate table S_RUD; truncate table DOK_RUD; truncate table DOK_RUD_ZAWART;
                 truncate table S_ANKIETY_SKL; truncate table KONTRAHENCI_SPRAWY; truncate table KONTRAHENCI_PARAMETRY; truncate table SRODKI_TRWALE; truncate table SRODKI_TRWALE_MIEJSCA;
                 insert into S_MAGAZYNY (nazwa) values ('MAG1');

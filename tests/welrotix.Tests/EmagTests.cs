@@ -75,6 +75,15 @@ namespace welrotix.Tests
         }
 
         [Fact]
+        public void Line_split_over_storage_places_stores_its_parts()
+        {
+            string dok = emag.Dodaj_DOK_konh_naz_skrot("Jan", Db.G, "7", "DOK_PZ", "SKLEP1", "MAG1", "", "SKLEP1", "P2", "", "", "", "", "");
+            emag.Dodaj_Pozycje_naz_skrot("Jan", Db.G, "7", "DOK_PZ", dok, "KAWA", "5", "P1", "2.5", "", "", "", "5");
+            Assert.Equal("OK", emag.zmien_rpm("Jan", Db.G, "7", "DOK_PZ", dok, "1", "#1#2", "#2#3", "#2#3"));
+            Assert.Equal(new[] { "2", "5.0000", "2" }, Db.Wiersz("select count(*) as ile, sum(zddout_ilosc) as razem, max(zalokacja_id) as najw from DOK_PZ_ZAWART", "ile", "razem", "najw"));
+        }
+
+        [Fact]
         public void Sign_in_lists_the_warehouse_users()
         {
             Assert.Equal("Jan", emag.SYS_ListaUserow("Jan", Db.G, "7", "1", ""));

@@ -35,6 +35,7 @@ namespace welrotix.Tests
         public void Transfer_stocktaking_and_return_lines_are_listed()
         {
             string mm = odb.mk_Dodaj_MM("Jan", Db.G, "7", "DOK_DD", "SKLEP1", "MAG1", "KASA1", "P2");
+            Assert.StartsWith("1#KAWA#0.0000#Kawa#!@$!2#ZUPA#0.0000#Zupa#", odb.mk_MM_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "P2", "0", "całość", mm, "KASA1", "DOK_DD"));
             Assert.Equal("mk_Dodaj_MM_pozycje:1", odb.mk_Dodaj_MM_pozycje("Jan", Db.G, "7", "DOK_DD", "DOK_DZ", mm, "KAWA", "2", ""));
             Assert.Equal("1#KAWA#2.0000#Kawa#!@$!", odb.mk_MM_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "P2", "0", "", mm, "KASA1", "DOK_DD"));
 

@@ -123,7 +123,7 @@ namespace welrotix.Tests
         [Fact]
         public void Cake_order_keeps_its_inscription_and_the_day_s_turnover_is_summed()
         {
-            Db.Exec(@"insert into S_Zamowienia_detal (nazwa, id_cechy, rodzajpola, komunikat) values ('Napis', 1, 0, '');
+            Db.Exec(@"insert into S_Zamowienia_detal (nazwa, id_cechy, rodzajpola, komunikat) values ('Napis', 1, 0, ''), ('Odbiór', 0, 1, '');
                 insert into S_Zamowienia_detal_slownik (id_zd, nazwa) values (1, 'Sto lat')");
             string zam = esklep.mk_Dodaj_zam_dta("Jan", Db.G, "7", "SKLEP1", "P2", "1", DateTime.Today.AddDays(1).ToString("yyyyMMdd"), "0", "Kowalski");
             Assert.Equal("1", zam);
@@ -131,7 +131,9 @@ namespace welrotix.Tests
             Assert.Equal("1#" + DateTime.Today.AddDays(1).ToString("MM/dd/yyyy 00:00:00", System.Globalization.CultureInfo.InvariantCulture) + "#Kowalski#!@$!", esklep.Zamowienia_Torty_Lista("Jan", Db.G, "7", "SKLEP1", ""));
             Assert.Equal("Sto lat!@$!", esklep.Zamowienia_Torty_Lista_Slowniki("Jan", Db.G, "7", "1"));
             Assert.Equal("Zamowienia_Torty_Lista_pozycje_opisowo_dodaj_pozycje:1", esklep.Zamowienia_Torty_Lista_pozycje_opisowo_dodaj_pozycje("Jan", Db.G, "7", zam, "1", "1", "ZUPA", "1", "", "Sto lat", ""));
-            Assert.Equal("1#1#Napis#Sto lat#0###1#!@$!", esklep.Zamowienia_Torty_Lista_pozycje_opisowo("Jan", Db.G, "7", "SKLEP1", zam, "1", "1", "ZUPA"));
+            var jutro = DateTime.Today.AddDays(1);
+            Assert.Equal("1#1#Napis#Sto lat#0###1#!@$!1#2#Odbiór#" + string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:MMM} {1,2} {0:yyyy} 12:00AM", jutro, jutro.Day) + "#1###0#!@$!",
+                esklep.Zamowienia_Torty_Lista_pozycje_opisowo("Jan", Db.G, "7", "SKLEP1", zam, "1", "1", "ZUPA"));
             Db.Exec("insert into DOK_PAR (ddout_data_wyst, konh_id, id_sklepu, ddout_wart_n, ddout_wart_vat) values (getdate(), 1, 1, 10, 2.3)");
             string dzis = DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
             Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd") + "#PW#12.30#!@$!", esklep.ZEST_OBROTY("Jan", Db.G, "7", "SKLEP1", dzis, dzis));

@@ -40,6 +40,10 @@ namespace welrotix.Tests
             Assert.Equal(new[] { "1", "1", "1", "4.0000" }, Db.Wiersz("select d.konh_id, d.zam_id, d.id_trasy, z.zddout_ilosc from DOK_DD as d join DOK_DD_ZAWART as z on z.ddout_id = d.ddout_id where z.zid_parti = 0",
                 "konh_id", "zam_id", "id_trasy", "zddout_ilosc"));
             Assert.Equal(new[] { "1" }, Db.Wiersz("select prod_id from DOK_DD_ZAWART where zid_parti = 1", "prod_id"));
+            string zwazone = Db.Wiersz("select ilosc_zwazonaszt from DOK_DD_ZAWART where zid_parti = 1", "ilosc_zwazonaszt")[0];
+            Assert.Equal("ok", wydawka.zam_Dodaj_Pozycje_ean("Ala", Db.G, "7", "SKLEP1", "590001", "1", "T1", Dzis, "1", "1", "dd", "1", "0", "", "P2", ""));
+            Assert.Equal((decimal.Parse(zwazone, System.Globalization.CultureInfo.InvariantCulture) + 1).ToString("0.0000", System.Globalization.CultureInfo.InvariantCulture),
+                Db.Wiersz("select ilosc_zwazonaszt from DOK_DD_ZAWART where zid_parti = 1", "ilosc_zwazonaszt")[0]);
             Assert.Equal("Błąd", Wydaj("", "1"));
             Assert.Equal("ok", wydawka.DOK_PARAMETRY2_setL("Ala", Db.G, "7", Dzis, "dd", "P2", "", "1", "", "1", "1"));
             Assert.Equal(new[] { "1", "1.0000" }, Db.Wiersz("select dok_id, wartoscl from DOK_PARAMETRY2", "dok_id", "wartoscl"));
