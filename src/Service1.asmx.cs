@@ -125,7 +125,7 @@ namespace welrotix
                 {
                     statement3 = statement3 + " and (select top 1 1 from [S_Grupy_Kontrahentow] as gk" +
                             " inner join kontrahenci as k on gk.id_GrKonh=k.id_gr_konh" +
-                            " where dz.konh_id=k.konh_id" +
+                            " where zdz.konh_id=k.konh_id" +
                             " and gk.[Grupa_Konh] = '" + zmr.ReplaceAmrykany(GrupaKon) +
                             "')=1";
                     statement3dummy = statement3dummy + " and (select top 1 1 from [S_Grupy_Kontrahentow] as gk" +

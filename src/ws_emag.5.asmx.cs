@@ -475,7 +475,7 @@ namespace welrotix
                    + zmr.Dat(user, g, idurzadzenia,d.Date, "DATA",
                                 d.Date);
                     zapSQL = zapSQL + string.Format(" ORDER BY " + pb1.Pskr()+" ASC");
-                    String[] pp = { "nazwa,ilosc,pojopakwania,Iloscmag" };
+                    String[] pp = { "nazwa", "ilosc", "pojopakwania", "Iloscmag" };
 
                 return pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, zapSQL, pp);
 

@@ -485,10 +485,10 @@ namespace welrotix {
                                     ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT<>'' and KONH_NAZ_SKROT = '{14}'),0)
                                   ", zmr.ReplaceAmrykany(kon_naz_skrot), ps.Month.ToString(), ps.Year.ToString(), zmr.ReplaceAmrykany(Tablica), "", zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), user, zmr.DatS(user, g, idurzadzenia, ps), zmr.ReplaceAmrykany(kurs), zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(NaGrupaProd), zmr.ReplaceAmrykany(Sklep), zmr.ReplaceAmrykany(NaSklep));
                 } else if (Tablica.ToUpper() == "DOK_PRS" || Tablica.ToUpper() == "DOK_PZS") {
-                    w1 = w1 + ",na_id_Magazynu,id_lini,DDOUT_TERMIN_ZAPLATY";
+                    w1 = w1 + ",na_id_Magazynu,id_lini";
                     wzor = wzor + string.Format(@"
                           ,isnull((select top 1 mag_id from s_magazyny where nazwa='{3}'),0)
-                           ,ISNULL((select top 1 l.id_lini from s_linieprodukcyjne as l where l.nazwa='{0}'),0),{4}
+                           ,ISNULL((select top 1 l.id_lini from s_linieprodukcyjne as l where l.nazwa='{0}'),0)
                                     ", zmr.ReplaceAmrykany(LiniaNazwa), zmr.ReplaceAmrykany("0"), user, zmr.ReplaceAmrykany(NaMagazyn), zmr.DatS(user, g, idurzadzenia, ps));
                 }
                 if (!(Tablica.ToUpper() == "DOK_REI")) {

@@ -120,7 +120,7 @@ namespace welrotix
           string dzienYYYYMMDD, string zamid, string dokum, string IloscSzt, string drukowano, string tryb, string GrupaProd, string ileet)
         {
             return zam_Dodaj_Dok_i_Pozycje_naz_skrot3(user, g, idurzadzenia, konh_naz_skrot, prod_naz_skrot, Ilosc, kurs, trasa,
-          dzienYYYYMMDD, zamid, dokum, IloscSzt, drukowano, tryb, GrupaProd, drukowano, tryb, GrupaProd,"",ileet);
+          dzienYYYYMMDD, zamid, dokum, IloscSzt, drukowano, tryb, GrupaProd, "", "", "","",ileet);
         }
         [WebMethod]
         public string zam_Dodaj_Dok_i_Pozycje_naz_skrot(string user, string g, string idurzadzenia, string konh_naz_skrot, string prod_naz_skrot, string Ilosc, string kurs, string trasa,

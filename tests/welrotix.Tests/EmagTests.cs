@@ -84,6 +84,15 @@ namespace welrotix.Tests
         }
 
         [Fact]
+        public void Production_issue_of_today_is_made_and_a_shop_s_needs_are_listed()
+        {
+            Db.Exec(@"truncate table DOK_PRS; truncate table ZAPOTRZEBOWANIE_ZAMOWIENIA;
+                insert into ZAPOTRZEBOWANIE_ZAMOWIENIA (prod_id, magazyn_id, sklep_id, id_grprod, data, ilosc, pojopakwania, iloscmag) values (1, 1, 1, 1, cast(getdate() as date), 5, 2, 3)");
+            Assert.Equal("1", emag.Dodaj_DOK_konh_naz_skrot("Jan", Db.G, "7", "DOK_PRS", "SKLEP1", "MAG1", "", "SKLEP1", "P2", "", "", "", "", ""));
+            Assert.Equal("KAWA#5.000#2.000#3.000", emag.Zwroc_Dok_poz_OZ("Jan", Db.G, "7", "DOK_PZ", "MAG1", "P2", "SKLEP1", System.DateTime.Today.ToString("yyyy-MM-dd")));
+        }
+
+        [Fact]
         public void Sign_in_lists_the_warehouse_users()
         {
             Assert.Equal("Jan", emag.SYS_ListaUserow("Jan", Db.G, "7", "1", ""));

@@ -47,6 +47,8 @@ namespace welrotix.Tests
             Assert.Equal("Błąd", Wydaj("", "1"));
             Assert.Equal("ok", wydawka.DOK_PARAMETRY2_setL("Ala", Db.G, "7", Dzis, "dd", "P2", "", "1", "", "1", "1"));
             Assert.Equal(new[] { "1", "1.0000" }, Db.Wiersz("select dok_id, wartoscl from DOK_PARAMETRY2", "dok_id", "wartoscl"));
+            Assert.Equal("ok", wydawka.zam_Dodaj_Dok_i_Pozycje_naz_skrot2("Ala", Db.G, "7", "SKLEP1", "ZUPA", "2", "1", "T1", Dzis, "1", "dd", "2", "0", "", "P2", "1"));
+            Assert.Equal("2.0000", Db.Wiersz("select zddout_ilosc from DOK_DD_ZAWART where prod_id = 2", "zddout_ilosc")[0]);
         }
 
         [Fact]
