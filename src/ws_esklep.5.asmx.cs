@@ -378,7 +378,7 @@ namespace welrotix
                     sql += string.Format(@"
                         and (
                         isnull((select round(sum(dzz.ilosc{5}),3)  from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
-                                where dzz.prod_id=p.prod_id and dz.konh_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot='{0}'),0) and {1} {13} ,0)<>0 
+                                where dzz.prod_id=p.prod_id and dz.konh_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot='{0}'),0) and {1} {13}) ,0)<>0 
                         or      
                         isnull((select round(sum(dz.ilosc{5}),3)  from dok_zam_szablony as dz  
                                 where       dz.dzien='{2}'

@@ -22,6 +22,7 @@ namespace welrotix.Tests
             Assert.Equal("eSklep.Jan." + Db.G + "`", Db.Wiersz("select zrodlo_importu from DOK_ZAM", "zrodlo_importu")[0]);
             Assert.Equal("mk_Dodaj_zam_pozycje:" + zam, esklep.mk_Dodaj_zam_pozycje("Jan", Db.G, "7", zam, "KAWA", "3", "", "SKLEP1", "", "", "1"));
             Assert.Equal("1#1#KAWA Kawa#3#0###!@$!", esklep.Zamowienia_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", zam));
+            Assert.NotEqual("Błąd", esklep.mk_Zamowienia_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "P2", "1", "", "", "1", "", ""));
         }
 
         [Fact]
