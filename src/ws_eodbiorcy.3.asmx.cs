@@ -536,7 +536,7 @@ namespace welrotix
                   ,prod_id
                   ,[ilosc_wds]
                   ,zlogin_id
-                  ) select top 1 
+                  ) select 
                   {0},id_poz
                   ,[ilosc1],[ilosc2],[ilosc3],[ilosc4],[ilosc5],[ilosc6],[ilosc7],[ilosc8]
                   ,prod_id
@@ -552,7 +552,7 @@ namespace welrotix
                   ,prod_id
                   ,[ilosc_wds]
                   ,zlogin_id
-                  ) select top 1 
+                  ) select 
                   {0},id_poz
                   ,[ilosc{6}]
                   ,prod_id

@@ -484,7 +484,7 @@ namespace welrotix
                   "\r\n                  ,prod_id" +
                   "\r\n                  ,[ilosc_wds]" +
                   "\r\n                  ,zlogin_id" +
-                  "\r\n                  ) select top 1 " +
+                  "\r\n                  ) select " +
                   "\r\n                  {0},id_poz" +
                   "\r\n                  ,[ilosc1],[ilosc2],[ilosc3],[ilosc4],[ilosc5],[ilosc6],[ilosc7],[ilosc8]" +
                   "\r\n                  ,prod_id" +
@@ -500,7 +500,7 @@ namespace welrotix
                   "\r\n                  ,prod_id" +
                   "\r\n                  ,[ilosc_wds]" +
                   "\r\n                  ,zlogin_id" +
-                  "\r\n                  ) select top 1 " +
+                  "\r\n                  ) select " +
                   "\r\n                  {0},id_poz" +
                   "\r\n                  ,[ilosc{6}]" +
                   "\r\n                  ,prod_id" +

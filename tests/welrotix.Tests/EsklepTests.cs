@@ -26,6 +26,17 @@ namespace welrotix.Tests
         }
 
         [Fact]
+        public void Copy_of_an_order_has_all_its_lines()
+        {
+            string zam = esklep.mk_Dodaj_zam("Jan", Db.G, "7", "SKLEP1", "P2", "1", "1", "");
+            esklep.mk_Dodaj_zam_pozycje("Jan", Db.G, "7", zam, "KAWA", "3", "", "SKLEP1", "", "", "1");
+            esklep.mk_Dodaj_zam_pozycje("Jan", Db.G, "7", zam, "ZUPA", "2", "", "SKLEP1", "", "", "1");
+            Db.Exec("insert into DOK_ZAM (konh_id, data) values (1, getdate())");
+            Assert.Equal("mk_kopiuj_zamowienie:OK", esklep.mk_kopiuj_zamowienie("Jan", Db.G, "7", "2", "", zam));
+            Assert.Equal(new[] { "2", "5.000000" }, Db.Wiersz("select count(*) as ile, sum(ilosc1) as razem from DOK_ZAM_ZAWART where zam_id = 2", "ile", "razem"));
+        }
+
+        [Fact]
         public void Transfer_and_payments_of_the_day_are_listed()
         {
             string mm = esklep.mk_Dodaj_MM("Jan", Db.G, "7", "DOK_DD", "SKLEP1", "MAG1", "KASA1", "P2");
