@@ -33,7 +33,7 @@ namespace welrotix
             if (DateTime.Today.Day < 10) { datd += "0"; } datd += DateTime.Today.Day.ToString();
 
             pb1.dologuIU(user, g, idurzadzenia, "mk_pobierz_zam_all:n:" + datd);
-            if (ss1.Equals(datd))
+            if (ddz.Equals(datd))
             {
                 pb1.dologuIU(user, g, idurzadzenia, "mk_pobierz_zam_all:Już się wykonwywało dziś");
                 return "Już się wykonwywało dziś";

@@ -59,6 +59,14 @@ namespace welrotix.Tests
         }
 
         [Fact]
+        public void Taking_all_orders_runs_once_a_day_per_group()
+        {
+            Db.Exec("truncate table SETUP_ZM_DTA");
+            Assert.NotEqual("Już się wykonwywało dziś", kier.mk_pobierz_zam_all("Jan", Db.G, "7", "KIER1", "P2", "1", ""));
+            Assert.Equal("Już się wykonwywało dziś", kier.mk_pobierz_zam_all("Jan", Db.G, "7", "KIER1", "P2", "1", ""));
+        }
+
+        [Fact]
         public void Note_for_a_shop_is_listed_until_it_is_done()
         {
             Assert.Equal("Notatki_Dodaj-OK:", kier.Notatki_Dodaj("Jan", Db.G, "7", "SKLEP1", "Brak chleba", ""));
