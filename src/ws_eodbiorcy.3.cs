@@ -306,7 +306,7 @@ namespace welrotix
                                     where 
                                     dz.konh_id=k.konh_id" + "\r\n" +
                              @"                                    and {2}),0)  / 
-                            isnull((select count(zdata_operacji) 
+                            isnull((select nullif(count(zdata_operacji),0) 
                                     from  [dok_par] as dz inner join [dok_par_zawart] as dzz on dz.ddout_id=dzz.ddout_id 
                                     where 
                                     dz.konh_id=k.konh_id" + "\r\n" +

@@ -132,6 +132,8 @@ namespace welrotix.Tests
             string dzis = System.DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
             Assert.StartsWith("SKLEP1#12.30#2#6.15", kier.ZEST_BOSW("Jan", Db.G, "7", "SKLEP1", "Nowak", dzis, dzis));
             Assert.Equal("!pusta!", kier.ZEST_BOSW("Jan", Db.G, "7", "SKLEP1", "Kowal", dzis, dzis));
+            string jutro = System.DateTime.Today.AddDays(1).ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+            Assert.StartsWith("SKLEP1#", kier.ZEST_BOSW("Jan", Db.G, "7", "SKLEP1", "Nowak", jutro, jutro));
 
             Db.Exec(@"update PRODUKTY set grupa7 = 'Pieczywo';
                 insert into DOK_DD (ddout_data_wyst, konh_id, ddout_numer) values (getdate(), 1, 'D/1'); insert into DOK_DD_ZAWART (ddout_id, prod_id, zddout_ilosc) values (1, 1, 6);
