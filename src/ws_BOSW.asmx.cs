@@ -48,9 +48,9 @@ namespace welrotix
             sql = string.Format(@"
             Select 
                 p.przedstawiciel as grupa7
-                from kontrehenci as p 
-                where p.konh_activ>0");
-            sql += string.Format(" group by grupa7");
+                from kontrahenci as p 
+                where p.konh_activ<>0");
+            sql += string.Format(" group by p.przedstawiciel");
             try
             {
                 string[] Fields = { "grupa7" };

@@ -317,8 +317,8 @@ namespace welrotix
             Select 
                 p.przedstawiciel as grupa7
                 from kontrahenci as p 
-                where p.konh_activ>0");
-            dt += string.Format(@" group by grupa7");
+                where p.konh_activ<>0");
+            dt += string.Format(@" group by p.przedstawiciel");
             try
             {
                 string[] naglowek = new string[] { "grupa7" };

@@ -624,7 +624,7 @@ namespace welrotix
                 //insert
                 string qq = "";
                 qq = string.Format(@"
-                                Insert into {3}(DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,RodzDok) 
+                                Insert into {3}(DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,RodzDok,id_grprod) 
                                 Values(
                                 getdate()
                                 ,getdate()
@@ -634,6 +634,7 @@ namespace welrotix
                                 ,{4}
                                 ,{9}
 ,{10}
+                                ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{11}'), 0)
                                 )"
                 , zmr.ReplaceAmrykany(kon_naz_skrot)
                 , DateTime.Now.Month.ToString()
@@ -646,6 +647,7 @@ namespace welrotix
                 ,user
                 ,nd
                 ,rodzdok
+                , zmr.ReplaceAmrykany(GrupaProd)
                 );
 
                 string t = this.pb1.WykonajIIN_pusta(user, g, idurzadzenia, qq);

@@ -599,6 +599,7 @@ namespace welrotix
                         from dok_ans inner join dok_ans_zawart on dok_ans.ddout_id=dok_ans_zawart.ddout_id 
                         where  s_ankiety_skl.id_pytania=dok_ans_zawart.id_pytania 
                                 and  year(dok_ans.ddout_data_wyst)={1} and month(dok_ans.ddout_data_wyst)={2} and day(dok_ans.ddout_data_wyst)={3} 
+                                and dok_ans.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                 ) as odpowiedz
                 from s_ankiety_skl 
                 where active<>0 order by id_pytania", zmr.ReplaceAmrykany(sklep_skrot), DateTime.Today.Year, DateTime.Today.Month, DateTime.Today.Day);

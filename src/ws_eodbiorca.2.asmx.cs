@@ -532,7 +532,7 @@ namespace welrotix
                 pb1.dologuIU(user, g, idurzadzenia, Magazyn);
                 string dst = "";
                 dst = String.Format(@"
-                                Insert into {3}(DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,RodzDok) 
+                                Insert into {3}(DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,RodzDok,id_grprod) 
                                 Values(
                                 getdate()
                                 ,getdate()
@@ -542,8 +542,9 @@ namespace welrotix
                                 ,{4}
                                 ,{9}
                                 ,{10}
+                                ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{11}'), 0)
                                 )", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), NazwaTabeli(Tablica)
-                            , rnr, "1", "", zmr.ReplaceAmrykany(Magazyn), user, rlog, rdok
+                            , rnr, "1", "", zmr.ReplaceAmrykany(Magazyn), user, rlog, rdok, zmr.ReplaceAmrykany(GrupaProd)
                         );
                 string ze = pb1.WykonajIIN_pusta(user, g, idurzadzenia, dst);
                 if (ze.Equals("wykonano"))

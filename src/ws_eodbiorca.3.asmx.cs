@@ -599,7 +599,7 @@ namespace welrotix
                 string komenda = "";
                 //pusty dokument
                 komenda = string.Format(@"
-                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,rodzdok,numer_dok_wis) 
+                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,rodzdok,numer_dok_wis,id_grprod) 
                                 Values(
                                 getdate()
                                 ,getdate()
@@ -611,9 +611,10 @@ namespace welrotix
                                 ,'{8}'
                                 ,{11}
                                 ,'{9}'
+                                ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{12}'), 0)
                                 )"
                              , zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), num_next_ndok_nr
-                             , flaga, "", zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user), bkn, num_ndok, rodzdok
+                             , flaga, "", zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user), bkn, num_ndok, rodzdok, zmr.ReplaceAmrykany(GrupaProd)
                             );
 
                 string wynik = pb1.WykonajIIN_pusta(user, g, idurzadzenia, komenda);

@@ -507,7 +507,7 @@ namespace welrotix
 
                 string Wynt = "";
                 Wynt = string.Format(@"
-                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,numer_dok_wis,RodzDok) 
+                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,numer_dok_wis,RodzDok,id_grprod) 
                                 Values(
                                 getdate()
                                 ,getdate()
@@ -520,6 +520,7 @@ namespace welrotix
                                 ,'{8}'
                                 ,'{9}'
                                 ,{12}
+                                ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{13}'), 0)
                                 )"
                     , zmr.ReplaceAmrykany(na_sklep_skrot)
                     , DateTime.Now.Month.ToString()
@@ -528,7 +529,8 @@ namespace welrotix
                     , MMNumer, "1", "", zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user), Opis,
                     zmr.ReplaceAmrykany(sklep_skrot),
                     num_ndok,
-                    rodzdok
+                    rodzdok,
+                    zmr.ReplaceAmrykany(GrupaProd)
                     );
                 string Wynik_ = pb1.WykonajIIN_pusta(user, g, idurzadzenia, Wynt);
                 if (Wynik_.Equals("wykonano"))

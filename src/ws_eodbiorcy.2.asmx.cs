@@ -369,7 +369,7 @@ namespace welrotix
             string ZapytanieSQL = "";
 
             ZapytanieSQL = string.Format(@"
-                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,RodzDok) 
+                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,RodzDok,id_grprod) 
                                 Values(
                                 getdate()
                                 ,getdate()
@@ -379,10 +379,11 @@ namespace welrotix
                                 ,{4}
                                 ,{9}
                                 ,{10}
+                                ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{11}'), 0)
                                 )"
                                     ,
                                     zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(TablDST).Replace("]", "]]"), DDOUT_NUMER, "1", ""
-                                    , zmr.ReplaceAmrykany(Magazyn), user, num_ndok, RodzDok);
+                                    , zmr.ReplaceAmrykany(Magazyn), user, num_ndok, RodzDok, zmr.ReplaceAmrykany(GrupaProd));
 
                 string dodajdok = pb1.WykonajIIN_pusta(user, g, idurzadzenia, ZapytanieSQL);
                 if (dodajdok.Equals("wykonano"))

@@ -253,8 +253,8 @@ namespace welrotix
             Select 
                 p.przedstawiciel as grupa7
                 from kontrahenci as p 
-                where p.konh_activ>0");
-            strSQL_SEL += String.Format(@" group by grupa7");
+                where p.konh_activ<>0");
+            strSQL_SEL += String.Format(@" group by p.przedstawiciel");
             try
             {
                 string[] pola;

@@ -173,7 +173,6 @@ namespace welrotix
                         ,(select replace(cast(round(sum(dzz.ilosc2),3) as nvarchar),'.000000','') 
                          from  [dok_zam] as dz inner join [dok_zam_zawart] as dzz on dz.zam_id=dzz.zam_id  
                          inner join kontrahenci as s on dz.konh_id = s.konh_id 
-                         inner join produkty as p on dzz.prod_id=p.prod_id
                          where s.[konh_naz_skrot] = '{0}'  and dzz.prod_id=p.prod_id
                          and {2}) as ilosc2
                         ,'' as sys_op
@@ -181,7 +180,6 @@ namespace welrotix
                          from  [dok_zam] as dz inner join [dok_zam_zawart] as dzz on dz.zam_id=dzz.zam_id  
                          inner join [dok_zam_komentarze] as dzk on dzk.zam_id=dzz.zam_id and dzk.prod_id=dzz.prod_id and dzk.id_Poz=dzz.id_Poz 
                          inner join kontrahenci as s on dz.konh_id = s.konh_id 
-                         inner join produkty as p on dzz.prod_id=p.prod_id
                          where s.[konh_naz_skrot] = '{0}'  and dzz.prod_id=p.prod_id
                          and {2}) as opis
                         from produkty as p where 

@@ -288,7 +288,7 @@ namespace welrotix
                 string rezd = zmi.Get_Sql_rodzdok(TablDST);
                 string vnzapytanie45 = "";
                 vnzapytanie45 = string.Format(@"
-                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,rodzdok,numer_dok_wis) 
+                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,rodzdok,numer_dok_wis,id_grprod) 
                                 Values(
                                 getdate()
                                 ,getdate()
@@ -300,6 +300,7 @@ namespace welrotix
                                 ,'{8}'
                                 ,{11}
                                 ,'{9}'
+                                ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{12}'), 0)
                                 )",
                     zmr.ReplaceAmrykany(kon_naz_skrot),
                     DateTime.Now.Month.ToString(),
@@ -312,7 +313,8 @@ namespace welrotix
                     user,
                     typZ,
                     numm,
-                    rezd
+                    rezd,
+                    zmr.ReplaceAmrykany(GrupaProd)
                     );
                 string wykoniznum = pb1.WykonajIIN_pusta(user, g, idurzadzenia, vnzapytanie45);
                 if (wykoniznum.Equals("wykonano"))

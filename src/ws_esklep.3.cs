@@ -284,9 +284,9 @@ namespace welrotix
             Select 
                 p.przedstawiciel as grupa7
                 from kontrahenci as p 
-                where p.konh_activ>0");
+                where p.konh_activ<>0");
 
-            sql = sql + string.Format(" group by grupa7");
+            sql = sql + string.Format(" group by p.przedstawiciel");
             try
             {
                 string[] tab = { "grupa7" };

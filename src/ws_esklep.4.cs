@@ -380,7 +380,7 @@ namespace welrotix
                     dz.Zam_id
                     ,dz.data                    
                     ,dz.OdbiorcaStr
-					          from dok_zam as dz 
+					          from dok_zam as dz left join dok_zam_zawart as dzz on dzz.zam_id=dz.zam_id left join produkty as p on p.prod_id=dzz.prod_id
                     where dz.konh_id=isnull((select top 1 konh_id from  kontrahenci as k where k.konh_naz_skrot='{0}'),0) 
                     and {1}
                     {4}

@@ -365,7 +365,7 @@ namespace welrotix
 
                 string ss = "";
                 ss = string.Format(@"
-                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,rodzdok) 
+                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,rodzdok,id_grprod) 
                                 Values(
                                 getdate()
                                 ,getdate()
@@ -376,8 +376,9 @@ namespace welrotix
                                 ,{9}
                                 ,'{8}'
                                 ,{10}
+                                ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{11}'), 0)
                                 )", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(),
-                                                                       zmr.ReplaceAmrykany(Tablica), numer, "1", "", zmr.ReplaceAmrykany(Magazyn), user, num_ndok, rodzdok);
+                                                                       zmr.ReplaceAmrykany(Tablica), numer, "1", "", zmr.ReplaceAmrykany(Magazyn), user, num_ndok, rodzdok, zmr.ReplaceAmrykany(GrupaProd));
 
                 ss = pb1.WykonajIIN_pusta(user, g, idurzadzenia, ss);
 

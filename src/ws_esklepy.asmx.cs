@@ -368,7 +368,7 @@ namespace welrotix
                 pb1.dologuIU(user, g, idurzadzenia, Magazyn);
                 string sqlu = "";
                 sqlu = string.Format(@"
-                                Insert into {3}(DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,RodzDok) 
+                                Insert into {3}(DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,RodzDok,id_grprod) 
                                 Values(
                                 getdate()
                                 ,getdate()
@@ -378,9 +378,10 @@ namespace welrotix
                                 ,{4}
                                 ,{9}
                                 ,{10}
+                                ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{11}'), 0)
                                 )"
                         , zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString()
-                        , SqlNazwaTabeli(Tablica), DDOUT_NUMER, "1", "", zmr.ReplaceAmrykany(Magazyn), user, num_ndok,RodzDok);
+                        , SqlNazwaTabeli(Tablica), DDOUT_NUMER, "1", "", zmr.ReplaceAmrykany(Magazyn), user, num_ndok,RodzDok, zmr.ReplaceAmrykany(GrupaProd));
                 string wyn4 = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sqlu);
                 if (wyn4.Equals("wykonano"))
                 {

@@ -61,7 +61,7 @@ namespace welrotix.Tests
                 truncate table DOK_ZAM_ZAWART_CECHY; truncate table DOK_ZAM_KOMENTARZE; truncate table DOK_ZAM_SZABLONY; truncate table S_Zamowienia_detal; truncate table S_Zamowienia_detal_slownik;
                 truncate table DOK_DD; truncate table DOK_DD_ZAWART; truncate table DOK_DZ; truncate table DOK_DZ_ZAWART; truncate table DOK_REI; truncate table DOK_REI_ZAWART; truncate table DOK_RW; truncate table DOK_PW;
                 truncate table DOK_PAR; truncate table DOK_PAR_ZAWART; truncate table DOK_FAK; truncate table S_RUD; truncate table DOK_RUD; truncate table DOK_RUD_ZAWART;
-                truncate table S_ANKIETY_SKL; truncate table KONTRAHENCI_SPRAWY; truncate table KONTRAHENCI_PARAMETRY; truncate table SRODKI_TRWALE; truncate table SRODKI_TRWALE_MIEJSCA;
+                truncate table S_ANKIETY_SKL; truncate table DOK_ANS; truncate table DOK_ANS_ZAWART; truncate table KONTRAHENCI_SPRAWY; truncate table KONTRAHENCI_PARAMETRY; truncate table SRODKI_TRWALE; truncate table SRODKI_TRWALE_MIEJSCA;
                 insert into S_MAGAZYNY (nazwa) values ('MAG1');
                 insert into S_GRUPY_PRODUKCYJNE (grupa_w_zam) values ('P2');
                 update PRODUKTY set prod_naz_skrot = naz_w_kasie, prod_kod = naz_w_kasie, act_sale = -1, dozam = -1, act_zwr = -1, act_mobile_sklep = -1, id_grprod = 1;

@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 namespace welrotix.Tests
@@ -87,6 +88,7 @@ namespace welrotix.Tests
         public void Stocktaking_and_return_lines_are_counted_per_product()
         {
             string inw = kier.mk_Dodaj_inw("Jan", Db.G, "7", "DOK_REI", "SKLEP1", "MAG1", "SKLEP1", "P2");
+            Assert.Equal(inw, kier.mk_Dodaj_inw("Jan", Db.G, "7", "DOK_REI", "SKLEP1", "MAG1", "SKLEP1", "P2"));
             Assert.Equal("mk_Dodaj_inw_pozycje:1", kier.mk_Dodaj_inw_pozycje("Jan", Db.G, "7", "DOK_REI", inw, "KAWA", "7"));
             Assert.Equal("Błąd", kier.mk_Dodaj_inw_pozycje("Jan", Db.G, "7", "DOK_REI", inw, "KAWA", "siedem"));
             Assert.Equal("1#KAWA#7.0000#Kawa#!@$!", kier.mk_inw_Lista_pozycje2("Jan", Db.G, "7", "SKLEP1", "P2", "0", ""));
@@ -132,6 +134,8 @@ namespace welrotix.Tests
             string dzis = System.DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
             Assert.StartsWith("SKLEP1#12.30#2#6.15", kier.ZEST_BOSW("Jan", Db.G, "7", "SKLEP1", "Nowak", dzis, dzis));
             Assert.Equal("!pusta!", kier.ZEST_BOSW("Jan", Db.G, "7", "SKLEP1", "Kowal", dzis, dzis));
+            Db.Exec("update KONTRAHENCI set przedstawiciel = 'Lis' where konh_id = 2");
+            Assert.Equal(new[] { "Lis", "Nowak" }, kier.ListaGrup_ZEST_BOSW("Jan", Db.G, "7", "SKLEP1", dzis, dzis).Split('#').OrderBy(p => p));
             string jutro = System.DateTime.Today.AddDays(1).ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
             Assert.StartsWith("SKLEP1#", kier.ZEST_BOSW("Jan", Db.G, "7", "SKLEP1", "Nowak", jutro, jutro));
 
@@ -160,7 +164,9 @@ namespace welrotix.Tests
             Assert.Equal("1#2#", kier.Wypisz_kursy("Jan", Db.G, "7", "SKLEP1"));
             Assert.Equal("NOTATKI#ZAMÓWIENIA#ZWROTY", kier.Wypisz_rodzaje_dokumentow("Jan", Db.G, "7", "SKLEP1"));
             Db.Exec("insert into S_ANKIETY_SKL (pytanie, typ) values ('Czysto?', 'TN')");
+            Db.Exec("insert into DOK_ANS (ddout_data_wyst, konh_id) values (getdate(), 2); insert into DOK_ANS_ZAWART (ddout_id, id_pytania, odpowiedz) values (1, 1, 'tak')");
             Assert.Equal("1#Czysto?#TN#", kier.ankieta_skl_lista("Jan", Db.G, "7", "SKLEP1"));
+            Assert.Equal("1#Czysto?#TN#tak", kier.ankieta_skl_lista("Jan", Db.G, "7", "KASA1"));
             Assert.Equal("Jan", kier.SYS_ListaUserow("Jan", Db.G, "7", "1", ""));
             Assert.StartsWith("Kawa/KAWA/#Zupa/ZUPA/", kier.Wypisz_Produkty_skrot_na_sklepie2("Jan", Db.G, "7", "SKLEP1"));
         }

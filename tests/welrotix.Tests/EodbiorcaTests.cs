@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Xunit;
 
 namespace welrotix.Tests
@@ -42,6 +43,8 @@ namespace welrotix.Tests
                 insert into DOK_DD (ddout_data_wyst, konh_id, ddout_numer) values (getdate(), 1, 'D/1'); insert into DOK_DD_ZAWART (ddout_id, prod_id, zddout_ilosc) values (1, 1, 6)");
             string dzis = DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
             Assert.StartsWith("SKLEP1#12.30#1#12.3", sklep.ZEST_BOSW("Jan", Db.G, "7", "SKLEP1", "Nowak", dzis, dzis));
+            Db.Exec("update KONTRAHENCI set przedstawiciel = 'Lis' where konh_id = 2");
+            Assert.Equal(new[] { "Lis", "Nowak" }, sklep.ListaGrup_ZEST_BOSW("Jan", Db.G, "7", "SKLEP1", dzis, dzis).Split('#').OrderBy(p => p));
             Assert.Equal("Pieczywo", sklep.ListaGrup_AZSiZ("Jan", Db.G, "7", "SKLEP1", dzis, dzis));
             Assert.StartsWith("Kawa#6.0000#0#0", sklep.AZSiZ("Jan", Db.G, "7", "SKLEP1", "Pieczywo", dzis, dzis));
         }
@@ -80,6 +83,7 @@ namespace welrotix.Tests
         {
             string mm = sklep.mk_Dodaj_MM("Jan", Db.G, "7", "DOK_DD", "SKLEP1", "MAG1", "KASA1", "P2");
             Assert.Equal("1", mm);
+            Assert.Equal(mm, sklep.mk_Dodaj_MM("Jan", Db.G, "7", "DOK_DD", "SKLEP1", "MAG1", "KASA1", "P2"));
             Assert.Equal("mk_Dodaj_MM_pozycje:1", sklep.mk_Dodaj_MM_pozycje("Jan", Db.G, "7", "DOK_DD", mm, "KAWA", "2"));
             Assert.Equal("1#KAWA#2.0000#Kawa#!@$!", sklep.mk_MM_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "P2", "0", "", mm, "KASA1"));
         }
@@ -112,6 +116,7 @@ namespace welrotix.Tests
         {
             string inw = sklep.mk_Dodaj_inw("Jan", Db.G, "7", "DOK_REI", "SKLEP1", "MAG1", "SKLEP1", "P2");
             Assert.Equal("1", inw);
+            Assert.Equal(inw, sklep.mk_Dodaj_inw("Jan", Db.G, "7", "DOK_REI", "SKLEP1", "MAG1", "SKLEP1", "P2"));
             Assert.Equal("mk_Dodaj_inw_pozycje:1", sklep.mk_Dodaj_inw_pozycje_pid("Jan", Db.G, "7", "DOK_REI", inw, "1", "5"));
             Assert.Equal("1#KAWA#5.0000#Kawa#!@$!", sklep.mk_inw_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "P2", "0", ""));
 
@@ -120,6 +125,8 @@ namespace welrotix.Tests
             Assert.Equal("mk_Dodaj_zwr_pozycje:1", sklep.mk_Dodaj_zwr_pozycje("Jan", Db.G, "7", "DOK_DZ", zwr, "KAWA", "3", ""));
             Assert.Equal("Brak ASORTYMENTU :BRAK", sklep.mk_Dodaj_zwr_pozycje("Jan", Db.G, "7", "DOK_DZ", zwr, "BRAK", "3", ""));
             Assert.Equal("1#KAWA#3.0000#Kawa#-3.0000#!@$!", sklep.mk_Zwroty_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "P2", "0", ""));
+            string dost = sklep.mk_Dodaj_dost("Jan", Db.G, "7", "DOK_DD", "SKLEP1", "MAG1", "SKLEP1", "P2");
+            Assert.Equal(dost, sklep.mk_Dodaj_dost("Jan", Db.G, "7", "DOK_DD", "SKLEP1", "MAG1", "SKLEP1", "P2"));
         }
     }
 }

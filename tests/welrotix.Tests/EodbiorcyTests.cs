@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Xunit;
 
 namespace welrotix.Tests
@@ -23,12 +24,23 @@ namespace welrotix.Tests
             string zam = odb.mk_Dodaj_zam_dta("Jan", Db.G, "7", "SKLEP1", "P2", "1", jutro, "0", "Kowalski", "");
             Assert.Equal("1", zam);
             Assert.Equal("mk_Dodaj_zam_pozycje:1", odb.mk_Dodaj_zam_pozycje("Jan", Db.G, "7", zam, "ZUPA", "1", "", "SKLEP1", "Kowalski", "", "1"));
-            Assert.Equal("1#" + DateTime.Today.AddDays(1).ToString("MM/dd/yyyy 00:00:00", System.Globalization.CultureInfo.InvariantCulture) + "#Kowalski#!@$!",
-                odb.Zamowienia_Torty_Lista("Jan", Db.G, "7", "SKLEP1", ""));
+            string torty = "1#" + DateTime.Today.AddDays(1).ToString("MM/dd/yyyy 00:00:00", System.Globalization.CultureInfo.InvariantCulture) + "#Kowalski#!@$!";
+            Assert.Equal(torty, odb.Zamowienia_Torty_Lista("Jan", Db.G, "7", "SKLEP1", ""));
+            Assert.Equal(torty, odb.Zamowienia_Torty_Lista("Jan", Db.G, "7", "SKLEP1", "P2"));
             Assert.Equal("Sto lat!@$!", odb.Zamowienia_Torty_Lista_Slowniki("Jan", Db.G, "7", "1"));
             Assert.Equal("Zamowienia_Torty_Lista_pozycje_opisowo_dodaj_pozycje:1",
                 odb.Zamowienia_Torty_Lista_pozycje_opisowo_dodaj_pozycje("Jan", Db.G, "7", zam, "1", "1", "ZUPA", "1", "", "Sto lat", ""));
             Assert.StartsWith("1#1#Napis#Sto lat#", odb.Zamowienia_Torty_Lista_pozycje_opisowo("Jan", Db.G, "7", "SKLEP1", zam, "1", "1", "ZUPA"));
+        }
+
+        [Fact]
+        public void Lines_of_a_day_carry_each_product_s_own_sums_and_comment()
+        {
+            Db.Exec(@"update PRODUKTY set prod_numer_id = prod_id; insert into DOK_ZAM (konh_id, data) values (1, getdate());
+                insert into DOK_ZAM_ZAWART (zam_id, prod_id, ilosc1, ilosc2) values (1, 1, 1, 3), (1, 2, 1, 7);
+                insert into DOK_ZAM_KOMENTARZE (zam_id, prod_id, tekst1) values (1, 1, 'bez cukru'), (1, 2, 'gorąca')");
+            string dzis = DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+            Assert.StartsWith("1#0#KAWA Kawa#1#3#bez cukru##!@$!2#0#ZUPA Zupa#1#7#gorąca##!@$!", odb.Zamowienia_Lista_pozycje_dta("Jan", Db.G, "7", "SKLEP1", dzis));
         }
 
         [Fact]
@@ -43,6 +55,9 @@ namespace welrotix.Tests
             Assert.Equal("ok", odb.mk_czy_moge_wpr_inw("Jan", Db.G, "7", "SKLEP1", "P2", dzis));
             Assert.Equal("ok", odb.mk_czy_moge_wpr_zwr("Jan", Db.G, "7", "SKLEP1", "P2", dzis));
             string inw = odb.mk_Dodaj_inw("Jan", Db.G, "7", "DOK_REI", "SKLEP1", "MAG1", "SKLEP1", "P2");
+            Assert.Equal(inw, odb.mk_Dodaj_inw("Jan", Db.G, "7", "DOK_REI", "SKLEP1", "MAG1", "SKLEP1", "P2"));
+            string dost = odb.mk_Dodaj_dost("Jan", Db.G, "7", "DOK_DD", "SKLEP1", "MAG1", "SKLEP1", "P2");
+            Assert.Equal(dost, odb.mk_Dodaj_dost("Jan", Db.G, "7", "DOK_DD", "SKLEP1", "MAG1", "SKLEP1", "P2"));
             Assert.Equal("mk_Dodaj_inw_pozycje:1", odb.mk_Dodaj_inw_pozycje("Jan", Db.G, "7", "DOK_REI", inw, "KAWA", "5"));
             Assert.Equal("Brak ASORTYMENTU :BRAK", odb.mk_Dodaj_inw_pozycje("Jan", Db.G, "7", "DOK_REI", inw, "BRAK", "5"));
             Assert.Equal("1#KAWA#5.0000#Kawa##!@$!", odb.mk_inw_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "P2", "0", ""));
@@ -82,6 +97,8 @@ namespace welrotix.Tests
                 insert into S_ANKIETY_SKL (pytanie, typ) values ('Czysto?', 'TN')");
             string dzis = DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
             Assert.StartsWith("SKLEP1#12.30#1#12.3", odb.ZEST_BOSW("Jan", Db.G, "7", "SKLEP1", "Nowak", dzis, dzis));
+            Db.Exec("update KONTRAHENCI set przedstawiciel = 'Lis' where konh_id = 2");
+            Assert.Equal(new[] { "Lis", "Nowak" }, odb.ListaGrup_ZEST_BOSW("Jan", Db.G, "7", "SKLEP1", dzis, dzis).Split('#').OrderBy(p => p));
             Assert.Equal("Pieczywo", odb.ListaGrup_AZSiZ("Jan", Db.G, "7", "SKLEP1", dzis, dzis, "DOK_DD", "DOK_DZ"));
             Assert.StartsWith("Kawa#6.0000#0#0", odb.AZSiZ("Jan", Db.G, "7", "SKLEP1", "Pieczywo", dzis, dzis, "DOK_DD", "DOK_DZ"));
             Assert.Equal("1#Czysto?#TN##!@$!", odb.ankieta_skl_lista("Jan", Db.G, "7", "SKLEP1"));

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Xunit;
 
 namespace welrotix.Tests
@@ -107,6 +108,8 @@ namespace welrotix.Tests
                 insert into S_ANKIETY_SKL (pytanie, typ) values ('Czysto?', 'TN')");
             string dzis = DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
             Assert.StartsWith("SKLEP1#12.30#1#12.3", esklep.ZEST_BOSW("Jan", Db.G, "7", "SKLEP1", "Nowak", dzis, dzis));
+            Db.Exec("update KONTRAHENCI set przedstawiciel = 'Lis' where konh_id = 2");
+            Assert.Equal(new[] { "Lis", "Nowak" }, esklep.ListaGrup_ZEST_BOSW("Jan", Db.G, "7", "SKLEP1", dzis, dzis).Split('#').OrderBy(p => p));
             Assert.Equal("Pieczywo", esklep.ListaGrup_AZSiZ("Jan", Db.G, "7", "SKLEP1", dzis, dzis, "DOK_DD", "DOK_DZ"));
             Assert.StartsWith("Kawa#6.0000#0#0", esklep.AZSiZ("Jan", Db.G, "7", "SKLEP1", "Pieczywo", dzis, dzis, "DOK_DD", "DOK_DZ"));
             Assert.Equal("1#Czysto?#TN##!@$!", esklep.ankieta_skl_lista("Jan", Db.G, "7", "SKLEP1"));
@@ -133,6 +136,16 @@ namespace welrotix.Tests
             Assert.StartsWith("Nazwa:Kawa#Wczorajsze zamówienie:-#Wczorajsza Sprzedaż:-#Wczorajszy Zwrot:-#Zamówiono na dziś:5#", esklep.Wypisz_Produkty_skrot_na_sklepie_odp("Jan", Db.G, "7", "SKLEP1", "KAWA", "DOK_DZ"));
         }
         [Fact]
+        public void Lines_of_a_day_carry_each_product_s_own_sums_and_comment()
+        {
+            Db.Exec(@"update PRODUKTY set prod_numer_id = prod_id; insert into DOK_ZAM (konh_id, data) values (1, getdate());
+                insert into DOK_ZAM_ZAWART (zam_id, prod_id, ilosc1, ilosc2) values (1, 1, 1, 3), (1, 2, 1, 7);
+                insert into DOK_ZAM_KOMENTARZE (zam_id, prod_id, tekst1) values (1, 1, 'bez cukru'), (1, 2, 'gorąca')");
+            string dzis = DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+            Assert.StartsWith("1#0#KAWA Kawa#1#3#bez cukru##!@$!2#0#ZUPA Zupa#1#7#gorąca##!@$!", esklep.Zamowienia_Lista_pozycje_dta("Jan", Db.G, "7", "SKLEP1", dzis));
+        }
+
+        [Fact]
         public void Cake_order_keeps_its_inscription_and_the_day_s_turnover_is_summed()
         {
             Db.Exec(@"insert into S_Zamowienia_detal (nazwa, id_cechy, rodzajpola, komunikat) values ('Napis', 1, 0, ''), ('Odbiór', 0, 1, '');
@@ -140,7 +153,9 @@ namespace welrotix.Tests
             string zam = esklep.mk_Dodaj_zam_dta("Jan", Db.G, "7", "SKLEP1", "P2", "1", DateTime.Today.AddDays(1).ToString("yyyyMMdd"), "0", "Kowalski");
             Assert.Equal("1", zam);
             Assert.Equal("mk_Dodaj_zam_pozycje:1", esklep.mk_Dodaj_zam_pozycje("Jan", Db.G, "7", zam, "ZUPA", "1", "", "SKLEP1", "Kowalski", "", "1"));
-            Assert.Equal("1#" + DateTime.Today.AddDays(1).ToString("MM/dd/yyyy 00:00:00", System.Globalization.CultureInfo.InvariantCulture) + "#Kowalski#!@$!", esklep.Zamowienia_Torty_Lista("Jan", Db.G, "7", "SKLEP1", ""));
+            string torty = "1#" + DateTime.Today.AddDays(1).ToString("MM/dd/yyyy 00:00:00", System.Globalization.CultureInfo.InvariantCulture) + "#Kowalski#!@$!";
+            Assert.Equal(torty, esklep.Zamowienia_Torty_Lista("Jan", Db.G, "7", "SKLEP1", ""));
+            Assert.Equal(torty, esklep.Zamowienia_Torty_Lista("Jan", Db.G, "7", "SKLEP1", "P2"));
             Assert.Equal("Sto lat!@$!", esklep.Zamowienia_Torty_Lista_Slowniki("Jan", Db.G, "7", "1"));
             Assert.Equal("Zamowienia_Torty_Lista_pozycje_opisowo_dodaj_pozycje:1", esklep.Zamowienia_Torty_Lista_pozycje_opisowo_dodaj_pozycje("Jan", Db.G, "7", zam, "1", "1", "ZUPA", "1", "", "Sto lat", ""));
             var jutro = DateTime.Today.AddDays(1);
