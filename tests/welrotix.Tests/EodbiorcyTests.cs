@@ -44,6 +44,13 @@ namespace welrotix.Tests
         }
 
         [Fact]
+        public void Order_list_of_a_day_reads_an_hour_without_receipts_as_1900()
+        {
+            Db.Exec("update KONTRAHENCI set lcen_nazwa_id = 'DETAL' where konh_id = 1; insert into DOK_ZAM (konh_id, data) values (1, getdate()); insert into DOK_ZAM_ZAWART (zam_id, prod_id, ilosc1) values (1, 1, 3)");
+            Assert.StartsWith("1#KAWA#3####Kawa##1#0#0##NAPOJE##01/01/1900 00:00:00#", odb.mk_Zamowienia_Lista_pozycje12("Jan", Db.G, "7", "SKLEP1", "P2", "0", "", ""));
+        }
+
+        [Fact]
         public void Transfer_stocktaking_and_return_lines_are_listed()
         {
             string mm = odb.mk_Dodaj_MM("Jan", Db.G, "7", "DOK_DD", "SKLEP1", "MAG1", "KASA1", "P2");

@@ -23,7 +23,8 @@ namespace welrotix.Tests
             Assert.Equal("eSklep.Jan." + Db.G + "`", Db.Wiersz("select zrodlo_importu from DOK_ZAM", "zrodlo_importu")[0]);
             Assert.Equal("mk_Dodaj_zam_pozycje:" + zam, esklep.mk_Dodaj_zam_pozycje("Jan", Db.G, "7", zam, "KAWA", "3", "", "SKLEP1", "", "", "1"));
             Assert.Equal("1#1#KAWA Kawa#3#0###!@$!", esklep.Zamowienia_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", zam));
-            Assert.NotEqual("Błąd", esklep.mk_Zamowienia_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "P2", "1", "", "", "1", "", ""));
+            Db.Exec("update KONTRAHENCI set lcen_nazwa_id = 'DETAL' where konh_id = 1");
+            Assert.StartsWith("1#KAWA#3.000000#0.000000#", esklep.mk_Zamowienia_Lista_pozycje("Jan", Db.G, "7", "SKLEP1", "P2", "1", "", "", "1", "", ""));
         }
 
         [Fact]
@@ -143,6 +144,13 @@ namespace welrotix.Tests
                 insert into DOK_ZAM_KOMENTARZE (zam_id, prod_id, tekst1) values (1, 1, 'bez cukru'), (1, 2, 'gorąca')");
             string dzis = DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
             Assert.StartsWith("1#0#KAWA Kawa#1#3#bez cukru##!@$!2#0#ZUPA Zupa#1#7#gorąca##!@$!", esklep.Zamowienia_Lista_pozycje_dta("Jan", Db.G, "7", "SKLEP1", dzis));
+        }
+
+        [Fact]
+        public void Order_list_of_a_day_reads_an_hour_without_receipts_as_1900()
+        {
+            Db.Exec("update KONTRAHENCI set lcen_nazwa_id = 'DETAL' where konh_id = 1; insert into DOK_ZAM (konh_id, data) values (1, getdate()); insert into DOK_ZAM_ZAWART (zam_id, prod_id, ilosc1) values (1, 1, 3)");
+            Assert.StartsWith("1#KAWA#3####Kawa##1##0##NAPOJE##01/01/1900 00:00:00#", esklep.mk_Zamowienia_Lista_pozycje12("Jan", Db.G, "7", "SKLEP1", "P2", "0", "", ""));
         }
 
         [Fact]

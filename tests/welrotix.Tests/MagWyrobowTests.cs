@@ -13,7 +13,7 @@ namespace welrotix.Tests
             Db.Sklep();
             Db.Exec(@"truncate table S_trasyzam; truncate table S_MAGAZYNY; truncate table S_GRUPY_PRODUKCYJNE; truncate table DOK_MW; truncate table DOK_MW_ZAWART;
                 truncate table DOK_MP; truncate table DOK_MP_ZAWART; truncate table STANY_MAGAZYNOWE; truncate table STANY_MAGAZYNOWE_WYC; truncate table UZYTKOWNICY;
-                truncate table DOK_ZAM; truncate table DOK_ZAM_ZAWART; truncate table DOK_ZAM_KIEROWCY; truncate table S_SPOSOB_NUMERACJI;
+                truncate table DOK_ZAM; truncate table DOK_ZAM_ZAWART; truncate table DOK_ZAM_KIEROWCY; truncate table S_SPOSOB_NUMERACJI; truncate table TRASY_DNI;
                 insert into S_trasyzam (nazwa_trasy) values ('T1'), ('T2');
                 insert into S_MAGAZYNY (nazwa) values ('MAG1');
                 insert into S_GRUPY_PRODUKCYJNE (grupa_w_zam, cennik) values ('P2', 'DETAL');

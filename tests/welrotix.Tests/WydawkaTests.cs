@@ -52,6 +52,17 @@ namespace welrotix.Tests
         }
 
         [Fact]
+        public void Order_of_every_group_goes_to_the_route_s_driver_first()
+        {
+            Db.Exec(@"truncate table S_RODZAJ_MWP; truncate table TRASY_DNI; truncate table DOK_MW; truncate table DOK_MW_ZAWART;
+                insert into S_GRUPY_PRODUKCYJNE (grupa_w_zam) values ('wszystkie'); update DOK_ZAM set id_grprod = 2;
+                insert into S_RODZAJ_MWP (ID_MWP, NAZWA) values ('7', 'KIEROWCY'); insert into TRASY_DNI (id_trasy, data, kier_id1) values (1, getdate(), 2)");
+            Assert.Equal("ok", wydawka.zam_Dodaj_Dok_i_Pozycje_naz_skrot("Ala", Db.G, "7", "SKLEP1", "KAWA", "3", "1", "T1", Dzis, "1", "dd", "3", "0", "1", "P2"));
+            Assert.Equal(new[] { "2", "7", "3.0000" }, Db.Wiersz("select d.konh_id, d.mwp_id, z.zddout_ilosc from DOK_MW as d join DOK_MW_ZAWART as z on z.ddout_id = d.ddout_id",
+                "konh_id", "mwp_id", "zddout_ilosc"));
+        }
+
+        [Fact]
         public void Batches_and_products_are_found_by_EAN()
         {
             Assert.Equal("1!@$!1!@$!!@$!!@$!KAWA!@$!Kawa", wydawka.DajAsozEan("Ala", Db.G, "7", "590001"));
