@@ -136,7 +136,7 @@ namespace welrotix
 
                 string RodzDok = zmi.Get_Sql_rodzdok(Tablica);
 
-                if (LiniaNazwa != "") { SufixStr = SufixStr + "/" + zmr.ReplaceAmrykany(LiniaNazwa); }
+                if (LiniaNazwa != "") { SufixStr = SufixStr + "+'/" + zmr.ReplaceAmrykany(LiniaNazwa) + "'"; }
 
                 pb1.dologuIU(user, g, idurzadzenia, SufixStr);
 
@@ -393,7 +393,7 @@ namespace welrotix
 
                 string RodzDok = zmi.Get_Sql_rodzdok(Tablica);
 
-                if (LiniaNazwa != "") { SufixStr = SufixStr + "/" + zmr.ReplaceAmrykany(LiniaNazwa); }
+                if (LiniaNazwa != "") { SufixStr = SufixStr + "+'/" + zmr.ReplaceAmrykany(LiniaNazwa) + "'"; }
 
                 pb1.dologuIU(user, g, idurzadzenia,"SUFIX_DOK:"+ SufixStr);
 

@@ -438,7 +438,7 @@ namespace welrotix {
                 string rodzdok = "";
                 rodzdok = zmi.Get_Sql_rodzdok(Tablica);
                 if (LiniaNazwa != "") {
-                    numer = numer + "/" + LiniaNazwa;
+                    numer = numer + "+'/" + zmr.ReplaceAmrykany(LiniaNazwa) + "'";
                 }
                 string w1 = string.Format("Insert into [{0}]", zmr.ReplaceAmrykany(Tablica));
                 string wzor = string.Format(@"values ");

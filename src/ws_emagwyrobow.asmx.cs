@@ -145,7 +145,7 @@ namespace welrotix
                 string rodzdok = zmi.Get_Sql_rodzdok(Tablica);
                 if (LiniaNazwa != "")
                 {
-                    num_numer = num_numer + "/" + LiniaNazwa;
+                    num_numer = num_numer + "+'/" + zmr.ReplaceAmrykany(LiniaNazwa) + "'";
                 }
                 pb1.dologuIU(user, g, idurzadzenia, num_numer);
                 string ssss = "";

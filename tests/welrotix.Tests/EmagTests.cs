@@ -101,8 +101,11 @@ namespace welrotix.Tests
         [Fact]
         public void Document_is_found_by_its_number_and_its_fields_change()
         {
-            string dok = emag.Dodaj_DOK_konh_naz_skrot("Jan", Db.G, "7", "DOK_PZ", "SKLEP1", "MAG1", "", "SKLEP1", "P2", "", "", "", "", "");
+            string dok = emag.Dodaj_DOK_konh_naz_skrot("Jan", Db.G, "7", "DOK_PZ", "SKLEP1", "MAG1", "", "SKLEP1", "P2", "", "", "linia2", "", "");
             string numer = Db.Wiersz("select ddout_numer from DOK_PZ", "ddout_numer")[0];
+            Assert.EndsWith("/linia2", numer);
+            string rw = emag.Dodaj_DOK_data_wczorajsza_konh_naz_skrot("Jan", Db.G, "7", "DOK_RW", "SKLEP1", "MAG1", "", "SKLEP1", "P2", "0", "linia3", "");
+            Assert.EndsWith("/linia3", Db.Wiersz("select ddout_numer from DOK_RW where ddout_id = " + rw, "ddout_numer")[0]);
             Assert.Equal("1#0#" + System.DateTime.Today.ToString("yyyy-MM-dd"), emag.Zwroc_Dok_id("Jan", Db.G, "7", "DOK_PZ", numer));
             Assert.Equal(numer + " ~~ " + System.DateTime.Today.ToString("yyyy-MM-dd") + " ~~ SKLEP1 ~~ ", emag.Zwroc_Dok("Jan", Db.G, "7", "DOK_PZ", "MAG1"));
             Assert.Equal("wykonano", emag.ZmienPolaDokpzStr("Jan", Db.G, "7", "DOK_PZ", dok, "FAKOUT_WYST", "FV/9"));

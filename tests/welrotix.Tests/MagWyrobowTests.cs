@@ -49,7 +49,8 @@ namespace welrotix.Tests
         [Fact]
         public void Receipt_of_a_document_with_status_0_goes_to_stock()
         {
-            string dok = mag.Dodaj_DOK("Jan", Db.G, "7", "DOK_MP", "", "MAG1", "", "SKLEP1", "P2", "", "", "");
+            string dok = mag.Dodaj_DOK("Jan", Db.G, "7", "DOK_MP", "", "MAG1", "", "SKLEP1", "P2", "", "linia2", "");
+            Assert.EndsWith("/linia2", Db.Wiersz("select ddout_numer from DOK_MP", "ddout_numer")[0]);
             Assert.Equal("wykonano", Pozycja("DOK_MP", dok, "3"));
             Assert.Equal(new[] { "1", "1", "3.0000", "3.0000" }, Db.Wiersz("select prod_id, magazyn_id, ilosc_razem, ilosc_mmp from STANY_MAGAZYNOWE", new[] { "prod_id", "magazyn_id", "ilosc_razem", "ilosc_mmp" }));
         }
