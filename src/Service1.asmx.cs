@@ -584,6 +584,7 @@ namespace welrotix
                                 " where dok_rw.konh_id=k.konh_id" +
                                 " and gk.[Grupa_Konh] = '" + zmr.ReplaceAmrykany(GrupaKon) + @"')=1";
                         }
+                        pb1.WykonajUPD(user, g, idurzadzenia, statement5);
                     }
                 }
                 return "ok";

@@ -319,9 +319,9 @@ namespace welrotix
             {
                 return zmr.ReplaceAmrykany(NazwaZmiennej) + "=Błąd";
             }
-            string sqlpolecenie = String.Format("Insert into [Setup_zm_dta](Nazwa,Wartosc) Values('{0}',getdate())", zmr.ReplaceAmrykany(NazwaZmiennej));
+            string sqlpolecenie = String.Format("Insert into [Setup_zm_dta](Nazwa,Wartosc) Values('{0}',{1})", zmr.ReplaceAmrykany(NazwaZmiennej), zmr.DatS(user, g, idurzadzenia, data));
             pb1.WykonajIIN(user, g, idurzadzenia, sqlpolecenie);
-            string sqlpolecenie2 = String.Format("update t set Wartosc=getdate(),data_operacji=getdate()  from [Setup_zm_dta] as t where nazwa='{0}'", zmr.ReplaceAmrykany(NazwaZmiennej));
+            string sqlpolecenie2 = String.Format("update t set Wartosc={1},data_operacji=getdate()  from [Setup_zm_dta] as t where nazwa='{0}'", zmr.ReplaceAmrykany(NazwaZmiennej), zmr.DatS(user, g, idurzadzenia, data));
             pb1.WykonajUPD(user, g, idurzadzenia, sqlpolecenie2);
             return "SYS_Setup_zm_Progr_SAVE_DTA-OK:";
         }

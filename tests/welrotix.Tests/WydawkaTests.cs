@@ -63,6 +63,19 @@ namespace welrotix.Tests
         }
 
         [Fact]
+        public void Release_of_a_later_day_stores_that_day_and_marks_the_run_s_issues()
+        {
+            string jutro = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd");
+            Db.Exec(@"truncate table DOK_RW; truncate table TRASY_DNI; insert into TRASY_DNI (id_trasy, data, kier_id1) values (1, getdate(), 2);
+                insert into SETUP_ZM_DTA (nazwa, wartosc) values ('CzyZatwierdzonojużkurs_dtaT1', '" + Dzis + "'), ('ostatnikurspocket_dtaT1', '" + Dzis + @"');
+                insert into SETUP_ZM (nazwa, wartosc) values ('CzyZatwierdzonojużkurs_kursT1', '1'), ('ostatnikurspocket_kursT1', '1');
+                insert into DOK_RW (ddout_data_wyst, id_trasy, zmiany_nr, drukowano) values ('" + jutro + "', 2, '1', 0), ('" + jutro + "', 2, '2', 0)");
+            Assert.Equal("ok", wydawka.Zezwalaj_na_wysylke("Ala", Db.G, "7", jutro, "SKLEP1", "MAG1", "P2", "1", "T1", "1", ""));
+            Assert.Equal(jutro, Db.Wiersz("select convert(nvarchar(10), wartosc, 120) as d from SETUP_ZM_DTA where nazwa = 'CzyZatwierdzonojużkurs_dtaT1'", "d")[0]);
+            Assert.Equal(new[] { "-1", "0" }, Db.Wiersz("select (select drukowano from DOK_RW where zmiany_nr = '1') as a, (select drukowano from DOK_RW where zmiany_nr = '2') as b", "a", "b"));
+        }
+
+        [Fact]
         public void Batches_and_products_are_found_by_EAN()
         {
             Assert.Equal("1!@$!1!@$!!@$!!@$!KAWA!@$!Kawa", wydawka.DajAsozEan("Ala", Db.G, "7", "590001"));
