@@ -120,6 +120,9 @@ namespace welrotix.Tests
             Wydaj("KAWA", "2");
             Assert.Equal("SKLEP1#1#fak#1#!@$!", wydawka.Wypisz_zam_Kontrahenci_dla_kier("Ala", Db.G, "7", "1", "T1", "", Dzis, ""));
             Assert.Equal("Błąd", wydawka.Wypisz_zam_Kontrahenci_dla_kier("Ala", Db.G, "7", "1;", "T1", "", Dzis, ""));
+            Db.Exec("truncate table S_Grupy_Kontrahentow; insert into S_Grupy_Kontrahentow (Grupa_Konh) values ('Sklepy'), ('Hurt'); update KONTRAHENCI set id_gr_konh = 1 where konh_id = 1");
+            Assert.Equal("SKLEP1#1#fak#1#!@$!", wydawka.Wypisz_zam_Kontrahenci_dla_kier("Ala", Db.G, "7", "1", "T1", "", Dzis, "Sklepy"));
+            Assert.Equal("!pusta!", wydawka.Wypisz_zam_Kontrahenci_dla_kier("Ala", Db.G, "7", "1", "T1", "", Dzis, "Hurt"));
         }
 
         [Fact]
