@@ -34,20 +34,14 @@ namespace welrotix.Tests
         }
 
         [Fact]
-        public void Lines_of_a_day_carry_each_product_s_own_sums_and_comment()
+        public void Lines_of_a_day_carry_each_product_s_own_sums_comment_and_receipt_hour()
         {
-            Db.Exec(@"update PRODUKTY set prod_numer_id = prod_id; insert into DOK_ZAM (konh_id, data) values (1, getdate());
+            Db.Exec(@"update PRODUKTY set prod_numer_id = prod_id; update KONTRAHENCI set lcen_nazwa_id = 'DETAL' where konh_id = 1; insert into DOK_ZAM (konh_id, data) values (1, getdate());
                 insert into DOK_ZAM_ZAWART (zam_id, prod_id, ilosc1, ilosc2) values (1, 1, 1, 3), (1, 2, 1, 7);
                 insert into DOK_ZAM_KOMENTARZE (zam_id, prod_id, tekst1) values (1, 1, 'bez cukru'), (1, 2, 'gorąca')");
             string dzis = DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
             Assert.StartsWith("1#0#KAWA Kawa#1#3#bez cukru##!@$!2#0#ZUPA Zupa#1#7#gorąca##!@$!", odb.Zamowienia_Lista_pozycje_dta("Jan", Db.G, "7", "SKLEP1", dzis));
-        }
-
-        [Fact]
-        public void Order_list_of_a_day_reads_an_hour_without_receipts_as_1900()
-        {
-            Db.Exec("update KONTRAHENCI set lcen_nazwa_id = 'DETAL' where konh_id = 1; insert into DOK_ZAM (konh_id, data) values (1, getdate()); insert into DOK_ZAM_ZAWART (zam_id, prod_id, ilosc1) values (1, 1, 3)");
-            Assert.StartsWith("1#KAWA#3####Kawa##1#0#0##NAPOJE##01/01/1900 00:00:00#", odb.mk_Zamowienia_Lista_pozycje12("Jan", Db.G, "7", "SKLEP1", "P2", "0", "", ""));
+            Assert.StartsWith("1#KAWA#1#3###Kawa##1#0#0##NAPOJE##01/01/1900 00:00:00#", odb.mk_Zamowienia_Lista_pozycje12("Jan", Db.G, "7", "SKLEP1", "P2", "0", "", ""));
         }
 
         [Fact]
