@@ -261,7 +261,7 @@ namespace welrotix
                             #endregion
                         }
                         ;
-                        zapytanie_pz = string.Format(@"SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id={1} and Prod_id ={2} and zid_parti={3} and zean_wybrany='{4}' order by id_poz desc", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ZwrotId), zmr.ReplaceAmrykany(Prod_id), zmr.ReplaceAmrykany(IDPARTI), zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")),zmr.ReplaceAmrykany(Ean));
+                        zapytanie_pz = string.Format(@"SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id={1} and Prod_id ={2} and zid_parti={3} and zean_wybrany='{5}' order by id_poz desc", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ZwrotId), zmr.ReplaceAmrykany(Prod_id), zmr.ReplaceAmrykany(IDPARTI), zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")),zmr.ReplaceAmrykany(Ean));
                     }else
                 zapytanie_pz = string.Format(@"SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id={1} and Prod_id ={2} and zid_parti={3} order by id_poz desc", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ZwrotId), zmr.ReplaceAmrykany(Prod_id), zmr.ReplaceAmrykany(IDPARTI), zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")));
                 string[] kolumny_pz = new string[] { "id_poz" };

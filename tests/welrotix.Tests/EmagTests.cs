@@ -70,6 +70,11 @@ namespace welrotix.Tests
             Assert.StartsWith("REI/1 ~~ " + System.DateTime.Today.ToString("yyyy-MM-dd") + " ~~ K ~~ spis", emag.Zwroc_Dok2("Jan", Db.G, "7", "DOK_REI", "MAG1", ""));
             Assert.Equal("wykonano", emag.Dodaj_PZ_PozycjeEAN("Jan", Db.G, "7", "DOK_MMZ", "1", "590001", "2", "", "", "", "", "", ""));
             Assert.Equal("KAWA ~ 2.0000 ~ P7(1) ~ 3.25 ~ 0.0000 ~ 1", emag.Zwroc_Dok_zawart2("Jan", Db.G, "7", "DOK_MMZ", "1", ""));
+            Db.Exec("insert into S_PARTIE (numer_parti, prod_id, kodean) values ('P8', 2, '590002')");
+            Assert.Equal("wykonano", emag.Dodaj_PZ_PozycjeEAN("Jan", Db.G, "7", "DOK_MMZ", "1", "590001", "2", "", "", "", "", "", "1"));
+            Assert.Equal("wykonano", emag.Dodaj_PZ_PozycjeEAN("Jan", Db.G, "7", "DOK_MMZ", "1", "590002", "3", "", "", "", "", "", "2"));
+            Assert.Equal(new[] { "590001", "+", "4.0000", "4.0000", "590001", "-", "4.0000", "4.0000", "590002", "+", "3.0000", "3.0000", "590002", "-", "3.0000", "3.0000" },
+                Db.Wiersz("select * from DOK_MMZ_ZAWART order by id_poz, tryb_kor", "zean_wybrany", "tryb_kor", "zddout_ilosc", "ilosc_na_magazyn"));
             Assert.Equal("wykonano", emag.Dodaj_Pozycje_naz_skrot("Jan", Db.G, "7", "DOK_REI", "1", "KAWA", "4", "P7", "2.5", "", "", "", "4"));
             Assert.Equal("10.00", Db.Wiersz("select wartoscpo from DOK_REI", "wartoscpo")[0]);
         }
