@@ -56,9 +56,9 @@ namespace welrotix.Tests
         {
             string dzis = DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
             Db.Exec(@"insert into SETUP (nazwa, wartosc) values ('psp987', '0'), ('psp1029', '0');
-                insert into KONTRAHENCI_PARAMETRY (konh_id, otwarty_tyd_do, otwarty_sob_do, otwarty_nie_do) values (1, '23:59', '23:59', '23:59')");
-            Assert.Equal("zamówienie można wprowadzać od godziny:23:59", esklep.mk_czy_moge_wpr_zam("Jan", Db.G, "7", "SKLEP1", "P2", dzis, ""));
-            Assert.Equal("zwroty można wprowadzać od godziny:23:59", esklep.mk_czy_moge_wpr_zwr("Jan", Db.G, "7", "SKLEP1", "P2", dzis));
+                insert into KONTRAHENCI_PARAMETRY (konh_id, otwarty_tyd_do, otwarty_sob_do, otwarty_nie_do) values (1, '24:00', '24:00', '24:00')");
+            Assert.Equal("zamówienie można wprowadzać od godziny:0:0", esklep.mk_czy_moge_wpr_zam("Jan", Db.G, "7", "SKLEP1", "P2", dzis, ""));
+            Assert.Equal("zwroty można wprowadzać od godziny:0:0", esklep.mk_czy_moge_wpr_zwr("Jan", Db.G, "7", "SKLEP1", "P2", dzis));
             Db.Exec("update KONTRAHENCI_PARAMETRY set otwarty_tyd_do = '00:00', otwarty_sob_do = '00:00', otwarty_nie_do = '00:00'");
             Assert.Equal("ok", esklep.mk_czy_moge_wpr_zam("Jan", Db.G, "7", "SKLEP1", "P2", dzis, ""));
         }

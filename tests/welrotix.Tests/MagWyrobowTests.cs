@@ -29,6 +29,9 @@ namespace welrotix.Tests
         string Pozycja(string tablica, string dok, string ilosc) =>
             mag.Dodaj_Pozycje_naz_skrot("Jan", Db.G, "7", tablica, dok, "KAWA", ilosc, "P2", "", "", "");
 
+        // The day the route lists read: tomorrow from 20:00 (hourgraniczna) on.
+        static DateTime DzienList => DateTime.Now.Hour >= 20 ? DateTime.Today.AddDays(1) : DateTime.Today;
+
         [Fact]
         public void Route_issue_is_made_once_a_day_and_its_lines_add_up()
         {
@@ -60,6 +63,7 @@ namespace welrotix.Tests
         {
             string dok = DokTrasy("DOK_MP", "SKLEP1", "1");
             Pozycja("DOK_MP", dok, "4");
+            Db.Exec("update DOK_MP set ddout_data_wyst = '" + DzienList.ToString("yyyyMMdd") + "'");
             Assert.Equal("KAWA ~~ Kawa~~wyd:~~ 0.000~~przyj:~~ 4.000~~kier:~~ 0.000~~grupa:~~ ~~modyfikowano:~~ 0",
                 mag.WydaiaPrzyjeciaMWMP("Jan", Db.G, "7", "T1", "W", "MAG1", "SKLEP1", "P2", "1", "1", "", "", ""));
         }
@@ -79,8 +83,7 @@ namespace welrotix.Tests
             Assert.Equal("T1#T2", mag.Wypisz_kierowcy_konh_skrot("Jan", Db.G, "7", "1"));
             Assert.Equal("1#2#3#", mag.Magazyn_Wypisz_Kursy("Jan", Db.G, "7"));
             Assert.Equal("WYDANIA/ZWROTY PRODUKTÓW#WYDANIA/PRZYJĘCIA KOSZY#WYDRUK", mag.Wypisz_rodzaje_dokumentow("Jan", Db.G, "7", ""));
-            DateTime dzien = DateTime.Now.Hour >= 20 ? DateTime.Today.AddDays(1) : DateTime.Today;
-            Db.Exec(@"insert into DOK_ZAM (konh_id, data) values (1, '" + dzien.ToString("yyyyMMdd") + @"');
+            Db.Exec(@"insert into DOK_ZAM (konh_id, data) values (1, '" + DzienList.ToString("yyyyMMdd") + @"');
                 insert into DOK_ZAM_ZAWART (zam_id, prod_id, ilosc1) select max(zam_id), 1, 2 from DOK_ZAM;
                 insert into DOK_ZAM_KIEROWCY (zam_id, kier_id1) select max(zam_id), 1 from DOK_ZAM");
             Assert.Equal("SKLEP1 ~~ 0 ~~ 0", mag.Wypisz_odbiorcy_konh_skrot("Jan", Db.G, "7", "1", "T1", "SKLEP1", "MAG1", "P2"));
