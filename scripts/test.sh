@@ -21,11 +21,22 @@ config=tests/welrotix.Tests/bin/Debug/net48/welrotix.Tests.dll.config
 sed -i -e "s/\(key=\"Server\" value=\"[^,\"]*,\)[0-9]*/\1$SQLPORT/" -e "s/127.0.0.1:[0-9]*\/wsBIR/127.0.0.1:$BIRPORT\/wsBIR/" "$config"
 PGPORT=${PGPORT:-54331} bash scripts/db.sh "$dir"
 packages=${NUGET_PACKAGES:-$HOME/.nuget/packages}
+# Mono 6.8 can hang as it unloads the tests' AppDomain after they have finished: its timer thread, aborted
+# while it sorts SqlClient's connection timers, spins (mono/mono#15418). So the runner gets 5 minutes, and
+# a run that it does not end is counted from its lines: [FINISHED] for each test run, [FAIL] for each failure.
 set +e
-MONO_IOMAP=all mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
-  tests/welrotix.Tests/bin/Debug/net48/welrotix.Tests.dll -parallel none | tee "$dir/xunit.log"
+MONO_IOMAP=all timeout -s KILL 300 mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
+  tests/welrotix.Tests/bin/Debug/net48/welrotix.Tests.dll -parallel none -verbose | tee "$dir/xunit.log"
 rc=${PIPESTATUS[0]}
 set -e
-sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\).*/\1 \2 \3/p' "$dir/xunit.log" |
-  while read -r total errors failed; do echo "$((total - failed - errors)) passed, $((failed + errors)) failed"; done
+if grep -q 'Total: ' "$dir/xunit.log"; then
+  sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\).*/\1 \2 \3/p' "$dir/xunit.log" |
+    while read -r total errors failed; do echo "$((total - failed - errors)) passed, $((failed + errors)) failed"; done
+else
+  run=$(grep -c '\[FINISHED\]' "$dir/xunit.log" || true)
+  failed=$(grep -c '\[FAIL\]' "$dir/xunit.log" || true)
+  [ "$rc" = 137 ] && echo "the test runner did not end within 5 minutes and was stopped"
+  echo "$((run - failed)) passed, $failed failed"
+  [ "$rc" = 137 ] && [ "$failed" = 0 ] && grep -q '^  Finished: ' "$dir/xunit.log" && rc=0
+fi
 exit $rc
