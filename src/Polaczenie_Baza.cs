@@ -161,7 +161,7 @@ namespace welrotix
             dologuIU(user, g, idurzadzenia, "m:" + moduł + ":p:" + procedura + ":g:" + g + ":w:" + WersjaMWS + ":" + WersjaPr, procedura);
 
                 String[] gg = g.Split(new string[] { "-" }, StringSplitOptions.None);
-                if (gg.Length < 4)
+                if (gg.Length < 4 || Gg_(user, g, idurzadzenia).Equals("") || !gg[3].Equals(Gg_(user, g, idurzadzenia)))
                 {
                     dologuIU(user, g, idurzadzenia, procedura + ":g:" + g + ":w:" + WersjaMWS + ":" + WersjaPr+":bt(1)",procedura);
                     return false;
@@ -174,7 +174,7 @@ namespace welrotix
             try
             {
                 dologuIU(user, g, idurzadzenia, "m:" + moduł + ":p:" + procedura + ":g:" + g + ":w:" + WersjaMWS + ":" + WersjaPr, procedura);
-                return true;
+                return IsTokenOkIUbt(user, g, idurzadzenia, procedura);
             }
             catch (Exception)
             {
@@ -313,7 +313,7 @@ namespace welrotix
                 WersjaPr = asc;
                 lastsqlerr = asc;
                 dologuIU("", "", "", "BŁĄD:Polaczenie_Baza:" + asc + ":" + polonczenie_bazadanych);
-                polonczenie.Close();
+                polonczenie?.Close();
             }
             
         }
@@ -735,6 +735,7 @@ namespace welrotix
             try
             {
                 dologuIU(user, g, idurzadzenia, "closedb:" + komenda, procedura);
+                polonczenie.Close();
 
                 odp = "wykonano";
             }

@@ -6,7 +6,11 @@ namespace welrotix.Tests
     // Puts the rows a test needs into the database of the settings, through the SQL Server stand-in.
     static class Db
     {
-        public const string G = "1234567890-a-b-c";
+        static readonly Polaczenie_Baza Baza = new Polaczenie_Baza("mainsub", "SQL_Authentication", "test");
+
+        // The device's token for the user: the company's NIP, two parts of the device's own, and the checksum Polaczenie_Baza compares.
+        public static string G(string user, string urzadzenie = "7", string nip = "1234567890") =>
+            nip + "-a-b-" + Baza.Gg_(user, nip + "-a-b", urzadzenie);
 
         public static void Exec(string sql)
         {
