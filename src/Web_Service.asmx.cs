@@ -25,9 +25,10 @@ namespace welrotix
                 string[] dwyj = pb1.SQL_Select(user, g, idurzadzenia, sql,dane);
                 DateTime data;
                 string id_grprod;
-                var datastr = dwyj[0].Substring(0,10);//ze stringa zrzucam tylko true datę bez godzin i milisekund a potem konwertuję w datę.
+                string datastr = dwyj[0];
                 try
                 {
+                datastr = datastr.Substring(0,10);//ze stringa zrzucam tylko true datę bez godzin i milisekund a potem konwertuję w datę.
                 data = DateTime.ParseExact(datastr, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                 id_grprod = dwyj[1];//id grupy produkcyjnej, dla której wyznaczam inną godzinę zamknięcia wprowadzania zamówień
                 pb1.dologuIU(user, g, idurzadzenia,"data:"+data.ToString());
@@ -86,6 +87,9 @@ namespace welrotix
             pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zam_pozycje:odbiorca:" + odbiorca);
             pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zam_pozycje:kurs:" + kurs);
                 pid = long.Parse(pid, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
+                zamid = long.Parse(zamid, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
+                ilosc = decimal.Parse(ilosc, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
+                if (!kurs.All(c => c >= '0' && c <= '9')) { return "mk_Dodaj_zam_pozycje-Błąd(2):kurs"; }
                 string odp = zmi.Wielkosc_opak_pid(user, g, idurzadzenia, pb1, pid, ilosc);
             if (!odp.Equals("OK")) { string komunikat = "Błąd:" + odp; return komunikat; }
             string login_id = zms.SYS_userID(user, g, idurzadzenia,
@@ -158,6 +162,7 @@ namespace welrotix
                     pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:mk_Dodaj_zam_pozycje(countt):" + eks.ToString());
                     countt = "0";
                     id_poz = "-1";
+                    return "mk_Dodaj_zam_pozycje-Błąd(2):" + eks.ToString();
                 }
             #endregion
                 pb1.dologuIU(user, g, idurzadzenia, "0countt:" + countt);
@@ -403,9 +408,7 @@ namespace welrotix
                 {
                     #region odczyt nowego dodanego
 
-                    string sql2 = string.Format(
-                        @"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc"
-                    , NazwaTabeli(TablDST)); string[] dane2 = new[]
+                    string sql2 = sql + " order by DDOUT_ID desc"; string[] dane2 = new[]
     {
             "DDOUT_ID"
     };
