@@ -81,12 +81,12 @@ namespace welrotix
                 r = "21";
             else if (Tablica.Contains("DOK_ZAK"))
                 r = "10";
+            else if (Tablica.Contains("DOK_PZA"))
+                r = "16";
             else if (Tablica.Contains("DOK_PZ"))
                 r = "14";
             else if (Tablica.Contains("DOK_WZ"))
                 r = "15";
-            else if (Tablica.Contains("DOK_PZA"))
-                r = "16";
             else if (Tablica.Contains("DOK_MW"))
                 r = "234";
             else if (Tablica.Contains("DOK_MP"))
@@ -224,7 +224,7 @@ namespace welrotix
                 }
                 if (!zamid.Equals(""))
                 {
-                    Sql2 += " and zam_id=" + zmr.ReplaceAmrykany(zamid);
+                    Sql2 += " and zam_id='" + Esc(zmr.ReplaceAmrykany(zamid)) + "'";
                 }
                 if (!kurs.Equals(""))
                 {
@@ -285,7 +285,7 @@ namespace welrotix
                 }
                 if (!zamid.Equals(""))
                 {
-                    Sql2 += " and zam_id=" + zmr.ReplaceAmrykany(zamid);
+                    Sql2 += " and zam_id='" + Esc(zmr.ReplaceAmrykany(zamid)) + "'";
                 }
                 if (!kurs.Equals(""))
                 {
@@ -568,7 +568,7 @@ namespace welrotix
             if (KONH_ID.Equals("") || KONH_ID.Equals("0"))
             {
                 // dla sklepów
-                dziel = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "TRYB_t_w_1");
+                dziel = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "TRYB_t_w_2");
                 if (dziel.Equals(""))
                     dziel = "0";
                 t_w_2 = zmr.varlong(dziel);
@@ -787,7 +787,7 @@ namespace welrotix
                 return "Błąd";
             try
             {
-                string Sql1 = string.Format(@"SELECT top 1 wielkoscopak FROM produkty_parametry as pp  where pp.prod_id={0}", zmr.ReplaceAmrykany(pid));
+                string Sql1 = string.Format(@"SELECT top 1 wielkoscopak FROM produkty_parametry as pp  where pp.prod_id='{0}'", Esc(zmr.ReplaceAmrykany(pid)));
 
                 string[] result = new string[] { "wielkoscopak" };
 
@@ -982,7 +982,7 @@ namespace welrotix
                 case "zakupy": return "nag_zv";
                 case "dok_zak": return "nag_zv";
                 case "zakupy_korekta": return "nag_zk";
-                case "dok_kza": return "nag_zv";
+                case "dok_kza": return "nag_zk";
                 case "zakupyrr": return "nag_zrr";
                 case "zakupy_korekta_frr": return "nag_zkra";
                 case "zakupyra": return "nag_zra";
