@@ -197,7 +197,7 @@ namespace welrotix
                     zddout_cena_n2= string.Format("isnull((SELECT top 1 zddout_cena_n2      FROM [{0}_zawart] as tz inner join [{0}] as t on tz.ddout_id=t.ddout_id where t.konh_id={1} and tz.prod_id={2} order by t.ddout_id desc,id_poz desc),0)", zapdopob, klientid, Prod_Id);
                     zddout_cena_b2 = string.Format("isnull((SELECT top 1 zddout_cena_b2      FROM [{0}_zawart] as tz inner join [{0}] as t on tz.ddout_id=t.ddout_id where t.konh_id={1} and tz.prod_id={2} order by t.ddout_id desc,id_poz desc),0)", zapdopob, klientid, Prod_Id);
 
-                    if (BrakiNadwyzki.Equals(""))
+                    if (BrakiNadwyzki.Equals("") || !Ilosc.Equals(""))
                     {
                         zap1 = string.Format(
                         @"Insert into {8}(DDOUT_ID,PROD_ID,CENAMAG,Zddout_ilosc,Zddout_ilosc_braki,ilosc_na_magazyn,zid_parti,id_poz
@@ -237,7 +237,7 @@ namespace welrotix
                     if (!this.zmm.setmagazynDOKwyc_(user, g, idurzadzenia, Tablica, ZwrotId, id_poz.ToString(), gu).Equals("wykonano")) { return "Błąd"; }
 
                     string komenda = "";
-                    if (BrakiNadwyzki.Equals(""))
+                    if (BrakiNadwyzki.Equals("") || !Ilosc.Equals(""))
                     {
                         komenda = string.Format(
                         @"update t set Zddout_ilosc={1},ilosc_na_magazyn={1},Zddout_ilosc_BRAKI=0   from {0} as t where ddout_id={2} and id_poz={3}"
@@ -547,16 +547,16 @@ namespace welrotix
                         p.prod_id
                         ,p.prod_naz_skrot
                         ,p.prod_nazwa_id
-                        ,isnull((select replace(cast(round((dzz.zddout_ilosc),3) as nvarchar),'.000000','') from dok_dz_zawart as dzz inner join dok_dz as dz on dzz.ddout_id=dz.ddout_id 
+                        ,replace(cast(round(isnull((select sum(dzz.zddout_ilosc) from dok_dz_zawart as dzz inner join dok_dz as dz on dzz.ddout_id=dz.ddout_id 
                                     where dzz.prod_id=p.prod_id 
                                         and dz.konh_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot='{0}' and {1}),0)
                                         {2}
                                 ),0)
-                        +isnull((select replace(cast(round((dzz.ilosc2),3) as nvarchar),'.000000','') from dok_zam_zawart as dzz inner join dok_dz as dz on dzz.ddout_id=dz.ddout_id 
+                        +isnull((select sum(dzz.ilosc2) from dok_zam_zawart as dzz inner join dok_dz as dz on dzz.ddout_id=dz.ddout_id 
                                     where dzz.prod_id=p.prod_id 
                                         and dz.konh_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot='{0}' and {1}),0)
                                         {2}
-                                ),0) as ilosc
+                                ),0),3) as nvarchar),'.000000','') as ilosc
                         from produkty as p where 1=1", zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, System.DateTime.Today, "D.DATA", System.DateTime.Today), grupaprod);
 
 
