@@ -185,7 +185,7 @@ namespace welrotix
                 dniz = zmr.varlong(dni);
                 zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD", zmr.ReplaceAmrykany(grupaPr));
 
-                string sql = string.Format(@"delete from dok_zam_szablony as dz where  
+                string sql = string.Format(@"delete dz from dok_zam_szablony as dz where  
                     dz.konH_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot = '{0}'), 0)
                     and dz.id_rodzaju_szablonu=isnull((select top 1 kp.id_rodzaju_szablonu from kontrahenci_parametry as kp where kp.konh_id = dz.konh_id), 0)
                     and dz.czyswiateczne=0
