@@ -171,9 +171,9 @@ namespace welrotix
             {
                 return "Błąd";
             }
-            string SQLSel = string.Format("Select top 1 USER_ID FROM [UZYTKOWNICY] where nazwisko_uzytkownika=" +
+            string SQLSel = "Select top 1 USER_ID FROM [UZYTKOWNICY] where nazwisko_uzytkownika=" +
                               "'" + zmr.ReplaceAmrykany(Login) + "'" + " and haslo=" +
-                              "'" + zmr.ReplaceAmrykany(Password) + "'" + " ", new object[0]);
+                              "'" + zmr.ReplaceAmrykany(Password) + "'" + " ";
             try
             {
                 string[] listakolumn = { "USER_ID" };
@@ -279,7 +279,8 @@ namespace welrotix
                             ,getdate()
                             ,','+substring(STUFF((SELECT ',' + cast(user_id as nvarchar) From uzytkownicy as t2 where  powiadomieniazEmagSklepu<>0 FOR XML PATH('')), 1, 1, ''), 1, 1000)+','
                             , '{2}'", zmr.ReplaceAmrykany(sklep_skrot), zmr.ReplaceAmrykany(notatka),  zmr.ReplaceAmrykany(sys_opis_operacji));
-                pb1.WykonajIIN(user, g, idurzadzenia, SQLcom);
+                string S = pb1.WykonajIIN(user, g, idurzadzenia, SQLcom);
+                if (S.Equals("wykonano") == false) return "Notatki_Dodaj-Błąd:" + S;
                 return "Notatki_Dodaj-OK:";
             }
             catch (Exception ex)
@@ -515,9 +516,13 @@ namespace welrotix
                                     zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis));
                     pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Wyposazenie_Pobierz_wg_id:2");
                     String res = pb1.WykonajIIN(user, g, idurzadzenia, SQLcom0);
+                    if (!res.Equals("wykonano"))
+                    {
+                        return "Wyposazenie_Dodaj-Błąd:" + res;
+                    }
                     if (res.Equals("wykonano"))
                     {
-                        String SQLSel2 = String.Format("SELECT top 1 id FROM srodki_trwale order by id desc");
+                        String SQLSel2 = String.Format("SELECT top 1 id FROM srodki_trwale where Nazwa_st='{0}' and Opis='{1}' and RODZDOK=303 order by id desc", zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis));
                         String[] ListaKolumn2 = { "id" };
                         String[] wynik2 = pb1.SQL_Select(user, g, idurzadzenia, SQLSel2, ListaKolumn2);
                         try
@@ -549,7 +554,8 @@ namespace welrotix
                         ,-1
                         {3}
                         )", zmr.ReplaceAmrykany(ID), zmr.ReplaceAmrykany(sklep_skrot),Kol1,Kol2);
-                    pb1.WykonajIIN(user, g, idurzadzenia, SQLcom);
+                    res = pb1.WykonajIIN(user, g, idurzadzenia, SQLcom);
+                    if (!res.Equals("wykonano")) return "Wyposazenie_Dodaj-Błąd:" + res;
 
                 }
                 else
@@ -561,9 +567,9 @@ namespace welrotix
                             , Opis='{1}'
                             from srodki_trwale as t where t.id='{2}'",
                                     zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis), zmr.ReplaceAmrykany(ID));
+                    pb1.WykonajUPD(user, g, idurzadzenia, SQLcom0);
                     if (!Kol3UPD.Equals(""))
                     {
-                        pb1.WykonajUPD(user, g, idurzadzenia, SQLcom0);
 
                         SQLcom0 = String.Format(
                             @"update t set {0} from srodki_trwale_miejsca as t where t.id='{1}'",

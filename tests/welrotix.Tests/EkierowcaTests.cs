@@ -81,6 +81,8 @@ namespace welrotix.Tests
         {
             Assert.Equal("Wyposazenie_Dodaj -OK:", kier.Wyposazenie_Dodaj("Jan", Db.G("Jan"), "7", "SKLEP1", "", "Lada", "chłodnicza", ""));
             Assert.Equal("1#Lada#chłodnicza # #!@$!", kier.Wyposazenie_Pobierz_liste("Jan", Db.G("Jan"), "7", "SKLEP1"));
+            Assert.Equal("Wyposazenie_Dodaj -OK:", kier.Wyposazenie_Dodaj("Jan", Db.G("Jan"), "7", "SKLEP1", "1", "Lada", "mroźnicza", ""));
+            Assert.Equal("1#Lada#mroźnicza # #!@$!", kier.Wyposazenie_Pobierz_liste("Jan", Db.G("Jan"), "7", "SKLEP1"));
             Assert.Equal("!pusta!", kier.Wyposazenie_Pobierz_liste("Jan", Db.G("Jan"), "7", "KASA1"));
         }
 
