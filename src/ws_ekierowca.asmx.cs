@@ -44,6 +44,7 @@ namespace welrotix
         {
             try
             {
+                if (pb1.IsTokenOkIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta") == false) return "Błąd";
                 pb1.dologuIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta");
                 pb1.dologuBłądIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta:oddnia:" + oddnia);
                 DateTime xoddnia = zmr.ToDateTimeMMDDYYYY(oddnia, '/', ':', ',');
@@ -74,6 +75,7 @@ namespace welrotix
         {
             try
             {
+                if (pb1.IsTokenOkIU(user, g, idurzadzenia, "Zamowienia_Lista") == false) return "Błąd";
                 String sql = String.Format(@"SELECT TOP 20
                         d.zam_id,d.data FROM dok_zam as d  
                         where 
@@ -312,8 +314,8 @@ namespace welrotix
                 String wynik = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sql2);
                 if (wynik.Equals("wykonano"))
                 {
-                    String sql3 = String.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where ZRODLO_IMPORTU='"+zmr.ReplaceAmrykany(ZRODLO_IMPORTU)+"'"
-                           );
+                    String sql3 = String.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where ZRODLO_IMPORTU='{0}' and dz.konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{1}'),0)"
+                           , zmr.ReplaceAmrykany(ZRODLO_IMPORTU), zmr.ReplaceAmrykany(Sklep_skr));
                     sql3 = sql3 + filtrgrupa;
                     sql3 = sql3 + String.Format("order by ZAM_ID desc");
                     String[] rtn2 = new String[] { "ZAM_ID" };
@@ -338,6 +340,7 @@ namespace welrotix
                                         ,{1}
                                         )", xidzam, zmr.ReplaceAmrykany(xkierownik));
                         String wynik2 = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sql4);
+                        if (wynik2.Equals("wykonano") == false) return wynik2;
                         return xidzam;
                     }
                     catch (Exception ex)
@@ -413,8 +416,8 @@ namespace welrotix
                 String wynik2 = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sql2);
                 if (wynik2.Equals("wykonano"))
                 {
-                    String sql3 = String.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where  ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(ZRODLO_IMPORTU) + "'"
-                           );
+                    String sql3 = String.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where  ZRODLO_IMPORTU='{0}' and dz.konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{1}'),0)"
+                           , zmr.ReplaceAmrykany(ZRODLO_IMPORTU), zmr.ReplaceAmrykany(Sklep_skr));
                     sql3 = sql3 + filtrgrupa;
                     sql3 = sql3 + String.Format("order by ZAM_ID desc");
                     String[] rtn2 = new String[] { "ZAM_ID" };

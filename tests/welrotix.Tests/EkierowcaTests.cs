@@ -24,6 +24,7 @@ namespace welrotix.Tests
             Assert.Equal("mk_Dodaj_zam_pozycje:" + zam, kier.mk_Dodaj_zam_pozycje("Jan", Db.G("Jan"), "7", zam, "KAWA", "4", "", "SKLEP1", "", "", "1"));
             Assert.Equal("1#1#KAWA Kawa#4#0###!@$!", kier.Zamowienia_Lista_pozycje("Jan", Db.G("Jan"), "7", "SKLEP1", zam));
             Assert.StartsWith(zam + "#", kier.Zamowienia_Lista("Jan", Db.G("Jan"), "7", "SKLEP1"));
+            Assert.Equal("Błąd", kier.Zamowienia_Lista("Jan", Db.G("Anna"), "7", "SKLEP1"));
             Db.Exec(@"insert into KONTRAHENCI (konh_naz_skrot) values ('KIER1');
                 update KONTRAHENCI set kier_id1 = 3, dozam = -1, konh_kod = 'S1', konh_nazwa = 'Sklep' where konh_id = 1");
             Assert.StartsWith("S1#Sklep #1#ZAM#", kier.mk_Zamowienia_Lista("Jan", Db.G("Jan"), "7", "KIER1", "P2", "0", "0", "całość"));
