@@ -122,7 +122,7 @@ namespace welrotix
                         if (!ret1.ToLower().Contains("brak") && !ret1.ToLower().Contains("wykonano")) { throw new Exception("Coś poszło nie tak"); }
 
                         string max_id = "-1";
-                        string tekst1 = string.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id={1} order by id_poz  desc", SqlNazwa(zmr.ReplaceAmrykany(Tablica)), SqlLiczba(zmr.ReplaceAmrykany(ddout_id)));
+                        string tekst1 = string.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id={1} and zalokacja_id={2} order by id_poz  desc", SqlNazwa(zmr.ReplaceAmrykany(Tablica)), SqlLiczba(zmr.ReplaceAmrykany(ddout_id)), SqlLiczba(alo[i].Replace(",", ".")));
                         string[] Nagx = { "id_poz" };
                         string[] ret1x = pb1.SQL_Select(user, g, idurzadzenia, tekst1, Nagx);
                         try
