@@ -234,7 +234,6 @@ namespace welrotix
                     lista_prawa = lista_prawa + addmenu;
                 }
                 pb1.dologuIU(user, g, idurzadzenia, "Wypisz_rodzaje_dokumentow:" + lista_prawa);
-                lista_prawa = "STAN MAGAZYNU#ZAPOTRZEBOWANIE#PRZYJĘCIE ZEWNĘTRZNE#PRZYJĘCIE WG ZAMÓWIENIA#WYDANIE ZEWNĘTRZNE#PRZYJĘCIE Z INNEGO MAGAZYNU#WYDANIE DO INNEGO MAGAZYNU#WYDANIE NA SKLEP#WYDANIE NA SKLEP WG ZAMÓWEINIA#ALOKACJA PZ#ALOKACJA MM#ALOKACJA ZAMIANA#INWENTARYZACJA";
                 return lista_prawa;
             }
             catch (Exception ex)
