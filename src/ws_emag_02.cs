@@ -41,7 +41,9 @@ namespace welrotix
                     String EAN_1 = "";
                     int poz = 0;
                     pb1.dologuIU(user, g, idurzadzenia, "Len(" + EAN.Length.ToString() + ") > 13:" + EAN);
-                    while (poz < EAN.Length)
+                    String EAN_org = EAN;
+                    EAN = EAN + "                     ";
+                    while (poz < EAN_org.Length)
                     {
                         pb1.dologuIU(user, g, idurzadzenia, "poz:" + poz.ToString() + ":wyc:" + EAN.Substring(poz, 2));
                         if (EAN.Substring(poz, 2).Equals("00"))
@@ -111,6 +113,7 @@ namespace welrotix
                             poz = poz + 1;
                         }
                     }
+                    EAN = EAN_org;
                     pb1.dologuIU(user, g, idurzadzenia, "Nazawa_Produktu_Po_EAN:KON:" + EAN_1);
                     String Sql_p_Kod;
                     Sql_p_Kod = "Select top 1 PROD_NAZWA_ID,PROD_ID,0 as id_parti from PRODUKTY Where PROD_kod_ean like '" + zmr.ReplaceAmrykany(EAN_1) + "'";
@@ -142,7 +145,7 @@ namespace welrotix
             catch (Exception bl)
             {
                 pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Nazawa_Produktu_Po_EAN:" + bl.ToString());
-
+                return "Błąd";
             }
             return "Brak";
 
@@ -520,14 +523,14 @@ namespace welrotix
                              inner join S_magazyny as m on sm.MAGAZYN_ID = m.mag_id 
                              WHERE sm.id_parti = sp.id_parti 
                                and sm.prod_id = sp.prod_id and sm.alokacja_id={1}  
-                               and m.[nazwa] = '{0}'),0) as nvarchar)
+                               and m.[nazwa] = '{0}' /*grupa*/),0) as nvarchar)
                         +'~~'+prod_kod_ean
                        as dane
                     FROM " + pb1.Spartie() + " as sp inner join produkty as p on sp.prod_id=p.prod_id \r\n                    where Numer_parti<>''", zmr.ReplaceAmrykany(mag), alokacja);
 
                 if (!grupa_prod.Equals(""))
                 {
-                    Sql_w = Sql_w + " and sm.id_grprod=isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='" + zmr.ReplaceAmrykany(grupa_prod) + "'),0)";
+                    Sql_w = Sql_w.Replace("/*grupa*/", " and sm.id_grprod=isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='" + zmr.ReplaceAmrykany(grupa_prod) + "'),0)");
                 }
                 Sql_w = Sql_w + string.Format("\r\n                    and isnull((Select round(sum(SM2.ILOSC_RAZEM),3) as Ilosc FROM[STANY_MAGAZYNOWE] as SM2 \r\n                        inner join S_magazyny as m on sm2.MAGAZYN_ID = m.mag_id \r\n                        WHERE sm2.id_parti = sp.id_parti \r\n                        and sm2.prod_id = sp.prod_id and sm2.alokacja_id={1}  \r\n                        and m.[nazwa] = '{0}'", zmr.ReplaceAmrykany(mag), alokacja);
 
