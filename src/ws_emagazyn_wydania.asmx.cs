@@ -152,8 +152,8 @@ namespace welrotix
 
 
                     string sql3 = "";
-                    sql3 = string.Format(@"update t set Zddout_ilosc={1},ilosc_na_magazyn={1}   from {0}_ZAWART as t where ddout_id=" + zmr.ReplaceAmrykany(MMId) + @" and id_poz=" + id_poz_ist
-                            , zmr.ReplaceAmrykany(TablDST)
+                    sql3 = string.Format(@"update t set Zddout_ilosc={1},ilosc_na_magazyn={1}   from [{0}_ZAWART] as t where ddout_id=" + zmr.ReplaceAmrykany(MMId) + @" and id_poz=" + id_poz_ist
+                            , zmr.ReplaceAmrykany(TablDST).Replace("]", "]]")
                             , znak + zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")));
                     wyn2 = pb1.WykonajUPD_pusta(user, g, idurzadzenia, sql3);
 
@@ -222,7 +222,7 @@ namespace welrotix
 
                 }
 
-                string sqldst = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} as d 
+                string sqldst = string.Format(@"SELECT top 1 DDOUT_ID FROM [{0}] as d 
                         where magazyn_id= isnull((select top 1 mag_id from s_magazyny where nazwa='{1}'),0) 
                         and   id_grprod = isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{2}'), 0)
                         and   konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{3}'),0)
@@ -230,7 +230,7 @@ namespace welrotix
                         {5}
                         and {4} 
                         and status_id=1
-                        ", zmr.ReplaceAmrykany(TablDST), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(na_sklep_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today.Date, "D.ddout_data_wyst", DateTime.Today.Date), numerdokwiewielimagw33b, zmr.ReplaceAmrykany(sklep_skrot));
+                        ", zmr.ReplaceAmrykany(TablDST).Replace("]", "]]"), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(na_sklep_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today.Date, "D.ddout_data_wyst", DateTime.Today.Date), numerdokwiewielimagw33b, zmr.ReplaceAmrykany(sklep_skrot));
 
                 string[] kolumnydst = { "DDOUT_ID" };
                 var rezultatdst = pb1.SQL_Select(user, g, idurzadzenia, sqldst, kolumnydst);
@@ -270,7 +270,7 @@ namespace welrotix
                                 ,{12}
                                 ,{13}
                                 ,'{8}'
-                                ,{13}
+                                ,{14}
                                 ,'{9}'
                                 ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{11}'), 0)
                                 ,4
@@ -299,7 +299,7 @@ namespace welrotix
 
                 if (wynpp.Equals("wykonano") == true)
                 {
-                    string sqldst2 = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc",zmr.ReplaceAmrykany(TablDST));
+                    string sqldst2 = sqldst + @" order by d.DDOUT_ID desc";
 
                     string[] kolumnydst2 = { "DDOUT_ID" };
                     var rezultatdst2 = pb1.SQL_Select(user, g, idurzadzenia, sqldst2, kolumnydst2);
@@ -460,7 +460,7 @@ namespace welrotix
                DateTime dde = zmr.ToDateTimeYYYYMMDD(resd);
                pb1.dologuBłądIU(user, g, idurzadzenia, "Zamowienia_Torty_Lista_pozycje:ps:" + dde.ToString());
 
-                if (tryb.ToLower().Equals("całość")==true) {
+                if ((tryb ?? "").ToLower().Equals("całość")==true) {
                     //nazwa
                     string nazwa = "";
                     string tabsql = string.Format(@"Select top 1 lcen_nazwa_id from kontrahenci where konh_naz_skrot<>'' and konh_naz_skrot='{0}'", zmr.ReplaceAmrykany(sklep_skrot));
