@@ -44,12 +44,14 @@ namespace welrotix
         [WebMethod]
         public string Drukuj(string user, string g, string idurzadzenia, string wydruk, string Magazyn, string trasa, string GrupaProd, string kurs, string mwp_id, string konh_naz_skrot)
         {
+            if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Drukuj")) { return "Błąd"; }
             pb1.dologuBłądIU(user, g, idurzadzenia, "Drukuj:wydruk" + wydruk);
             if (wydruk.Equals("EMAG:KIER:WYDRUK"))
             {
                 try
                 {
                     if (kurs.Equals("")) { kurs = "1"; }
+                    if (!CzyLiczbaCalkowita(idurzadzenia)) { return "Błąd"; }
 
                     string konh_naz_skrot_temp = "!!!!!!";
                     String where = "";
@@ -139,6 +141,7 @@ namespace welrotix
                 pb1.dologuIU(user, g, idurzadzenia, "Dodaj_DOK:" + kon_naz_skrot);
                 if (Status.Equals("")) { Status = "1"; };
                 Status = "0";
+                if (!Tablica.All(c => char.IsLetterOrDigit(c) || c == '_')) { return "Błąd"; }
                 string pole_zmiany_nr = zmi.Get_Sql_numndok(user, g, idurzadzenia, Tablica, kon_naz_skrot, Magazyn, GrupaProd, Sklep, "", "0", zmi.typnum(), "","");
 
                 string num_numer = zmi.Get_Sql_numerstr(user, g, idurzadzenia, Tablica, kon_naz_skrot, Magazyn, GrupaProd, Sklep, "", "0", zmi.typnum(), "","");
@@ -211,6 +214,7 @@ namespace welrotix
                 {
                     pb1.dologuIU(user, g, idurzadzenia, "1b");
                     if (id_dok_zalezny.Equals("")) { id_dok_zalezny = "0"; }
+                    if (!CzyLiczbaCalkowita(id_dok_zalezny)) { return "Błąd"; }
                     ssss = string.Format(@"
                                         Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,na_id_Magazynu,id_lini,id_dok_pzs,FAKOUT_WYST) 
                                         Values(
@@ -244,6 +248,7 @@ namespace welrotix
                 {
                     pb1.dologuIU(user, g, idurzadzenia, "1c");
                     if (id_dok_zalezny.Equals("")) { id_dok_zalezny = "0"; }
+                    if (!CzyLiczbaCalkowita(id_dok_zalezny)) { return "Błąd"; }
                     ssss = string.Format(@"
                                         Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,na_id_Magazynu,id_lini,id_dok_prs,FAKOUT_WYST) 
                                         Values(
@@ -720,6 +725,7 @@ namespace welrotix
                 }
             }
             pb1.dologuIU(user, g, idurzadzenia, "Tablica:" + Tablica);
+            if (!Tablica.All(c => char.IsLetterOrDigit(c) || c == '_')) { return "Błąd"; }
             try
             {
                 pb1.dologuIU(user, g, idurzadzenia, "trasa:" + trasa);
