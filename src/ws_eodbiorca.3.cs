@@ -396,7 +396,7 @@ namespace welrotix
             {
                 return "Błąd";
             }
-            string z = String.Format(@"Select top 1 USER_ID FROM [UZYTKOWNICY] where nazwisko_uzytkownika='" + zmr.ReplaceAmrykany(Login) + "' and haslo='" + zmr.ReplaceAmrykany(Password) + "' ");
+            string z = @"Select top 1 USER_ID FROM [UZYTKOWNICY] where nazwisko_uzytkownika='" + zmr.ReplaceAmrykany(Login) + "' and haslo='" + zmr.ReplaceAmrykany(Password) + "' ";
             try
             {
                 string[] rt = { "USER_ID" };
