@@ -65,6 +65,11 @@ namespace welrotix
 
 
 
+                if (S.Equals("wykonano") == false)
+                {
+                    return "Notatki_Dodaj-Błąd:" + S;
+                }
+
                 return "Notatki_Dodaj-OK:";
             }
             catch (Exception ex)
@@ -389,9 +394,13 @@ namespace welrotix
                     zmr.ReplaceAmrykany(Opis));
                     pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Wyposazenie_Pobierz_wg_id:2");
                     string S1 = pb1.WykonajIIN(user, g, idurzadzenia, sql1);
+                    if (S1.Equals("wykonano") == false)
+                    {
+                        return "Wyposazenie_Dodaj-Błąd:" + S1;
+                    }
                     if (S1.Equals("wykonano") == true)
                     {
-                        string sql3 = string.Format(@"SELECT top 1 id FROM srodki_trwale order by id desc");
+                        string sql3 = string.Format(@"SELECT top 1 id FROM srodki_trwale where Nazwa_st='{0}' and Opis='{1}' and RODZDOK=303 order by id desc", zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis));
                         string[] nazwyp3 = {
                        "id"
                         };
@@ -425,6 +434,10 @@ namespace welrotix
                     l1,
                     w1);
                     string S = pb1.WykonajIIN(user, g, idurzadzenia, sql);
+                    if (S.Equals("wykonano") == false)
+                    {
+                        return "Wyposazenie_Dodaj-Błąd:" + S;
+                    }
 
                 }
                 else
@@ -444,9 +457,9 @@ namespace welrotix
                     zmr.ReplaceAmrykany(Opis),
                     idLiczba);
 
+                    string S1 = pb1.WykonajUPD(user, g, idurzadzenia, sql1);
                     if (u1.Equals("") == false)
                     {
-                        string S1 = pb1.WykonajUPD(user, g, idurzadzenia, sql1);
 
                         sql1 = string.Format(@"update t set {0} from srodki_trwale_miejsca as t where t.id={1}",
                     u1.Substring(1),
@@ -675,7 +688,7 @@ namespace welrotix
                                       and dzz.prod_id=p.prod_id  
                                       and dz.konh_id=k.konh_id
                                       and {2}),0) 
-                        -isnull((select round(sum(dzz.zddout_ilosc-dzz.zddout_ilosc_braki),3)
+                        -isnull((select round(sum(dzz.zddout_ilosc_braki),3)
                                     from  [" + dokzwr + @"] as dz inner join [" + dokzwr + @"_zawart] as dzz on dz.ddout_id=dzz.ddout_id
                                     inner join [kontrahenci] as k on dz.konh_id=k.konh_id
                                       where k.[konh_naz_skrot] = '{0}' 

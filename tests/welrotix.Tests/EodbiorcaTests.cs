@@ -47,6 +47,8 @@ namespace welrotix.Tests
             Assert.Equal(new[] { "Lis", "Nowak" }, sklep.ListaGrup_ZEST_BOSW("Jan", Db.G("Jan"), "7", "SKLEP1", dzis, dzis).Split('#').OrderBy(p => p));
             Assert.Equal("Pieczywo", sklep.ListaGrup_AZSiZ("Jan", Db.G("Jan"), "7", "SKLEP1", dzis, dzis));
             Assert.StartsWith("Kawa#6.0000#0#0", sklep.AZSiZ("Jan", Db.G("Jan"), "7", "SKLEP1", "Pieczywo", dzis, dzis));
+            Db.Exec("insert into DOK_DZ (ddout_data_wyst, konh_id) values (getdate(), 1); insert into DOK_DZ_ZAWART (ddout_id, prod_id, zddout_ilosc, zddout_ilosc_braki) values (1, 1, 2, 6)");
+            Assert.StartsWith("Kawa#0.0000#", sklep.AZSiZ("Jan", Db.G("Jan"), "7", "SKLEP1", "Pieczywo", dzis, dzis));
         }
 
         [Fact]
