@@ -351,7 +351,7 @@ namespace welrotix
                 string r1 = pb1.WykonajIIN_pusta(user, g, idurzadzenia, zamdod);
                 if (r1.Equals("wykonano")) //jeżeli wykonano to znaczy jest taki zamówienie w bazie
                 {
-                    sql = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1");
+                    sql = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1 and dz.konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0) ", zmr.ReplaceAmrykany(Sklep_skr));
                     sql += grUż;
                     sql += string.Format(@"order by ZAM_ID desc");
                     string[] zm1 = { "ZAM_ID" };
@@ -461,7 +461,7 @@ namespace welrotix
                 string r1 = pb1.WykonajIIN_pusta(user, g, idurzadzenia, zamdod);
                 if (r1.Equals("wykonano"))
                 {
-                    sql = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1");
+                    sql = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1 and dz.konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0) ", zmr.ReplaceAmrykany(Sklep_skr));
                     sql += grUż;
                     sql += string.Format(@"order by ZAM_ID desc");
                     string[] zm1 = { "ZAM_ID" };
@@ -553,7 +553,7 @@ namespace welrotix
                 string r1 = pb1.WykonajIIN_pusta(user, g, idurzadzenia, zamdod);
                 if (r1.Equals("wykonano"))
                 {
-                    sql = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1");
+                    sql = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1 and dz.konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0) ", zmr.ReplaceAmrykany(Sklep_skr));
                     sql += grUż;
                     sql += string.Format(@"order by ZAM_ID desc");
                     string[] zm1 = { "ZAM_ID" };
