@@ -213,7 +213,7 @@ namespace welrotix
         {
             if (pb1.IsTokenOkIU(user, g, idurzadzenia) == false) { return "Błąd"; }
 
-            string zapit = string.Format(@"Select top 1 USER_ID FROM [UZYTKOWNICY] where nazwisko_uzytkownika='" + zmr.ReplaceAmrykany(Login) + "' and haslo='" + zmr.ReplaceAmrykany(Password) + "' ");
+            string zapit = @"Select top 1 USER_ID FROM [UZYTKOWNICY] where nazwisko_uzytkownika='" + zmr.ReplaceAmrykany(Login) + "' and haslo='" + zmr.ReplaceAmrykany(Password) + "' ";
 
             try
             {
@@ -336,7 +336,8 @@ namespace welrotix
                         , zmr.ReplaceAmrykany(_sys_opis_operacji)
                         );
 
-                pb1.WykonajIIN(user, g, idurzadzenia, zapit);
+                var S = pb1.WykonajIIN(user, g, idurzadzenia, zapit);
+                if (S.Equals("wykonano") == false) return @"Notatki_Dodaj-Błąd:" + S;
                 return @"Notatki_Dodaj-OK:";
             }
             catch (Exception eee)
@@ -593,7 +594,7 @@ namespace welrotix
                     var ret45345 = pb1.WykonajIIN(user, g, idurzadzenia, zapit);
                     if (ret45345.Equals("wykonano"))
                     {
-                        string zapit16 = string.Format(@"SELECT top 1 id FROM srodki_trwale order by id desc");
+                        string zapit16 = string.Format(@"SELECT top 1 id FROM srodki_trwale where Nazwa_st='{0}' and Opis='{1}' and RODZDOK=303 order by id desc", zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis));
                         var nazwa_selecta16 = new[] { "id" };
                         var ret20_16 = pb1.SQL_Select(user, g, idurzadzenia, zapit16, nazwa_selecta16);
                         try
@@ -604,6 +605,8 @@ namespace welrotix
                             return @"Wyposazenie_Dodaj-Błąd:" + eeeeetr.ToString();
                         }
                     }
+                    else
+                    { return @"Wyposazenie_Dodaj-Błąd:" + ret45345; }
 
                     pb1.dologuBłądIU(user, g, idurzadzenia, @"Błąd:Wyposazenie_Pobierz_wg_id:2:id:" + ID);
                     if (!ins_tab.Contains(",DataOtrzymania"))
@@ -626,7 +629,8 @@ namespace welrotix
                         , ins_tab
                         , ins_war
                     );
-                    pb1.WykonajIIN(user, g, idurzadzenia, zapit2);
+                    ret45345 = pb1.WykonajIIN(user, g, idurzadzenia, zapit2);
+                    if (!ret45345.Equals("wykonano")) { return @"Wyposazenie_Dodaj-Błąd:" + ret45345; }
                 }
                 else
                 {
@@ -643,9 +647,9 @@ namespace welrotix
                         , zmr.ReplaceAmrykany(Opis)
                         , idLiczba
                     );
+                    pb1.WykonajUPD(user, g, idurzadzenia, zapit2);
                     if (!update_war.Equals(""))
                     {
-                        pb1.WykonajUPD(user, g, idurzadzenia, zapit2);
 
                         zapit2 = string.Format(@"update t set {0} from srodki_trwale_miejsca as t where t.id={1}"
                         , update_war.Substring(1)
