@@ -294,6 +294,9 @@ namespace welrotix {
         
         [WebMethod]
         public string mk_Dodaj_MM_pozycje(string user, string g, string idurzadzenia, string TablDST, string TablZWR, string MMId, string prod_skrot, string Ilosc, string znak) {
+            if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "mk_Dodaj_MM_pozycje")) {
+                return "Błąd";
+            }
             Ilosc = Ilosc.Replace(",", ".");
             pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_MM_pozycje_prod_skrot:prod_skrot:" + prod_skrot);
             string pid;
