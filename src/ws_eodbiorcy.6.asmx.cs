@@ -362,7 +362,7 @@ namespace welrotix
                         ) or (
                          isnull((select sum(dzz.zddout_ilosc_braki+dzz.zddout_ilosc_wybraki) from " + TablZWR + @"_zawart as dzz inner join " + TablZWR + @" as dz on dzz.ddout_id = dz.ddout_id
                                     where dzz.prod_id = p.prod_id
-                                        and dz.konh_id = isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot = '{0}'), 0)
+                                        and dz.konh_id = {0}
                                         and {1}
                                         {4}
                          ),0) <>0
@@ -431,7 +431,7 @@ namespace welrotix
                                         {4}
                                         {3}
                          ),0) as nadwyzki
-                        ,isnull((select -sum(dzz.zddout_ilosc_braki) from " + TablZWR + @"_zawart as dzz inner join " + TablZWR + @" as dz on dzz.ddout_id=dz.ddout_id
+                        ,isnull((select sum(dzz.zddout_ilosc_braki) from " + TablZWR + @"_zawart as dzz inner join " + TablZWR + @" as dz on dzz.ddout_id=dz.ddout_id
                                         where dzz.zddout_ilosc_braki>0 and dzz.prod_id=p.prod_id 
                                         and dz.konh_id={0}
                                         and {1}
@@ -505,7 +505,7 @@ namespace welrotix
                         ) or (
                          isnull((select sum(dzz.zddout_ilosc_braki+dzz.zddout_ilosc_wybraki) from " + TablZWR + @"_zawart as dzz inner join " + TablZWR + @" as dz on dzz.ddout_id = dz.ddout_id
                                         where dzz.prod_id = p.prod_id
-                                        and dz.konh_id = isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot = '{0}'), 0)
+                                        and dz.konh_id = {0}
                                         and {1}
                                         {4}
                                         {3}

@@ -79,11 +79,12 @@ namespace welrotix.Tests
         [Fact]
         public void Delivery_of_a_run_is_listed_and_confirmed()
         {
-            Db.Exec("insert into DOK_DD (ddout_data_wyst, konh_id, status_id, ddout_numer, id_grprod, zmiany_nr) values (getdate(), 1, 0, 'D/1', 1, '1'); insert into DOK_DD_ZAWART (ddout_id, prod_id, zddout_ilosc) values (1, 1, 6)");
+            Db.Exec(@"insert into DOK_DD (ddout_data_wyst, konh_id, status_id, ddout_numer, id_grprod, zmiany_nr) values (getdate(), 1, 0, 'D/1', 1, '1'); insert into DOK_DD_ZAWART (ddout_id, prod_id, zddout_ilosc) values (1, 1, 6);
+                insert into DOK_DZ (ddout_data_wyst, konh_id, id_grprod, numer_dok_wis) values (getdate(), 1, 1, 'B1'); insert into DOK_DZ_ZAWART (ddout_id, prod_id, zddout_ilosc_braki) values (1, 1, 2)");
             string dzis = DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
             Assert.Equal("D/1#!@$!", odb.mk_czy_sa_dokumenty_do_potwierdzenia("Jan", Db.G("Jan"), "7", "SKLEP1", "P2", dzis, "DOK_DD", ""));
             Assert.Equal("1#D/1#Centrala#1#1#P2#!@$!", odb.mk_dost_Lista("Jan", Db.G("Jan"), "7", "SKLEP1", "P2", "0", "", "DOK_DD"));
-            Assert.StartsWith("1#KAWA#6.0000#Kawa#6.0000#0#0#", odb.mk_dost_Lista_pozycje("Jan", Db.G("Jan"), "7", "P2", "", "1", "DOK_DD", "DOK_DZ"));
+            Assert.StartsWith("1#KAWA#6.0000#Kawa#4.0000#0#2.0000#", odb.mk_dost_Lista_pozycje("Jan", Db.G("Jan"), "7", "P2", "", "1", "DOK_DD", "DOK_DZ"));
             odb.mk_Potw_Dost_zmienStatus("Jan", Db.G("Jan"), "7", "1", "0", "DOK_DD", "DOK_DZ");
             Assert.Equal("!pusta!", odb.mk_czy_sa_dokumenty_do_potwierdzenia("Jan", Db.G("Jan"), "7", "SKLEP1", "P2", dzis, "DOK_DD", ""));
         }
