@@ -248,8 +248,8 @@ namespace welrotix
                 string sql;
                 sql = "";
                 sql = string.Format(@"
-                                update t set tekst{2}='{1}' from DOK_ZAM_komentarze as t where zam_id={0} and prod_id=isnull((select top 1 [prod_id] from produkty where prod_naz_skrot='" + zmr.ReplaceAmrykany(prod_naz_skrot) + "'),0) and wyjazd=0 and id_poz={3}",
-                                LiczbaCalkowita(dokid),zmr.ReplaceAmrykany(tekst), LiczbaCalkowita(kurs), LiczbaCalkowita(id_poz)
+                                update t set tekst{2}='{1}' from DOK_ZAM_komentarze as t where zam_id={0} and prod_id=isnull((select top 1 [prod_id] from produkty where prod_naz_skrot='{4}'),0) and wyjazd=0 and id_poz={3}",
+                                LiczbaCalkowita(dokid),zmr.ReplaceAmrykany(tekst), LiczbaCalkowita(kurs), LiczbaCalkowita(id_poz), zmr.ReplaceAmrykany(prod_naz_skrot)
                                );
 
                 if (pb1.WykonajIIN_pusta(user, g, idurzadzenia, sql) == "wykonano")
@@ -369,6 +369,8 @@ namespace welrotix
                     pb1.dologuBłądIU(user, g, idurzadzenia, "Zamowienia_Torty_Lista_pozycje_opisowo_dodaj_pozycje:data:" + oddnia.ToString());
                     sqlx += ",'" + oddnia.ToString("yyyy-MM-dd") + "'";
                 }
+                else
+                    sqlx += ",''";
                 sqlx += ")";
 
                 wynik = pb1.WykonajIIN(user, g, idurzadzenia, sqlx);
