@@ -57,13 +57,12 @@ namespace welrotix
                                 (SELECT top 1 1 FROM [usunieto] inner join usunieto_zawart on usunieto.poprawiano_id=usunieto_zawart.poprawiano_id where 
                                 rodzaj='zamowienia' and login_id={6}  and kto_usunol='{7}' and komp='ANDR:'+'{8}' and usunieto_zawart.prod_id=p.prod_id and {5}
                                 and usunieto.id_KONTRAHENTA = isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot = '{0}'),0) 
-                                )
                                 ) is null"
                     , zmr.ReplaceAmrykany(sklep_skrot)
                     , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(zm), "Dz.DATA", DateTime.Today.AddDays(zm)),
                     zmi.Conver_Szablony(user, g, idurzadzenia, DateTime.Today.AddDays(zm), "0"),
                     zmr.Dat(user, g, idurzadzenia, System.DateTime.Today.AddDays(zm - 7), "Dz.DATA", System.DateTime.Today.AddDays(zm - 7)),
-                    0
+                    ""
                     , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(zm), "usunieto.DATA_DOKUMENTU", DateTime.Today.AddDays(zm)),
                     xuserid,
                     zmr.ReplaceAmrykany(user),
@@ -238,12 +237,13 @@ namespace welrotix
                 string[] kol = new string[] { "data", "id_grprod" };
                 string[] zwr = pb1.SQL_Select(user, g, idurzadzenia, sqlSel, kol);
 
-                string data = zwr[0].Substring(0, 10);
+                string data = "";
                 DateTime dat;
                 string grupa;
 
                 try
                 {
+                    data = zwr[0].Substring(0, 10);
                     dat = DateTime.ParseExact(data, "yyyy-MM-dd", CultureInfo.InvariantCulture);
                     grupa = zwr[1];
                     pb1.dologuIU(user, g, idurzadzenia, "data:" + dat.ToString());
