@@ -2,6 +2,7 @@ namespace welrotix
 {
     using System;
     using System.Data.SqlClient;
+    using System.Globalization;
     using System.Linq;
     using System.Web;
     using System.Web.Services;
@@ -24,6 +25,9 @@ namespace welrotix
                     pb1.dologuIU(user, g, idurzadzenia, "Brak pid:" + pid);
                     return "Błąd";
                 }
+                ZwrotId = long.Parse(ZwrotId).ToString();
+                pid = long.Parse(pid).ToString();
+                Ilosc = decimal.Parse(Ilosc, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
                 //SZUKAM POZYCJI
                 int id_poz = 0;
                 string sql4b = string.Format(@"SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and Prod_id = " + zmr.ReplaceAmrykany(pid) + " order by id_poz desc", zmr.ReplaceAmrykany(TablDST));
@@ -142,6 +146,8 @@ namespace welrotix
                 }
 
                 string pid = wynik4b[0].Replace(",", ".");
+                ZwrotId = long.Parse(ZwrotId).ToString();
+                Ilosc = decimal.Parse(Ilosc, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
                 //SZUKAM POZYCJI
                 int id_poz = 0;
                 string sql4c = string.Format(@"SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and Prod_id = " + zmr.ReplaceAmrykany(pid) + " order by id_poz desc", zmr.ReplaceAmrykany(TablDST));
@@ -258,13 +264,13 @@ namespace welrotix
                 //------Sprawdzam czy nie ma takiego dokumentu
                 string schema999 = "";
                 schema999 = string.Format(
-@"SELECT top 1 DDOUT_ID FROM {0} as d 
+@"SELECT top 1 DDOUT_ID FROM [{0}] as d 
                         where magazyn_id= isnull((select top 1 mag_id from s_magazyny where nazwa='{1}'),0) 
                         and   id_grprod = isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{2}'), 0)
                         and   konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{3}'),0)
                         {5}
                         and {4}
-                        ", TablDST, zmr.ReplaceAmrykany(Magazyn),
+                        ", TablDST.Replace("]", "]]"), zmr.ReplaceAmrykany(Magazyn),
                         zmr.ReplaceAmrykany(GrupaProd),
                         zmr.ReplaceAmrykany(kon_naz_skrot),
                         zmr.Dat(user, g, idurzadzenia, DateTime.Today, "D.ddout_data_wyst", DateTime.Today),
