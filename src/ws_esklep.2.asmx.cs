@@ -46,13 +46,12 @@ namespace welrotix
                                 (SELECT top 1 1 FROM [usunieto] inner join usunieto_zawart on usunieto.poprawiano_id=usunieto_zawart.poprawiano_id where 
                                 rodzaj='zamowienia' and login_id={6}  and kto_usunol='{7}' and komp='ANDR:'+'{8}' and usunieto_zawart.prod_id=p.prod_id and {5}
                                 and usunieto.id_KONTRAHENTA = isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot = '{0}'),0) 
-                                )
                                 ) is null",
                                 zmr.ReplaceAmrykany(sklep_skrot),
                                 zmr.Dat(user, g, idurzadzenia, System.DateTime.Today.AddDays(iTryb), "Dz.DATA", System.DateTime.Today.AddDays(iTryb)),
                                 zmi.Conver_Szablony(user, g, idurzadzenia, System.DateTime.Today.AddDays(iTryb), "0"),
                                 zmr.Dat(user, g, idurzadzenia, System.DateTime.Today.AddDays(iTryb - 7), "Dz.DATA", System.DateTime.Today.AddDays(iTryb - 7)),
-                                0,
+                                "",
                                 zmr.Dat(user, g, idurzadzenia, System.DateTime.Today.AddDays(iTryb), "usunieto.DATA_DOKUMENTU", System.DateTime.Today.AddDays(iTryb)),
                                 uid,
                                 zmr.ReplaceAmrykany(user),
@@ -210,11 +209,12 @@ namespace welrotix
                 fields1[1] = "id_grprod";
                 string[] selz1;
                 selz1 = pb1.SQL_Select(user, g, idurzadzenia, f1, fields1);
-                string xdata = selz1[0].Substring(0, 10);
+                string xdata = selz1[0];
 
                 string grpr;
                 try
                 {
+                    xdata = xdata.Substring(0, 10);
                     dadata = DateTime.ParseExact(xdata, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     grpr = selz1[1];
                     pb1.dologuIU(user, g, idurzadzenia, "data:" + dadata.ToString());
