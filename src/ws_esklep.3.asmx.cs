@@ -192,6 +192,7 @@ namespace welrotix
                     pb1.dologuIU(user, g, idurzadzenia, "1komenda" + insert1);
                     wynik = pb1.WykonajIIN_pusta(user, g, idurzadzenia, insert1);
                     #endregion
+                    if (!wynik.Equals("wykonano")) { return "Błąd"; }
 
                  
                     if (zmm.setmagazynDOK_(user, g, idurzadzenia, TablDST, ZwrotId, newid.ToString(), id_zrp).Equals("wykonano"))
@@ -317,7 +318,12 @@ namespace welrotix
                     if (wynik.Equals("wykonano"))
                     {
                         string SQLSTR21 = "";
-                        SQLSTR21 = string.Format(@"SELECT top 1 DDOUT_ID FROM [{0}] order by DDOUT_ID desc",tabela);
+                        SQLSTR21 = string.Format(@"SELECT top 1 DDOUT_ID FROM [{0}] 
+                        where FAKOUT_WYST = '{1}' and numer_dok_wis = '{2}'
+                        and magazyn_id = isnull((select top 1 mag_id from s_magazyny where nazwa='{3}'),0)
+                        and konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{4}'),0)
+                        and id_grprod = isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{5}'), 0)
+                        order by DDOUT_ID desc", tabela, zmr.ReplaceAmrykany(user), pref, zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(kon_naz_skrot), zmr.ReplaceAmrykany(GrupaProd));
                         string[] p01SQL01 = new string[] { "DDOUT_ID" };
                         string[] p01SQL02 = pb1.SQL_Select(user, g, idurzadzenia, SQLSTR21, p01SQL01);
 
