@@ -293,7 +293,7 @@ namespace welrotix
                                       and dzz.prod_id = p.prod_id) ,'-')", zmr.ReplaceAmrykany(sklep_skrot));
                     s3 = string.Format(@"isnull((select top 1 cast(dzz.zdata_operacji as nvarchar)
                                      from[dok_par] as dz inner join[dok_par_zawart] as dzz on dz.ddout_id = dzz.ddout_id
-                                     inner join kontrahenci as s on dz.konh_id = s.konh_id
+                                     inner join kontrahenci as s on dz.id_sklepu = s.konh_id
                                      where s.[konh_naz_skrot] = '{0}'
                                        and year(dz.ddout_data_wyst) = year(getdate()) and month(dz.ddout_data_wyst) = month(getdate())  and day(dz.ddout_data_wyst) = day(getdate())
                                        and dzz.prod_id = p.prod_id
