@@ -178,7 +178,7 @@ namespace welrotix
         public string SYS_Zaloguj(string user, string g, string idurzadzenia, string Stanowisko, string Login, string Password)
         {
             if (pb1.IsTokenOkIU(user, g, idurzadzenia) == false) return "Błąd";
-            string query = string.Format("Select top 1 USER_ID FROM [UZYTKOWNICY] where nazwisko_uzytkownika='" + zmr.ReplaceAmrykany(Login) + "' and haslo='" + zmr.ReplaceAmrykany(Password) + "' ");
+            string query = string.Format("Select top 1 USER_ID FROM [UZYTKOWNICY] where nazwisko_uzytkownika='{0}' and haslo='{1}' ", zmr.ReplaceAmrykany(Login), zmr.ReplaceAmrykany(Password));
 
             try
             {
@@ -286,7 +286,8 @@ namespace welrotix
                             ,getdate()
                             ,','+substring(STUFF((SELECT ',' + cast(user_id as nvarchar) From uzytkownicy as t2 where  powiadomieniazEmagSklepu<>0 FOR XML PATH('')), 1, 1, ''), 1, 1000)+','
                             , '{2}'", zmr.ReplaceAmrykany(sklep_skrot), zmr.ReplaceAmrykany(notatka), zmr.ReplaceAmrykany(sys_opis_operacji));
-                pb1.WykonajIIN(user, g, idurzadzenia, query);
+                string S = pb1.WykonajIIN(user, g, idurzadzenia, query);
+                if (S.Equals("wykonano") == false) return "Notatki_Dodaj-Błąd:" + S;
                 return "Notatki_Dodaj-OK:";
             }
             catch (System.Exception ex)
@@ -536,9 +537,11 @@ namespace welrotix
                     pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Wyposazenie_Pobierz_wg_id:2");
 
 
-                    if (pb1.WykonajIIN(user, g, idurzadzenia, query).Equals("wykonano"))
+                    string S1 = pb1.WykonajIIN(user, g, idurzadzenia, query);
+                    if (!S1.Equals("wykonano")) return "Wyposazenie_Dodaj-Błąd:" + S1;
+                    if (S1.Equals("wykonano"))
                     {
-                        string query2 = String.Format("SELECT top 1 id FROM srodki_trwale order by id desc");
+                        string query2 = String.Format("SELECT top 1 id FROM srodki_trwale where Nazwa_st='{0}' and Opis='{1}' and RODZDOK=303 order by id desc", zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis));
                         String[] what = { "id" };
                         String[] q = pb1.SQL_Select(user, g, idurzadzenia, query2, what);
                         try
@@ -567,20 +570,20 @@ namespace welrotix
                         ,-1
                         {3}
                         )", zmr.ReplaceAmrykany(ID), zmr.ReplaceAmrykany(sklep_skrot), whatI, whatI2);
-                    pb1.WykonajIIN(user, g, idurzadzenia, query);
+                    string S = pb1.WykonajIIN(user, g, idurzadzenia, query);
+                    if (!S.Equals("wykonano")) return "Wyposazenie_Dodaj-Błąd:" + S;
                 }
                 else
                 {
                     pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Wyposazenie_Pobierz_wg_id:3:" + ID); 
+                    string idLiczba = LiczbaId(zmr.ReplaceAmrykany(ID));
+                    string query2 = string.Format(@"update t set 
+                        Nazwa_st='{0}' 
+                        , Opis='{1}'
+                        from srodki_trwale as t where t.id={2}", zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis), idLiczba);
+                    pb1.WykonajUPD(user, g, idurzadzenia, query2);
                     if (!whatI3.Equals(""))
                     {
-                        string idLiczba = LiczbaId(zmr.ReplaceAmrykany(ID));
-                        string query2 = string.Format(@"update t set 
-                            Nazwa_st='{0}' 
-                            , Opis='{1}'
-                            from srodki_trwale as t where t.id={2}", zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis), idLiczba);
-                        pb1.WykonajUPD(user, g, idurzadzenia, query2);
-
                         query2 = string.Format(@"update t set {0} from srodki_trwale_miejsca as t where t.id={1}", whatI3.Substring(1), idLiczba);
                         pb1.WykonajUPD(user, g, idurzadzenia, query2);
                     }
