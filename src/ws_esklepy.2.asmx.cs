@@ -69,6 +69,12 @@ namespace welrotix
 
                 string pid = wynik[0].Replace(",","."); ;
 
+                if (pid.Equals(""))
+                {
+                    pb1.dologuIU(user, g, idurzadzenia, "Brak produktu:" + prod_skrot);
+                    return "Błąd";
+                }
+
                 int id_poz = 0;
                 sql = string.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and Prod_id = " + zmr.ReplaceAmrykany(pid) + " order by id_poz desc", zmr.ReplaceAmrykany(Tablica));
                 names = new string[1] { "id_poz" };
@@ -120,7 +126,7 @@ namespace welrotix
                         pb1.dologuIU(user, g, idurzadzenia, "Dodaj_inw_pozycje(ILOSC):" + Ilosc.Replace(",", "."));
                         pb1.dologuIU(user, g, idurzadzenia, "Dodaj_inw_pozycje(id_poz):" + id_poz);
 
-                        string komenda = string.Format("Insert into [{0}_ZAWART](DDOUT_ID,PROD_ID,CENAMAG,ilosc_stanfaktyczny,zid_parti,id_poz) Values({1},{2},{3},{4},{5},{6})",
+                        string komenda = string.Format("Insert into [{0}_ZAWART](DDOUT_ID,PROD_ID,CENAMAG,ilosc_stanfaktyczny,zid_parti,id_poz) Values({1},{2},{3},{4},{5},(SELECT isnull(max(id_poz),0)+1 FROM [{0}_ZAWART] WITH (UPDLOCK, HOLDLOCK) where DDOUT_ID={1}))",
                             zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ZwrotId), zmr.ReplaceAmrykany(pid), zmr.ReplaceAmrykany(cena.Replace(",", ".")), zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")), 0, id_poz);
 
                         pb1.dologuIU(user, g, idurzadzenia, "1komenda" + komenda);
@@ -571,7 +577,7 @@ namespace welrotix
                        
 
 
-                        if (BrakiNadwyzki.Equals(""))
+                        if (BrakiNadwyzki.Equals("") || !Ilosc.Equals(""))
                         {
                             ss = string.Format(@"Insert into [{8}_ZAWART](DDOUT_ID,PROD_ID,CENAMAG,Zddout_ilosc,Zddout_ilosc_braki,ilosc_na_magazyn,zid_parti,id_poz
                                 ,ZDDOUT_CENA_n_BEZR ,ZDDOUT_CENA_B_BEZR ,RABAT_CEN,zddout_vat,zddout_cena_n,zddout_cena_b,zddout_cena_n2,zddout_cena_b2)
@@ -615,7 +621,7 @@ namespace welrotix
                         }
 
                         string s = "";
-                        if (BrakiNadwyzki.Equals(""))
+                        if (BrakiNadwyzki.Equals("") || !Ilosc.Equals(""))
                         {
                             s = string.Format(@"update t set Zddout_ilosc={1},ilosc_na_magazyn={1},Zddout_ilosc_BRAKI=0
                         from [{0}_ZAWART] as t where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and id_poz=" + id_poz, zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")));
@@ -628,7 +634,7 @@ namespace welrotix
 
 
                         ss = pb1.WykonajUPD_pusta(user, g, idurzadzenia, s);
-                        if (zmm.setmagazynDOK_ilosc_(user, g, idurzadzenia, Tablica, ZwrotId, id_poz.ToString(), Ilosc, wskwyc).Equals("wykonano") == false)
+                        if (zmm.setmagazynDOK_ilosc_(user, g, idurzadzenia, Tablica, ZwrotId, id_poz.ToString(), Ilosc.Equals("") ? BrakiNadwyzki : Ilosc, wskwyc).Equals("wykonano") == false)
                         {
                             return "Błąd";
                         }
