@@ -33,6 +33,9 @@ namespace welrotix
                 DateTime dzien = DateTime.ParseExact(dzienYYYYMMDD, "yyyy-MM-dd", CultureInfo.InvariantCulture);
 
 
+                if (kurs != null && kurs.Any(c => !char.IsLetterOrDigit(c) && c != '_'))
+                    return "Błąd";
+
                 string SQL1 = "Select t.[nazwa_trasy] from S_trasyzam as t WHERE t.ID_KierTr<0 and t.active=-1 ";
 
                 if (tryb.Equals("całość") == false)
@@ -49,8 +52,8 @@ namespace welrotix
 
                     if (prod_skrot.Equals("") == false)
                     {
-                        SQL1 = SQL1 + " and p.prod_naz_skrot in ('" + prod_skrot + "')";
-                        SQL1 = SQL1 + " and p.prod_naz_skrot in ('" + prod_skrot + "')";
+                        SQL1 = SQL1 + " and p.prod_naz_skrot in ('" + prod_skrot.Replace("'", "''") + "')";
+                        SQL1 = SQL1 + " and p.prod_naz_skrot in ('" + prod_skrot.Replace("'", "''") + "')";
                     }
 
                     String SQLA_grup_ASO_s_waga7pcs23 = SYS_GrupaAso_s_waga(user, g, idurzadzenia);
@@ -232,6 +235,9 @@ namespace welrotix
                     return "Błąd";
                 DateTime dzien = DateTime.ParseExact(dzienYYYYMMDD, "yyyy-MM-dd", CultureInfo.InvariantCulture);
 
+
+                if (kurs != null && kurs.Any(c => !char.IsLetterOrDigit(c) && c != '_'))
+                    return "Błąd";
 
                 string SQL1 = "Select distinct gk.[Grupa_Konh] from S_Grupy_Kontrahentow as gk inner join kontrahenci as k on gk.id_GrKonh=k.id_gr_konh WHERE 1=1";
 
