@@ -224,11 +224,11 @@ namespace welrotix
                 {
                     if (s.Equals("1"))
                     {
-                        query = query + " and (select top 1 1 from Produkty as pp where pp.prod_id=p.prod_id and (pp.id_grprod=" + GRPRODDlaProdukcji + " or pp.rodzaj='T'))=1";
+                        query = query + " and (select top 1 1 from Produkty as pp where pp.prod_id=p.prod_id and (pp.id_grprod=" + zms.SYS_GrProdID(user, g, idurzadzenia, GRPRODDlaProdukcji) + " or pp.rodzaj='T'))=1";
                     }
                     else
                     {
-                        query = query + " and (select top 1 1 from Produkty as pp where pp.prod_id=p.prod_id and (pp.id_grprod=" + GRPRODDlaProdukcji + " ))=1";
+                        query = query + " and (select top 1 1 from Produkty as pp where pp.prod_id=p.prod_id and (pp.id_grprod=" + zms.SYS_GrProdID(user, g, idurzadzenia, GRPRODDlaProdukcji) + " ))=1";
                     }
                 }
                 query = query + " order by p.prod_numer_id";
@@ -454,11 +454,11 @@ namespace welrotix
                 {
                     if (s.Equals("1"))
                     {
-                        query = query + " and (select top 1 1 from Produkty as pp where pp.prod_id=p.prod_id and (pp.id_grprod=" + GRPRODDlaProdukcji + " or pp.rodzaj='T'))=1";
+                        query = query + " and (select top 1 1 from Produkty as pp where pp.prod_id=p.prod_id and (pp.id_grprod=" + zms.SYS_GrProdID(user, g, idurzadzenia, GRPRODDlaProdukcji) + " or pp.rodzaj='T'))=1";
                     }
                     else
                     {
-                        query = query + " and (select top 1 1 from Produkty as pp where pp.prod_id=p.prod_id and (pp.id_grprod=" + GRPRODDlaProdukcji + " ))=1";
+                        query = query + " and (select top 1 1 from Produkty as pp where pp.prod_id=p.prod_id and (pp.id_grprod=" + zms.SYS_GrProdID(user, g, idurzadzenia, GRPRODDlaProdukcji) + " ))=1";
                     }
                 }
                 query = query + " order by p.prod_numer_id";
