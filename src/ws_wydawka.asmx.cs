@@ -437,7 +437,16 @@ namespace welrotix
                         zapytanie = zapytanie + string.Format(@" 
                             and 
                             not (
-                            isnull((select round(sum(dzz." + polewydanie1 + @"),3)
+                            isnull((select round(sum(dzz.ilosc{1}),3)
+                                    from  [dok_zam] as dz inner join [dok_zam_zawart] as dzz on dz.zam_id=dzz.zam_id  
+                                    left join [dok_zam_kierowcy] as dzk on dz.zam_id=dzk.zam_id  
+                                    inner join Kontrahenci as k on dz.konh_id=k.konh_id
+                                    where dzz.prod_id=p.prod_id
+                                      and k.[konh_naz_skrot] = '{2}' 
+                                      {3}
+                                      {5}
+                                      ) ,0)  
+                            -isnull((select round(sum(dzz." + polewydanie1 + @"),3)
                                     from  [dok_fak] as dz inner join [dok_fak_zawart] as dzz on dz.ddout_id=dzz.ddout_id
                                     inner join Kontrahenci as k on dz.konh_id=k.konh_id
                                     where dzz.prod_id=p.prod_id and zbiorcza=0
@@ -557,7 +566,7 @@ namespace welrotix
                     {
                         if (!rodzaje.Contains("'"))
                             rodzaje = "'" + rodzaje + "'";
-                        zabezp1 = zabezp1 + " and p.rodzaj in(" + rodzaje + ")";
+                        zapytanie = zapytanie + " and p.rodzaj in(" + rodzaje + ")";
                         zabezp2 = zabezp2 + " and p.rodzaj in(" + rodzaje + ")";
                     }
                 }
@@ -568,7 +577,7 @@ namespace welrotix
                     {
                         if (!rodzaje.Contains("'"))
                             rodzaje = "'" + rodzaje + "'";
-                        zabezp1 = zabezp1 + " and p.rodzaj in(" + rodzaje + ")";
+                        zapytanie = zapytanie + " and p.rodzaj in(" + rodzaje + ")";
                         zabezp2 = zabezp2 + " and p.rodzaj in(" + rodzaje + ")";
                     }
                     else
@@ -598,7 +607,11 @@ namespace welrotix
 
                 string[] wys_kol = { "prod_naz_skrot", "prod_nazwa_id", "zam", "wyd", "wydkg", "nic", "prod_kod_ean", "wagawydania", "zam1", "zam2", "zam3", "zam4", "bylowydanie" };
                 try { return pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, zapytanie, wys_kol, "#", "!@$!"); }
-                catch { return "Błąd"; }
+                catch (Exception ex1)
+                {
+                    pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Wypisz_Zam_Kontrahenci_szczegoly" + ex1.ToString());
+                    return "Błąd";
+                }
             }
             catch (Exception ex)//zabezpieczenie biblio
             {
