@@ -309,7 +309,7 @@ namespace welrotix
                                       ) ,0) as zam_idd 
                         ", "", zmr.ReplaceAmrykany(kurs), zmr.ReplaceAmrykany(prod_skrot).Replace("'", "''"), " and " + zmr.Dat(user, g, idurzadzenia, dzienzlip.Date, "Dz.DATA", dzienzlip.Date), " and " + zmr.Dat(user, g, idurzadzenia, dzienzlip.Date, "Dz.ddout_data_wyst", dzienzlip.Date), koniecap, konieceap);
                 zlecenie = zlecenie + string.Format(@"
-                        ,(select top 1 kie.NAZWA_TRASY from [S_trasyzam] as kie where kie.ID_KierTr=isnull( (select dzk.kier_id{1}
+                        ,(select top 1 kie.NAZWA_TRASY from [S_trasyzam] as kie where kie.ID_KierTr=isnull( (select top 1 dzk.kier_id{1}
                                     from  [dok_zam] as dz inner join [dok_zam_zawart] as dzz on dz.zam_id=dzz.zam_id  
                                     inner join [dok_zam_kierowcy] as dzk on dz.zam_id=dzk.zam_id  
                                     inner join Produkty as P on dzz.prod_id=p.prod_id
@@ -441,8 +441,9 @@ namespace welrotix
                 {
                     return pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, zlecenie, kolumny, "#", "!@$!");
                 }
-                catch
+                catch (Exception Ex)
                 {
+                    pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Wypisz_Produkty_szczegoly" + Ex.ToString());
                     return "Błąd";
                 }
             }
