@@ -524,7 +524,7 @@ namespace welrotix
                         , zmr.ReplaceAmrykany(odbiorca));
                 if (pb1.WykonajIIN_pusta(user, g, idurzadzenia, z2).Equals("wykonano"))
                 {
-                    string z3 = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(ZRODLO_IMPORTU) + "'");
+                    string z3 = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where ZRODLO_IMPORTU='{0}' and dz.konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{1}'),0)", zmr.ReplaceAmrykany(ZRODLO_IMPORTU), zmr.ReplaceAmrykany(Sklep_skr));
                     z3 += z0;
                     z3 += string.Format(@"order by ZAM_ID desc");
 
@@ -554,7 +554,8 @@ namespace welrotix
                                         )"
                                     , numb1
                                     , zmr.ReplaceAmrykany(kier_id1));
-                            pb1.WykonajIIN_pusta(user, g, idurzadzenia, x2);
+                            String wynik2 = pb1.WykonajIIN_pusta(user, g, idurzadzenia, x2);
+                            if (wynik2.Equals("wykonano") == false) return wynik2;
                             return numb1;
                         }
                     }

@@ -140,7 +140,7 @@ namespace welrotix
 
                 if (pb1.WykonajIIN_pusta(user, g, idurzadzenia, sql) == "wykonano")
                 {
-                    string sql2 = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(ZRODLO_IMPORTU) + "'");
+                    string sql2 = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where ZRODLO_IMPORTU='{0}' and dz.konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{1}'),0)", zmr.ReplaceAmrykany(ZRODLO_IMPORTU), zmr.ReplaceAmrykany(Sklep_skr));
                     sql2 += s_gruprod;
                     sql2 += string.Format(@"order by ZAM_ID desc");
 
@@ -173,7 +173,8 @@ namespace welrotix
                                         )"
                             , idzam22
                             , zmr.ReplaceAmrykany(kier));
-                        pb1.WykonajIIN_pusta(user, g, idurzadzenia, sql_kier);
+                        String wynik2 = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sql_kier);
+                        if (wynik2.Equals("wykonano") == false) return wynik2;
 
                         return idzam22;
                     }

@@ -599,7 +599,7 @@ namespace welrotix
 				string zap_wynik1 = pb1.WykonajIIN_pusta(user, g, idurzadzenia, zapb);
 				if (zap_wynik1.Equals("wykonano"))
 				{
-					string zap2 = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where ZRODLO_IMPORTU='"+zmr.ReplaceAmrykany(ZRODLO_IMPORTU)+"'" );
+					string zap2 = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where ZRODLO_IMPORTU='{0}' and dz.konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{1}'),0)", zmr.ReplaceAmrykany(ZRODLO_IMPORTU), zmr.ReplaceAmrykany(Sklep_skr));
 					zap2 = zap2 + war;
 					zap2 = zap2 + string.Format(@"order by ZAM_ID desc"
 					                           );
@@ -633,7 +633,8 @@ namespace welrotix
 						                     zam_id,
 						                     VWYJAZDA_NrKierowcy_nowywdtAC
 						                    );
-						pb1.WykonajIIN_pusta(user, g, idurzadzenia, zapb);
+						string wynik2 = pb1.WykonajIIN_pusta(user, g, idurzadzenia, zapb);
+						if (wynik2.Equals("wykonano") == false) return wynik2;
 
 
 
@@ -741,7 +742,7 @@ namespace welrotix
 				string zap_wynik1 = pb1.WykonajIIN_pusta(user, g, idurzadzenia, zapb);
 				if (zap_wynik1.Equals("wykonano"))
 				{
-					string zap2 = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where  ZRODLO_IMPORTU='"+zmr.ReplaceAmrykany(ZRODLO_IMPORTU)+"'" );
+					string zap2 = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where  ZRODLO_IMPORTU='{0}' and dz.konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{1}'),0)", zmr.ReplaceAmrykany(ZRODLO_IMPORTU), zmr.ReplaceAmrykany(Sklep_skr));
 					zap2 = zap2 + war;
 					zap2 = zap2 + string.Format(@"order by ZAM_ID desc"
 					                           );

@@ -621,7 +621,7 @@ namespace welrotix
                 if (pb1.WykonajIIN_pusta(user, g, idurzadzenia, sql212222).Equals("wykonano"))
                 {
 
-                    string sql1 = string.Format("SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(ukid) + "'");
+                    string sql1 = string.Format("SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where ZRODLO_IMPORTU='{0}' and dz.konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{1}'),0)", zmr.ReplaceAmrykany(ukid), zmr.ReplaceAmrykany(Sklep_skr));
                     sql1 = sql1 + gprS;
                     sql1 = sql1 + string.Format("order by ZAM_ID desc");
 

@@ -413,7 +413,7 @@ namespace welrotix
                 string odp2 = pb1.WykonajIIN_pusta(user, g, idurzadzenia, zapytania_1);
                 if (odp2.Equals("wykonano"))
                 {
-                    string zapytanie_wykonane = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(zrodlo) + "'", "");
+                    string zapytanie_wykonane = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where ZRODLO_IMPORTU='{0}' and dz.konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{1}'),0)", zmr.ReplaceAmrykany(zrodlo), zmr.ReplaceAmrykany(Sklep_skr));
                     zapytanie_wykonane += zapytanieGP;
                     zapytanie_wykonane += string.Format(@"order by ZAM_ID desc", "");
                     string[] tabela_wykonane = { "ZAM_ID" };
@@ -496,7 +496,7 @@ namespace welrotix
                 string odp2 = pb1.WykonajIIN_pusta(user, g, idurzadzenia, zapytania_1);
                 if (odp2.Equals("wykonano"))
                 {
-                    string zapytanie_wykonane = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where  ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(zrodlo) + "'", "");
+                    string zapytanie_wykonane = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where  ZRODLO_IMPORTU='{0}' and dz.konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{1}'),0)", zmr.ReplaceAmrykany(zrodlo), zmr.ReplaceAmrykany(Sklep_skr));
                     zapytanie_wykonane += zapytanieGP;
                     zapytanie_wykonane += string.Format(@"order by ZAM_ID desc", "");
                     string[] tabela_wykonane = { "ZAM_ID" };
