@@ -47,6 +47,7 @@ namespace welrotix
             }
             try
             {
+                if (pb1.IsTokenOkIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta") == false) return "Błąd";
                 pb1.dologuIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta");
                 pb1.dologuIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta:oddnia:" + oddnia);
                 DateTime oddniaD = zmr.ToDateTimeMMDDYYYY(oddnia, '/', ':', ',');
@@ -84,6 +85,7 @@ namespace welrotix
             }
             try
             {
+                if (pb1.IsTokenOkIU(user, g, idurzadzenia, "Zamowienia_Lista") == false) return "Błąd";
                 string sql = string.Format(@"SELECT TOP 20
                         d.zam_id,d.data FROM dok_zam as d  
                         where 

@@ -78,6 +78,7 @@ namespace welrotix
 		{
 			try
 			{
+				if (pb1.IsTokenOkIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta") == false) return "Błąd";
 				pb1.dologuIU(user, g, idurzadzenia , "Zamowienia_Lista_Dta");
 				pb1.dologuIU(user, g, idurzadzenia , "Zamowienia_Lista_Dta:oddnia:" + oddnia);
 				System.DateTime ody = zmr.ToDateTimeMMDDYYYY(oddnia, '/', ':', ',');
@@ -118,6 +119,7 @@ namespace welrotix
 		{
 			try
 			{
+				if (pb1.IsTokenOkIU(user, g, idurzadzenia, "Zamowienia_Lista") == false) return "Błąd";
 
 				string zap = string.Format(@"SELECT TOP 20
                         d.zam_id,d.data FROM dok_zam as d  

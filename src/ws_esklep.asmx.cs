@@ -52,6 +52,7 @@ namespace welrotix
         {
             try
             {
+                if (pb1.IsTokenOkIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta") == false) return "Błąd";
                 pb1.dologuIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta");
                 pb1.dologuIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta:oddnia:" + oddnia);
                 DateTime odDnia = zmr.ToDateTimeMMDDYYYY(oddnia, '/', ':', ',');
@@ -85,6 +86,7 @@ namespace welrotix
         {
             try
             {
+                if (pb1.IsTokenOkIU(user, g, idurzadzenia, "Zamowienia_Lista") == false) return "Błąd";
                 string q = string.Format(@"SELECT TOP 20
                         d.zam_id,d.data FROM dok_zam as d  
                         where 
