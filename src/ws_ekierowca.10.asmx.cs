@@ -164,14 +164,14 @@ namespace welrotix
                                       and dzz.prod_id=p.prod_id  
                                       and dz.konh_id=k.konh_id
                                       and {2}),0) 
-                        -isnull((select round(sum(dzz.zddout_ilosc-dzz.zddout_ilosc_braki),3)
+                        -isnull((select round(sum(dzz.zddout_ilosc_braki),3)
                                     from  [dok_dz] as dz inner join [dok_dz_zawart] as dzz on dz.ddout_id=dzz.ddout_id
                                     inner join [kontrahenci] as k on dz.konh_id=k.konh_id
                                       where k.[konh_naz_skrot] = '{0}' 
                                       and dzz.prod_id=p.prod_id  
                                       and dz.konh_id=k.konh_id
                                       and {2}),0) 
-                        -isnull((select round(sum(dzz.zddout_ilosc-dzz.zddout_ilosc_braki),3)
+                        -isnull((select round(sum(dzz.zddout_ilosc_braki),3)
                                     from  [dok_pw] as dz inner join [dok_pw_zawart] as dzz on dz.ddout_id=dzz.ddout_id
                                     inner join [kontrahenci] as k on dz.konh_id=k.konh_id
                                       where k.[konh_naz_skrot] = '{0}' 

@@ -155,7 +155,7 @@ namespace welrotix
                                       and dzz.prod_id=p.prod_id  
                                       and dz.konh_id=k.konh_id" + "\r\n" +
                              @"                                      and {2}),0) 
-                        -isnull((select round(sum(" + pole_zwr + @"),3)
+                        -isnull((select round(sum(dzz.zddout_ilosc_braki),3)
                                     from  [" + TablZWR + @"] as dz inner join [" + TablZWR + @"_zawart] as dzz on dz.ddout_id=dzz.ddout_id
                                     inner join [kontrahenci] as k on dz.konh_id=k.konh_id
                                       where k.[konh_naz_skrot] = '{0}' 
