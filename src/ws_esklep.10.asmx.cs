@@ -98,7 +98,7 @@ namespace welrotix
                 pb1.WykonajIIN(user, g, idurzadzenia, zap2);
                 string zap = "";
                 zap = String.Format(@"
-                                update t set tekst{2}='{1}' from DOK_ZAM_komentarze as t where zam_id={0} and prod_id=isnull((select top 1 [prod_id] from produkty where prod_naz_skrot='" + zmr.ReplaceAmrykany(prod_naz_skrot) + @"'),0) and wyjazd=0 and id_poz={3}", Liczba(dokid), zmr.ReplaceAmrykany(tekst), Liczba(kurs), Liczba(id_poz));
+                                update t set tekst{2}='{1}' from DOK_ZAM_komentarze as t where zam_id={0} and prod_id=isnull((select top 1 [prod_id] from produkty where prod_naz_skrot='{4}'),0) and wyjazd=0 and id_poz={3}", Liczba(dokid), zmr.ReplaceAmrykany(tekst), Liczba(kurs), Liczba(id_poz), zmr.ReplaceAmrykany(prod_naz_skrot));
                 if (pb1.WykonajIIN_pusta(user, g, idurzadzenia, zap).Equals("wykonano"))
                 {
 
@@ -237,6 +237,8 @@ namespace welrotix
 
                     zap += ",'" + ten.ToString("yyyy-MM-dd") + "'";
                 }
+                else
+                    zap += ",''";
 
                 zap += ")";
                 zap = pb1.WykonajIIN(user, g, idurzadzenia, zap);
