@@ -48,12 +48,11 @@ namespace welrotix
                                 (SELECT top 1 1 FROM [usunieto] inner join usunieto_zawart on usunieto.poprawiano_id=usunieto_zawart.poprawiano_id where 
                                 rodzaj='zamowienia' and login_id={6}  and kto_usunol='{7}' and komp='ANDR:'+'{8}' and usunieto_zawart.prod_id=p.prod_id and {5}
                                 and usunieto.id_KONTRAHENTA = isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot = '{0}'),0) 
-                                )
                                 ) is null", zmr.ReplaceAmrykany(sklep_skrot)
                                 , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(ind), "Dz.DATA", DateTime.Today.AddDays(ind))
                                 , zmi.Conver_Szablony(user, g, idurzadzenia, DateTime.Today.AddDays(ind), "0")
                                 , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(ind - 7), "Dz.DATA", DateTime.Today.AddDays(ind - 7))
-                                , 0
+                                , ""
                                 , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(ind), "usunieto.DATA_DOKUMENTU", DateTime.Today.AddDays(ind))
                                 , cond2
                                 , zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(idurzadzenia)
