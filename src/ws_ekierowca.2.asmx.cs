@@ -42,11 +42,12 @@ namespace welrotix
                     LiczbaDziesietnaSql(zmr.ReplaceAmrykany(zamid)));
                 string[] b = { "data", "id_grprod" };
                 var ba = pb1.SQL_Select(user, g, idurzadzenia, sql, b);
-                string ba_data = ba[0].Substring(0, 10);
+                string ba_data = ba[0];
                 DateTime ddata;
                 string grupa;
                 try
                 {
+                    ba_data = ba_data.Substring(0, 10);
                     ddata = DateTime.ParseExact(ba_data, "yyyy-MM-dd",
                                             System.Globalization.CultureInfo.InvariantCulture);
                     grupa = ba[1];

@@ -182,10 +182,11 @@ namespace welrotix
                     string[] pids1 = pb1.SQL_Select(user, g, idurzadzenia, stra, fields1);
                     DateTime dstr;
                     string grp;
-                    string dataa = pids1[0].Substring(0, 10);
+                    string dataa = pids1[0];
                     
                     try
                     {
+                        dataa = dataa.Substring(0, 10);
                         dstr = DateTime.ParseExact(
                             dataa, "yyyy-MM-dd",
                             CultureInfo.InvariantCulture);

@@ -44,11 +44,12 @@ namespace welrotix
                  string Zapytanie = string.Format("Select top 1 data,id_grprod FROM [dok_zam] where zam_id={0}", zmr.ReplaceAmrykany(zamid));
                  string[] pola = new string[] { "data", "id_grprod" };
                  string[] wynik = pb1.SQL_Select(user, g, idurzadzenia, Zapytanie, pola);
-                 string Date_inStr_114 = wynik[0].Substring(0, 10);
+                 string Date_inStr_114 = wynik[0];
                  DateTime selectedDate;
                  string id_grprod;
                  try
                  {
+                     Date_inStr_114 = Date_inStr_114.Substring(0, 10);
                      selectedDate = DateTime.ParseExact(Date_inStr_114, "yyyy-MM-dd", CultureInfo.InvariantCulture);
                      id_grprod = wynik[1];
                      pb1.dologuIU(user, g, idurzadzenia, "data:" + selectedDate);

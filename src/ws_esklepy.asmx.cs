@@ -45,10 +45,11 @@ namespace welrotix
                 string[] sqla = { "data", "id_grprod" };
                 string[] sqlb = pb1.SQL_Select(user, g, idurzadzenia, sqlt, sqla);
                 DateTime dataz;
-                String pardaz = sqlb[0].Substring(0, 10);
+                String pardaz = sqlb[0];
                 string idgrupyproduk;
                 try
                 {
+                    pardaz = pardaz.Substring(0, 10);
                     dataz = DateTime.ParseExact(pardaz, "yyyy-MM-dd",
                                                CultureInfo.InvariantCulture);
                     idgrupyproduk = sqlb[1];
