@@ -221,7 +221,7 @@ namespace welrotix
                         return "Błąd";
 
                     string zwr_nadwyzka = "";
-                    if (IloscBrakiNadwyzki.Equals(""))
+                    if (IloscBrakiNadwyzki.Equals("") || !Ilosc.Equals(""))
                     {
                         zwr_nadwyzka = string.Format("update t set Zddout_ilosc={1},ilosc_na_magazyn={1},Zddout_ilosc_BRAKI=0   from {0}_ZAWART as t where ddout_id=" +
                           zmr.ReplaceAmrykany(ZwrotId) + " and id_poz=" +
