@@ -355,7 +355,7 @@ namespace welrotix
                 }
 
                 //Poprawka lub nowa pozycja
-                string wynik0000 = "";
+                string wynikZapisu = "";
 
                 if (po_id.Equals(""))
                 {
@@ -365,7 +365,7 @@ namespace welrotix
                     string sp9 = string.Format(@"Insert into [dok_RUD_ZAWART](DDOUT_ID,id_RUD,kwota)
                         Values({0},{1},{2})", ddoutIdSql, idRudSql, kwotaSql);
                     pb1.dologuIU(user, g, idurzadzenia, "1komenda" + sp9);
-                    wynik0000 = pb1.WykonajIIN(user, g, idurzadzenia, sp9);
+                    wynikZapisu = pb1.WykonajIIN(user, g, idurzadzenia, sp9);
                 }
                 else
                 {
@@ -374,18 +374,18 @@ namespace welrotix
                     //Pozycja poprawka
                     string sp8 = string.Format(@"update t set kwota={0} from dok_RUD_ZAWART as t where ddout_id=" + ddoutIdSql + " and id_RUD=" + idRudSql + "", kwotaSql);
                     
-                    wynik0000 = pb1.WykonajUPD_pusta(user, g, idurzadzenia, sp8);
+                    wynikZapisu = pb1.WykonajUPD_pusta(user, g, idurzadzenia, sp8);
                 }
-                if (wynik0000.Equals("wykonano"))
+                if (wynikZapisu.Equals("wykonano"))
                 {
-                    wynik0000 = "mk_Dodaj_RUD_pozycje:"+dokid;
+                    wynikZapisu = "mk_Dodaj_RUD_pozycje:"+dokid;
                 }
                 
-                if (wynik0000.Equals(""))
+                if (wynikZapisu.Equals(""))
                 {
-                    wynik0000 = "!pusta!";
+                    wynikZapisu = "!pusta!";
                 }
-                return wynik0000;
+                return wynikZapisu;
                 
 
 

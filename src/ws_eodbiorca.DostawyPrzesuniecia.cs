@@ -397,8 +397,8 @@ namespace welrotix
                     string Tprz_b = string.Format(@"isnull((SELECT top 1 zddout_cena_b       FROM [{0}_zawart] as tz inner join [{0}] as t on tz.ddout_id=t.ddout_id where t.konh_id={1} and tz.prod_id={2} order by t.ddout_id desc,id_poz desc),0)", newTablica, konh_id, pid);
                     string Tprz_n2 = string.Format(@"isnull((SELECT top 1 zddout_cena_n2      FROM [{0}_zawart] as tz inner join [{0}] as t on tz.ddout_id=t.ddout_id where t.konh_id={1} and tz.prod_id={2} order by t.ddout_id desc,id_poz desc),0)", newTablica, konh_id, pid);
                     string Tprz_b2 = string.Format(@"isnull((SELECT top 1 zddout_cena_b2      FROM [{0}_zawart] as tz inner join [{0}] as t on tz.ddout_id=t.ddout_id where t.konh_id={1} and tz.prod_id={2} order by t.ddout_id desc,id_poz desc),0)", newTablica, konh_id, pid);
-                    string sq100 = "";
-                    sq100 = string.Format(@"Insert into [{8}_ZAWART](DDOUT_ID,PROD_ID,CENAMAG,Zddout_ilosc,ilosc_na_magazyn,zid_parti,id_poz
+                    string sqlPozycji = "";
+                    sqlPozycji = string.Format(@"Insert into [{8}_ZAWART](DDOUT_ID,PROD_ID,CENAMAG,Zddout_ilosc,ilosc_na_magazyn,zid_parti,id_poz
                             ,ZDDOUT_CENA_n_BEZR ,ZDDOUT_CENA_B_BEZR ,RABAT_CEN,zddout_vat,zddout_cena_n,zddout_cena_b,zddout_cena_n2,zddout_cena_b2)
                             Values({0},{1},{2},{3},{5},{6},{9}
                             ,{10},{11},{12},{13},{14},{15},{16},{17}
@@ -406,8 +406,8 @@ namespace welrotix
                             zmr.ReplaceAmrykany(MMId), zmr.ReplaceAmrykany(pid), zmr.ReplaceAmrykany(szd.Replace(",", ".")), zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")), "0", zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")), "0", zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")),
                             zmr.ReplaceAmrykany(Tablica), id_poz, Tprz_n_bez, Tprz_b_bez, Tprz_Rabat, Tprz_Vat, Tprz_n, Tprz_b, Tprz_n2, Tprz_b2
                             );
-                    pb1.dologuIU(user, g, idurzadzenia, "1komenda" + sq100);
-                    Wynik_ = pb1.WykonajIIN(user, g, idurzadzenia, sq100);
+                    pb1.dologuIU(user, g, idurzadzenia, "1komenda" + sqlPozycji);
+                    Wynik_ = pb1.WykonajIIN(user, g, idurzadzenia, sqlPozycji);
                     if (!zmm.setmagazynDOK_(user, g, idurzadzenia, Tablica, MMId, id_poz.ToString(), ID_PozWynik).Equals("wykonano"))
                     {
                         return "Błąd";

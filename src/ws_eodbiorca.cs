@@ -141,25 +141,25 @@ namespace welrotix
                     string cena_magazynowa_z_faktury = "0";
                     pb1.dologuIU(user, g, idurzadzenia,
                   "id_poz:" + id_poz_maxdla_Zwrotu.ToString());
-                    string bottom0032 = "";
+                    string tabelaDokumentow = "";
 
-                    bottom0032 = dokdok;
+                    tabelaDokumentow = dokdok;
                     string zmfrm24 = string.Format("isnull((SELECT top 1 ZDDOUT_CENA_n_BEZR  FROM [{0}_zawart] as tz inner join [{0}] as t on tz.ddout_id=t.ddout_id where t.konh_id={1} and tz.prod_id={2} order by t.ddout_id desc,id_poz desc),0)",
-                   bottom0032, konh_id, pid);
+                   tabelaDokumentow, konh_id, pid);
                     string zmfrm25 = string.Format("isnull((SELECT top 1 ZDDOUT_CENA_B_BEZR  FROM [{0}_zawart] as tz inner join [{0}] as t on tz.ddout_id=t.ddout_id where t.konh_id={1} and tz.prod_id={2} order by t.ddout_id desc,id_poz desc),0)",
-                   bottom0032, konh_id, pid);
+                   tabelaDokumentow, konh_id, pid);
                     string zmfrm26 = string.Format("isnull((SELECT top 1 RABAT_CEN           FROM [{0}_zawart] as tz inner join [{0}] as t on tz.ddout_id=t.ddout_id where t.konh_id={1} and tz.prod_id={2} order by t.ddout_id desc,id_poz desc),0)",
-                         bottom0032, konh_id, pid);
+                         tabelaDokumentow, konh_id, pid);
                     string zmfrm27 = string.Format("isnull((SELECT top 1 zddout_vat          FROM [{0}_zawart] as tz inner join [{0}] as t on tz.ddout_id=t.ddout_id where t.konh_id={1} and tz.prod_id={2} order by t.ddout_id desc,id_poz desc),0)",
-                         bottom0032, konh_id, pid);
+                         tabelaDokumentow, konh_id, pid);
                     string zmfrm28 = string.Format("isnull((SELECT top 1 zddout_cena_n       FROM [{0}_zawart] as tz inner join [{0}] as t on tz.ddout_id=t.ddout_id where t.konh_id={1} and tz.prod_id={2} order by t.ddout_id desc,id_poz desc),0)",
-                         bottom0032, konh_id, pid);
+                         tabelaDokumentow, konh_id, pid);
                     string zmfrm29 = string.Format("isnull((SELECT top 1 zddout_cena_b       FROM [{0}_zawart] as tz inner join [{0}] as t on tz.ddout_id=t.ddout_id where t.konh_id={1} and tz.prod_id={2} order by t.ddout_id desc,id_poz desc),0)",
-                        bottom0032, konh_id, pid);
+                        tabelaDokumentow, konh_id, pid);
                     string zmfrm30 = string.Format("isnull((SELECT top 1 zddout_cena_n2      FROM [{0}_zawart] as tz inner join [{0}] as t on tz.ddout_id=t.ddout_id where t.konh_id={1} and tz.prod_id={2} order by t.ddout_id desc,id_poz desc),0)",
-                          bottom0032, konh_id, pid);
+                          tabelaDokumentow, konh_id, pid);
                     string zmfrm31 = string.Format("isnull((SELECT top 1 zddout_cena_b2      FROM [{0}_zawart] as tz inner join [{0}] as t on tz.ddout_id=t.ddout_id where t.konh_id={1} and tz.prod_id={2} order by t.ddout_id desc,id_poz desc),0)",
-                    bottom0032, konh_id, pid);
+                    tabelaDokumentow, konh_id, pid);
                     string k_zwr_nb = "";
 
 
@@ -418,7 +418,7 @@ string DostId, string ZwrotId)
                     grp = string.Format(@"
                     and p.ID_GRPROD = isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{0}'), 0)", zmr.ReplaceAmrykany(grupaPr));
                 }
-                string sql4214 = string.Format(
+                string zapytanie = string.Format(
                     @"SELECT 
                         p.prod_id
                         ,p.prod_naz_skrot
@@ -426,9 +426,9 @@ string DostId, string ZwrotId)
                         isnull((select replace(cast(round((dzz.zddout_ilosc),3) as nvarchar),'.000000','') from " + dokzwr + "_zawart as dzz inner join " + dokzwr + " as dz on dzz.ddout_id=dz.ddout_id \r\n                                    where dzz.prod_id=p.prod_id \r\n                                        and dz.konh_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot='{0}' and {1}),0)\r\n                                        {2}\r\n                                ),0)\r\n                        +isnull((select replace(cast(round((dzz.ilosc2),3) as nvarchar),'.000000','') from dok_zam_zawart as dzz inner join " + dokzwr + " as dz on dzz.ddout_id=dz.ddout_id \r\n                                    where dzz.prod_id=p.prod_id \r\n                                        and dz.konh_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot='{0}' and {1}),0)\r\n                                        {2}\r\n                                ),0) as ilosc\r\n                        from produkty as p where 1=1"
                         , zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia,
                         System.DateTime.Today, "D.DATA", System.DateTime.Today), grp);
-                sql4214 += grp;
+                zapytanie += grp;
 
-                sql4214 += string.Format(
+                zapytanie += string.Format(
                     @"
                         order by p.prod_naz_skrot"
                    );
@@ -439,7 +439,7 @@ string DostId, string ZwrotId)
                 string[] poleszmfrm = { "prod_id", "prod_naz_skrot",
                     "prod_nazwa_id", "ilosc"};
 
-                return pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, sql4214, poleszmfrm, "#", "!@$!");
+                return pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, zapytanie, poleszmfrm, "#", "!@$!");
             }
             catch (Exception zx)
             {
@@ -477,49 +477,49 @@ string DostId, string ZwrotId)
                 grupaPr = "";
                 string grp = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD", zmr.ReplaceAmrykany(grupaPr));
 
-                string sql4214 = string.Format(
+                string zapytanie = string.Format(
                     @"SELECT 
                         k.konh_kod,k.konh_naz_skrot,k.konh_nazwa+' '+k.konh_nazwa2 as nazwa,k.konh_id");
 
-                sql4214 += string.Format(
+                zapytanie += string.Format(
                     @"
                         ,isnull((select top 1 dz.zam_id from dok_zam as dz where dz.konh_id=k.konh_id  and {0}", zmr.Dat(user, g, idurzadzenia,
                      System.DateTime.Today.AddDays(dniZam2), "Dz.DATA", System.DateTime.Today.AddDays(dniZam2)));
-                sql4214 += grp;
+                zapytanie += grp;
 
-                sql4214 += string.Format(
+                zapytanie += string.Format(
                     @"),0) as zamid");
 
-                sql4214 += string.Format(
+                zapytanie += string.Format(
                     @"
                         ,isnull((select top 1 dz.status_id from dok_zam as dz where dz.konh_id=k.konh_id  and {0}", zmr.Dat(user, g, idurzadzenia,
                      System.DateTime.Today.AddDays(dniZam2), "Dz.DATA", System.DateTime.Today.AddDays(dniZam2)));
-                sql4214 += grp;
+                zapytanie += grp;
 
-                sql4214 += string.Format(
+                zapytanie += string.Format(
                     @"),1) as status_id");
 
-                sql4214 += string.Format(
+                zapytanie += string.Format(
                     @"
                         ,isnull((select top 1 'ZAM'  from dok_zam as dz where dz.konh_id=k.konh_id  and {0}", zmr.Dat(user, g, idurzadzenia,
                      System.DateTime.Today.AddDays(dniZam2), "Dz.DATA", System.DateTime.Today.AddDays(dniZam2)));
-                sql4214 += grp;
-                sql4214 += string.Format(
+                zapytanie += grp;
+                zapytanie += string.Format(
                     @"),'') as jestzam");
 
              
 
-                sql4214 += string.Format(
+                zapytanie += string.Format(
                     @"
                         ,isnull((select top 1 'ZWROT' from " + dokzwr + " as dz where dz.konh_id=k.konh_id and {0}", zmr.Dat(user, g, idurzadzenia,
                      System.DateTime.Today.AddDays(dniZwr2), "Dz.ddout_data_wyst", System.DateTime.Today.AddDays(dniZwr2)));
-                sql4214 += grp;
+                zapytanie += grp;
 
-                sql4214 += string.Format(
+                zapytanie += string.Format(
                     @"),'') as jestdz");
 
 
-                sql4214 += string.Format(
+                zapytanie += string.Format(
                     @"
                         ,isnull((select top 1 'SZABLON' from dok_zam_szablony as dz  
                                     where dz.czyswiateczne=0 
@@ -531,10 +531,10 @@ string DostId, string ZwrotId)
                                           {1}
                                 ),'')", zmi.Conver_Szablony(user, g, idurzadzenia, System.DateTime.Today.AddDays(dniZam2), "0"),grp);
 
-                sql4214 += string.Format(
+                zapytanie += string.Format(
                     @" as jestszab");
 
-                sql4214 += string.Format(
+                zapytanie += string.Format(
                     @"
                     from kontrahenci as k
                         where 
@@ -543,24 +543,24 @@ string DostId, string ZwrotId)
 
                 if (!tryb.ToLower().Equals("całość"))
                 {
-                    sql4214 += string.Format(
+                    zapytanie += string.Format(
                         @"
                             and isnull((select top 1 dz.status_id from dok_zam as dz where dz.konh_id = k.konh_id and {0} ", zmr.Dat(user, g, idurzadzenia,
                      System.DateTime.Today.AddDays(dniZam2), "Dz.DATA", System.DateTime.Today.AddDays(dniZam2)));
-                    sql4214 += grp;
-                    sql4214 += string.Format(
+                    zapytanie += grp;
+                    zapytanie += string.Format(
                         @"),1)=1");
 
                 }
                 if (pb1.NIP.Equals("9441860268") || pb1.NIP.Equals("9442182089"))
                 {
-                    sql4214 += string.Format(
+                    zapytanie += string.Format(
                         @"
                         order by k.konh_numer");
                 }
                 else
                 {
-                    sql4214 += string.Format(
+                    zapytanie += string.Format(
                         @"
                         order by k.konh_nazwa");
 
@@ -571,7 +571,7 @@ string DostId, string ZwrotId)
                 string[] poleszmfrm = { "konh_kod", "nazwa", "konh_id", "jestzam", "jestdz",
                     "konh_naz_skrot", "jestszab", "zamid","status_id"};
 
-                return pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, sql4214, poleszmfrm, "#", "!@$!");
+                return pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, zapytanie, poleszmfrm, "#", "!@$!");
             }
             catch (Exception zx)
             {

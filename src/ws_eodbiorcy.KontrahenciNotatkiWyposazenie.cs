@@ -591,8 +591,8 @@ namespace welrotix
                         ,  zmr.ReplaceAmrykany(Opis)
                         );
                     pb1.dologuBłądIU(user, g, idurzadzenia, @"Błąd:Wyposazenie_Pobierz_wg_id:2");
-                    var ret45345 = pb1.WykonajIIN(user, g, idurzadzenia, zapit);
-                    if (ret45345.Equals("wykonano"))
+                    var wynikDodania = pb1.WykonajIIN(user, g, idurzadzenia, zapit);
+                    if (wynikDodania.Equals("wykonano"))
                     {
                         string zapit16 = string.Format(@"SELECT top 1 id FROM srodki_trwale where Nazwa_st='{0}' and Opis='{1}' and RODZDOK=303 order by id desc", zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis));
                         var nazwa_selecta16 = new[] { "id" };
@@ -606,7 +606,7 @@ namespace welrotix
                         }
                     }
                     else
-                    { return @"Wyposazenie_Dodaj-Błąd:" + ret45345; }
+                    { return @"Wyposazenie_Dodaj-Błąd:" + wynikDodania; }
 
                     pb1.dologuBłądIU(user, g, idurzadzenia, @"Błąd:Wyposazenie_Pobierz_wg_id:2:id:" + ID);
                     if (!ins_tab.Contains(",DataOtrzymania"))
@@ -629,8 +629,8 @@ namespace welrotix
                         , ins_tab
                         , ins_war
                     );
-                    ret45345 = pb1.WykonajIIN(user, g, idurzadzenia, zapit2);
-                    if (!ret45345.Equals("wykonano")) { return @"Wyposazenie_Dodaj-Błąd:" + ret45345; }
+                    wynikDodania = pb1.WykonajIIN(user, g, idurzadzenia, zapit2);
+                    if (!wynikDodania.Equals("wykonano")) { return @"Wyposazenie_Dodaj-Błąd:" + wynikDodania; }
                 }
                 else
                 {

@@ -113,10 +113,10 @@ namespace welrotix
                    pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zam_pozycje:odbiorca:" + odbiorca);
                    pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zam_pozycje:kurs:" + kurs);
                    
-                   string wynik123 = zmi.Wielkosc_opak_pid(user, g, idurzadzenia, pb1, pid, ilosc);
-                   if (!(wynik123.Equals("OK")))
+                   string wielkoscOpak = zmi.Wielkosc_opak_pid(user, g, idurzadzenia, pb1, pid, ilosc);
+                   if (!(wielkoscOpak.Equals("OK")))
                    {
-						return "Błąd:" + wynik123;
+						return "Błąd:" + wielkoscOpak;
                    }
                    
                    string SYStkontrahenta = zms.SYS_userID(user, g, idurzadzenia, zmr.ReplaceAmrykany(sklep_skrot));

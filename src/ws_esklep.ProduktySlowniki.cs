@@ -315,8 +315,8 @@ namespace welrotix
 
 
                 string ZRODLO_IMPORTU3 = "eSklep." + user + "." + g + "'";
-                string usests1027 = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
-                if (usests1027.Equals("1"))
+                string tylkoZamowieniaUrzadzenia = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
+                if (tylkoZamowieniaUrzadzenia.Equals("1"))
                 {
                     SQL += " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(ZRODLO_IMPORTU3) + "'";
                 }
@@ -342,7 +342,7 @@ namespace welrotix
                                        ),
                                     s1, s2, s3
                                        );
-                if (usests1027.Equals("1"))
+                if (tylkoZamowieniaUrzadzenia.Equals("1"))
                 {
                     SQL += " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(ZRODLO_IMPORTU3) + "'";
                 }

@@ -126,8 +126,8 @@ namespace welrotix
                         string g1 = string.Format("isnull((SELECT top 1 zddout_cena_n2      FROM [{0}_zawart] as tz inner join [{0}] as t on tz.ddout_id=t.ddout_id where t.konh_id={1} and tz.prod_id={2} order by t.ddout_id desc,id_poz desc),0)", z, konh_id.ToString(), pid);
                         string h = string.Format("isnull((SELECT top 1 zddout_cena_b2      FROM [{0}_zawart] as tz inner join [{0}] as t on tz.ddout_id=t.ddout_id where t.konh_id={1} and tz.prod_id={2} order by t.ddout_id desc,id_poz desc),0)", z, konh_id.ToString(), pid);
 
-                        string sql51179 = "";
-                        sql51179 = string.Format(@"Insert into [{8}_ZAWART](DDOUT_ID,PROD_ID,CENAMAG,Zddout_ilosc,ilosc_na_magazyn,zid_parti,id_poz
+                        string sqlPozycji = "";
+                        sqlPozycji = string.Format(@"Insert into [{8}_ZAWART](DDOUT_ID,PROD_ID,CENAMAG,Zddout_ilosc,ilosc_na_magazyn,zid_parti,id_poz
                             ,ZDDOUT_CENA_n_BEZR ,ZDDOUT_CENA_B_BEZR ,RABAT_CEN,zddout_vat,zddout_cena_n,zddout_cena_b,zddout_cena_n2,zddout_cena_b2)
                             Values({0},{1},{2},{3},{5},{6},{9}
                             ,{10},{11},{12},{13},{14},{15},{16},{17}
@@ -151,9 +151,9 @@ namespace welrotix
                             g1,
                             h
                             );
-                        pb1.dologuIU(user, g, idurzadzenia, "1komenda" + sql51179);
+                        pb1.dologuIU(user, g, idurzadzenia, "1komenda" + sqlPozycji);
 
-                        rezultat = pb1.WykonajIIN(user, g, idurzadzenia, sql51179);
+                        rezultat = pb1.WykonajIIN(user, g, idurzadzenia, sqlPozycji);
 
                         if (!zmm.setmagazynDOK_(user, g, idurzadzenia, TablDST, MMId, id_poz.ToString(), IdGuida).Equals("wykonano"))
                         {
@@ -272,9 +272,9 @@ namespace welrotix
                     string rodzdok = zmi.Get_Sql_rodzdok(TablDST);
 
 
-                    string sql212222 = "";
+                    string sqlNaglowka = "";
 
-                    sql212222 = string.Format(@"
+                    sqlNaglowka = string.Format(@"
                                 Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,rodzdok,numer_dok_wis,id_grprod,PodTypDokumentu) 
                                 Values(
                                  getdate()
@@ -307,8 +307,8 @@ namespace welrotix
 
                                 );
 
-                    string rezultat212 = pb1.WykonajIIN(user, g, idurzadzenia, sql212222);
-                    if (rezultat212.Equals("wykonano"))
+                    string wynikNaglowka = pb1.WykonajIIN(user, g, idurzadzenia, sqlNaglowka);
+                    if (wynikNaglowka.Equals("wykonano"))
                     {
                         string sql1 = string.Format("SELECT top 1 DDOUT_ID FROM [{0}] order by DDOUT_ID desc", NazwaTabeliSqlBezNawiasow(TablDST));
 
@@ -334,11 +334,11 @@ namespace welrotix
                     }
                     else
                     {
-                        if (rezultat212.Equals(""))
+                        if (wynikNaglowka.Equals(""))
                         {
-                            rezultat212 = "!pusta!";
+                            wynikNaglowka = "!pusta!";
                         }
-                        return rezultat212;
+                        return wynikNaglowka;
                     }
 
                 }
@@ -594,9 +594,9 @@ namespace welrotix
                 }
 
 
-                string sql212222 = "";
+                string sqlNaglowka = "";
 
-                sql212222 = string.Format(@"
+                sqlNaglowka = string.Format(@"
                                 Insert into [dok_zam]
                                 (data,KONH_ID,STATUS_ID,[ID_GRPROD],czyswiateczne,ZRODLO_IMPORTU,tryb,odbiorcastr) 
                                 Values(
@@ -618,7 +618,7 @@ namespace welrotix
                                 zmr.ReplaceAmrykany(odbiorca)
                                 );
 
-                if (pb1.WykonajIIN_pusta(user, g, idurzadzenia, sql212222).Equals("wykonano"))
+                if (pb1.WykonajIIN_pusta(user, g, idurzadzenia, sqlNaglowka).Equals("wykonano"))
                 {
 
                     string sql1 = string.Format("SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where ZRODLO_IMPORTU='{0}' and dz.konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{1}'),0)", zmr.ReplaceAmrykany(ukid), zmr.ReplaceAmrykany(Sklep_skr));

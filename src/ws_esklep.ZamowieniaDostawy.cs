@@ -86,9 +86,9 @@ namespace welrotix
 
                 string WarGrPr = zms.SYS_WAR_grpr(user, g, idurzadzenia, "p.ID_GRPROD", zmr.ReplaceAmrykany(grupaPr)); 
                 WarGrPr = WarGrPr + zms.SYS_WAR_swiąASO(user, g, idurzadzenia, zmr.ReplaceAmrykany(rodzajzam));
-                string warwst7a = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
+                string tylkoZamowieniaUrzadzenia = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
                 string warrok = "eSklep." + user + "." + g + "'";
-                if (warwst7a.Equals("1"))
+                if (tylkoZamowieniaUrzadzenia.Equals("1"))
                 { WarGrPr = WarGrPr + " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(warrok) + "'"; }
 
                 string grone = zms.SYS_userID(user, g, idurzadzenia, zmr.ReplaceAmrykany(sklep_skrot));

@@ -49,8 +49,8 @@ namespace welrotix
                 string strOnly = zms.SYS_userID(user, g, idurzadzenia, zmr.ReplaceAmrykany(sklep_skrot));
                 string p1175 = "";
                 string utwZam = "eSklep." + user + "." + g + "'";
-                string sp1175 = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
-                if (sp1175.Equals("1"))
+                string tylkoZamowieniaUrzadzenia = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
+                if (tylkoZamowieniaUrzadzenia.Equals("1"))
                 {
                     p1175 = p1175 + " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(utwZam) + "'";
                 }
@@ -394,7 +394,7 @@ namespace welrotix
                    , wagGrAso
                    , zmr.ReplaceAmrykany(kurs), "", "", "", "", "", "", "", p1175);
 
-                    if (sp1175.Equals("1"))
+                    if (tylkoZamowieniaUrzadzenia.Equals("1"))
                     {
                         sql += " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(utwZam) + "'";
                     }

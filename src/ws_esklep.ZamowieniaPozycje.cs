@@ -375,16 +375,16 @@ namespace welrotix
                 //dodajemy lub edytujemy pozycje
                 pb1.dologuIU(user, g, idurzadzenia, "0countt:" + countt);
                 pb1.dologuIU(user, g, idurzadzenia, "0countt:" + trybppd);
-                bool tryb2013 = false;
+                bool Kurs_w_aktualizacji_zam = false;
                 if (pb1.NIP.Equals("5751893745"))
                 {
-                    tryb2013 = true;
+                    Kurs_w_aktualizacji_zam = true;
                 }
                 if (!countt.Equals("0") && !countt.Equals("") && !trybppd.Equals("Dodaj"))
                 {
                     pb1.dologuIU(user, g, idurzadzenia, "1countt:" + countt);
                     string xf;
-                    if (tryb2013)
+                    if (Kurs_w_aktualizacji_zam)
                     {
                         xf = string.Format(@"update t set 
                           [ilosc{7}]=[ilosc{7}]+{0}

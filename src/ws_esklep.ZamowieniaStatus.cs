@@ -60,9 +60,9 @@ namespace welrotix
                 string grupa = zms.SYS_WAR_grpr(user, g, idurzadzenia, "p.ID_GRPROD", zmr.ReplaceAmrykany(grupaPr));
                 grupa += zms.SYS_WAR_grASO(user, g, idurzadzenia, "p.grupa2", zmr.ReplaceAmrykany(grAso));
                 string ZrodloImportu1 = "eSklep." + user + "." + g + "'";
-                string Setup1175 = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
+                string tylkoZamowieniaUrzadzenia = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
                 string warunek_ddz_zrodlo = "";
-                if (Setup1175.Equals("1"))
+                if (tylkoZamowieniaUrzadzenia.Equals("1"))
                 {
                     warunek_ddz_zrodlo += " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(ZrodloImportu1) + "'";
                 }
@@ -415,8 +415,8 @@ namespace welrotix
                            , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dni_i), "Dz.DATA", DateTime.Today.AddDays(dni_i))
                            , grupa);
                 string ZrodloImportu1 = "eSklep." + user + "." + g + "'";
-                string Setup1175 = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
-                if (Setup1175.Equals("1"))
+                string tylkoZamowieniaUrzadzenia = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
+                if (tylkoZamowieniaUrzadzenia.Equals("1"))
                 {
                     pole += " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(ZrodloImportu1) + "'";
                 }

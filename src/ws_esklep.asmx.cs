@@ -67,8 +67,8 @@ namespace welrotix
                             and {1}                            
                         order by d.data desc", zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, odDnia, @"D.DATA", doDnia));
                 string zrodlo = "eSklep." + user + "." + g + "'";
-                string xzr = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
-                if (xzr.Equals("1"))
+                string tylkoZamowieniaUrzadzenia = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
+                if (tylkoZamowieniaUrzadzenia.Equals("1"))
                 {
                     q += " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(zrodlo) + "'";
                 }
@@ -93,9 +93,9 @@ namespace welrotix
                             d.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                             and {1}                            
                         order by d.data desc", zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(-250), @"D.DATA", DateTime.Today));
-                string xzr = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
+                string tylkoZamowieniaUrzadzenia = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
                 string zrodlo = "eSklep." + user + "." + g + "'";
-                if (xzr.Equals("1"))
+                if (tylkoZamowieniaUrzadzenia.Equals("1"))
                 {
                     q += " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(zrodlo) + "'";
                 }
@@ -144,8 +144,8 @@ namespace welrotix
                         and {1}=0
                         order by p.prod_numer_id", zmr.ReplaceAmrykany(sklep_skrot), zmi.CzyProdukujemyStrSW(user, g, idurzadzenia, odDnia, "p"), zmr.Dat(user, g, idurzadzenia, odDnia, @"Dz.DATA", odDnia));
                 string zrodlo = "eSklep." + user + "." + g + "'";
-                string xzr = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
-                if (xzr.Equals("1"))
+                string tylkoZamowieniaUrzadzenia = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
+                if (tylkoZamowieniaUrzadzenia.Equals("1"))
                 {
                     q += " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(zrodlo) + "'";
                 }
@@ -176,8 +176,8 @@ namespace welrotix
                         inner join kontrahenci as s on dz.konh_id = s.konh_id 
                         inner join produkty as p on dzz.prod_id=p.prod_id", zmr.ReplaceAmrykany(sklep_skrot), zmr.ReplaceAmrykany(zam_id));
                 string zrodlo = "eSklep." + user + "." + g + "'";
-                string xzr = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
-                if (xzr.Equals("1"))
+                string tylkoZamowieniaUrzadzenia = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
+                if (tylkoZamowieniaUrzadzenia.Equals("1"))
                 {
                     q += " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(zrodlo) + "'";
                 }
@@ -262,8 +262,8 @@ namespace welrotix
                         {1}
                         ", zmr.ReplaceAmrykany(Sklep_skr), zapytanieGP, zmr.Dat(user, g, idurzadzenia, dzienOK.Date, @"Dz.data", dzienOK.Date), "");
                 string zrodlo = "eSklep." + user + "." + g + "'";
-                string xzr = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
-                if (xzr.Equals("1"))
+                string tylkoZamowieniaUrzadzenia = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
+                if (tylkoZamowieniaUrzadzenia.Equals("1"))
                 {
                     q += " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(zrodlo) + "'";
                 }
@@ -312,8 +312,8 @@ namespace welrotix
                         {1}
                         ", zmr.ReplaceAmrykany(Sklep_skr), zapytanieGP, zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dni), @"Dz.data", DateTime.Today.AddDays(dni)), "");
                 string zrodlo = "eSklep." + user + "." + g + "'";
-                string xzr = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
-                if (xzr.Equals("1"))
+                string tylkoZamowieniaUrzadzenia = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
+                if (tylkoZamowieniaUrzadzenia.Equals("1"))
                 {
                     q += " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(zrodlo) + "'";
                 }
@@ -362,8 +362,8 @@ namespace welrotix
                         {1}
                         ", zmr.ReplaceAmrykany(Sklep_skr), zapytanieGP, zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dni), @"Dz.data", DateTime.Today.AddDays(dni)), "");
                 string zrodlo = "eSklep." + user + "." + g + "'";
-                string xzr = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
-                if (xzr.Equals("1"))
+                string tylkoZamowieniaUrzadzenia = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
+                if (tylkoZamowieniaUrzadzenia.Equals("1"))
                 {
                     q += " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(zrodlo) + "'";
                 }
@@ -463,8 +463,8 @@ namespace welrotix
                         and czyswiateczne={3}
                         ", zmr.ReplaceAmrykany(Sklep_skr), zapytanieGP, zmr.Dat(user, g, idurzadzenia, dzienOK.Date, @"Dz.data", dzienOK.Date), LiczbaCalkowitaSql(czyswiateczne));
                 string zrodlo = "eSklep." + user + "." + g + "'";
-                string xzr = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
-                if (xzr.Equals("1"))
+                string tylkoZamowieniaUrzadzenia = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
+                if (tylkoZamowieniaUrzadzenia.Equals("1"))
                 {
                     q += " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(zrodlo) + "'";
                 }

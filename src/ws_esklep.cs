@@ -393,20 +393,20 @@ namespace welrotix
                 zapytaj_zamowienia_lock += string.Format("\r\n                        ,isnull((select top 1 dz.zam_id from dok_zam as dz where dz.konh_id=k.konh_id  and {0}", zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays((double)dniZ), "Dz.DATA", DateTime.Today.AddDays((double)dniZ)));
                 //dodatkowy warunek dla aplikacji mobilek
                 string user_g_idurzadzenia = "eSklep." + user + "." + g + "'";
-                string zcentralnenumery_ok = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");                
-                if (zcentralnenumery_ok.Equals("1")) { zapytaj_zamowienia_lock = zapytaj_zamowienia_lock + " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(user_g_idurzadzenia) + "'"; }
+                string tylkoZamowieniaUrzadzenia = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");                
+                if (tylkoZamowieniaUrzadzenia.Equals("1")) { zapytaj_zamowienia_lock = zapytaj_zamowienia_lock + " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(user_g_idurzadzenia) + "'"; }
                 //dodatkowy warunek dla aplikacji mobilek - end
                 zapytaj_zamowienia_lock += zwarunek_id2;
                 zapytaj_zamowienia_lock += string.Format("),0) as zamid", new object[0]);
                 zapytaj_zamowienia_lock += string.Format("\r\n                        ,isnull((select top 1 dz.status_id from dok_zam as dz where dz.konh_id=k.konh_id  and {0}", zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays((double)dniZ), "Dz.DATA", DateTime.Today.AddDays((double)dniZ)));
                 //dodatkowy warunek dla aplikacji mobilek
-                if (zcentralnenumery_ok.Equals("1")) { zapytaj_zamowienia_lock = zapytaj_zamowienia_lock + " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(user_g_idurzadzenia) + "'"; }
+                if (tylkoZamowieniaUrzadzenia.Equals("1")) { zapytaj_zamowienia_lock = zapytaj_zamowienia_lock + " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(user_g_idurzadzenia) + "'"; }
                 //dodatkowy warunek dla aplikacji mobilek - end
                 zapytaj_zamowienia_lock += zwarunek_id2;
                 zapytaj_zamowienia_lock += string.Format("),1) as status_id", new object[0]);
                 zapytaj_zamowienia_lock += string.Format("\r\n                        ,isnull((select top 1 'ZAM'  from dok_zam as dz where dz.konh_id=k.konh_id  and {0}", zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays((double)dniZ), "Dz.DATA", DateTime.Today.AddDays((double)dniZ)));
                 //dodatkowy warunek dla aplikacji mobilek
-                if (zcentralnenumery_ok.Equals("1")) { zapytaj_zamowienia_lock = zapytaj_zamowienia_lock + " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(user_g_idurzadzenia) + "'"; }
+                if (tylkoZamowieniaUrzadzenia.Equals("1")) { zapytaj_zamowienia_lock = zapytaj_zamowienia_lock + " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(user_g_idurzadzenia) + "'"; }
                 //dodatkowy warunek dla aplikacji mobilek - end
                 zapytaj_zamowienia_lock += zwarunek_id2;
                 zapytaj_zamowienia_lock += string.Format("),'') as jestzam", new object[0]);
@@ -431,7 +431,7 @@ namespace welrotix
                 {
                     zapytaj_zamowienia_lock += string.Format("\r\n                            and isnull((select top 1 dz.status_id from dok_zam as dz where dz.konh_id = k.konh_id and {0} ", zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays((double)dniZ), "Dz.DATA", DateTime.Today.AddDays((double)dniZ)));
                     zapytaj_zamowienia_lock += zwarunek_id2; //dodatkowy warunek dla aplikacji mobilek
-                    if (zcentralnenumery_ok.Equals("1")) { zapytaj_zamowienia_lock = zapytaj_zamowienia_lock + " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(user_g_idurzadzenia) + "'"; }
+                    if (tylkoZamowieniaUrzadzenia.Equals("1")) { zapytaj_zamowienia_lock = zapytaj_zamowienia_lock + " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(user_g_idurzadzenia) + "'"; }
                     zapytaj_zamowienia_lock += string.Format("),1)=1", new object[0]);
                 }
                 if (

@@ -142,10 +142,10 @@ namespace welrotix
                 string[] cstr = { "parid", "opis","wartosc" ,"sawyprodukowaneniewydane","saniewydane"};
                 return pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, usql, cstr,"#","!@$!");
             }
-            catch (Exception error435)
+            catch (Exception blad)
             {
-                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:kelner_lista_zamowien:" + error435.ToString( ));
-                return "kelner_lista_zamowien-Błąd:" + error435.ToString( );
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:kelner_lista_zamowien:" + blad.ToString( ));
+                return "kelner_lista_zamowien-Błąd:" + blad.ToString( );
             }
         }
 
@@ -174,10 +174,10 @@ namespace welrotix
                 string[] cstr = { "id_Poz", "zprod_nazwa", "ilosc", "cena", "wartosc", "opis", "data_wykonano", "color","data_wydania","drukowano","zkolwydania"};
                 return pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, usql, cstr, "#", "!@$!");
             }
-            catch (Exception Wyjatek457)
+            catch (Exception wyjatek)
             {
-                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:kelner_lista_zamowien_pozycje:" + Wyjatek457.ToString( ));
-                return "kelner_lista_zamowien_pozycje-Błąd:" + Wyjatek457.ToString( );
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:kelner_lista_zamowien_pozycje:" + wyjatek.ToString( ));
+                return "kelner_lista_zamowien_pozycje-Błąd:" + wyjatek.ToString( );
             }
         }
 
@@ -293,10 +293,10 @@ namespace welrotix
                 string[] cstr = { "id_Poz", "zprod_nazwa", "ilosc", "cena", "wartosc", "opis", "parid", "Stolik_Opis","krokow" };
                 return pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, usql, cstr, "#", "!@$!");
             }
-            catch (Exception Wyjatek457)
+            catch (Exception wyjatek)
             {
-                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:kelner_lista_zamowien_pozycje:" + Wyjatek457.ToString( ));
-                return "kelner_lista_zamowien_pozycje-Błąd:" + Wyjatek457.ToString( );
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:kelner_lista_zamowien_pozycje:" + wyjatek.ToString( ));
+                return "kelner_lista_zamowien_pozycje-Błąd:" + wyjatek.ToString( );
             }
         }
 
@@ -536,10 +536,10 @@ namespace welrotix
                 }
                 
             }
-            catch (Exception Wyjatek457)
+            catch (Exception wyjatek)
             {
-                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:kelner_zamowienie_dodaj:" + Wyjatek457.ToString( ));
-                return "kelner_zamowienie_dodaj-Błąd:" + Wyjatek457.ToString( );
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:kelner_zamowienie_dodaj:" + wyjatek.ToString( ));
+                return "kelner_zamowienie_dodaj-Błąd:" + wyjatek.ToString( );
             }
         }
 
@@ -654,10 +654,10 @@ namespace welrotix
                 pb1.WykonajUPD(user, g, idurzadzenia, qsql);
                 return "kelner_zamowienie_zapisz-OK:";
             }
-            catch (Exception Wyjatek457)
+            catch (Exception wyjatek)
             {
-                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:kelner_lista_zamowien_pozycje:" + Wyjatek457.ToString( ));
-                return "kelner_lista_zamowien_pozycje-Błąd:" + Wyjatek457.ToString( );
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:kelner_lista_zamowien_pozycje:" + wyjatek.ToString( ));
+                return "kelner_lista_zamowien_pozycje-Błąd:" + wyjatek.ToString( );
             }
         }
 
@@ -746,10 +746,10 @@ namespace welrotix
                 pb1.WykonajUPD(user, g, idurzadzenia, qsql2);
                 return "kelner_zamowienie_dodaj_pozycje:"+ parid;
             }
-            catch (Exception Wyjatek457)
+            catch (Exception wyjatek)
             {
-                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:kelner_zamowienie_dodaj_pozycje:" + Wyjatek457.ToString( ));
-                return "kelner_zamowienie_dodaj_pozycje-Błąd:" + Wyjatek457.ToString( );
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:kelner_zamowienie_dodaj_pozycje:" + wyjatek.ToString( ));
+                return "kelner_zamowienie_dodaj_pozycje-Błąd:" + wyjatek.ToString( );
             }
         }
 
@@ -905,11 +905,11 @@ namespace welrotix
                     return res;
                 }
             }
-            string Qz34001 = string.Format(@"Select top 1 cen_brutto from cenniki_zawart where PROD_ID={1} AND id_cennika in {0}", T_CENNIKI_IDC_IN(user, g, idurzadzenia,System.DateTime.Now.Date, lcen_nazwa_id), prod_id);
+            string sqlCena = string.Format(@"Select top 1 cen_brutto from cenniki_zawart where PROD_ID={1} AND id_cennika in {0}", T_CENNIKI_IDC_IN(user, g, idurzadzenia,System.DateTime.Now.Date, lcen_nazwa_id), prod_id);
             try
             {
                 string[] streturns = { "cen_brutto" };
-                string[] retcstr = pb1.SQL_Select(user, g, idurzadzenia, Qz34001, streturns);
+                string[] retcstr = pb1.SQL_Select(user, g, idurzadzenia, sqlCena, streturns);
                 res = retcstr[0];
                 pb1.dologuIU(user, g, idurzadzenia, "GetCenaB:cenacenn:" + res);
             }
@@ -925,11 +925,11 @@ namespace welrotix
             }
             if (!(CenaNadrzed.Equals("")) && res.Equals(""))
             {
-                string Qz34001ggg = string.Format(@"Select top 1 cen_brutto from cenniki_zawart where PROD_ID={1} AND id_cennika in {0}", T_CENNIKI_IDC_IN(user, g, idurzadzenia,System.DateTime.Now.Date, CenaNadrzed), prod_id);
+                string sqlCenaNadrzedna = string.Format(@"Select top 1 cen_brutto from cenniki_zawart where PROD_ID={1} AND id_cennika in {0}", T_CENNIKI_IDC_IN(user, g, idurzadzenia,System.DateTime.Now.Date, CenaNadrzed), prod_id);
                 try
                 {
                     string[] streturns = { "cen_brutto" };
-                    string[] retcstr = pb1.SQL_Select(user, g, idurzadzenia, Qz34001ggg, streturns);
+                    string[] retcstr = pb1.SQL_Select(user, g, idurzadzenia, sqlCenaNadrzedna, streturns);
                     res = retcstr[0];
                     pb1.dologuIU(user, g, idurzadzenia, "GetCenaB:cenanad:" + res);
                 }
@@ -1021,9 +1021,9 @@ namespace welrotix
                 pb1.dologuIU(user, g, idurzadzenia, "ID_KASY_Z_S_WAGI:" + ret);
                 return ret;
             }
-            catch (Exception Wyjatek457)
+            catch (Exception wyjatek)
             {
-                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:ID_KASY_Z_S_WAGI:" + Wyjatek457.ToString( ));
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:ID_KASY_Z_S_WAGI:" + wyjatek.ToString( ));
                 return "0";
             }
         }
@@ -1043,9 +1043,9 @@ namespace welrotix
                 pb1.dologuIU(user, g, idurzadzenia, "ID_SKLEPU:" + ret);
                 return ret;
             }
-            catch (Exception Wyjatek457)
+            catch (Exception wyjatek)
             {
-                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:ID_SKLEPU:" + Wyjatek457.ToString( ));
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:ID_SKLEPU:" + wyjatek.ToString( ));
                 return "0";
             }
         }
@@ -1074,10 +1074,10 @@ namespace welrotix
                 string[] opisrk = pb1.SQL_Select(user, g, idurzadzenia, usql, rk);
                 try { pb1.dologuIU(user, g, idurzadzenia, "oid:" + opisrk[0]);  return opisrk[0]; } catch { pb1.dologuIU(user, g, idurzadzenia, "Błąd odczytu oid"); return "Kelner_KPK_krok_opis-Błąd:";}
            }
-            catch (Exception Wyjatek457)
+            catch (Exception wyjatek)
             {
-                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Kelner_KPK_krok_opis:" + Wyjatek457.ToString( ));
-                return "Kelner_KPK_krok_opis-Błąd:" + Wyjatek457.ToString( );
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Kelner_KPK_krok_opis:" + wyjatek.ToString( ));
+                return "Kelner_KPK_krok_opis-Błąd:" + wyjatek.ToString( );
             }
         }
     }

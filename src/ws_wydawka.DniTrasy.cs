@@ -61,11 +61,11 @@ namespace welrotix
                             dodatkoweprodukty += " and (select top 1 1 from Produkty as pp where pp.prod_id=DZZ.prod_id and pp.rodzaj='P')=1";
                         }
                     }
-                    string sgrup6 = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "pma176");
+                    string GRPRODDlaProdukcji = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "pma176");
                     string grup6tylko = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "pma177");
-                    if (!sgrup6.Equals(""))
+                    if (!GRPRODDlaProdukcji.Equals(""))
                     {
-                        string grup6prodids = zms.SYS_GrProdID(user, g, idurzadzenia, sgrup6);
+                        string grup6prodids = zms.SYS_GrProdID(user, g, idurzadzenia, GRPRODDlaProdukcji);
                         if (grup6tylko.Equals("1"))
                         {
                             dodatkoweprodukty += " and (select top 1 1 from Produkty as pp where pp.prod_id=dzz.prod_id and (pp.id_grprod=" + grup6prodids + "   or pp.rodzaj='T'))=1";
@@ -272,11 +272,11 @@ namespace welrotix
                             dodatkoweprodukty += " and (select top 1 1 from Produkty as pp where pp.prod_id=DZZ.prod_id and pp.rodzaj='P')=1";
                         }
                     }
-                    string sgrup6 = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "pma176");
+                    string GRPRODDlaProdukcji = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "pma176");
                     string grup6tylko = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "pma177");
-                    if (!sgrup6.Equals(""))
+                    if (!GRPRODDlaProdukcji.Equals(""))
                     {
-                        string grup6prodids = zms.SYS_GrProdID(user, g, idurzadzenia, sgrup6);
+                        string grup6prodids = zms.SYS_GrProdID(user, g, idurzadzenia, GRPRODDlaProdukcji);
                         if (grup6tylko.Equals("1"))
                         {
                             dodatkoweprodukty += " and (select top 1 1 from Produkty as pp where pp.prod_id=dzz.prod_id and (pp.id_grprod=" + grup6prodids + "   or pp.rodzaj='T'))=1";

@@ -58,13 +58,13 @@ namespace welrotix
                     return zwrot;
                 }
 
-                string ilosckursow123 = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "Set_Ilość_Kursów");
+                string iloscKursowUstawienie = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "Set_Ilość_Kursów");
                 //ilosc kursów w zap setup
-                long ilosckursow11 = zmr.varlong(ilosckursow123);
-                if (ilosckursow11 < 1)
-                    ilosckursow11 = 1;
+                long iloscKursow = zmr.varlong(iloscKursowUstawienie);
+                if (iloscKursow < 1)
+                    iloscKursow = 1;
                 //do iteracji
-                for (int i = 1; i <= ilosckursow11; i++)
+                for (int i = 1; i <= iloscKursow; i++)
                 {
                     where += "+isnull(";
 
@@ -124,12 +124,12 @@ namespace welrotix
                         }
                     }
                     //grupa szfotalna    prof
-                    string maska174 = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "pma176");
-                    string maska175 = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "pma177");
-                    if (!maska174.Equals(""))
+                    string GRPRODDlaProdukcji = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "pma176");
+                    string grup6tylko = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "pma177");
+                    if (!GRPRODDlaProdukcji.Equals(""))
                     {
-                        string grupa = zms.SYS_GrProdID(user, g, idurzadzenia, maska174);
-                        if (maska175.Equals("1"))
+                        string grupa = zms.SYS_GrProdID(user, g, idurzadzenia, GRPRODDlaProdukcji);
+                        if (grup6tylko.Equals("1"))
                         {
                             where += " and (select top 1 1 from Produkty as pp where pp.prod_id=dzz.prod_id and (pp.id_grprod=" + grupa + "" +
                                 "   or pp.rodzaj='T'))=1";
@@ -301,13 +301,13 @@ namespace welrotix
                     return zwrot;
                 }
 
-                string ilosckursow123 = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "Set_Ilość_Kursów");
+                string iloscKursowUstawienie = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "Set_Ilość_Kursów");
                 //ilosc kursów w zap setup
-                long ilosckursow11 = zmr.varlong(ilosckursow123);
-                if (ilosckursow11 < 1)
-                    ilosckursow11 = 1;
+                long iloscKursow = zmr.varlong(iloscKursowUstawienie);
+                if (iloscKursow < 1)
+                    iloscKursow = 1;
                 //do iteracji
-                for (int i = 1; i <= ilosckursow11; i++)
+                for (int i = 1; i <= iloscKursow; i++)
                 {
                     where += "+isnull(";
 
@@ -367,12 +367,12 @@ namespace welrotix
                         }
                     }
                     //grupa szfotalna    prof
-                    string maska174 = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "pma176");
-                    string maska175 = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "pma177");
-                    if (!maska174.Equals(""))
+                    string GRPRODDlaProdukcji = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "pma176");
+                    string grup6tylko = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "pma177");
+                    if (!GRPRODDlaProdukcji.Equals(""))
                     {
-                        string grupa = zms.SYS_GrProdID(user, g, idurzadzenia, maska174);
-                        if (maska175.Equals("1"))
+                        string grupa = zms.SYS_GrProdID(user, g, idurzadzenia, GRPRODDlaProdukcji);
+                        if (grup6tylko.Equals("1"))
                         {
                             where += " and (select top 1 1 from Produkty as pp where pp.prod_id=dzz.prod_id and (pp.id_grprod=" + grupa + "" +
                                 "   or pp.rodzaj='T'))=1";
