@@ -164,9 +164,9 @@ namespace welrotix
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zwr:nie dodano:" + zwrot0);
                 return "Błąd:" + zwrot0;
             }
-            catch (System.Exception bg221)
+            catch (System.Exception wyjatek)
             {
-                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:mk_Dodaj_zwr:" + bg221.ToString());
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:mk_Dodaj_zwr:" + wyjatek.ToString());
                 return "Błąd";
             }
         }

@@ -105,9 +105,9 @@ namespace welrotix
                         return "Błąd:" + odp;
                     }
                 }
-                catch (Exception x10c)
+                catch (Exception wyjatek)
                 {
-                    pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Drukuj" + x10c.ToString());
+                    pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Drukuj" + wyjatek.ToString());
                     return "Błąd";
                 }
             }

@@ -59,9 +59,9 @@ namespace welrotix
                 pb1.dologuIU(user, g, idurzadzenia, "eKelner_Wypisz_rodzaje_dokumentow:" + retstr);
                 return retstr;
             }
-            catch (Exception Wyjatek546)
+            catch (Exception wyjatek)
             {
-                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:eKelner_Wypisz_rodzaje_dokumentow:" + Wyjatek546.ToString( ));
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:eKelner_Wypisz_rodzaje_dokumentow:" + wyjatek.ToString( ));
                 return "Błąd";
             }
         }
@@ -75,9 +75,9 @@ namespace welrotix
                 string u0 = "Select [nazwa] from s_miejsca_przygotowania WHERE Active<>0 order by nazwa";
                 return pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, u0, k0);
             }
-            catch (Exception Wyjatek546xx)
+            catch (Exception wyjatek)
             {
-                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:eKelner_Wypisz_rodzaje_dokumentow_go:" + Wyjatek546xx.ToString( ));
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:eKelner_Wypisz_rodzaje_dokumentow_go:" + wyjatek.ToString( ));
                 return "Błąd";
             }
         }
@@ -98,9 +98,9 @@ namespace welrotix
                 pb1.dologuIU(user, g, idurzadzenia, "T_CENNIKI_IDC:" + WARuneknacountt);
                 return WARuneknacountt;
             }
-            catch (Exception Wyjatek543)
+            catch (Exception wyjatek)
             {
-                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:T_CENNIKI_IDC:" + Wyjatek543.ToString( ));
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:T_CENNIKI_IDC:" + wyjatek.ToString( ));
                 return "Błąd";
             }
         }
@@ -215,10 +215,10 @@ namespace welrotix
                 string[] cstr = { "parid" };
                 return pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, usql, cstr);
             }
-            catch (Exception Wyjatek458)
+            catch (Exception wyjatek)
             {
-                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:kelner_lista_zamowien_pozycje:" + Wyjatek458.ToString( ));
-                return "kelner_lista_zamowien_pozycje-Błąd:" + Wyjatek458.ToString( );
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:kelner_lista_zamowien_pozycje:" + wyjatek.ToString( ));
+                return "kelner_lista_zamowien_pozycje-Błąd:" + wyjatek.ToString( );
             }
         }
 
@@ -364,9 +364,9 @@ namespace welrotix
                     , zmr.ReplaceAmrykany(user), "", "", zmr.ReplaceAmrykany(idurzadzenia), zmr.ReplaceAmrykany(wydruk), zmr.ReplaceAmrykany(parid));
                     if (pb1.WykonajIIN(user, g, idurzadzenia, usql).Equals("wykonano")) { return "kelner_Drukuj-OK:'" + wydruk + "'"; }else { return "Błąd"; }
                 }
-                catch (Exception Wyjatek145)
+                catch (Exception wyjatek)
                 {
-                    pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:kelner_Drukuj" + Wyjatek145.ToString( ));
+                    pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:kelner_Drukuj" + wyjatek.ToString( ));
                     return "Błąd";
                 }
             }
@@ -459,21 +459,21 @@ namespace welrotix
                             return "kelner_zakoncz_pos-Błąd(1):" + zmr.ReplaceAmrykany(parid);
                         }
                     }
-                    catch (Exception error64225)
+                    catch (Exception wyjatek)
                     {
-                        pb1.dologuBłądIU(user, g, idurzadzenia, "kelner_zakoncz_pos-Błąd(2):" + error64225.ToString( ));
+                        pb1.dologuBłądIU(user, g, idurzadzenia, "kelner_zakoncz_pos-Błąd(2):" + wyjatek.ToString( ));
                         return "kelner_zakoncz_pos-Błąd(2):" + zmr.ReplaceAmrykany(parid);
                     }
                 }
-                catch (Exception error635)
+                catch (Exception wyjatek)
                 {
-                    pb1.dologuBłądIU(user, g, idurzadzenia, "kelner_zakoncz_pos-Błąd(3)"+error635.ToString( ));
+                    pb1.dologuBłądIU(user, g, idurzadzenia, "kelner_zakoncz_pos-Błąd(3)"+wyjatek.ToString( ));
                     return "kelner_zakoncz_pos-Błąd(3):" + zmr.ReplaceAmrykany(parid);
                 }
             }
-            catch (Exception WyjatekIO245)
+            catch (Exception wyjatek)
             {
-                pb1.dologuBłądIU(user, g, idurzadzenia, "kelner_zakoncz_pos-Błąd(4)" + WyjatekIO245.ToString( ));
+                pb1.dologuBłądIU(user, g, idurzadzenia, "kelner_zakoncz_pos-Błąd(4)" + wyjatek.ToString( ));
                 return "kelner_zakoncz_pos-Błąd(4):" + zmr.ReplaceAmrykany(parid);
             }
         }
@@ -878,9 +878,9 @@ namespace welrotix
                 CenaProm = retcstr[1];
                 pb1.dologuIU(user, g, idurzadzenia, "GetCenaB:nad:" + CenaNadrzed + ".prom:" + CenaProm);
             }
-            catch (Exception Wyjatek34z0004)
+            catch (Exception wyjatek)
             {
-                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:GetCenaB:nadprom:" + Wyjatek34z0004.ToString( ));
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:GetCenaB:nadprom:" + wyjatek.ToString( ));
                 return "Błąd";
             }
 
@@ -894,9 +894,9 @@ namespace welrotix
                     res = retcstr[0];
                     pb1.dologuIU(user, g, idurzadzenia, "GetCenaB:cenaprom:" + res);
                 }
-                catch (Exception Wyjatek34z0005)
+                catch (Exception wyjatek)
                 {
-                    pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:GetCenaB:cenaprom:" + Wyjatek34z0005.ToString( ));
+                    pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:GetCenaB:cenaprom:" + wyjatek.ToString( ));
                     return "Błąd";
                 }
                 if (!res.Equals(""))
@@ -913,9 +913,9 @@ namespace welrotix
                 res = retcstr[0];
                 pb1.dologuIU(user, g, idurzadzenia, "GetCenaB:cenacenn:" + res);
             }
-            catch (Exception Wyjatek34z0007)
+            catch (Exception wyjatek)
             {
-                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:GetCenaB:cenacenn:" + Wyjatek34z0007.ToString( ));
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:GetCenaB:cenacenn:" + wyjatek.ToString( ));
                 return "Błąd";
             }
             if (!res.Equals(""))
@@ -933,9 +933,9 @@ namespace welrotix
                     res = retcstr[0];
                     pb1.dologuIU(user, g, idurzadzenia, "GetCenaB:cenanad:" + res);
                 }
-                catch (Exception Wyjatek34z0008)
+                catch (Exception wyjatek)
                 {
-                    pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:GetCenaB:cenanad:" + Wyjatek34z0008.ToString( ));
+                    pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:GetCenaB:cenanad:" + wyjatek.ToString( ));
                     return "Błąd";
                 }
                 if (!res.Equals(""))
