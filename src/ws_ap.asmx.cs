@@ -76,6 +76,7 @@ namespace welrotix
         {
             if (pb1.IsTokenOkIU(user, g, idurzadzenia, "AP_PobierzZcentrali") == false) { return "błąd"; }
             string sciezka = @"C:\TALTAVIO_POCKET\" + kier_kod + @"\ANDROID\EXP\";
+            if (!A_WSrodkuKatalogu(sciezka, @"C:\TALTAVIO_POCKET\")) { return "błąd"; }
             DirectoryInfo folder = new DirectoryInfo(sciezka);
             var fileList = folder.GetFiles("*.*", SearchOption.TopDirectoryOnly);
             try
@@ -108,6 +109,7 @@ namespace welrotix
             if (kasa_kod.Equals(""))
                 kasa_kod = "kasa";
             string sciezka = @"C:\TALTAVIO_WYMIANA\" + sklep_kod + @"\" + kasa_kod + @"\DoSklepu\";
+            if (!A_WSrodkuKatalogu(sciezka, @"C:\TALTAVIO_WYMIANA\")) { return "błąd"; }
             DirectoryInfo folder = new DirectoryInfo(sciezka);
             var fileList = new string[] { "*.xml", "*.7z", "*.txt" }.SelectMany(w => folder.GetFiles(w, SearchOption.TopDirectoryOnly));
             try
@@ -465,7 +467,8 @@ namespace welrotix
         [WebMethod]
         public byte[][] AP_FF_Kontrahent_Dzien(string user, string g, string idurzadzenia, string kontrahent, string kierowca, string data, string znacznik, out string pliki_do_wyslania, out string zw_znacznik)
         {
-            zw_znacznik = znacznik;
+            zw_znacznik = znacznik; pliki_do_wyslania = "błąd 1015";
+            if (!A_WSrodkuKatalogu(@"C:\TALTAVIO_POCKET\" + kierowca + @"\ANDROID\EXP", @"C:\TALTAVIO_POCKET\")) { return new byte[][] { }; }
             DirectoryInfo folder = new DirectoryInfo(@"C:\TALTAVIO_POCKET\" + kierowca + @"\ANDROID\EXP");
             var fileList = folder.GetFiles("*.*", SearchOption.AllDirectories);
             int fileCount = fileList.Count();
