@@ -34,7 +34,8 @@ namespace welrotix
                    return "mk_Dodaj_zam_pozycje-Błąd(1):";
              }
 
-             if (!CzyLiczbaCalkowita(pid) || (!id_poz.Equals("") && !CzyLiczbaCalkowita(id_poz)))
+             if (!CzyLiczbaCalkowita(zamid) || !CzyLiczbaCalkowita(pid) || (!id_poz.Equals("") && !CzyLiczbaCalkowita(id_poz))
+                 || !JestLiczba(ilosc, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint) || !(kurs ?? "").All(char.IsDigit))
              {
                    return "mk_Dodaj_zam_pozycje-Błąd(2):";
              }

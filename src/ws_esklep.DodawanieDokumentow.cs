@@ -17,6 +17,7 @@ namespace welrotix
         {
             ilosc = ilosc.Replace(",",".");
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "mk_Dodaj_zam_pozycje")) { return "mk_Dodaj_zam_pozycje-Błąd(1):"; }
+            if (!mk_czy_liczba(zamid, NumberStyles.Integer)) { return "mk_Dodaj_zam_pozycje-Błąd danych:"; }
 
             if (pb1.NIP.Equals("9441860268") || pb1.NIP.Equals("9442182089"))
             {//te firmy mają dostawy coraz rzadziej więc muszą mieć możliwość skorygowania zamówień z soboty
