@@ -631,6 +631,7 @@ namespace welrotix
             try
             {
                 if (!pb1.IsTokenOkIU(user, g, idurzadzenia)) { return "kelner_zamowienie_zapisz-Błąd:"; }
+                if (!CzyCena(cenaB)) { return "kelner_zamowienie_zapisz-Błąd:"; }
                 if (kolwydania.Equals("")) { kolwydania = "1"; }
                 string qsql = string.Format(
         @"Update dok_par_pos set kolwydania={1}  Where parid={0}", zmr.ReplaceAmrykany(parid), zmr.ReplaceAmrykany( kolwydania));
@@ -666,6 +667,7 @@ namespace welrotix
         {
             try {
                 if (!pb1.IsTokenOkIU(user, g, idurzadzenia)) { return "kelner_zamowienie_dodaj_pozycje-Błąd:"; }
+                if (!CzyCena(cenaB)) { return "kelner_zamowienie_dodaj_pozycje-Błąd:"; }
                 string ZAW_kolejnosc = "0";
                 try
                 {
@@ -844,6 +846,13 @@ namespace welrotix
             return "(select top 9999999 Tkrc.* from KONTRAHENCI_RABATY_CEN as Tkrc  with (nolock) where  countt " + WARuneknac2 + ")";
         }
 
+        // Cena podana przez aplikację: pusta albo liczba (z kropką lub przecinkiem).
+        private static bool CzyCena(string cenaB)
+        {
+            decimal cena;
+            return cenaB.Equals("") || decimal.TryParse(cenaB.Replace(",", "."), System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture, out cena);
+        }
+
         private string GetCenaB(string user, string g, string idurzadzenia,string idk, string prod_id)
         {
             string res = "";
@@ -852,6 +861,8 @@ namespace welrotix
             {
                 idk = ID_KASY_Z_S_WAGI(user, g, idurzadzenia);
             }
+            long idkNumer;
+            if (!long.TryParse(idk, out idkNumer)) return "Błąd-odczyt kontrahenta";
             string usql = string.Format(
 @"Select top 1 lcen_nazwa_id from kontrahenci where konh_id={0}", idk);
             try
