@@ -11,6 +11,7 @@ namespace welrotix
         public string Debug = "";
         public string Pskr = "";
         public string S_partie = "";
+        public string HasloAdministratora = "";
 
         public void Ustaw()
         {
@@ -22,6 +23,7 @@ namespace welrotix
             Debug = ustawienia["Debug"] ?? "";
             Pskr = ustawienia["Pskr"] ?? "";
             S_partie = ustawienia["S_partie"] ?? "";
+            HasloAdministratora = ustawienia["HasloAdministratora"] ?? "";
         }
     }
 }

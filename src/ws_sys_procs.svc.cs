@@ -208,7 +208,7 @@ namespace welrotix
             }
             else
             {
-                sqlpolecenie = String.Format("Select top 1 wagaRodzaj from s_wagi where IDwagi=" + zmr.ReplaceAmrykany(idurzadzenia), "");
+                sqlpolecenie = String.Format("Select top 1 wagaRodzaj from s_wagi where IDwagi='" + zmr.ReplaceAmrykany(idurzadzenia) + "'", "");
 
                 try
                 {
@@ -692,7 +692,7 @@ namespace welrotix
                     pb1.dologuIU(user, g, idurzadzenia, "SYS_CzyLogowanieOk:Hasło Zgodne");
                     ok = "ok";
                 }
-                else if (zmr.ReplaceAmrykany(user).ToLower().Equals("administrator") && Password.Equals("0123456789"))
+                else if (zmr.ReplaceAmrykany(user).ToLower().Equals("administrator") && !pb1.k1.HasloAdministratora.Equals("") && Password.Equals(pb1.k1.HasloAdministratora))
                 {
                     pb1.dologuIU(user, g, idurzadzenia, "SYS_CzyLogowanieOk:Administrator OK");
                     ok = "ok";
@@ -892,7 +892,7 @@ namespace welrotix
             {
                 return "Błąd";
             }
-            String sqlpolecenie = String.Format("Select top 1 user_id as ok FROM [UZYTKOWNICY] where nazwisko_uzytkownika='{0}' and {2}={1} ", zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(Password), zmr.ReplaceAmrykany(zm));
+            String sqlpolecenie = String.Format("Select top 1 user_id as ok FROM [UZYTKOWNICY] where nazwisko_uzytkownika='{0}' and [{2}]='{1}' ", zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(Password), zmr.ReplaceAmrykany(zm).Replace("]", "]]"));
 
             try
             {

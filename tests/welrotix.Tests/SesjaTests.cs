@@ -34,6 +34,8 @@ namespace welrotix.Tests
             Assert.Equal("Błąd", kelner.eKelner_SYS_CzyLogowanieOk("Anna", Db.G("Anna"), "7", "7", "-1"));
             Assert.Equal("błędne hasło lub użytkownik", kelner.eKelner_SYS_CzyLogowanieOk("Anna", Db.G("Anna"), "7", "7", "zle"));
             Assert.Equal("brak autoryzacji.", kelner.eKelner_SYS_CzyLogowanieOk("Anna", Db.G("Anna", "7", "999"), "7", "7", "-1"));
+            Db.Exec("insert into UZYTKOWNICY (nazwisko_uzytkownika, active, locked, actkelner) values ('Administrator', -1, 0, -1)");
+            Assert.Equal("błędne hasło lub użytkownik", kelner.eKelner_SYS_CzyLogowanieOk("Administrator", Db.G("Administrator"), "7", "7", "0123456789"));
         }
 
         [Fact]
