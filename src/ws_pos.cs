@@ -977,20 +977,20 @@ namespace welrotix
                                 ,'1'
                                 ,'0'
                                 ,'{2}'
-                                ,{3}
+                                ,'{3}'
                                 ,'{4}'
                     )"
                         , zmr.ReplaceAmrykany(idkontr)
                         , zmr.ReplaceAmrykany(ids)
                         , zmr.ReplaceAmrykany(NrFaktury)
-                        ,fa[0]
+                        , zmr.ReplaceAmrykany(fa[0])
                         , zmr.ReplaceAmrykany(Formaplatnosci)
                     );
 
                 string result = pb1.WykonajIIN_pusta(user, g, idurzadzenia, x);
                 if (result.Equals("wykonano"))
                 {
-                    string sel = string.Format("SELECT top 1 DDOUT_ID FROM [DOK_FAK] order by DDOUT_ID desc");
+                    string sel = string.Format("SELECT top 1 DDOUT_ID FROM [DOK_FAK] where DDOUT_NUMER='{0}' order by DDOUT_ID desc", zmr.ReplaceAmrykany(NrFaktury));
 
                     string[] fieldssel = new string[1];
                     fieldssel[0] = "DDOUT_ID";
