@@ -289,7 +289,7 @@ namespace welrotix
                 string ret = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sql2);
                 if (ret.Equals("wykonano"))
                 {
-                    string sqlb = string.Format("SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", Tablica);
+                    string sqlb = string.Format("SELECT top 1 DDOUT_ID FROM {0} where FAKOUT_WYST='{1}' order by DDOUT_ID desc", Tablica, zmr.ReplaceAmrykany(user));
                     var dfb = new string[] { "DDOUT_ID" };
                     string[] ret2 = pb1.SQL_Select(user, g, idurzadzenia, sqlb, dfb);
                     try

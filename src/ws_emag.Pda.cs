@@ -233,7 +233,7 @@ namespace welrotix
                                         ,{12}
                                         ,isnull((select top 1 mag_id from s_magazyny where nazwa='{6}'),0)
                                         ,ISNULL((select top 1 l.id_lini from s_linieprodukcyjne as l where l.nazwa='{8}'),0)
-                                        ,{9}
+                                        ,'{9}'
                                         ,'{10}'
                                 ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{13}'),0)
                                 ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{14}'), 0)
@@ -276,7 +276,7 @@ namespace welrotix
                                         ,{12}
                                          ,isnull((select top 1 mag_id from s_magazyny where nazwa='{6}'),0)
                                         ,ISNULL((select top 1 l.id_lini from s_linieprodukcyjne as l where l.nazwa='{8}'),0)
-                                        ,{9}
+                                        ,'{9}'
                                         ,'{10}'
                                 ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{13}'),0)
                                 ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{14}'), 0)
@@ -319,7 +319,7 @@ namespace welrotix
                                         )"
                             , zmr.ReplaceAmrykany(kon_naz_skrot)
                             , Dzien.Month.ToString(), Dzien.Year.ToString()
-                            , zmr.ReplaceAmrykany(Tablica)
+                            , zmr.ReplaceAmrykany(Tablica).Replace("]", "]]")
                             , SufixStr
                             , zmr.ReplaceAmrykany(Status)
                             , zmr.ReplaceAmrykany(NaMagazyn)
@@ -336,8 +336,8 @@ namespace welrotix
                     Wynik = pb1.WykonajIIN_pusta(user, g, idurzadzenia, NrDok);
                     if (Wynik.Equals("wykonano"))
                     {
-                        string Sql_ID = string.Format(@"SELECT top 1 DDOUT_ID FROM [{0}] order by DDOUT_ID desc"
-                            , Tablica.Replace("]", "]]")
+                        string Sql_ID = string.Format(@"SELECT top 1 DDOUT_ID FROM [{0}] where FAKOUT_WYST='{1}' order by DDOUT_ID desc"
+                            , Tablica.Replace("]", "]]"), zmr.ReplaceAmrykany(user)
                             );
                         string[] pole_ID = new string[] { "DDOUT_ID" };
 
@@ -487,7 +487,7 @@ namespace welrotix
                                         ,{11}
                                         ,isnull((select top 1 mag_id from s_magazyny where nazwa='{6}'),0)
                                         ,ISNULL((select top 1 l.id_lini from s_linieprodukcyjne as l where l.nazwa='{8}'),0)
-                                        ,{9}
+                                        ,'{9}'
                                         ,'{10}'
                                 ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{12}'),0)
                                 ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{13}'), 0)
@@ -524,7 +524,7 @@ namespace welrotix
                                         ,{11}
                                         ,isnull((select top 1 mag_id from s_magazyny where nazwa='{6}'),0)
                                         ,ISNULL((select top 1 l.id_lini from s_linieprodukcyjne as l where l.nazwa='{8}'),0)
-                                        ,{9}
+                                        ,'{9}'
                                         ,'{10}'
                                         )"
                             , zmr.ReplaceAmrykany(kon_naz_skrot)
@@ -567,7 +567,7 @@ namespace welrotix
                             , zmr.ReplaceAmrykany(kon_naz_skrot)
                             , DateTime.Now.Month.ToString()
                             , DateTime.Now.Year.ToString()
-                            , zmr.ReplaceAmrykany(Tablica)
+                            , zmr.ReplaceAmrykany(Tablica).Replace("]", "]]")
                             , SufixStr
                             , zmr.ReplaceAmrykany(Status)
                             , zmr.ReplaceAmrykany(NaMagazyn)
@@ -587,8 +587,8 @@ namespace welrotix
 
                 if (Wynik.Equals("wykonano"))
                     {
-                        string Sql_ID = string.Format(@"SELECT top 1 DDOUT_ID FROM [{0}] order by DDOUT_ID desc"
-                            , Tablica.Replace("]", "]]"));
+                        string Sql_ID = string.Format(@"SELECT top 1 DDOUT_ID FROM [{0}] where FAKOUT_WYST='{1}' order by DDOUT_ID desc"
+                            , Tablica.Replace("]", "]]"), zmr.ReplaceAmrykany(user));
                         string[] pole_ID = new string[] { "DDOUT_ID" };
 
                         string[] tlk = pb1.SQL_Select(user, g, idurzadzenia, Sql_ID, pole_ID);

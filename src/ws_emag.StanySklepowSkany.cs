@@ -168,7 +168,7 @@ namespace welrotix
             catch (Exception ee)
             {
                 pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:DodajScan:" + ee.ToString());
-                return "DodajScan-Błąd:"+ee.ToString();
+                return "DodajScan-Błąd:";
             }
         }
         [WebMethod]
@@ -204,7 +204,7 @@ namespace welrotix
             catch (Exception ee)
             {
                 pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:DodajScanADD:" + ee.ToString());
-                return "DodajScanADD-Błąd:" + ee.ToString();
+                return "DodajScanADD-Błąd:";
             }
         }
 
@@ -470,7 +470,7 @@ namespace welrotix
 
                     zapSQL = zapSQL + string.Format(" and t.id_grprod=isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{0}'),0)",
                      zmr.ReplaceAmrykany(grupa_prod).Replace("'", "''"));
-                    DateTime d = DateTime.ParseExact(DataYYYYMMDD, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+                    DateTime d = DateTime.ParseExact(DataYYYYMMDD, new[] { "yyyyMMdd", "yyyy-MM-dd" }, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None);
                     zapSQL = zapSQL + " and "
                    + zmr.Dat(user, g, idurzadzenia,d.Date, "DATA",
                                 d.Date);

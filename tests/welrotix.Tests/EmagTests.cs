@@ -95,6 +95,7 @@ namespace welrotix.Tests
                 insert into ZAPOTRZEBOWANIE_ZAMOWIENIA (prod_id, magazyn_id, sklep_id, id_grprod, data, ilosc, pojopakwania, iloscmag) values (1, 1, 1, 1, cast(getdate() as date), 5, 2, 3)");
             Assert.Equal("1", emag.Dodaj_DOK_konh_naz_skrot("Jan", Db.G("Jan"), "7", "DOK_PRS", "SKLEP1", "MAG1", "", "SKLEP1", "P2", "", "", "", "", ""));
             Assert.Equal("KAWA#5.000#2.000#3.000", emag.Zwroc_Dok_poz_OZ("Jan", Db.G("Jan"), "7", "DOK_PZ", "MAG1", "P2", "SKLEP1", System.DateTime.Today.ToString("yyyy-MM-dd")));
+            Assert.Equal("KAWA#5.000#2.000#3.000", emag.Zwroc_Dok_poz_OZ("Jan", Db.G("Jan"), "7", "DOK_PZ", "MAG1", "P2", "SKLEP1", System.DateTime.Today.ToString("yyyyMMdd")));
         }
 
         [Fact]
