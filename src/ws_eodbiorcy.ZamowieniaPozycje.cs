@@ -392,7 +392,7 @@ namespace welrotix
                 {
                     //pobranie id ddout
                    
-                    ZapytanieSQL = string.Format("SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc",NazwaTabeli(TablDST));
+                    ZapytanieSQL = string.Format("SELECT top 1 DDOUT_ID FROM {0} where id_sklepu=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{1}'),0) order by DDOUT_ID desc",NazwaTabeli(TablDST), zmr.ReplaceAmrykany(kon_naz_skrot));
                     string[] ZapytaniePola = new string[] { "DDOUT_ID" };
 
                     string[] Wynik = pb1.SQL_Select(user, g, idurzadzenia, ZapytanieSQL, ZapytaniePola);
@@ -562,7 +562,7 @@ namespace welrotix
                     {
                         //pobranie id ddout
 
-                        string ZapytanieSQL2 = string.Format("SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", NazwaTabeli(TablZWR));
+                        string ZapytanieSQL2 = string.Format("SELECT top 1 DDOUT_ID FROM {0} where FAKOUT_WYST='{1}' order by DDOUT_ID desc", NazwaTabeli(TablZWR), zmr.ReplaceAmrykany(user));
                         string[] ZapytaniePola = new string[] { "DDOUT_ID" };
                         string[] Wynik = pb1.SQL_Select(user, g, idurzadzenia, ZapytanieSQL2, ZapytaniePola);
                         try

@@ -991,7 +991,7 @@ namespace welrotix
                 pb1.dologuIU(user, g, idurzadzenia, "DODAJ_DOK_PAR2:" + _11_sql);
                 if (pb1.WykonajIIN_pusta(user, g, idurzadzenia, _11_sql).Equals("wykonano"))
                 {
-                    string sqlz = @"SELECT top 1 DDOUT_ID FROM [DOK_PAR] order by DDOUT_ID desc";
+                    string sqlz = @"SELECT top 1 DDOUT_ID FROM [DOK_PAR] where konh_id='" + zmr.ReplaceAmrykany(Kasa_id) + "' order by DDOUT_ID desc";
                     string[] k3 = { "DDOUT_ID" };
                     string[] ret = pb1.SQL_Select(user, g, idurzadzenia, sqlz, k3);
                     try

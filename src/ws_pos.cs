@@ -539,7 +539,7 @@ namespace welrotix
                 string result = pb1.WykonajIIN_pusta(user, g, idurzadzenia, x);
                 if (result.Equals("wykonano"))
                 {
-                    string sel = string.Format("SELECT top 1 DDOUT_ID FROM [DOK_PAR] order by DDOUT_ID desc");
+                    string sel = string.Format("SELECT top 1 DDOUT_ID FROM [DOK_PAR] where konh_id='{0}' order by DDOUT_ID desc", zmr.ReplaceAmrykany(id_kasy));
 
                     string[] fieldssel = new string[1];
                     fieldssel[0] = "DDOUT_ID";
