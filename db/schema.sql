@@ -189,7 +189,7 @@ CREATE TABLE [dbo].[DOK_ZAM_ZAWART] (
     [countt] int IDENTITY(1,1) PRIMARY KEY, [ZAM_ID] int, [PROD_ID] int,
     [ilosc1] decimal(19,6) DEFAULT 0, [ilosc2] decimal(19,6) DEFAULT 0, [ilosc3] decimal(19,6) DEFAULT 0, [ilosc4] decimal(19,6) DEFAULT 0,
     [ilosc5] decimal(19,6) DEFAULT 0, [ilosc6] decimal(19,6) DEFAULT 0, [ilosc7] decimal(19,6) DEFAULT 0, [ilosc8] decimal(19,6) DEFAULT 0, [ilosc9] decimal(19,6) DEFAULT 0,
-    [id_poz] int DEFAULT 0, [wyjazd] int DEFAULT 0, [ilosc_wds] decimal(19,6) DEFAULT 0, [zlogin_id] int DEFAULT 0, [zdata_operacji] datetime DEFAULT GETDATE()
+    [id_poz] int DEFAULT 0, [wyjazd] int DEFAULT 0, [ilosc_wds] decimal(19,6) DEFAULT 0, [zlogin_id] int DEFAULT 0, [zdata_operacji] datetime DEFAULT GETDATE(), [DDOUT_ID] int DEFAULT 0
 )
 GO
 -- routes and the drivers on them per day and run

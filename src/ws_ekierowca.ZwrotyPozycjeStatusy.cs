@@ -557,7 +557,7 @@ namespace welrotix
                                         and dz.konh_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot='{0}' and {1}),0)
                                         {2}
                                 ),0),3) as nvarchar),'.000000','') as ilosc
-                        from produkty as p where 1=1", zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, System.DateTime.Today, "D.DATA", System.DateTime.Today), grupaprod);
+                        from produkty as p where 1=1", zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, System.DateTime.Today, "dz.ddout_data_wyst", System.DateTime.Today), grupaprod);
 
 
 

@@ -390,17 +390,17 @@ namespace welrotix
                         p.prod_id
                         ,p.prod_naz_skrot
                         ,p.prod_nazwa_id
-                        isnull((select replace(cast(round((dzz.zddout_ilosc),3) as nvarchar),'.000000','') from " + TablZWR + @"_zawart as dzz inner join " + TablZWR + @" as dz on dzz.ddout_id=dz.ddout_id 
+                        ,replace(cast(round(isnull((select sum(dzz.zddout_ilosc) from " + TablZWR + @"_zawart as dzz inner join " + TablZWR + @" as dz on dzz.ddout_id=dz.ddout_id 
                                     where dzz.prod_id=p.prod_id 
                                         and dz.konh_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot='{0}' and {1}),0)
                                         {2}
                                 ),0)
-                        +isnull((select replace(cast(round((dzz.ilosc2),3) as nvarchar),'.000000','') from dok_zam_zawart as dzz inner join " + TablZWR + @" as dz on dzz.ddout_id=dz.ddout_id 
+                        +isnull((select sum(dzz.ilosc2) from dok_zam_zawart as dzz inner join " + TablZWR + @" as dz on dzz.ddout_id=dz.ddout_id 
                                     where dzz.prod_id=p.prod_id 
                                         and dz.konh_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot='{0}' and {1}),0)
                                         {2}
-                                ),0) as ilosc
-                        from produkty as p where 1=1", zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today, "D.DATA", DateTime.Today), varStringWhere);
+                                ),0),3) as nvarchar),'.000000','') as ilosc
+                        from produkty as p where 1=1", zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today, "dz.ddout_data_wyst", DateTime.Today), varStringWhere);
                 varStrSelect = varStrSelect + varStringWhere;
                 varStrSelect = varStrSelect + string.Format(@"
                         order by p.prod_naz_skrot", "");

@@ -345,17 +345,17 @@ namespace welrotix
                         "\r\n                        p.prod_id" +
                         "\r\n                        ,p.prod_naz_skrot" +
                         "\r\n                        ,p.prod_nazwa_id" +
-                        "\r\n                        isnull((select replace(cast(round((dzz.zddout_ilosc),3) as nvarchar),'.000000','') from "+NazwaTabeliSql(TablZWR + "_zawart")+" as dzz inner join "+NazwaTabeliSql(TablZWR)+" as dz on dzz.ddout_id=dz.ddout_id " +
+                        "\r\n                        ,replace(cast(round(isnull((select sum(dzz.zddout_ilosc) from "+NazwaTabeliSql(TablZWR + "_zawart")+" as dzz inner join "+NazwaTabeliSql(TablZWR)+" as dz on dzz.ddout_id=dz.ddout_id " +
                                     "\r\n                                    where dzz.prod_id=p.prod_id " +
                                     "\r\n                                        and dz.konh_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot='{0}' and {1}),0)" +
                                     "\r\n                                        {2}" +
                                 "\r\n                                ),0)" +
-                        "\r\n                        +isnull((select replace(cast(round((dzz.ilosc2),3) as nvarchar),'.000000','') from dok_zam_zawart as dzz inner join "+NazwaTabeliSql(TablZWR)+" as dz on dzz.ddout_id=dz.ddout_id " +
+                        "\r\n                        +isnull((select sum(dzz.ilosc2) from dok_zam_zawart as dzz inner join "+NazwaTabeliSql(TablZWR)+" as dz on dzz.ddout_id=dz.ddout_id " +
                                     "\r\n                                    where dzz.prod_id=p.prod_id " +
                                     "\r\n                                        and dz.konh_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot='{0}' and {1}),0)" +
                                     "\r\n                                        {2}" +
-                                "\r\n                                ),0) as ilosc" +
-                        "\r\n                        from produkty as p where 1=1", zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today, "D.DATA", DateTime.Today),zwarunek_id2);
+                                "\r\n                                ),0),3) as nvarchar),'.000000','') as ilosc" +
+                        "\r\n                        from produkty as p where 1=1", zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today, "dz.ddout_data_wyst", DateTime.Today),zwarunek_id2);
                 zapytaj_zamowienia_lock += zwarunek_id2;
                 zapytaj_zamowienia_lock += string.Format("\r\n                        order by p.prod_naz_skrot", new object[0]);
                 string[] Nazwypola = {
