@@ -64,14 +64,14 @@ namespace welrotix
                         d.zam_id,d.data FROM dok_zam as d  
                         where 
                             d.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
-                            and {1}                            
-                        order by d.data desc", zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, odDnia, @"D.DATA", doDnia));
+                            and {1}", zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, odDnia, @"D.DATA", doDnia));
                 string zrodlo = "eSklep." + user + "." + g + "'";
                 string tylkoZamowieniaUrzadzenia = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
                 if (tylkoZamowieniaUrzadzenia.Equals("1"))
                 {
                     q += " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(zrodlo) + "'";
                 }
+                q += " order by d.data desc";
                 string[] tabela = { "zam_id", "data" };
                 return pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, q, tabela, "#", "!@$!");
             }
@@ -91,14 +91,14 @@ namespace welrotix
                         d.zam_id,d.data FROM dok_zam as d  
                         where 
                             d.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
-                            and {1}                            
-                        order by d.data desc", zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(-250), @"D.DATA", DateTime.Today));
+                            and {1}", zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(-250), @"D.DATA", DateTime.Today));
                 string tylkoZamowieniaUrzadzenia = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
                 string zrodlo = "eSklep." + user + "." + g + "'";
                 if (tylkoZamowieniaUrzadzenia.Equals("1"))
                 {
                     q += " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(zrodlo) + "'";
                 }
+                q += " order by d.data desc";
                 string[] tabela = { "zam_id", "data" };
                 return pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, q, tabela, "#", "!@$!");
             }
@@ -117,6 +117,8 @@ namespace welrotix
                 pb1.dologuIU(user, g, idurzadzenia, "Zamowienia_Lista_pozycje_dta:oddnia:" + dzien);
                 DateTime odDnia = zmr.ToDateTimeMMDDYYYY(dzien, '/', ':', ',');
                 pb1.dologuIU(user, g, idurzadzenia, "Zamowienia_Lista_pozycje_dta:ODdnia:" + odDnia.ToString());
+                string zrodlo = "eSklep." + user + "." + g + "'";
+                string tylkoZamowieniaUrzadzenia = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
                 string q = string.Format(@"SELECT 
                         p.prod_id
                         ,0 as id_poz
@@ -125,30 +127,25 @@ namespace welrotix
                          from  [dok_zam] as dz inner join [dok_zam_zawart] as dzz on dz.zam_id=dzz.zam_id  
                          inner join kontrahenci as s on dz.konh_id = s.konh_id 
                          where s.[konh_naz_skrot] = '{0}'  and dzz.prod_id=p.prod_id
-                         and {2}) as ilosc1
+                         and {2}{3}) as ilosc1
                         ,(select replace(cast(round(sum(dzz.ilosc2),3) as nvarchar),'.000000','') 
                          from  [dok_zam] as dz inner join [dok_zam_zawart] as dzz on dz.zam_id=dzz.zam_id  
                          inner join kontrahenci as s on dz.konh_id = s.konh_id 
                          where s.[konh_naz_skrot] = '{0}'  and dzz.prod_id=p.prod_id
-                         and {2}) as ilosc2
+                         and {2}{3}) as ilosc2
                         ,'' as sys_op
                         ,(select top 1 TEKST1 
                          from  [dok_zam] as dz inner join [dok_zam_zawart] as dzz on dz.zam_id=dzz.zam_id  
                          inner join [dok_zam_komentarze] as dzk on dzk.zam_id=dzz.zam_id and dzk.prod_id=dzz.prod_id and dzk.id_Poz=dzz.id_Poz 
                          inner join kontrahenci as s on dz.konh_id = s.konh_id 
                          where s.[konh_naz_skrot] = '{0}'  and dzz.prod_id=p.prod_id
-                         and {2}) as opis
+                         and {2}{3}) as opis
                         from produkty as p where 
                         p.prod_on<> 0 
                         and p.ACT_mobile_sklep<> 0 
                         and {1}=0
-                        order by p.prod_numer_id", zmr.ReplaceAmrykany(sklep_skrot), zmi.CzyProdukujemyStrSW(user, g, idurzadzenia, odDnia, "p"), zmr.Dat(user, g, idurzadzenia, odDnia, @"Dz.DATA", odDnia));
-                string zrodlo = "eSklep." + user + "." + g + "'";
-                string tylkoZamowieniaUrzadzenia = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "psp1175");
-                if (tylkoZamowieniaUrzadzenia.Equals("1"))
-                {
-                    q += " and ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(zrodlo) + "'";
-                }
+                        order by p.prod_numer_id", zmr.ReplaceAmrykany(sklep_skrot), zmi.CzyProdukujemyStrSW(user, g, idurzadzenia, odDnia, "p"), zmr.Dat(user, g, idurzadzenia, odDnia, @"Dz.DATA", odDnia)
+                    , tylkoZamowieniaUrzadzenia.Equals("1") ? " and dz.ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(zrodlo) + "'" : "");
                 string[] tabela = { "prod_id", "id_poz", "prod_naz_skrot", "ilosc1", "ilosc2", "opis", "sys_op" };
                 return pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, q, tabela, "#", "!@$!");
             }
