@@ -161,40 +161,35 @@ namespace welrotix
                 else if (tryb.Equals("niewydane_0"))
                 {
                     zapytanie += string.Format(@"
-                      nie testowane and isnull((select sum(dzz.ilosc{1})
+                      and isnull((select sum(dzz.ilosc1+dzz.ilosc2+dzz.ilosc3+dzz.ilosc4+dzz.ilosc5+dzz.ilosc6+dzz.ilosc7+dzz.ilosc8)
                               from  [dok_zam] as dz inner join [dok_zam_zawart] as dzz on dz.zam_id=dzz.zam_id  
                               left join [dok_zam_kierowcy] as dzk on dz.zam_id=dzk.zam_id  
-                                  where dzk.kier_id{1}= t.ID_KierTr
+                                  where 1=1
                                     {4}
                                   ) ,0)<>
                       isnull((select sum(dzz." + polewydanie1 + @")
                                   from  [dok_dd] as dz inner join [dok_dd_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                  where dz.id_trasy=t.ID_KierTr
-                                    and dz.zmiany_nr='{1}' 
+                                  where 1=1
                                     {5}
                                       ) ,0)  
                       +isnull((select sum(dzz." + polewydanie1 + @")
                                   from  [dok_rw] as dz inner join [dok_rw_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                  where dz.id_trasy=t.ID_KierTr
-                                    and dz.zmiany_nr='{1}' 
+                                  where 1=1
                                     {5}
                                       ) ,0)
                       +isnull((select sum(dzz." + polewydanie1 + @")
                                   from  [dok_dar] as dz inner join [dok_dar_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                  where dz.id_trasy=t.ID_KierTr
-                                    and dz.zmiany_nr='{1}' 
+                                  where 1=1
                                     {5}
                                       ) ,0)
                       +isnull((select sum(dzz." + polewydanie1 + @")
                                   from  [dok_fwe] as dz inner join [dok_fwe_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                  where dz.id_trasy=t.ID_KierTr
-                                    and dz.zmiany_nr='{1}' 
+                                  where 1=1
                                     {5}
                                       ) ,0)
                       +isnull((select sum(dzz." + polewydanie1 + @")
                                   from  [dok_par] as dz inner join [dok_par_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                  where dz.id_trasy=t.ID_KierTr
-                                    and dz.zmiany_nr='{1}' 
+                                  where 1=1
                                     {5}
                                       ) ,0)
                       ", "", "", "", "", " and " + zmr.Dat(user, g, idurzadzenia, dzis.Date, "Dz.data", dzis.Date), " and " + zmr.Dat(user, g, idurzadzenia, dzis.Date, "Dz.ddout_data_wyst", dzis.Date));
@@ -372,40 +367,35 @@ namespace welrotix
                 else if (tryb.Equals("niewydane_0"))
                 {
                     zapytanie += string.Format(@"
-                      nie testowane and isnull((select sum(dzz.ilosc{1})
+                      and isnull((select sum(dzz.ilosc1+dzz.ilosc2+dzz.ilosc3+dzz.ilosc4+dzz.ilosc5+dzz.ilosc6+dzz.ilosc7+dzz.ilosc8)
                               from  [dok_zam] as dz inner join [dok_zam_zawart] as dzz on dz.zam_id=dzz.zam_id  
                               left join [dok_zam_kierowcy] as dzk on dz.zam_id=dzk.zam_id  
-                                  where dzk.kier_id{1}= t.ID_KierTr
+                                  where 1=1
                                     {4}
                                   ) ,0)<>
                       isnull((select sum(dzz." + polewydanie1 + @")
                                   from  [dok_dd] as dz inner join [dok_dd_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                  where dz.id_trasy=t.ID_KierTr
-                                    and dz.zmiany_nr='{1}' 
+                                  where 1=1
                                     {5}
                                       ) ,0)  
                       +isnull((select sum(dzz." + polewydanie1 + @")
                                   from  [dok_rw] as dz inner join [dok_rw_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                  where dz.id_trasy=t.ID_KierTr
-                                    and dz.zmiany_nr='{1}' 
+                                  where 1=1
                                     {5}
                                       ) ,0)
                       +isnull((select sum(dzz." + polewydanie1 + @")
                                   from  [dok_dar] as dz inner join [dok_dar_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                  where dz.id_trasy=t.ID_KierTr
-                                    and dz.zmiany_nr='{1}' 
+                                  where 1=1
                                     {5}
                                       ) ,0)
                       +isnull((select sum(dzz." + polewydanie1 + @")
                                   from  [dok_fwe] as dz inner join [dok_fwe_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                  where dz.id_trasy=t.ID_KierTr
-                                    and dz.zmiany_nr='{1}' 
+                                  where 1=1
                                     {5}
                                       ) ,0)
                       +isnull((select sum(dzz." + polewydanie1 + @")
                                   from  [dok_par] as dz inner join [dok_par_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                  where dz.id_trasy=t.ID_KierTr
-                                    and dz.zmiany_nr='{1}' 
+                                  where 1=1
                                     {5}
                                       ) ,0)
                       ", "", "", "", "", " and " + zmr.Dat(user, g, idurzadzenia, dziszam.Date, "Dz.data", dziszam.Date), " and " + zmr.Dat(user, g, idurzadzenia, dziszam.Date, "Dz.ddout_data_wyst", dziszam.Date));

@@ -189,40 +189,39 @@ namespace welrotix
                     else if (tryb.Equals("niewydane_0"))
                     {
                         where += @"
-                       nie testowane , " +
-                       @" and isnull((select sum(dzz.ilosc" + i.ToString() + @")
+                        and isnull((select sum(dzz.ilosc" + i.ToString() + @")
                                 from  [dok_zam] as dz inner join [dok_zam_zawart] as dzz on dz.zam_id=dzz.zam_id  
                                 left join [dok_zam_kierowcy] as dzk on dz.zam_id=dzk.zam_id  
-                                    where dzk.kier_id" + i.ToString() + @"= t.ID_KierTr
+                                    where 1=1
                                       and " + zmr.Dat(user, g, idurzadzenia, dt.Date, "Dz.data", dt.Date) + @"
                                     ) " + @" ,0)<>
                         isnull((select sum(dzz." + polewydanie1 + @")
                                     from  [dok_dd] as dz inner join [dok_dd_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                    where dz.id_trasy=t.ID_KierTr
+                                    where 1=1
                                       and dz.zmiany_nr='" + i.ToString() + @"' 
                                       and " + zmr.Dat(user, g, idurzadzenia, dt.Date, "Dz.ddout_data_wyst", dt.Date) + @"
                                         ) " + @" ,0)  
                         +isnull((select sum(dzz." + polewydanie1 + @")
                                     from  [dok_rw] as dz inner join [dok_rw_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                    where dz.id_trasy=t.ID_KierTr
+                                    where 1=1
                                       and dz.zmiany_nr='" + i.ToString() + @"' 
                                       and " + zmr.Dat(user, g, idurzadzenia, dt.Date, "Dz.ddout_data_wyst", dt.Date) + @"
                                         ) " + @" ,0)
                         +isnull((select sum(dzz." + polewydanie1 + @")
                                     from  [dok_dar] as dz inner join [dok_dar_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                    where dz.id_trasy=t.ID_KierTr
+                                    where 1=1
                                       and dz.zmiany_nr='" + i.ToString() + @"' 
                                       and " + zmr.Dat(user, g, idurzadzenia, dt.Date, "Dz.ddout_data_wyst", dt.Date) + @"
                                         ) " + @" ,0)
                         +isnull((select sum(dzz." + polewydanie1 + @")
                                     from  [dok_fwe] as dz inner join [dok_fwe_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                    where dz.id_trasy=t.ID_KierTr
+                                    where 1=1
                                       and dz.zmiany_nr='" + i.ToString() + @"' 
                                       and " + zmr.Dat(user, g, idurzadzenia, dt.Date, "Dz.ddout_data_wyst", dt.Date) + @"
                                         ) " + @" ,0)
                         +isnull((select sum(dzz." + polewydanie1 + @")
                                     from  [dok_par] as dz inner join [dok_par_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                    where dz.id_trasy=t.ID_KierTr
+                                    where 1=1
                                       and dz.zmiany_nr='" + i.ToString() + @"' 
                                       and " + zmr.Dat(user, g, idurzadzenia, dt.Date, "Dz.ddout_data_wyst", dt.Date) + @"
                                         ) " + @" ,0)
@@ -432,40 +431,39 @@ namespace welrotix
                     else if (tryb.Equals("niewydane_0"))
                     {
                         where += @"
-                       nie testowane , " +
-                       @" and isnull((select sum(dzz.ilosc" + i.ToString() + @")
+                        and isnull((select sum(dzz.ilosc" + i.ToString() + @")
                                 from  [dok_zam] as dz inner join [dok_zam_zawart] as dzz on dz.zam_id=dzz.zam_id  
                                 left join [dok_zam_kierowcy] as dzk on dz.zam_id=dzk.zam_id  
-                                    where dzk.kier_id" + i.ToString() + @"= t.ID_KierTr
+                                    where 1=1
                                       and " + zmr.Dat(user, g, idurzadzenia, dt.Date, "Dz.data", dt.Date) + @"
                                     ) " + @" ,0)<>
                         isnull((select sum(dzz." + polewydanie1 + @")
                                     from  [dok_dd] as dz inner join [dok_dd_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                    where dz.id_trasy=t.ID_KierTr
+                                    where 1=1
                                       and dz.zmiany_nr='" + i.ToString() + @"' 
                                       and " + zmr.Dat(user, g, idurzadzenia, dt.Date, "Dz.ddout_data_wyst", dt.Date) + @"
                                         ) " + @" ,0)  
                         +isnull((select sum(dzz." + polewydanie1 + @")
                                     from  [dok_rw] as dz inner join [dok_rw_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                    where dz.id_trasy=t.ID_KierTr
+                                    where 1=1
                                       and dz.zmiany_nr='" + i.ToString() + @"' 
                                       and " + zmr.Dat(user, g, idurzadzenia, dt.Date, "Dz.ddout_data_wyst", dt.Date) + @"
                                         ) " + @" ,0)
                         +isnull((select sum(dzz." + polewydanie1 + @")
                                     from  [dok_dar] as dz inner join [dok_dar_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                    where dz.id_trasy=t.ID_KierTr
+                                    where 1=1
                                       and dz.zmiany_nr='" + i.ToString() + @"' 
                                       and " + zmr.Dat(user, g, idurzadzenia, dt.Date, "Dz.ddout_data_wyst", dt.Date) + @"
                                         ) " + @" ,0)
                         +isnull((select sum(dzz." + polewydanie1 + @")
                                     from  [dok_fwe] as dz inner join [dok_fwe_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                    where dz.id_trasy=t.ID_KierTr
+                                    where 1=1
                                       and dz.zmiany_nr='" + i.ToString() + @"' 
                                       and " + zmr.Dat(user, g, idurzadzenia, dt.Date, "Dz.ddout_data_wyst", dt.Date) + @"
                                         ) " + @" ,0)
                         +isnull((select sum(dzz." + polewydanie1 + @")
                                     from  [dok_par] as dz inner join [dok_par_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                    where dz.id_trasy=t.ID_KierTr
+                                    where 1=1
                                       and dz.zmiany_nr='" + i.ToString() + @"' 
                                       and " + zmr.Dat(user, g, idurzadzenia, dt.Date, "Dz.ddout_data_wyst", dt.Date) + @"
                                         ) " + @" ,0)
