@@ -57,7 +57,7 @@ public partial class ws_ekierowca : System.Web.Services.WebService
             if (ddout_id.Equals("") || ddout_id.Equals("0"))
             {
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zwr:2a");
-                sNUMER_DOK_WIS_WHERE = " and substring(numer_dok_wis,1,1) = '" + pNUMER_DOK_WIS + "'";
+                sNUMER_DOK_WIS_WHERE = " and substring(numer_dok_wis,1," + pNUMER_DOK_WIS.Length + ") = '" + pNUMER_DOK_WIS + "'" + (pNUMER_DOK_WIS.Equals("Z") ? " and substring(numer_dok_wis,1,2) <> 'ZJ'" : "");
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zwr:2b");
             }
             else
@@ -145,7 +145,7 @@ public partial class ws_ekierowca : System.Web.Services.WebService
                 string q11 = "";
                 for (int q0 = 0; q0 < 10; q0++)
                 {
-                    string querry11 = string.Format(@"SELECT top 1 DDOUT_ID FROM [{0}] order by DDOUT_ID desc", NazwaTabeli(TablZWR));
+                    string querry11 = string.Format(@"SELECT top 1 DDOUT_ID FROM [{0}] where FAKOUT_WYST='{1}' order by DDOUT_ID desc", NazwaTabeli(TablZWR), zmr.ReplaceAmrykany(user));
 
                     string[] sqldane11 = new string[] { "DDOUT_ID" }; string[] sqldaneout11 = pb1.SQL_Select(user, g, idurzadzenia, querry11, sqldane11);
                     try

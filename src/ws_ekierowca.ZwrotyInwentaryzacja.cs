@@ -43,7 +43,7 @@ namespace welrotix
                 }
                 if (nrdok_recznie.Equals("") || nrdok_recznie.Equals("0"))
                 {
-                    Serie = " and substring(numer_dok_wis,1,1) = '" + numerdookumentu + "'";
+                    Serie = " and substring(numer_dok_wis,1,1) = '" + numerdookumentu + "'" + (numerdookumentu.Equals("Z") ? " and substring(numer_dok_wis,1,2) <> 'ZJ'" : "");
                 }
                 else
                 {

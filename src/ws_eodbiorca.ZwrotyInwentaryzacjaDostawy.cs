@@ -43,7 +43,7 @@ namespace welrotix
                 if (ddout_id.Equals("") || ddout_id.Equals("0"))
                 {
                     pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zwr:2a");
-                    bkn2 = " and substring(numer_dok_wis,1,1) = '" + bkn + "'";
+                    bkn2 = " and substring(numer_dok_wis,1,1) = '" + bkn + "'" + (bkn.Equals("Z") ? " and substring(numer_dok_wis,1,2) <> 'ZJ'" : "");
                     pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zwr:2b");
                 }
                 else
@@ -133,7 +133,7 @@ namespace welrotix
                     string ddout_idz = "";
                     for (int ik = 0; ik < 10; ik++)
                     {
-                        string komenda3 = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", Tablica);
+                        string komenda3 = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} where FAKOUT_WYST='{1}' order by DDOUT_ID desc", Tablica, zmr.ReplaceAmrykany(user));
                         string[] wartosc2 = { "DDOUT_ID" };
                         string[] zwrdok2 = pb1.SQL_Select(user, g, idurzadzenia, komenda3, wartosc2);
                         try
@@ -622,7 +622,7 @@ namespace welrotix
 
                 if (wynik.Equals("wykonano"))
                 {
-                    string komenda3 = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", Tablica);
+                    string komenda3 = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} where FAKOUT_WYST='{1}' order by DDOUT_ID desc", Tablica, zmr.ReplaceAmrykany(user));
                     string[] wartosc2 = { "DDOUT_ID" };
                     string[] zwrdok2 = pb1.SQL_Select(user, g, idurzadzenia, komenda3, wartosc2);
                     try

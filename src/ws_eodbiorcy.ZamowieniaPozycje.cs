@@ -471,7 +471,7 @@ namespace welrotix
                 if (ddout_id.Equals("") || ddout_id.Equals("0"))
                 {
                     pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zwr:2a");
-                    numer_dok_wis_war = " and substring(numer_dok_wis,1,1) = '" + id_numer_dok+"'";
+                    numer_dok_wis_war = " and substring(numer_dok_wis,1," + id_numer_dok.Length + ") = '" + id_numer_dok + "'" + (id_numer_dok.Equals("Z") ? " and substring(numer_dok_wis,1,2) <> 'ZJ'" : "");
                     pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zwr:2b");
                 }
                 else

@@ -487,7 +487,7 @@ namespace welrotix
                 if ((ddout_id.Equals("")) | ddout_id .Equals( "0") )
                 {
                     pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zwr:2a");
-                    numer_dok_wis_war = " and substring(numer_dok_wis,1,1) = '" + sql_rodzdok + "'";
+                    numer_dok_wis_war = " and substring(numer_dok_wis,1," + sql_rodzdok.Length + ") = '" + sql_rodzdok + "'" + (sql_rodzdok.Equals("Z") ? " and substring(numer_dok_wis,1,2) <> 'ZJ'" : "");
                     pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zwr:2b");
                 }
                 else
@@ -583,8 +583,8 @@ namespace welrotix
                     for (int pp = 0; pp < 10; pp++)
                     {
                         string sql2 = string.Format(
-                            @"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc"
-                        , NazwaTabeli(TablZWR));
+                            @"SELECT top 1 DDOUT_ID FROM {0} where FAKOUT_WYST='{1}' order by DDOUT_ID desc"
+                        , NazwaTabeli(TablZWR), zmr.ReplaceAmrykany(user));
                         string[] dane2 = new[]
     {
             "DDOUT_ID"
