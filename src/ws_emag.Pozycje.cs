@@ -33,6 +33,7 @@ namespace welrotix
             {
                 return "Błąd";
             }
+            if (IDPARTI == null) { IDPARTI = ""; }
 
 
             string Prod_id = "-1";

@@ -19,8 +19,8 @@ namespace welrotix
                 if (pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_stan_dla_partie_dla_produktyAL"))
                 {
                     string SQLcommand = string.Format(@"Select replace(CAST(sum(SM.ILOSC_RAZEM)  AS decimal(19,3)),'.','.') as Ilosc FROM [STANY_MAGAZYNOWE] as SM inner join S_magazyny as m on sm.MAGAZYN_ID = m.mag_id inner join produkty as p on sm.prod_id=p.prod_id 
-                            WHERE m.[nazwa] = '{0}' and p." + pb1.Pskr() + "='{1}' and sm.id_parti='{2}'",
-                    zmr.ReplaceAmrykany(mag).Replace("'", "''"), zmr.ReplaceAmrykany(naz_skrot).Replace("'", "''"), zmr.ReplaceAmrykany(id_parti).Replace("'", "''"));
+                            WHERE m.[nazwa] = '{0}' and p." + pb1.Pskr() + "='{1}' and sm.id_parti='{2}' and sm.ALOKACJA_ID='{3}'",
+                    zmr.ReplaceAmrykany(mag).Replace("'", "''"), zmr.ReplaceAmrykany(naz_skrot).Replace("'", "''"), zmr.ReplaceAmrykany(id_parti).Replace("'", "''"), zmr.ReplaceAmrykany(id_alokacja).Replace("'", "''"));
                     if (!grupa_prod.Equals(""))
                     {
                         SQLcommand = SQLcommand + string.Format(" and sm.id_grprod=isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{0}'),0)", zmr.ReplaceAmrykany(grupa_prod).Replace("'", "''"));
@@ -52,8 +52,8 @@ namespace welrotix
                 if (pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_stan_dla_partie_dla_produktyAL"))
                 {
                     string SQLcommand = string.Format(@"Select replace(CAST(sum(SM.ILOSC_RAZEM)  AS decimal(19,3)),'.','.') as Ilosc FROM [STANY_MAGAZYNOWE] as SM inner join S_magazyny as m on sm.MAGAZYN_ID = m.mag_id inner join produkty as p on sm.prod_id=p.prod_id 
-                            WHERE m.[nazwa] = '{0}' and p." + pb1.Pskr() + "='{1}' and sm.id_parti='{2}'",
-                   zmr.ReplaceAmrykany(mag).Replace("'", "''"), zmr.ReplaceAmrykany(naz_skrot).Replace("'", "''"), zmr.ReplaceAmrykany(id_parti).Replace("'", "''"));
+                            WHERE m.[nazwa] = '{0}' and p." + pb1.Pskr() + "='{1}' and sm.id_parti='{2}' and sm.ALOKACJA_ID='{3}'",
+                   zmr.ReplaceAmrykany(mag).Replace("'", "''"), zmr.ReplaceAmrykany(naz_skrot).Replace("'", "''"), zmr.ReplaceAmrykany(id_parti).Replace("'", "''"), zmr.ReplaceAmrykany(id_alokacja).Replace("'", "''"));
                     string[] kolumny = { "Ilosc" };
                     return pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, SQLcommand, kolumny);
                 }

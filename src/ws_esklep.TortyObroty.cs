@@ -323,7 +323,7 @@ namespace welrotix
                       where d.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                       {1}
                       union all
-                      Select substring(convert(nvarchar,ddout_data_wyst,120),1,10) as dzienYYYYMMDDk ,'PW' as typ,(ddout_wart_n+ddout_wart_vat) as wartosc
+                      Select substring(convert(nvarchar,ddout_data_wyst,120),1,10) as dzienYYYYMMDDk ,'PAR' as typ,(ddout_wart_n+ddout_wart_vat) as wartosc
                       from  [dok_par] as d
                       where d.id_sklepu=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                       {1}
