@@ -656,8 +656,8 @@ namespace welrotix
                 {
                    
                     //pobranie nr ostatniego dokumentu
-                    string sql2 = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc"
-                    , NazwaSql(Tablica)
+                    string sql2 = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} where id_sklepu=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{1}'),0) order by DDOUT_ID desc"
+                    , NazwaSql(Tablica), zmr.ReplaceAmrykany(kon_naz_skrot)
                     );
                     string[] a2 = { "DDOUT_ID" };
                     var r2 = pb1.SQL_Select(user, g, idurzadzenia, sql2, a2);

@@ -311,7 +311,7 @@ namespace welrotix
                 string odp = pb1.WykonajIIN_pusta(user, g, idurzadzenia, ssss);
                 if (odp.Equals("wykonano"))
                 {
-                    string ss1 = string.Format("SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", Tablica);
+                    string ss1 = string.Format("SELECT top 1 DDOUT_ID FROM {0} where FAKOUT_WYST='{1}' order by DDOUT_ID desc", Tablica, zmr.ReplaceAmrykany(user));
                     string[] zz1 = { "DDOUT_ID" };
                     string[] s1 = pb1.SQL_Select(user, g, idurzadzenia, ss1, zz1);
                     try
@@ -909,7 +909,7 @@ namespace welrotix
                 string odp = pb1.WykonajIIN_pusta(user, g, idurzadzenia, ssss);
                 if (odp.Equals("wykonano"))
                 {
-                    string ss1 = string.Format("SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", Tablica);
+                    string ss1 = string.Format("SELECT top 1 DDOUT_ID FROM {0} where FAKOUT_WYST='{1}' order by DDOUT_ID desc", Tablica, zmr.ReplaceAmrykany(user));
                     string[] zz1 = { "DDOUT_ID" };
                     string[] s1 = pb1.SQL_Select(user, g, idurzadzenia, ss1, zz1);
                     try

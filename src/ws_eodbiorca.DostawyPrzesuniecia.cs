@@ -536,7 +536,7 @@ namespace welrotix
                 if (Wynik_.Equals("wykonano"))
                 {
                     //pobranie tego co sie wygenerowało
-                    string SQL = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", Tablica);
+                    string SQL = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} where FAKOUT_WYST='{1}' order by DDOUT_ID desc", Tablica, zmr.ReplaceAmrykany(user));
                     string[] nazwy = { "DDOUT_ID" };
                     string[] dane = pb1.SQL_Select(user, g, idurzadzenia, SQL, nazwy);
                     try

@@ -549,7 +549,7 @@ namespace welrotix
                 string ze = pb1.WykonajIIN_pusta(user, g, idurzadzenia, dst);
                 if (ze.Equals("wykonano"))
                 {
-                    wyn = String.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", NazwaTabeli(Tablica));
+                    wyn = String.Format(@"SELECT top 1 DDOUT_ID FROM {0} where id_sklepu=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{1}'),0) order by DDOUT_ID desc", NazwaTabeli(Tablica), zmr.ReplaceAmrykany(kon_naz_skrot));
                     string[] fields2 = { "DDOUT_ID" };
                     string[] jest2 = pb1.SQL_Select(user, g, idurzadzenia, wyn, fields2);
                     try

@@ -326,7 +326,7 @@ namespace welrotix
                 if (wykoniznum.Equals("wykonano"))
                 {
                     //Pobieram ostatni dokument
-                    string sql4b = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", TablDST);
+                    string sql4b = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} where FAKOUT_WYST='{1}' order by DDOUT_ID desc", TablDST, zmr.ReplaceAmrykany(user));
                     string[] parametr4b = { "DDOUT_ID" };
                     string[] wynik4b = pb1.SQL_Select(user, g, idurzadzenia, sql4b, parametr4b);
                     try

@@ -310,7 +310,7 @@ namespace welrotix
                     string wynikNaglowka = pb1.WykonajIIN(user, g, idurzadzenia, sqlNaglowka);
                     if (wynikNaglowka.Equals("wykonano"))
                     {
-                        string sql1 = string.Format("SELECT top 1 DDOUT_ID FROM [{0}] order by DDOUT_ID desc", NazwaTabeliSqlBezNawiasow(TablDST));
+                        string sql1 = string.Format("SELECT top 1 DDOUT_ID FROM [{0}] where FAKOUT_WYST='{1}' order by DDOUT_ID desc", NazwaTabeliSqlBezNawiasow(TablDST), zmr.ReplaceAmrykany(user));
 
                         string[] rezultat1 = { "DDOUT_ID" };
 

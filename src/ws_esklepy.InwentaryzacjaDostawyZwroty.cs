@@ -391,7 +391,7 @@ namespace welrotix
                 if (ss.Equals("wykonano"))
                 {
 
-                    string sql2 = string.Format(@"SELECT top 1 DDOUT_ID FROM [{0}] order by DDOUT_ID desc", Tablica);
+                    string sql2 = string.Format(@"SELECT top 1 DDOUT_ID FROM [{0}] where FAKOUT_WYST='{1}' order by DDOUT_ID desc", Tablica, zmr.ReplaceAmrykany(user));
                     string[] names2 = new string[1] { "DDOUT_ID" };
                     string[] wynik2 = pb1.SQL_Select(user, g, idurzadzenia, sql2, names2);
 

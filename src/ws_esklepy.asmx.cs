@@ -386,8 +386,8 @@ namespace welrotix
                 string wyn4 = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sqlu);
                 if (wyn4.Equals("wykonano"))
                 {
-                    sqlt = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc"
-                        , SqlNazwaTabeli(Tablica));
+                    sqlt = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} where id_sklepu=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{1}'),0) order by DDOUT_ID desc"
+                        , SqlNazwaTabeli(Tablica), zmr.ReplaceAmrykany(kon_naz_skrot));
                     string[] sqla2 = { "DDOUT_ID" };
                     string[] sqlb2 = pb1.SQL_Select(user, g, idurzadzenia, sqlt, sqla2);
                     try
@@ -519,8 +519,8 @@ namespace welrotix
                     string wyn5 = "";
                     for (int z5=0;z5<10;z5++)
                     {
-                        sqlt = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc"
-                            , SqlNazwaTabeli(Tablica));
+                        sqlt = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} where FAKOUT_WYST='{1}' order by DDOUT_ID desc"
+                            , SqlNazwaTabeli(Tablica), zmr.ReplaceAmrykany(user));
                         string[] sqla2 = { "DDOUT_ID" };
                         string[] sqlb2 = pb1.SQL_Select(user, g, idurzadzenia, sqlt, sqla2);
                         try
