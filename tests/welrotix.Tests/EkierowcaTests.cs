@@ -103,9 +103,14 @@ namespace welrotix.Tests
             Assert.Equal(zwr, kier.mk_Dodaj_zwr("Jan", Db.G("Jan"), "7", "DOK_DZ", "SKLEP1", "MAG1", "SKLEP1", "P2", "", ""));
             Assert.Equal("mk_Dodaj_zwr_pozycje:1", kier.mk_Dodaj_zwr_pozycje_pid("Jan", Db.G("Jan"), "7", "DOK_DD", "DOK_DZ", zwr, "2", "1", "", ""));
             Assert.Equal("1#KAWA#2.0000#Kawa#-2.0000#!@$!2#ZUPA#1.0000#Zupa#-1.0000#!@$!", kier.mk_Zwroty_Lista_pozycje("Jan", Db.G("Jan"), "7", "SKLEP1", "P2", "0", ""));
+            Assert.StartsWith("1#KAWA#Kawa#2#!@$!", kier.mk_Zwroty_Lista_pozycje2("Jan", Db.G("Jan"), "7", "SKLEP1", "P2"));
             Db.Exec("truncate table DOK_DZ");
             Assert.Equal("1", kier.mk_Dodaj_zwr("Jan", Db.G("Jan"), "7", "DOK_DZ", "SKLEP1", "MAG1", "SKLEP1", "P2", "", ""));
             Assert.Equal(new[] { "1", "1", "Z", "29" }, Db.Wiersz("select magazyn_id, id_grprod, numer_dok_wis, rodzdok from DOK_DZ", "magazyn_id", "id_grprod", "numer_dok_wis", "rodzdok"));
+            Db.Exec("truncate table DOK_DZ");
+            Assert.Equal("1", kier.mk_Dodaj_zwr("Jan", Db.G("Jan"), "7", "DOK_DZ", "SKLEP1", "MAG1", "SKLEP1", "P2", "", "ZWROT JAKOŚCIOWY WYBRAKÓW"));
+            Assert.Equal("1", kier.mk_Dodaj_zwr("Jan", Db.G("Jan"), "7", "DOK_DZ", "SKLEP1", "MAG1", "SKLEP1", "P2", "", "ZWROT JAKOŚCIOWY WYBRAKÓW"));
+            Assert.Equal("2", kier.mk_Dodaj_zwr("Jan", Db.G("Jan"), "7", "DOK_DZ", "SKLEP1", "MAG1", "SKLEP1", "P2", "", "ZWROTY KOD-ILOŚĆ"));
         }
 
         [Fact]

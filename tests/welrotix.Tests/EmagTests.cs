@@ -42,6 +42,8 @@ namespace welrotix.Tests
             emag.Dodaj_Pozycje_naz_skrot("Jan", Db.G("Jan"), "7", "DOK_PZ", dok, "KAWA", "1", "P3", "2", "", "", "", "1");
             Assert.Equal("KAWA ~~ 5.000 ~~  ~~  ~~ 590001", emag.StanyMagazynu("Jan", Db.G("Jan"), "7", "MAG1", ""));
             Assert.Equal("4.000", emag.Wypisz_stan_dla_partie_dla_produkty("Jan", Db.G("Jan"), "7", "MAG1", "KAWA", "1"));
+            Db.Exec("insert into S_ALOKACJE (magazyn_id, magaz) values (1, 'A'); insert into STANY_MAGAZYNOWE (prod_id, id_grprod, id_sklepu, magazyn_id, alokacja_id, id_parti, ilosc_razem) values (1, 1, 0, 1, 1, 1, 2)");
+            Assert.Equal("2.000", emag.Wypisz_stan_dla_partie_dla_produktyAL("Jan", Db.G("Jan"), "7", "MAG1", "KAWA", "1", "1"));
             Assert.Equal("!pusta!", emag.StanyMagazynu("Jan", Db.G("Jan"), "7", "MAG2", ""));
         }
 
@@ -77,6 +79,7 @@ namespace welrotix.Tests
                 Db.Wiersz("select * from DOK_MMZ_ZAWART order by id_poz, tryb_kor", "zean_wybrany", "tryb_kor", "zddout_ilosc", "ilosc_na_magazyn"));
             Assert.Equal("wykonano", emag.Dodaj_Pozycje_naz_skrot("Jan", Db.G("Jan"), "7", "DOK_REI", "1", "KAWA", "4", "P7", "2.5", "", "", "", "4"));
             Assert.Equal("10.00", Db.Wiersz("select wartoscpo from DOK_REI", "wartoscpo")[0]);
+            Assert.Equal("wykonano", emag.Dodaj_PZ_PozycjeEAN("Jan", Db.G("Jan"), "7", "DOK_MMZ", "1", "590001", "2", "", "", "", "", "", null));
         }
 
         [Fact]

@@ -25,6 +25,13 @@ namespace welrotix.Tests
             Assert.Equal("1#1#KAWA Kawa#3#0###!@$!", esklep.Zamowienia_Lista_pozycje("Jan", Db.G("Jan"), "7", "SKLEP1", zam));
             Db.Exec("update KONTRAHENCI set lcen_nazwa_id = 'DETAL' where konh_id = 1");
             Assert.StartsWith("1#KAWA#3.000000#0.000000#", esklep.mk_Zamowienia_Lista_pozycje("Jan", Db.G("Jan"), "7", "SKLEP1", "P2", "1", "", "", "1", "", ""));
+            Db.Exec("insert into SETUP (nazwa, wartosc, user_id) values ('psp1175', '1', 0)");
+            string jutro = DateTime.Today.AddDays(1).ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+            Assert.StartsWith(zam + "#", esklep.Zamowienia_Lista_Dta("Jan", Db.G("Jan"), "7", "SKLEP1", jutro, jutro));
+            Assert.Equal("!pusta!", esklep.Zamowienia_Lista_Dta("Jan", Db.G("Jan", "8"), "8", "SKLEP1", jutro, jutro));
+            Assert.Equal("!pusta!", esklep.Zamowienia_Lista("Jan", Db.G("Jan"), "7", "SKLEP1"));
+            Assert.StartsWith("1#0#KAWA Kawa#3#", esklep.Zamowienia_Lista_pozycje_dta("Jan", Db.G("Jan"), "7", "SKLEP1", jutro));
+            Assert.StartsWith("1#0#KAWA Kawa####", esklep.Zamowienia_Lista_pozycje_dta("Jan", Db.G("Jan", "8"), "8", "SKLEP1", jutro));
         }
 
         [Fact]
@@ -77,6 +84,7 @@ namespace welrotix.Tests
             string zwr = esklep.mk_Dodaj_zwr("Jan", Db.G("Jan"), "7", "DOK_DZ", "SKLEP1", "MAG1", "SKLEP1", "P2", "", "");
             Assert.Equal("mk_Dodaj_zwr_pozycje:1", esklep.mk_Dodaj_zwr_pozycje("Jan", Db.G("Jan"), "7", "DOK_DD", "DOK_DZ", zwr, "KAWA", "2", "", ""));
             Assert.Equal("1#KAWA#2.0000#Kawa#-2.0000#!@$!", esklep.mk_Zwroty_Lista_pozycje("Jan", Db.G("Jan"), "7", "SKLEP1", "P2", "0", "", "DOK_DD", "DOK_DZ", ""));
+            Assert.StartsWith("1#KAWA#Kawa#2#!@$!", esklep.mk_Zwroty_Lista_pozycje2("Jan", Db.G("Jan"), "7", "SKLEP1", "P2", "DOK_DZ"));
         }
 
         [Fact]
@@ -166,7 +174,7 @@ namespace welrotix.Tests
                 esklep.Zamowienia_Torty_Lista_pozycje_opisowo("Jan", Db.G("Jan"), "7", "SKLEP1", zam, "1", "1", "ZUPA"));
             Db.Exec("insert into DOK_PAR (ddout_data_wyst, konh_id, id_sklepu, ddout_wart_n, ddout_wart_vat) values (getdate(), 1, 1, 10, 2.3)");
             string dzis = DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
-            Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd") + "#PW#12.30#!@$!", esklep.ZEST_OBROTY("Jan", Db.G("Jan"), "7", "SKLEP1", dzis, dzis));
+            Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd") + "#PAR#12.30#!@$!", esklep.ZEST_OBROTY("Jan", Db.G("Jan"), "7", "SKLEP1", dzis, dzis));
         }
     }
 }

@@ -99,6 +99,10 @@ namespace welrotix.Tests
             Assert.Equal("WYDANIE##", wydawka.Wypisz_rodzaje_dokumentow("Ala", Db.G("Ala"), "7", ""));
             Assert.Equal("1#2#3#4#5#6#7#8", wydawka.Wypisz_Kursy("Ala", Db.G("Ala"), "7", Dzis, "całość"));
             Assert.Equal("1#", wydawka.Wypisz_Kursy("Ala", Db.G("Ala"), "7", Dzis, "dopisywania"));
+            Assert.Equal("1#", wydawka.Wypisz_Kursy("Ala", Db.G("Ala"), "7", Dzis, "niewydane_0"));
+            Assert.Equal(Dzis, wydawka.Wypisz_Dzien_mpp("Ala", Db.G("Ala"), "7", "niewydane_0"));
+            Db.Exec("insert into DOK_DD (zmiany_nr, ddout_data_wyst) values ('1', getdate()); insert into DOK_DD_ZAWART (ddout_id, prod_id, ilosc_zwazonaszt) values (1, 1, 7)");
+            Assert.Equal("!pusta!", wydawka.Wypisz_Kursy("Ala", Db.G("Ala"), "7", Dzis, "niewydane_0"));
             string dzienZam = (DateTime.Now.Hour >= 12 ? DateTime.Today.AddDays(1) : DateTime.Today).ToString("yyyy-MM-dd");
             Assert.Equal(dzienZam, wydawka.Wypisz_Dzien("Ala", Db.G("Ala"), "7", "bezzam"));
             Assert.Equal("Niezależnie od tras", wydawka.Wypisz_trasy_nazwa("Ala", Db.G("Ala"), "7", "1", Dzis, ""));
