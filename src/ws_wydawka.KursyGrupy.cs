@@ -185,7 +185,7 @@ namespace welrotix
                                         ) " + @" ,0)
                         ";
                     }
-                    // selected_trasa
+                    // tylko niewydane ilościowo
                     else if (tryb.Equals("niewydane_0"))
                     {
                         where += @"
@@ -427,7 +427,7 @@ namespace welrotix
                                         ) " + @" ,0)
                         ";
                     }
-                    // selected_trasa
+                    // tylko niewydane ilościowo
                     else if (tryb.Equals("niewydane_0"))
                     {
                         where += @"
