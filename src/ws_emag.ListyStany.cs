@@ -563,7 +563,7 @@ namespace welrotix
                 var df = new string[] { "Iloscop" };
                 try
                 {
-                    IloscProduktu = pb1.SQL_Select(user, g, idurzadzenia, sql, df)[0];
+                    IloscProduktu = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, sql, df);
                     return IloscProduktu;
                 }
                 catch
@@ -599,7 +599,7 @@ namespace welrotix
                 var df = new string[] { "Iloscop" };
                 try
                 {
-                    IloscProduktu = pb1.SQL_Select(user, g, idurzadzenia, sql, df)[0];
+                    IloscProduktu = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, sql, df);
                     return IloscProduktu;
                 }
                 catch
@@ -638,7 +638,7 @@ namespace welrotix
                 var df = new string[] { "Iloscop" };
                 try
                 {
-                    IloscProduktu = pb1.SQL_Select(user, g, idurzadzenia, sql, df)[0];
+                    IloscProduktu = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, sql, df);
                     return IloscProduktu;
                 }
                 catch

@@ -157,7 +157,7 @@ namespace welrotix
 
 
                         Prod_id = wynik_prod_id0[0].Replace(",", ".");
-
+                        IDPARTI = "0";
                         if (Partia != "")
                         {
                             #region Partia
@@ -180,12 +180,12 @@ namespace welrotix
                                 if (Termin.Equals("") || Termin.Equals("0"))
                                 {
                                     Zapytanie_pz_zawart = string.Format(@"Insert into [S_partie](Numer_parti,Prod_id,KODEan,POJEMNOSC_OPAKOWNIA,Konh_id)
-                              Values('{0}','{1}'      ,'{3}','{4}',isnull((SELECT top 1 dok_pz.KONH_ID FROM [{5}] WHERE dok_pz.ddout_id={6}), 0))", zmr.ReplaceAmrykany(Partia), zmr.ReplaceAmrykany(Prod_id), zmr.ReplaceAmrykany(Termin), zmr.ReplaceAmrykany(Ean), 1, zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ZwrotId));
+                              Values('{0}','{1}'      ,'{3}','{4}',isnull((SELECT top 1 dok_pz.KONH_ID FROM [{5}] as dok_pz WHERE dok_pz.ddout_id={6}), 0))", zmr.ReplaceAmrykany(Partia), zmr.ReplaceAmrykany(Prod_id), zmr.ReplaceAmrykany(Termin), zmr.ReplaceAmrykany(Ean), 1, zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ZwrotId));
                                 }
                                 else
                                 {
                                     Zapytanie_pz_zawart = string.Format(@"Insert into [S_partie](Numer_parti,Prod_id,Termin_waznosci,KODEan,POJEMNOSC_OPAKOWNIA,Konh_id)
-                              Values('{0}','{1}','{2}','{3}','{4}',isnull((SELECT top 1 dok_pz.KONH_ID FROM [{5}] WHERE dok_pz.ddout_id={6}), 0))", zmr.ReplaceAmrykany(Partia), zmr.ReplaceAmrykany(Prod_id), zmr.ReplaceAmrykany(Termin), zmr.ReplaceAmrykany(Ean), 1, zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ZwrotId));
+                              Values('{0}','{1}','{2}','{3}','{4}',isnull((SELECT top 1 dok_pz.KONH_ID FROM [{5}] as dok_pz WHERE dok_pz.ddout_id={6}), 0))", zmr.ReplaceAmrykany(Partia), zmr.ReplaceAmrykany(Prod_id), zmr.ReplaceAmrykany(Termin), zmr.ReplaceAmrykany(Ean), 1, zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ZwrotId));
 
                                 }
                                 pb1.WykonajIIN(user, g, idurzadzenia, Zapytanie_pz_zawart);

@@ -83,6 +83,17 @@ namespace welrotix.Tests
         }
 
         [Fact]
+        public void Purchase_line_by_an_in_house_code_makes_its_batch_or_goes_without_one()
+        {
+            Db.Exec(@"truncate table DOK_ZAK; truncate table DOK_ZAK_ZAWART; update PRODUKTY set prod_kod_ean = '200003' where prod_id = 3;
+                insert into DOK_ZAK (ddout_data_wyst, konh_id, magazyn_id) values (getdate(), 1, 1)");
+            Assert.Equal("wykonano", emag.Dodaj_PZ_PozycjeEAN("Jan", Db.G("Jan"), "7", "DOK_ZAK", "1", "200003", "2", "B7", "1", "", "", "", ""));
+            Assert.Equal(new[] { "B7", "1" }, Db.Wiersz("select numer_parti, konh_id from S_PARTIE", "numer_parti", "konh_id"));
+            Assert.Equal("wykonano", emag.Dodaj_PZ_PozycjeEAN("Jan", Db.G("Jan"), "7", "DOK_ZAK", "1", "200003", "3", "", "1", "", "", "", ""));
+            Assert.Equal(new[] { "1", "0" }, Db.Wiersz("select zid_parti from DOK_ZAK_ZAWART order by ilosc_na_magazyn", "zid_parti"));
+        }
+
+        [Fact]
         public void Line_split_over_storage_places_stores_its_parts()
         {
             string dok = emag.Dodaj_DOK_konh_naz_skrot("Jan", Db.G("Jan"), "7", "DOK_PZ", "SKLEP1", "MAG1", "", "SKLEP1", "P2", "", "", "", "", "");
@@ -146,8 +157,9 @@ namespace welrotix.Tests
             Assert.Equal("KAWA~~~~~~~~", emag.Wypisz_Surowce_skrot_na_zpf2("Jan", Db.G("Jan"), "7", "1", "1", ""));
             Assert.Equal("KAWA#10.0000####!@$!", emag.Wypisz_Surowce_skrot_na_zpf("Jan", Db.G("Jan"), "7", "1", "1", ""));
 
-            Db.Exec("insert into STANY_MAGAZYNOWE (prod_id, id_grprod, id_sklepu, magazyn_id, ilosc_razem) values (1, 0, 2, 0, 4), (1, 0, 2, 0, 1)");
-            Assert.Equal("KASA1 5.000", emag.StanMagazynuProduktdlaSklepow("Jan", Db.G("Jan"), "7", "KAWA"));
+            Db.Exec("insert into STANY_MAGAZYNOWE (prod_id, id_grprod, id_sklepu, magazyn_id, ilosc_razem) values (1, 0, 2, 0, 4), (1, 0, 2, 0, 1), (1, 0, 1, 0, 2), (2, 0, 2, 0, 3)");
+            Assert.Equal("KASA1 5.000#SKLEP1 2.000", emag.StanMagazynuProduktdlaSklepow("Jan", Db.G("Jan"), "7", "KAWA"));
+            Assert.Equal("KAWA 5.000 ~~  ~~  ~~ #ZUPA 3.000 ~~  ~~  ~~ ", emag.StanMagazynuSklepu("Jan", Db.G("Jan"), "7", "KASA1"));
         }
     }
 }
