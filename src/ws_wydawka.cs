@@ -57,6 +57,10 @@ namespace welrotix
                 string retdp = zmm.wew_Dodaj_Pozycje_naz_skrot(user, g, idurzadzenia, tabela, retidZwrotId, prod_naz_skrot, 
                     Ilosc, "", "", "", "", "", konh_naz_skrot, data, "", IloscSzt, "", "", "",
                     "", "", "", "", "", "", "");
+                if (retdp.ToLower().Contains("błąd"))
+                {
+                    return retdp;
+                }
                 return "ok";
             }
             catch (Exception ex)
@@ -298,6 +302,10 @@ namespace welrotix
                     Zwrotid, prod_naz_skrot, Ilosc, "", "", "", "", "",
                   konh_naz_skrot, data, "", IloscSzt, "", "", "",
                   "", "", "", "", "", "", "");
+                if (retdp.ToLower().Contains("błąd"))
+                {
+                    return retdp;
+                }
                 return "ok";
             }
             catch (Exception ex)

@@ -49,6 +49,8 @@ namespace welrotix.Tests
             Assert.Equal(new[] { "1", "1.0000" }, Db.Wiersz("select dok_id, wartoscl from DOK_PARAMETRY2", "dok_id", "wartoscl"));
             Assert.Equal("ok", wydawka.zam_Dodaj_Dok_i_Pozycje_naz_skrot2("Ala", Db.G("Ala"), "7", "SKLEP1", "ZUPA", "2", "1", "T1", Dzis, "1", "dd", "2", "0", "", "P2", "1"));
             Assert.Equal("2.0000", Db.Wiersz("select zddout_ilosc from DOK_DD_ZAWART where prod_id = 2", "zddout_ilosc")[0]);
+            Assert.Equal("Błąd", wydawka.Dodaj_Pozycje_naz_skrot("Ala", Db.G("Ala"), "7", "SKLEP1", "BRAK", "1", "1", "T1", Dzis, "1", "false"));
+            Assert.Equal("Błąd", wydawka.zam_Dodaj_Pozycje_naz_skrot2("Ala", Db.G("Ala"), "7", "SKLEP1", "BRAK", "1", Dzis, "dd", "1", "1"));
         }
 
         [Fact]
