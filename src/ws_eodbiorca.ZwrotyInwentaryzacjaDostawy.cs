@@ -431,6 +431,11 @@ namespace welrotix
 
                 //odczyt id produktu
                 string pid = naglowek2[0].Replace(",", ".");
+                if (pid.Equals(""))
+                {
+                    pb1.dologuIU(user, g, idurzadzenia, "Brak pid:" + prod_skrot);
+                    return "Błąd";
+                }
 
                 //0czytanie poprzedniego numeru lps pozycji
                 int id_poz = 0;

@@ -146,6 +146,11 @@ namespace welrotix
                 }
 
                 string pid = wynik4b[0].Replace(",", ".");
+                if (pid.Equals(""))
+                {
+                    pb1.dologuIU(user, g, idurzadzenia, "Brak pid:" + prod_skrot);
+                    return "Błąd";
+                }
                 ZwrotId = long.Parse(ZwrotId).ToString();
                 Ilosc = decimal.Parse(Ilosc, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
                 //SZUKAM POZYCJI

@@ -388,7 +388,7 @@ namespace welrotix
                 ,(select top 1 dok_RUD_zawart.kwota from dok_RUD_zawart where dok_RUD_zawart.DDOUT_ID={0} and s_RUD.id_RUD=dok_RUD_zawart.id_RUD  ) as kwota
                 ,{0} as ID
                 ,Rodzajpola
-                ,(select top 1 'Upłynął czas na modyfikację' from dok_RUD_zawart inner join dok_RUD on dok_RUD_zawart.ddout_id=dok_RUD.ddout_id where dok_RUD.DDOUT_ID={0} and s_RUD.id_RUD=dok_RUD_zawart.id_RUD  and DATEDIFF(second, dok_RUD_zawart.zdata_operacji, dok_RUD.data_utworzenia) / 3600.0>=1) as blokada
+                ,(select top 1 'Upłynął czas na modyfikację' from dok_RUD_zawart inner join dok_RUD on dok_RUD_zawart.ddout_id=dok_RUD.ddout_id where dok_RUD.DDOUT_ID={0} and s_RUD.id_RUD=dok_RUD_zawart.id_RUD  and DATEDIFF(second, dok_RUD.data_utworzenia, dok_RUD_zawart.zdata_operacji) / 3600.0>=1) as blokada
                 ,komunikat
                 from s_RUD 
                 where s_RUD.active<>0 

@@ -155,6 +155,11 @@ namespace welrotix
                 
                    
                 string pid = p01SQL02xx[0].Replace(",", ".");
+                if (pid.Equals(""))
+                {
+                    pb1.dologuIU(user, g, idurzadzenia, "Brak pid:" + prod_skrot);
+                    return "Błąd";
+                }
                 #endregion
                 long newid = 0;
                 string SQLSTR01 = string.Format(@"SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and Prod_id = " + zmr.ReplaceAmrykany(pid) + " order by id_poz desc", tabela);

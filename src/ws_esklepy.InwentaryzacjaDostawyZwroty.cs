@@ -214,6 +214,11 @@ namespace welrotix
                 }
 
                 string pid = wynik[0].Replace(",", "."); ;
+                if (pid.Equals(""))
+                {
+                    pb1.dologuIU(user, g, idurzadzenia, "Brak pid:" + prod_skrot);
+                    return "Błąd";
+                }
 
                 int id_poz = 0;
                 sql = string.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and Prod_id = " + zmr.ReplaceAmrykany(pid) + " order by id_poz desc", zmr.ReplaceAmrykany(Tablica));

@@ -98,6 +98,8 @@ namespace welrotix.Tests
             Assert.Equal("1", rud);
             Assert.Equal("mk_Dodaj_RUD_pozycje:1", sklep.mk_Dodaj_RUD_pozycje("Jan", Db.G("Jan"), "7", rud, "1", "120.5"));
             Assert.Equal("1#1#Gotówka#120.50#1###!@$!1#2#Karta##1###!@$!", sklep.mk_RUD_lista("Jan", Db.G("Jan"), "7", "SKLEP1", DateTime.Today.ToString("yyyyMMdd")));
+            Db.Exec("update DOK_RUD_ZAWART set zdata_operacji = dateadd(hour, 2, (select data_utworzenia from DOK_RUD)) where id_RUD = 1");
+            Assert.Equal("1#1#Gotówka#120.50#1#Upłynął czas na modyfikację##!@$!1#2#Karta##1###!@$!", sklep.mk_RUD_lista("Jan", Db.G("Jan"), "7", "SKLEP1", DateTime.Today.ToString("yyyyMMdd")));
         }
 
         [Fact]
@@ -129,6 +131,7 @@ namespace welrotix.Tests
             Assert.Equal("1#KAWA#3.0000#Kawa#-3.0000#!@$!", sklep.mk_Zwroty_Lista_pozycje("Jan", Db.G("Jan"), "7", "SKLEP1", "P2", "0", ""));
             string dost = sklep.mk_Dodaj_dost("Jan", Db.G("Jan"), "7", "DOK_DD", "SKLEP1", "MAG1", "SKLEP1", "P2");
             Assert.Equal(dost, sklep.mk_Dodaj_dost("Jan", Db.G("Jan"), "7", "DOK_DD", "SKLEP1", "MAG1", "SKLEP1", "P2"));
+            Assert.Equal("Błąd", sklep.mk_Dodaj_dost_pozycje("Jan", Db.G("Jan"), "7", "DOK_DZ", zwr, "BRAK", "2"));
         }
     }
 }

@@ -59,6 +59,7 @@ namespace welrotix.Tests
             Assert.Equal(inw, odb.mk_Dodaj_inw("Jan", Db.G("Jan"), "7", "DOK_REI", "SKLEP1", "MAG1", "SKLEP1", "P2"));
             string dost = odb.mk_Dodaj_dost("Jan", Db.G("Jan"), "7", "DOK_DD", "SKLEP1", "MAG1", "SKLEP1", "P2");
             Assert.Equal(dost, odb.mk_Dodaj_dost("Jan", Db.G("Jan"), "7", "DOK_DD", "SKLEP1", "MAG1", "SKLEP1", "P2"));
+            Assert.Equal("Błąd", odb.mk_Dodaj_dost_pozycje("Jan", Db.G("Jan"), "7", "DOK_DD", dost, "BRAK", "2"));
             Assert.Equal("mk_Dodaj_inw_pozycje:1", odb.mk_Dodaj_inw_pozycje("Jan", Db.G("Jan"), "7", "DOK_REI", inw, "KAWA", "5"));
             Assert.Equal("Brak ASORTYMENTU :BRAK", odb.mk_Dodaj_inw_pozycje("Jan", Db.G("Jan"), "7", "DOK_REI", inw, "BRAK", "5"));
             Assert.Equal("1#KAWA#5.0000#Kawa##!@$!", odb.mk_inw_Lista_pozycje("Jan", Db.G("Jan"), "7", "SKLEP1", "P2", "0", ""));
@@ -133,6 +134,8 @@ namespace welrotix.Tests
             string rud = odb.mk_Dodaj_RUD("Jan", Db.G("Jan"), "7", "SKLEP1");
             Assert.Equal("mk_Dodaj_RUD_pozycje:1", odb.mk_Dodaj_RUD_pozycje("Jan", Db.G("Jan"), "7", rud, "1", "10"));
             Assert.Equal("1#1#Gotówka#10.00#1###!@$!", odb.mk_RUD_lista("Jan", Db.G("Jan"), "7", "SKLEP1", DateTime.Today.ToString("yyyyMMdd")));
+            Db.Exec("update DOK_RUD_ZAWART set zdata_operacji = dateadd(hour, 2, (select data_utworzenia from DOK_RUD)) where id_RUD = 1");
+            Assert.Equal("1#1#Gotówka#10.00#1#Upłynął czas na modyfikację##!@$!", odb.mk_RUD_lista("Jan", Db.G("Jan"), "7", "SKLEP1", DateTime.Today.ToString("yyyyMMdd")));
         }
     }
 }

@@ -56,6 +56,8 @@ namespace welrotix.Tests
             string rud = esklep.mk_Dodaj_RUD("Jan", Db.G("Jan"), "7", "SKLEP1");
             Assert.Equal("mk_Dodaj_RUD_pozycje:1", esklep.mk_Dodaj_RUD_pozycje("Jan", Db.G("Jan"), "7", rud, "1", "10"));
             Assert.Equal("1#1#Gotówka#10.00#1###!@$!", esklep.mk_RUD_lista("Jan", Db.G("Jan"), "7", "SKLEP1", DateTime.Today.ToString("yyyyMMdd")));
+            Db.Exec("update DOK_RUD_ZAWART set zdata_operacji = dateadd(hour, 2, (select data_utworzenia from DOK_RUD)) where id_RUD = 1");
+            Assert.Equal("1#1#Gotówka#10.00#1#Upłynął czas na modyfikację##!@$!", esklep.mk_RUD_lista("Jan", Db.G("Jan"), "7", "SKLEP1", DateTime.Today.ToString("yyyyMMdd")));
         }
 
         [Fact]

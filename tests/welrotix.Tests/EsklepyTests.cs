@@ -30,6 +30,7 @@ namespace welrotix.Tests
             string dost = sklepy.mk_Dodaj_dost("Jan", Db.G("Jan"), "7", "DOK_DD", "SKLEP1", "MAG1", "SKLEP1", "P2");
             Assert.Equal(dost, sklepy.mk_Dodaj_dost("Jan", Db.G("Jan"), "7", "DOK_DD", "SKLEP1", "MAG1", "SKLEP1", "P2"));
             Assert.Equal("Dodaj_dost_pozycje:1", sklepy.mk_Dodaj_dost_pozycje("Jan", Db.G("Jan"), "7", "DOK_DD", dost, "KAWA", "6"));
+            Assert.Equal("Błąd", sklepy.mk_Dodaj_dost_pozycje("Jan", Db.G("Jan"), "7", "DOK_DD", dost, "BRAK", "6"));
             string inw = sklepy.mk_Dodaj_inw("Jan", Db.G("Jan"), "7", "DOK_REI", "SKLEP1", "MAG1", "SKLEP1", "P2");
             Assert.Equal(inw, sklepy.mk_Dodaj_inw("Jan", Db.G("Jan"), "7", "DOK_REI", "SKLEP1", "MAG1", "SKLEP1", "P2"));
             Assert.Equal("Dodaj_inw_pozycje:1", sklepy.mk_Dodaj_inw_pozycje("Jan", Db.G("Jan"), "7", "DOK_REI", inw, "KAWA", "4"));
