@@ -735,7 +735,7 @@ namespace welrotix
                     , zmr.ReplaceAmrykany(parid),0
                     , zmr.ReplaceAmrykany(ilosc.Replace(",", ".")), pid,zmr.ReplaceAmrykany(opis), cenaB.Replace(",", "."), ZAW_kolejnosc, zmr.ReplaceAmrykany(kolwydania));
 
-                pb1.WykonajIIN(user, g, idurzadzenia, iqsql);
+                if (!pb1.WykonajIIN(user, g, idurzadzenia, iqsql).Equals("wykonano")) { return "kelner_zamowienie_dodaj_pozycje-Błąd:"; }
                 string qsql2 = string.Format(
    @"Update t set kolwydania={1} from dok_par_pos as t where t.parid={0}", zmr.ReplaceAmrykany(parid), zmr.ReplaceAmrykany(kolwydania));
                 pb1.WykonajUPD(user, g, idurzadzenia, qsql2);

@@ -1507,7 +1507,7 @@ namespace welrotix
             {
                 string[] fieldssql = new string[1];
                 fieldssql[0] = "Nazwa";
-                string wynik = pb1.SQL_Select(user, g, idurzadzenia, sql, fieldssql)[0];
+                string wynik = pb1.SQL_SelectStr(user, g, idurzadzenia, sql, fieldssql, "", ";");
                 return wynik;
 
             }

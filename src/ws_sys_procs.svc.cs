@@ -440,18 +440,28 @@ namespace welrotix
             {
                 return zmr.ReplaceAmrykany(NazwaZmiennej) + "=Błąd";
             }
-            string sqlpolecenie = String.Format("select top 1 Nazwa,[Wartosc],user_id from [SETUP_ZM_UZYTKOWNICY] where [nazwa]='" + zmr.ReplaceAmrykany(NazwaZmiennej) + "'", "");
+            string sqlpolecenie = String.Format("select top 1 Nazwa,[Wartosc],user_id from [SETUP_ZM_UZYTKOWNICY] where user_id=" + Convert.ToString(lid) + " and [nazwa]='" + zmr.ReplaceAmrykany(NazwaZmiennej) + "'", "");
             try
             {
-                string[] nazwapol2 = { "Wartosc" };
+                string[] nazwapol2 = { "Nazwa" };
                 string[] ret;
                 ret = pb1.SQL_Select(user, g, idurzadzenia, sqlpolecenie, nazwapol2);
-                return zmr.ReplaceAmrykany(NazwaZmiennej) + "=" + ret[0];
+                if (ret[0].Equals("")) throw new Exception("Brak zmiennej " + NazwaZmiennej);
+                using (SqlConnection con = new SqlConnection(pb1.polonczenie_bazadanych))
+                using (SqlCommand cmd = new SqlCommand("update t set [Wartosc]=@wartosc from [SETUP_ZM_UZYTKOWNICY] as t where user_id=@id and [nazwa]=@nazwa", con))
+                {
+                    cmd.Parameters.AddWithValue("@wartosc", zmr.ReplaceAmrykany(Wartosc));
+                    cmd.Parameters.AddWithValue("@id", lid);
+                    cmd.Parameters.AddWithValue("@nazwa", zmr.ReplaceAmrykany(NazwaZmiennej));
+                    con.Open();
+                    cmd.ExecuteNonQuery();
+                }
+                return zmr.ReplaceAmrykany(NazwaZmiennej) + "=" + zmr.ReplaceAmrykany(Wartosc);
             }
             catch (Exception e)
             {
                 string sqlpolecenie2 = String.Format("Insert into [SETUP_ZM_UZYTKOWNICY](Nazwa,Wartosc,user_id) Values('{0}','{1}','{2}')", zmr.ReplaceAmrykany(NazwaZmiennej), zmr.ReplaceAmrykany(Wartosc), lid);
-                pb1.WykonajIIN(user, g, idurzadzenia, sqlpolecenie2);
+                if (pb1.WykonajIIN(user, g, idurzadzenia, sqlpolecenie2).Equals("wykonano")) return zmr.ReplaceAmrykany(NazwaZmiennej) + "=" + zmr.ReplaceAmrykany(Wartosc);
                 pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:SYS_Setup_zm_uzytownika_SAVE" + e.ToString());
                 return zmr.ReplaceAmrykany(NazwaZmiennej) + "=Błąd";
             }
@@ -506,18 +516,28 @@ namespace welrotix
             {
                 return zmr.ReplaceAmrykany(NazwaZmiennej) + "=Błąd";
             }
-            string sqlpolecenie = String.Format("select top 1 Nazwa,[Wartosc],stan from [Setup_zm_stanowisko] where [nazwa]='" + zmr.ReplaceAmrykany(NazwaZmiennej) + "'", "");
+            string sqlpolecenie = String.Format("select top 1 Nazwa,[Wartosc],stan from [Setup_zm_stanowisko] where stan=" + Convert.ToString(stanowisko) + " and [nazwa]='" + zmr.ReplaceAmrykany(NazwaZmiennej) + "'", "");
             try
             {
-                string[] nazwapol2 = { "Wartosc" };
+                string[] nazwapol2 = { "Nazwa" };
                 string[] ret;
                 ret = pb1.SQL_Select(user, g, idurzadzenia, sqlpolecenie, nazwapol2);
-                return zmr.ReplaceAmrykany(NazwaZmiennej) + "=" + ret[0];
+                if (ret[0].Equals("")) throw new Exception("Brak zmiennej " + NazwaZmiennej);
+                using (SqlConnection con = new SqlConnection(pb1.polonczenie_bazadanych))
+                using (SqlCommand cmd = new SqlCommand("update t set [Wartosc]=@wartosc from [Setup_zm_stanowisko] as t where stan=@id and [nazwa]=@nazwa", con))
+                {
+                    cmd.Parameters.AddWithValue("@wartosc", zmr.ReplaceAmrykany(Wartosc));
+                    cmd.Parameters.AddWithValue("@id", stanowisko);
+                    cmd.Parameters.AddWithValue("@nazwa", zmr.ReplaceAmrykany(NazwaZmiennej));
+                    con.Open();
+                    cmd.ExecuteNonQuery();
+                }
+                return zmr.ReplaceAmrykany(NazwaZmiennej) + "=" + zmr.ReplaceAmrykany(Wartosc);
             }
             catch (Exception e)
             {
                 string sqlpolecenie2 = String.Format("Insert into [Setup_zm_stanowisko](Nazwa,Wartosc,stan) Values('{0}','{1}','{2}')", zmr.ReplaceAmrykany(NazwaZmiennej), zmr.ReplaceAmrykany(Wartosc), stanowisko);
-                pb1.WykonajIIN(user, g, idurzadzenia, sqlpolecenie2);
+                if (pb1.WykonajIIN(user, g, idurzadzenia, sqlpolecenie2).Equals("wykonano")) return zmr.ReplaceAmrykany(NazwaZmiennej) + "=" + zmr.ReplaceAmrykany(Wartosc);
                 pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:SYS_Setup_zm_stanowisko_SAVE" + e.ToString());
                 return zmr.ReplaceAmrykany(NazwaZmiennej) + "=Błąd";
             }

@@ -38,6 +38,7 @@ namespace welrotix.Tests
             string parid = Stolik("Stolik 5");
             Assert.Equal("kelner_zamowienie_dodaj_pozycje:" + parid, kelner.kelner_zamowienie_dodaj_pozycje("Anna", Db.G("Anna"), "7", parid, "101", "2", "bez cukru", "", ""));
             kelner.kelner_zamowienie_dodaj_pozycje("Anna", Db.G("Anna"), "7", parid, "102", "1", "", "11,50", "2");
+            Assert.Equal("kelner_zamowienie_dodaj_pozycje-Błąd:", kelner.kelner_zamowienie_dodaj_pozycje("Anna", Db.G("Anna"), "7", parid, "999", "1", "", "", ""));
             Assert.Equal(parid + "#Stolik 5 #28,50#0#1#!@$!", kelner.kelner_lista_zamowien("Anna", Db.G("Anna"), "7"));
             string[] pozycje = kelner.kelner_lista_zamowien_pozycje("Anna", Db.G("Anna"), "7", parid).Split(new[] { "!@$!" }, System.StringSplitOptions.RemoveEmptyEntries);
             Assert.Equal(2, pozycje.Length);

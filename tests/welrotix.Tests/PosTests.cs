@@ -100,9 +100,9 @@ namespace welrotix.Tests
         [Fact]
         public void Locations_and_tables_are_the_active_ones()
         {
-            Db.Exec("insert into S_Lokalizacje values ('SALA', -1), ('TARAS', 0); insert into S_Stoliki values ('S1', 'SALA', -1), ('S9', 'TARAS', -1)");
+            Db.Exec("insert into S_Lokalizacje values ('SALA', -1), ('TARAS', 0); insert into S_Stoliki values ('S2', 'SALA', -1), ('S1', 'SALA', -1), ('S9', 'TARAS', -1)");
             Assert.Equal("SALA;", pos.POS_ListaLokalizacji("Ola", Db.G("Ola"), "7"));
-            Assert.Equal("S1", pos.POS_ListaSotlikowNazwy("Ola", Db.G("Ola"), "SALA", "7"));
+            Assert.Equal("S1;S2;", pos.POS_ListaSotlikowNazwy("Ola", Db.G("Ola"), "SALA", "7"));
         }
 
         [Fact]
